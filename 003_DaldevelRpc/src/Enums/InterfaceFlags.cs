@@ -1,0 +1,10 @@
+using System;
+
+namespace Daldevel.Rpc.Enums
+{
+    [Flags]
+    enum InterfaceFlags : ushort
+    {
+        Implemented = 1 << 0,
+    }
+}

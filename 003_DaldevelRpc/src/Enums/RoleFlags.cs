@@ -1,0 +1,11 @@
+using System;
+
+namespace Daldevel.Rpc.Enums
+{
+    [Flags]
+    public enum RoleFlags : ushort
+    {
+        Callee = 1 << 0,
+        Caller = 1 << 1,
+    }
+}

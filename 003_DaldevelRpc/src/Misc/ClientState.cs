@@ -1,0 +1,11 @@
+namespace Daldevel.Rpc.Misc
+{
+    public enum ClientState : byte
+    {
+        Connecting,
+        Handshake,
+        Connected,
+        Disconnecting,
+        Disconnected,
+    }
+}

@@ -1,0 +1,7 @@
+namespace Daldevel.Rpc.Structures
+{
+    interface IInterfaceProvider
+    {
+        Interface GetInterface();
+    }
+}

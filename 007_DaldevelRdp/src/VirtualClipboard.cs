@@ -1,0 +1,8 @@
+using Daldevel.Rdp.Native;
+
+namespace Daldevel.Rdp
+{
+    internal class VirtualClipboard
+    {
+    }
+}

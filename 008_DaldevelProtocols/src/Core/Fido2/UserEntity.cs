@@ -1,0 +1,3 @@
+namespace Daldevel.Protocols.Core.Fido2;
+
+public record UserEntity(byte[] Id, string Name, string DisplayName);

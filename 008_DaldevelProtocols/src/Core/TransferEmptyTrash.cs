@@ -1,0 +1,8 @@
+namespace Daldevel.Protocols.Core;
+
+internal class TransferEmptyTrash : Transfer
+{
+    public TransferEmptyTrash()
+    {
+    }
+}
