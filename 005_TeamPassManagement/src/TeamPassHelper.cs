@@ -293,9 +293,9 @@ namespace TeamPassManagement
         /// <returns>Decoded string (UTF8)</returns>
         public static string Base64Decode(string base64EncodedData)
         {
-            // Throws FormatException when the input is not valid Base64; the decoded bytes are
+            // Throws FormatException when the input is not valid Base64url; the decoded bytes are
             // read as UTF-8, mirroring Base64Encode.
-            var base64EncodedBytes = Convert.FromBase64String(base64EncodedData);
+            var base64EncodedBytes = System.Buffers.Text.Base64Url.DecodeFromChars(base64EncodedData);
             return Encoding.UTF8.GetString(base64EncodedBytes);
         }
 
@@ -308,9 +308,10 @@ namespace TeamPassManagement
         public static string Base64Encode(string text)
         {
             // The text is taken as UTF-8 bytes first, so non-ASCII text round-trips through
-            // Base64Decode; the output uses the standard Base64 alphabet with padding.
+            // Base64Decode; the output uses the URL-safe alphabet ('-' and '_', no padding), as
+            // a '/' of the standard one would split the path segment that carries it.
             var textBytes = Encoding.UTF8.GetBytes(text);
-            return System.Convert.ToBase64String(textBytes);
+            return System.Buffers.Text.Base64Url.EncodeToString(textBytes);
         }
 
         /// <summary>
@@ -609,7 +610,7 @@ namespace TeamPassManagement
                     TeamPassItem item = new TeamPassItem();
 
                     // Fields are read by JSON key: the password arrives under "pw" and the folder
-                    // under "TeamPassFolder_id", and missing keys leave the property null.
+                    // under "folder_id", and missing keys leave the property null.
                     item.ID = (string)json_all_items[i]["id"];
                     item.Label = (string)json_all_items[i]["label"];
                     item.Description = (string)json_all_items[i]["description"];
@@ -617,7 +618,7 @@ namespace TeamPassManagement
                     item.Email = (string)json_all_items[i]["email"];
                     item.Url = (string)json_all_items[i]["url"];
                     item.Password = (string)json_all_items[i]["pw"];
-                    item.FolderID = (string)json_all_items[i]["TeamPassFolder_id"];
+                    item.FolderID = (string)json_all_items[i]["folder_id"];
                     item.Path = (string)json_all_items[i]["path"];
                     items.Add(item);
                 }
@@ -659,7 +660,7 @@ namespace TeamPassManagement
                     TeamPassItem item = new TeamPassItem();
 
                     // The mapping is identical to GetItemInformation, including "pw" and
-                    // "TeamPassFolder_id".
+                    // "folder_id".
                     item.ID = (string)json_all_items[i]["id"];
                     item.Label = (string)json_all_items[i]["label"];
                     item.Description = (string)json_all_items[i]["description"];
@@ -667,7 +668,7 @@ namespace TeamPassManagement
                     item.Email = (string)json_all_items[i]["email"];
                     item.Url = (string)json_all_items[i]["url"];
                     item.Password = (string)json_all_items[i]["pw"];
-                    item.FolderID = (string)json_all_items[i]["TeamPassFolder_id"];
+                    item.FolderID = (string)json_all_items[i]["folder_id"];
                     item.Path = (string)json_all_items[i]["path"];
                     items.Add(item);
                 }
@@ -721,7 +722,7 @@ namespace TeamPassManagement
                     item.Email = (string)json_all_items[i]["email"];
                     item.Url = (string)json_all_items[i]["url"];
                     item.Password = (string)json_all_items[i]["pw"];
-                    item.FolderID = (string)json_all_items[i]["TeamPassFolder_id"];
+                    item.FolderID = (string)json_all_items[i]["folder_id"];
                     item.Path = (string)json_all_items[i]["path"];
                     items.Add(item);
                 }
@@ -771,7 +772,7 @@ namespace TeamPassManagement
                     item.Email = (string)itemInfo["email"];
                     item.Url = (string)itemInfo["url"];
                     item.Password = (string)itemInfo["pw"];
-                    item.FolderID = (string)itemInfo["TeamPassFolder_id"];
+                    item.FolderID = (string)itemInfo["folder_id"];
                     item.Path = (string)itemInfo["path"];
 
                     items.Add(item);
@@ -793,7 +794,7 @@ public class TeamPassItem
     {
         /// <summary>
         /// Plain data holder filled by the item read methods; all values stay strings as sent by
-        /// the server, and FolderID comes from the "TeamPassFolder_id" key.
+        /// the server, and FolderID comes from the "folder_id" key.
         /// </summary>
         public string Description
         {
