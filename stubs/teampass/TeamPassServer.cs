@@ -2,8 +2,8 @@
  * Stand-in for a TeamPass server's API (api/index.php), which can't be had here. It answers the GET
  * calls of TeamPassManagement.TeamPassHelper on 127.0.0.1: the action, resource and arguments are
  * path segments, payloads are Base64url of ';'-joined fields, the key comes in ?apikey=. Folders,
- * items and users live in memory. A wrong key answers 401, an unknown id 404 and a bad payload 400,
- * each with {"err": ...}.
+ * items and users live in memory, with the fields that the calls read back. A wrong key answers
+ * 401, an unknown id 404 and a bad payload 400, each with {"err": ...}.
  */
 using System.Net;
 using System.Net.Sockets;
@@ -16,7 +16,7 @@ public sealed class TeamPassServer : IDisposable
 {
     private sealed class Folder
     {
-        public int Id, ParentId, Complexity, RenewalPeriod;
+        public int Id, ParentId, RenewalPeriod;
         public string Title = "";
         public bool Personal;
         public string Owner;
@@ -25,15 +25,14 @@ public sealed class TeamPassServer : IDisposable
     private sealed class Item
     {
         public int Id, FolderId;
-        public string Label = "", Password = "", Description = "", Login = "", Email = "", Url = "", Tags = "";
-        public bool ModifiedByAnyone;
+        public string Label = "", Password = "", Description = "", Login = "", Email = "", Url = "";
     }
 
     private sealed class User
     {
         public int Id;
-        public string Login = "", Name = "", LastName = "", Password = "", Email = "", AdministratedBy = "", Roles = "";
-        public bool ReadOnly, Admin, Manager;
+        public string Login = "";
+        public bool ReadOnly;
     }
 
     private sealed class ApiError(int status, string message) : Exception(message)
@@ -177,7 +176,8 @@ public sealed class TeamPassServer : IDisposable
         var parent = Number(f[2]);
         if (parent != 0)
             FindFolder(f[2]);
-        var folder = new Folder { Id = nextId++, Title = f[0], Complexity = Number(f[1]), ParentId = parent, RenewalPeriod = Number(f[3]), Personal = f[4] == "1" };
+        Number(f[1]);
+        var folder = new Folder { Id = nextId++, Title = f[0], ParentId = parent, RenewalPeriod = Number(f[3]), Personal = f[4] == "1" };
         folders.Add(folder.Id, folder);
         return new JObject { ["status"] = "folder created", ["new_folder_id"] = folder.Id.ToString() };
     }
@@ -193,19 +193,14 @@ public sealed class TeamPassServer : IDisposable
     private void Fill(Item item, string[] f)
     {
         item.FolderId = FindFolder(f[3]).Id;
-        (item.Label, item.Password, item.Description, item.Login, item.Email, item.Url, item.Tags) = (f[0], f[1], f[2], f[4], f[5], f[6], f[7]);
-        item.ModifiedByAnyone = f[8] == "1";
+        (item.Label, item.Password, item.Description, item.Login, item.Email, item.Url) = (f[0], f[1], f[2], f[4], f[5], f[6]);
     }
 
     private JToken AddUser(string[] f)
     {
         if (f[0].Length == 0 || users.ContainsKey(f[0]))
             throw new ApiError(400, "USER_ALREADY_EXISTS");
-        var user = new User
-        {
-            Id = nextId++, Login = f[0], Name = f[1], LastName = f[2], Password = f[3], Email = f[4], AdministratedBy = f[5],
-            ReadOnly = f[6] == "1", Roles = f[7], Admin = f[8] == "1", Manager = f[9] == "1",
-        };
+        var user = new User { Id = nextId++, Login = f[0], ReadOnly = f[6] == "1" };
         users.Add(user.Login, user);
         if (f[10] == "1")
         {
@@ -217,7 +212,8 @@ public sealed class TeamPassServer : IDisposable
 
     private JToken UpdateFolder(Folder folder, string[] f)
     {
-        (folder.Title, folder.Complexity, folder.RenewalPeriod) = (f[0], Number(f[1]), Number(f[2]));
+        Number(f[1]);
+        (folder.Title, folder.RenewalPeriod) = (f[0], Number(f[2]));
         return new JObject { ["status"] = "folder updated", ["folder_id"] = folder.Id.ToString() };
     }
 
