@@ -1,0 +1,11 @@
+#!/usr/bin/env bash
+# The README's command: installs what the tests need (Debian packages listed in scripts/apt-packages.txt),
+# builds everything and runs every test.
+set -euo pipefail
+cd "$(dirname "$0")/.."
+pkgs=$(grep -v '^\s*#' scripts/apt-packages.txt | xargs || true)
+if [ -n "$pkgs" ] && ! dpkg -s $pkgs >/dev/null 2>&1; then
+    apt-get update
+    DEBIAN_FRONTEND=noninteractive apt-get install -y --no-install-recommends $pkgs
+fi
+dotnet test Daldevel.sln
