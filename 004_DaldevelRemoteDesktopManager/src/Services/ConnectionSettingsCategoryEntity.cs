@@ -6,7 +6,6 @@ using Daldevel.RemoteDesktopManager.Properties;
 namespace Daldevel.RemoteDesktopManager.Services;
 
 [Serializable]
-[XmlSerializerAssembly("Services.XmlSerializers")]
 public class ConnectionSettingsCategoryEntity
 {
     public ConnectionSettingsCategoryEntity()

@@ -14,6 +14,12 @@ namespace Daldevel.RemoteDesktopManager.Business.Options
             Value = String.Empty;
         }
 
+        public EnvironmentVariable(string name, string value)
+        {
+            Name = name;
+            Value = value;
+        }
+
         [DefaultValue("")]
         public string Name { get; set; }
 

@@ -4,15 +4,8 @@ using System.ComponentModel;
 using System.Xml.Serialization;
 using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Business.DataSources;
-using Daldevel.RemoteDesktopManager.Business.Plugins;
-using Daldevel.RemoteDesktopManager.Business.UI;
-using Daldevel.RemoteDesktopManager.Extensions;
 using Daldevel.RemoteDesktopManager.Properties;
-using Daldevel.RemoteDesktopManager.SecureStorage;
 using Daldevel.RemoteDesktopManager.Services;
-using Daldevel.RemoteDesktopManager.Tools;
-using Daldevel.RemoteDesktopManager.Utils;
-using Daldevel.RemoteDesktopManager.Business.Integrations.Gateway;
 
 namespace Daldevel.RemoteDesktopManager.Business.Options
 {

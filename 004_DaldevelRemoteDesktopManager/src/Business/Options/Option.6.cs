@@ -390,7 +390,7 @@ namespace Daldevel.RemoteDesktopManager.Business.Options
                 serial.DataSourceID = RegistrationManager.LicenseDatasourceID;
 
                 var json = SerializationUtils.SaveObjectToString(serial);
-                return UnsafeEncryptionManager.Obfuscate(json, this.Key());
+                return UnsafeEncryptionManager.Obfuscate(json, Key());
             }
             set
             {
@@ -399,7 +399,7 @@ namespace Daldevel.RemoteDesktopManager.Business.Options
                     return;
                 }
 
-                value = UnsafeEncryptionManager.Deobfuscate(value, this.Key());
+                value = UnsafeEncryptionManager.Deobfuscate(value, Key());
 
                 var regToken = SerializationUtils.LoadObjectFromString<SerialToken>(value, true);
 

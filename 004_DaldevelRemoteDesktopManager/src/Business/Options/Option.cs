@@ -12,7 +12,6 @@ using Daldevel.Utils;
 namespace Daldevel.RemoteDesktopManager.Business.Options;
 
 [Serializable]
-[XmlSerializerAssembly("Services.XmlSerializers")]
 public partial class Option : IOption
 {
     private Dictionary<string, int> timeouts;
@@ -153,6 +152,12 @@ public partial class Option : IOption
 
             dataSourceArray = dataSourceList.ToArray();
         }
+    }
+
+    private void DataSourceListClear()
+    {
+        dataSourceList.Clear();
+        dataSourceArray = null;
     }
 
     [DefaultValue(QuickFindAction.DefaultShortcutEnabled)]

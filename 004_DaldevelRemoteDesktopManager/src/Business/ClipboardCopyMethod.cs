@@ -1,0 +1,11 @@
+namespace Daldevel.RemoteDesktopManager.Business
+{
+    public enum ClipboardCopyMethod
+    {
+        Default,
+        InternalTimer,
+        Legacy,
+        Secure,
+        SendKeys
+    }
+}

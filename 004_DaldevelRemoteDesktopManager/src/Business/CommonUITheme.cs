@@ -1,0 +1,10 @@
+namespace Daldevel.RemoteDesktopManager.Business
+{
+    public enum CommonUITheme
+    {
+        Default,
+        Dark,
+        Light,
+        System
+    }
+}

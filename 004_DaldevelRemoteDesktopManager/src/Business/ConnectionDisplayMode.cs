@@ -1,0 +1,10 @@
+namespace Daldevel.RemoteDesktopManager.Business
+{
+    public enum ConnectionDisplayMode
+    {
+        EmbeddedTabbed,
+        External,
+        FullScreen,
+        ModalWindow
+    }
+}

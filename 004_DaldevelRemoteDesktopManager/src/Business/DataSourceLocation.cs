@@ -1,0 +1,10 @@
+namespace Daldevel.RemoteDesktopManager.Business
+{
+    public enum DataSourceLocation
+    {
+        Bottom,
+        Left,
+        Sql,
+        User
+    }
+}

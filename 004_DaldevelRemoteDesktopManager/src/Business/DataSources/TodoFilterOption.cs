@@ -1,0 +1,9 @@
+using System;
+
+namespace Daldevel.RemoteDesktopManager.Business.DataSources
+{
+    [Serializable]
+    public class TodoFilterOption
+    {
+    }
+}

@@ -1,0 +1,11 @@
+namespace Daldevel.RemoteDesktopManager.Business
+{
+    public enum DateFilter
+    {
+        All,
+        AllDates,
+        LastWeek,
+        Today,
+        LastSixMonths
+    }
+}

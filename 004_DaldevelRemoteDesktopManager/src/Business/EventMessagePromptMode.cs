@@ -1,0 +1,10 @@
+namespace Daldevel.RemoteDesktopManager.Business
+{
+    public enum EventMessagePromptMode
+    {
+        Inherited,
+        Automatic,
+        MessageBox,
+        SessionTabComment
+    }
+}

@@ -1,0 +1,8 @@
+namespace Daldevel.RemoteDesktopManager.Business
+{
+    public enum FreeRDPCodecLevel
+    {
+        H264Avc420,
+        RemoteFX
+    }
+}

@@ -1,0 +1,10 @@
+namespace Daldevel.RemoteDesktopManager.Business
+{
+    public enum MacUITheme
+    {
+        Dark,
+        Light,
+        System,
+        UseSystemPreference
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace Daldevel.RemoteDesktopManager.Business
+{
+    [AttributeUsage(AttributeTargets.Property)]
+    public class NoUIOptionAttribute : Attribute
+    {
+    }
+}

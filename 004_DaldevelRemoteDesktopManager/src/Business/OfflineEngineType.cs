@@ -1,0 +1,10 @@
+namespace Daldevel.RemoteDesktopManager.Business
+{
+    public enum OfflineEngineType
+    {
+        Local,
+        Private,
+        Software,
+        TeamDrive
+    }
+}

@@ -1,0 +1,12 @@
+namespace Daldevel.RemoteDesktopManager.Business
+{
+    public enum OpenConnectionMode
+    {
+        Default,
+        Normal,
+        Embedded,
+        ExternalTab,
+        ExternalWindow,
+        InTabs
+    }
+}

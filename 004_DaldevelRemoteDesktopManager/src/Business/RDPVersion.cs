@@ -1,0 +1,8 @@
+namespace Daldevel.RemoteDesktopManager.Business
+{
+    public enum RDPVersion
+    {
+        Auto,
+        v10_1
+    }
+}

@@ -1,0 +1,11 @@
+namespace Daldevel.RemoteDesktopManager.Business
+{
+    public enum WebBrowserExtensionMode
+    {
+        Default,
+        Disabled,
+        DontAskAgain,
+        Legacy,
+        PadlockIconMenu
+    }
+}

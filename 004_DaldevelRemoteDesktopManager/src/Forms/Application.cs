@@ -1,0 +1,18 @@
+using System.Reflection;
+
+namespace System.Windows.Forms
+{
+    public static class Application
+    {
+        public static event EventHandler Tick;
+
+        public static string ProductVersion =>
+            typeof(Application).Assembly.GetCustomAttribute<AssemblyInformationalVersionAttribute>()?.InformationalVersion
+            ?? typeof(Application).Assembly.GetName().Version.ToString();
+
+        public static void RaiseTick()
+        {
+            Tick?.Invoke(null, EventArgs.Empty);
+        }
+    }
+}

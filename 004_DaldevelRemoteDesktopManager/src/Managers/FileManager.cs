@@ -1,0 +1,22 @@
+using System;
+using System.IO;
+
+namespace Daldevel.RemoteDesktopManager.Managers
+{
+    public static class FileManager
+    {
+        public const string SettingsDirectoryVariable = "DALDEVEL_SETTINGS_DIR";
+
+        private static string settingsDirectory;
+
+        public static string SettingsDirectory
+        {
+            get => settingsDirectory ?? Environment.GetEnvironmentVariable(SettingsDirectoryVariable);
+            set => settingsDirectory = value;
+        }
+
+        public static string OptionsFileName => Path.Combine(SettingsDirectory, "RemoteDesktopManager.cfg");
+
+        public static string LogFileName => Path.Combine(SettingsDirectory, "Logs", "RemoteDesktopManager.log");
+    }
+}

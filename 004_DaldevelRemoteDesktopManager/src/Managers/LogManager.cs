@@ -1,0 +1,58 @@
+using System;
+using System.IO;
+
+namespace Daldevel.RemoteDesktopManager.Managers
+{
+    public static class LogManager
+    {
+        private static readonly object sync = new object();
+
+        public static void LogInfo(string message)
+        {
+            Write("INFO", message);
+        }
+
+        public static void LogDebug(string message)
+        {
+            Write("DEBUG", message);
+        }
+
+        public static void LogDebug(Exception ex, bool showMessage = false, bool alwaysLogToFile = false)
+        {
+            Write("DEBUG", ex.ToString());
+        }
+
+        public static void LogError(string message)
+        {
+            Write("ERROR", message);
+            Console.Error.WriteLine(message);
+        }
+
+        public static void LogSilentError(string message)
+        {
+            Write("ERROR", message);
+        }
+
+        public static void LogSilentError(Exception ex)
+        {
+            Write("ERROR", ex.ToString());
+        }
+
+        private static void Write(string level, string message)
+        {
+            string line = $"{DateTime.Now:yyyy-MM-dd HH:mm:ss.fff} [{level}] {message}{Environment.NewLine}";
+            lock (sync)
+            {
+                if (string.IsNullOrEmpty(FileManager.SettingsDirectory))
+                {
+                    Console.Error.Write(line);
+                    return;
+                }
+
+                string fileName = FileManager.LogFileName;
+                Directory.CreateDirectory(Path.GetDirectoryName(fileName));
+                File.AppendAllText(fileName, line);
+            }
+        }
+    }
+}

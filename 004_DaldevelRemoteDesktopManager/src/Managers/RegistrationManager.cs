@@ -1,0 +1,64 @@
+using System;
+using System.Globalization;
+using Daldevel.Licensing;
+using Foundation;
+
+namespace Daldevel.RemoteDesktopManager.Managers
+{
+    public static class RegistrationManager
+    {
+        public const int TrialDays = 30;
+
+        private const string DALDEVEL_TRIAL_START_KEY = "DaldevelTrialStart";
+
+        private static string serialJwt;
+
+        public static string Serial { get; set; }
+
+        public static Guid LicenseDatasourceID { get; set; }
+
+        public static bool IsBeta => false;
+
+        public static bool IsRegistered => !string.IsNullOrEmpty(serialJwt);
+
+        public static bool IsTrial => !IsRegistered;
+
+        public static int TrialRemainingDays
+        {
+            get
+            {
+                string value = NSUserDefaults.StandardUserDefaults.StringForKey(DALDEVEL_TRIAL_START_KEY);
+                if (!DateTime.TryParse(value, CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind, out DateTime start))
+                {
+                    start = DateTime.UtcNow;
+                    NSUserDefaults.StandardUserDefaults.SetString(start.ToString("o", CultureInfo.InvariantCulture), DALDEVEL_TRIAL_START_KEY);
+                }
+
+                return Math.Max(0, TrialDays - (int)(DateTime.UtcNow - start).TotalDays);
+            }
+        }
+
+        public static bool CanUpdateApplication()
+        {
+            return IsRegistered || TrialRemainingDays > 0;
+        }
+
+        public static string GetJwtForSerial(string serial)
+        {
+            if (string.IsNullOrEmpty(serial))
+            {
+                return null;
+            }
+
+            if (LicenseServer.TryGetSerialJwt(serial, UserDefaultsManager.ApplicationInstallUniqueID.ToString(), out string jwt, out string reason))
+            {
+                serialJwt = jwt;
+                return jwt;
+            }
+
+            LogManager.LogInfo("License not validated: " + reason);
+            serialJwt = null;
+            return null;
+        }
+    }
+}

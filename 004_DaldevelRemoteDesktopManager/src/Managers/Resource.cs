@@ -1,0 +1,9 @@
+namespace Daldevel.RemoteDesktopManager.Managers
+{
+    public enum Resource
+    {
+        UI,
+        Static,
+        Business
+    }
+}

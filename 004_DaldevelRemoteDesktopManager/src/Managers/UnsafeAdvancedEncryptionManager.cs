@@ -1,0 +1,7 @@
+namespace Daldevel.RemoteDesktopManager.Managers
+{
+    public static class UnsafeAdvancedEncryptionManager
+    {
+        public static byte[] Masterkey { get; set; }
+    }
+}

@@ -1,0 +1,30 @@
+namespace Daldevel.RemoteDesktopManager.Services
+{
+    public enum SettingsSection
+    {
+        General,
+        Template,
+        Description,
+        UserInterface,
+        CustomFields,
+        EntryInformation,
+        Connection,
+        Gateway,
+        JumpHost,
+        Events,
+        Otp,
+        Permissions,
+        Credentials,
+        Security,
+        Recording,
+        Asset,
+        SubConnection,
+        Logs,
+        Documentation,
+        Variables,
+        Homepage,
+        WakeOnLan,
+        Advanced,
+        Tools
+    }
+}

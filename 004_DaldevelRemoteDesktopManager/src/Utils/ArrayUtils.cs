@@ -1,0 +1,19 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Daldevel.Utils
+{
+    public static class ArrayUtils
+    {
+        public static bool IsNullOrEmpty<T>(this IEnumerable<T> items)
+        {
+            return items == null || !items.Any();
+        }
+
+        public static void Remove<T>(List<T> items, Predicate<T> match)
+        {
+            items?.RemoveAll(match);
+        }
+    }
+}

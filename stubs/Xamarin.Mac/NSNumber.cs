@@ -1,0 +1,28 @@
+// Stand-in for Xamarin.Mac's Foundation.NSNumber: a boxed number or boolean.
+using System;
+using System.Globalization;
+
+namespace Foundation
+{
+    public class NSNumber : NSObject
+    {
+        private readonly object value;
+
+        private NSNumber(object value)
+        {
+            this.value = value;
+        }
+
+        public static NSNumber FromBoolean(bool value)
+        {
+            return new NSNumber(value);
+        }
+
+        public bool BoolValue => Convert.ToBoolean(value, CultureInfo.InvariantCulture);
+
+        public override string ToString()
+        {
+            return Convert.ToString(value, CultureInfo.InvariantCulture);
+        }
+    }
+}

@@ -1,0 +1,25 @@
+// Stand-in for Xamarin.Mac's Foundation.NSObject: the base of the framework objects, with no Objective-C runtime
+// behind it. Actions for the main thread go to the main run loop (NSRunLoop.Main).
+using System;
+
+namespace Foundation
+{
+    public class NSObject : IDisposable
+    {
+        public virtual IntPtr Handle => IntPtr.Zero;
+
+        public void InvokeOnMainThread(Action action)
+        {
+            NSRunLoop.Main.Invoke(action);
+        }
+
+        public void BeginInvokeOnMainThread(Action action)
+        {
+            NSRunLoop.Main.Post(action);
+        }
+
+        public virtual void Dispose()
+        {
+        }
+    }
+}
