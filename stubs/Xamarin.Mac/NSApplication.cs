@@ -1,5 +1,5 @@
 // Stand-in for Xamarin.Mac's AppKit.NSApplication: no window is drawn. Main runs the main run loop until Terminate
-// is called, or until the process is asked to quit (SIGINT, SIGTERM), which also terminates the application.
+// is called; once Init has run, a request to quit the process (SIGINT, SIGTERM) terminates the application.
 using System;
 using System.Runtime.InteropServices;
 using Foundation;
@@ -8,21 +8,25 @@ namespace AppKit
 {
     public class NSApplication : NSObject
     {
+        private static PosixSignalRegistration interrupt;
+        private static PosixSignalRegistration terminate;
+
         public static NSApplication SharedApplication { get; private set; }
 
         public static void Init()
         {
-            SharedApplication ??= new NSApplication();
+            if (SharedApplication == null)
+            {
+                SharedApplication = new NSApplication();
+                interrupt = PosixSignalRegistration.Create(PosixSignal.SIGINT, Quit);
+                terminate = PosixSignalRegistration.Create(PosixSignal.SIGTERM, Quit);
+            }
         }
 
         public static void Main(string[] args)
         {
             Init();
-            using (PosixSignalRegistration.Create(PosixSignal.SIGINT, Quit))
-            using (PosixSignalRegistration.Create(PosixSignal.SIGTERM, Quit))
-            {
-                SharedApplication.Run();
-            }
+            SharedApplication.Run();
         }
 
         private static void Quit(PosixSignalContext context)

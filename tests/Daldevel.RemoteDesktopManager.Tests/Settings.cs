@@ -1,0 +1,32 @@
+using Xunit;
+using Daldevel.RemoteDesktopManager.Managers;
+using Foundation;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Daldevel.RemoteDesktopManager.Tests;
+
+// A settings folder of its own for each test: the managers and the user defaults are static.
+public sealed class Settings : IDisposable
+{
+    public Settings()
+    {
+        Directory.CreateDirectory(Folder);
+        FileManager.SettingsDirectory = Folder;
+        Environment.SetEnvironmentVariable(FileManager.SettingsDirectoryVariable, Folder);
+        NSUserDefaults.ResetStandardUserDefaults();
+        OptionManager.LoadOptions();
+    }
+
+    public string Folder { get; } = Path.Combine(Path.GetTempPath(), "rdm-tests-" + Guid.NewGuid().ToString("N"));
+
+    public string Log => File.Exists(FileManager.LogFileName) ? File.ReadAllText(FileManager.LogFileName) : "";
+
+    public void Dispose()
+    {
+        FileManager.SettingsDirectory = null;
+        Environment.SetEnvironmentVariable(FileManager.SettingsDirectoryVariable, null);
+        NSUserDefaults.ResetStandardUserDefaults();
+        Directory.Delete(Folder, true);
+    }
+}
