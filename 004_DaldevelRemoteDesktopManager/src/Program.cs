@@ -26,6 +26,7 @@ namespace Daldevel.RemoteDesktopManager
             FileManager.SettingsDirectory = settingsDirectory;
             // The macOS stand-in keeps the user defaults in the same folder.
             Environment.SetEnvironmentVariable(FileManager.SettingsDirectoryVariable, settingsDirectory);
+            NSApplication.Init();
 
             LogManager.LogInfo($"Starting {ApplicationManager.ApplicationName} {ApplicationManager.Version}, settings in {settingsDirectory}");
             LogManager.LogInfo("Installation " + UserDefaultsManager.ApplicationInstallUniqueID);
@@ -60,7 +61,6 @@ namespace Daldevel.RemoteDesktopManager
 
             LogManager.LogInfo($"Check for updates at start: {options.CheckForUpdateAtStartup}, key agent at start: {options.StartKeyAgentOnApplicationStart}");
 
-            NSApplication.Init();
             using (new Timer(_ => NSApplication.SharedApplication.BeginInvokeOnMainThread(Application.RaiseTick), null, 1000, 1000))
             {
                 LogManager.LogInfo("Run loop started");

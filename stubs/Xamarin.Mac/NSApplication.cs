@@ -1,7 +1,9 @@
 // Stand-in for Xamarin.Mac's AppKit.NSApplication: no window is drawn. Main runs the main run loop until Terminate
-// is called; once Init has run, a request to quit the process (SIGINT, SIGTERM) terminates the application.
+// is called; Init makes the calling thread's SynchronizationContext post to the main run loop, and from then on a
+// request to quit the process (SIGINT, SIGTERM) terminates the application.
 using System;
 using System.Runtime.InteropServices;
+using System.Threading;
 using Foundation;
 
 namespace AppKit
@@ -18,6 +20,7 @@ namespace AppKit
             if (SharedApplication == null)
             {
                 SharedApplication = new NSApplication();
+                SynchronizationContext.SetSynchronizationContext(NSRunLoop.Main.SynchronizationContext);
                 interrupt = PosixSignalRegistration.Create(PosixSignal.SIGINT, Quit);
                 terminate = PosixSignalRegistration.Create(PosixSignal.SIGTERM, Quit);
             }

@@ -1,6 +1,6 @@
 // Stand-in for Xamarin.Mac's Foundation.NSRunLoop: the main run loop is a queue of actions that the thread which runs
 // it (the program's main thread) executes in order, until it is stopped. While no loop runs, an action that must run
-// on the main thread runs on the calling thread.
+// on the main thread runs on the calling thread. Its SynchronizationContext posts to the queue.
 using System;
 using System.Collections.Concurrent;
 using System.Threading;
@@ -13,7 +13,14 @@ namespace Foundation
         private volatile Thread thread;
         private volatile bool stopped;
 
+        public NSRunLoop()
+        {
+            SynchronizationContext = new RunLoopSynchronizationContext(this);
+        }
+
         public static NSRunLoop Main { get; } = new NSRunLoop();
+
+        public SynchronizationContext SynchronizationContext { get; }
 
         public bool IsRunning => thread != null;
 
@@ -81,6 +88,31 @@ namespace Foundation
             if (error != null)
             {
                 throw error;
+            }
+        }
+
+        private sealed class RunLoopSynchronizationContext : SynchronizationContext
+        {
+            private readonly NSRunLoop loop;
+
+            public RunLoopSynchronizationContext(NSRunLoop loop)
+            {
+                this.loop = loop;
+            }
+
+            public override void Post(SendOrPostCallback callback, object state)
+            {
+                loop.Post(() => callback(state));
+            }
+
+            public override void Send(SendOrPostCallback callback, object state)
+            {
+                loop.Invoke(() => callback(state));
+            }
+
+            public override SynchronizationContext CreateCopy()
+            {
+                return this;
             }
         }
     }
