@@ -3,9 +3,9 @@ namespace Daldevel.RemoteDesktopManager.Business
     public enum DateFilter
     {
         All,
-        AllDates,
         LastWeek,
         Today,
-        LastSixMonths
+        LastSixMonths,
+        AllDates = All
     }
 }

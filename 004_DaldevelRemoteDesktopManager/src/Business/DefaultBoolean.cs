@@ -3,12 +3,12 @@ namespace Daldevel.RemoteDesktopManager.Business
     public enum DefaultBoolean
     {
         Default,
-        UseDefault,
-        False,
-        Null,
         True,
-        Unset,
-        Visible,
-        Yes
+        False,
+        UseDefault = Default,
+        Unset = Default,
+        Null = Default,
+        Yes = True,
+        Visible = True
     }
 }

@@ -2,9 +2,9 @@ namespace Daldevel.RemoteDesktopManager.Business
 {
     public enum MacUITheme
     {
+        System,
         Dark,
         Light,
-        System,
-        UseSystemPreference
+        UseSystemPreference = System
     }
 }

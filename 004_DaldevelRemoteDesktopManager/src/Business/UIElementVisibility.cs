@@ -3,6 +3,6 @@ namespace Daldevel.RemoteDesktopManager.Business
     public enum UIElementVisibility
     {
         Show,
-        Visible
+        Visible = Show
     }
 }
