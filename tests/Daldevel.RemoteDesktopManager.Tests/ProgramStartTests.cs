@@ -68,6 +68,9 @@ public class ProgramStartTests
             Assert.Contains("Options read from", log);
             Assert.Contains("key agent at start: True", log);
             Assert.Equal(2, log.Split("Stopped").Length - 1);
+            var installations = log.Split('\n').Where(l => l.Contains("[INFO] Installation ")).Select(l => l[l.IndexOf("Installation")..]).ToArray();
+            Assert.Equal(2, installations.Length);
+            Assert.Equal(installations[0], installations[1]);
         }
         finally
         {
