@@ -4,6 +4,7 @@ using System.IO;
 using System.Text;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
+using Upper = Daldevel.Protocols.Core.Upper;
 #nullable enable
 
 namespace Daldevel.Protocols

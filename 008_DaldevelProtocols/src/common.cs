@@ -96,6 +96,7 @@ namespace Daldevel.Protocols
         FAIL_NEED_PASSWORD = -32,
         FAIL_BUFFER_TOO_SMALL = -33,
         FAIL_PROTOCOL_ERROR = -34,
+        FAIL_KEX = -35,
 
         // FTP
         FTP_FAIL_BAD_REPLY = -1000,
@@ -135,7 +136,14 @@ namespace Daldevel.Protocols
         SSH_FAIL_NO_MATCH = -3006,
 
         // SFTP
-        SFTP_FAIL_NOT_SUPPORTED = -4000
+        SFTP_FAIL_NOT_SUPPORTED = -4000,
+
+        // The key agent's names in the program
+        Success = SUCCESS,
+        ErrorBadPassword = FAIL_NEED_PASSWORD,
+        ErrorInvalidPassword = FAIL_PERMISSION_DENIED,
+        ErrorKeyAlreadyAdded = SSH_FAIL_KEY_DUPLICATE,
+        ErrorUnsupportedKeyType = FAIL_FILE_TYPE_UNKNOWN
     }
 
     /// <summary>
@@ -161,7 +169,8 @@ namespace Daldevel.Protocols
         FILE_EXISTS_SKIP,
         FILE_EXISTS_SKIP_ALL,
         FILE_EXISTS_OVERWRITE,
-        FILE_EXISTS_OVERWRITE_ALL
+        FILE_EXISTS_OVERWRITE_ALL,
+        REFUSE = FILE_EXISTS_ABORT
     }
 
     public enum HttpAuthorization

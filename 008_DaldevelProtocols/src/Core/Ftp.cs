@@ -2,7 +2,6 @@ using System.Collections.Concurrent;
 using System.Security;
 using System.Security.Cryptography.X509Certificates;
 
-using Windows.Core.Debug;
 
 namespace Daldevel.Protocols.Core
 {

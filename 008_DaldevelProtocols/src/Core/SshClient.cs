@@ -6,8 +6,6 @@ using System.Security.Cryptography;
 using System.Threading.Tasks;
 using System.Text;
 using System.Text.RegularExpressions;
-using Daldevel.Protocols.Core.Transports;
-using Daldevel.Protocols.Core.Crypto;
 
 namespace Daldevel.Protocols.Core
 {

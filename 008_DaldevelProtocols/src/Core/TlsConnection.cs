@@ -190,7 +190,7 @@ internal class TlsConnection : Connection
         var response = await client.PostAsync(ocspUrl, content);
         var ocspResp = new OcspResp(await response.Content.ReadAsByteArrayAsync());
 
-        if (ocspResp.Status != OcspRespGenerator.Successful)
+        if (ocspResp.Status != OcspRespStatus.Successful)
         {
             return false;
         }

@@ -11,7 +11,7 @@ namespace Daldevel.Protocols.Core;
 
 // This class holds the strings and values used for callbacks, and forwards callbacks to the client application.
 
-internal class Upper
+internal partial class Upper
 {
     private readonly Dictionary<int, object> strings = new Dictionary<int, object>();
     private readonly Dictionary<int, long> values = new Dictionary<int, long>();

@@ -1,4 +1,3 @@
-using Daldevel.Protocols.Core.Utilities;
 using System;
 using System.Buffers.Binary;
 using System.Threading;

@@ -1,4 +1,3 @@
-using Daldevel.Protocols.Core.Utilities;
 using HidSharp;
 using System;
 using System.Threading;
