@@ -67,6 +67,9 @@ namespace Daldevel.Protocols
                 return ProxyType.PROXY_TYPE_NONE;
             }
 
+            // The exclusions name destinations.
+            host = upper.String(2) ?? string.Empty;
+
             if (upper.Value((int)Upper.PROXY_EXCLUDE_SIMPLE_HOSTNAMES, 0) != 0)
             {
                 if (host == "localhost" || isMatch(host, "127.*.*.*") || host == "::1")
@@ -207,6 +210,8 @@ namespace Daldevel.Protocols
                         return "Buffer too small.";
                     case CompletionCode.FAIL_PROTOCOL_ERROR:
                         return "Protocol error.";
+                    case CompletionCode.FAIL_KEX:
+                        return "The SSH key exchange failed.";
                     case CompletionCode.FTP_FAIL_BAD_REPLY:
                         return "The server sent a bad reply.";
                     case CompletionCode.FTP_FAIL_LOGGIN_DENIED:

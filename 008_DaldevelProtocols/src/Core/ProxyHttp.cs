@@ -132,6 +132,10 @@ namespace Daldevel.Protocols.Core
             for (int i = 0; i < 3; i++)
             {
                 upper.ResetString(Upper.CONFIG_PROXY_PASSWORD, 0);
+
+                // The proxy may close the connection after refusing: ask again on a new one.
+                next.Close();
+                await next.ConnectAsync(upper.String(Upper.CONFIG_PROXY_HOST, 0), (int)upper.Value(Upper.CONFIG_PROXY_PORT, 0), NetworkFamilyHint.IPV_ANY, cancellationToken);
                 await SendRequestAsync(host, true, cancellationToken);
                 if (await ReceiveReply(cancellationToken) == Result.Connected)
                 {
@@ -164,13 +168,12 @@ namespace Daldevel.Protocols.Core
 
         private async Task<Result> ReceiveReply(CancellationToken cancellationToken)
         {
-            StreamReader reader = new(next.Stream, Encoding.UTF8);
             List<string> headerLines = new();
 
             // HTTP header lines
             while (true)
             {
-                string line = await reader.ReadLineAsync(cancellationToken);
+                string line = await ReadLineAsync(cancellationToken);
 
                 if (string.IsNullOrEmpty(line))
                 {
@@ -235,7 +238,7 @@ namespace Daldevel.Protocols.Core
                 string line = headerLines[i];
 
                 // https://datatracker.ietf.org/doc/html/rfc9112#name-message-body-length  
-                if (line.StartsWith("content-length:"))
+                if (line.StartsWith("content-length:", StringComparison.OrdinalIgnoreCase))
                 {
                     string value = line;
                     contentLength = int.Parse(value.Substring(15, value.Length - 15).Trim());
@@ -255,6 +258,20 @@ namespace Daldevel.Protocols.Core
             }
 
             return result;
+        }
+
+        // Read one line, byte by byte: the bytes after the reply's header belong to the tunnelled connection.
+        private async Task<string> ReadLineAsync(CancellationToken cancellationToken)
+        {
+            List<byte> line = new();
+            byte[] one = new byte[1];
+
+            while (await next.Stream.ReadAsync(one, cancellationToken) == 1 && one[0] != '\n')
+            {
+                line.Add(one[0]);
+            }
+
+            return Encoding.UTF8.GetString(line.ToArray()).TrimEnd('\r');
         }
 
         public override async Task SendEofAsync(CancellationToken cancellationToken)
