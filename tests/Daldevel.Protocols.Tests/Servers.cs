@@ -1,0 +1,190 @@
+using System.Collections.Concurrent;
+using System.Diagnostics;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using Daldevel.Protocols;
+
+namespace Daldevel.Protocols.Tests;
+
+// Runs posted callbacks one at a time, in order, on its own thread, as a UI thread does.
+public sealed class PumpContext : SynchronizationContext
+{
+    private static readonly object initLock = new();
+    private static bool initialized;
+    private readonly BlockingCollection<(SendOrPostCallback, object?)> queue = new();
+
+    private PumpContext()
+    {
+        new Thread(() =>
+        {
+            foreach (var (callback, state) in queue.GetConsumingEnumerable())
+            {
+                callback(state);
+            }
+        }) { IsBackground = true }.Start();
+    }
+
+    public override void Post(SendOrPostCallback d, object? state) => queue.Add((d, state));
+
+    // DaldevelProtocols takes the context once, for every test.
+    public static void Init()
+    {
+        lock (initLock)
+        {
+            if (initialized)
+            {
+                return;
+            }
+
+            var previous = Current;
+            SetSynchronizationContext(new PumpContext());
+            DaldevelProtocols.Initialize();
+            SetSynchronizationContext(previous);
+            initialized = true;
+        }
+    }
+}
+
+// A loopback server that speaks first (a banner line, as FTP and SSH servers do), then echoes.
+public sealed class BannerServer : IDisposable
+{
+    public const string Banner = "220 ready";
+    private readonly TcpListener listener = new(IPAddress.Loopback, 0);
+
+    public BannerServer()
+    {
+        listener.Start();
+        _ = AcceptLoopAsync();
+    }
+
+    public int Port => ((IPEndPoint)listener.LocalEndpoint).Port;
+
+    private async Task AcceptLoopAsync()
+    {
+        while (true)
+        {
+            var client = await listener.AcceptTcpClientAsync();
+            _ = Task.Run(async () =>
+            {
+                using (client)
+                {
+                    var stream = client.GetStream();
+                    await stream.WriteAsync(Encoding.ASCII.GetBytes(Banner + "\r\n"));
+                    await stream.CopyToAsync(stream);
+                }
+            });
+        }
+    }
+
+    public void Dispose() => listener.Stop();
+}
+
+// dante-server (SOCKS4, SOCKS4a, SOCKS5 with no authentication or a system user's password) and tinyproxy (HTTP
+// CONNECT with Basic authentication), on 127.0.0.1 with their configuration in a temporary folder.
+public sealed class ProxyServers : IDisposable
+{
+    public const string SocksUser = "dldsocks";
+    public const string HttpUser = "dldhttp";
+    public readonly string Password = "pw" + Guid.NewGuid().ToString("N")[..12];
+    public int SocksPort { get; }
+    public int HttpPort { get; }
+    public BannerServer Target { get; } = new();
+
+    private readonly string folder = Directory.CreateTempSubdirectory("dldproxy").FullName;
+    private readonly List<Process> processes = new();
+
+    public ProxyServers()
+    {
+        if (Run("id", SocksUser) != 0)
+        {
+            Run("useradd", $"-M -s /usr/sbin/nologin {SocksUser}");
+        }
+
+        Run("sh", $"-c \"echo '{SocksUser}:{Password}' | chpasswd\"");
+
+        SocksPort = FreePort();
+        File.WriteAllText(Path.Combine(folder, "danted.conf"), $$"""
+            logoutput: {{folder}}/danted.log
+            internal: 127.0.0.1 port = {{SocksPort}}
+            external: 127.0.0.1
+            clientmethod: none
+            socksmethod: username none
+            user.privileged: root
+            user.unprivileged: nobody
+            client pass {
+              from: 127.0.0.1/32 to: 0.0.0.0/0
+            }
+            socks pass {
+              from: 127.0.0.1/32 to: 0.0.0.0/0
+            }
+            """);
+        Start("/usr/sbin/danted", $"-f {folder}/danted.conf -p {folder}/danted.pid", SocksPort);
+
+        HttpPort = FreePort();
+        File.WriteAllText(Path.Combine(folder, "tinyproxy.conf"), $"""
+            User nobody
+            Group nogroup
+            Listen 127.0.0.1
+            Port {HttpPort}
+            Timeout 30
+            BasicAuth {HttpUser} {Password}
+            """);
+        Start("/usr/bin/tinyproxy", $"-d -c {folder}/tinyproxy.conf", HttpPort);
+    }
+
+    public static int FreePort()
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+        return port;
+    }
+
+    private static int Run(string file, string arguments)
+    {
+        using var process = Process.Start(new ProcessStartInfo(file, arguments) { RedirectStandardOutput = true, RedirectStandardError = true })!;
+        process.WaitForExit();
+        return process.ExitCode;
+    }
+
+    private void Start(string file, string arguments, int port)
+    {
+        var process = Process.Start(new ProcessStartInfo(file, arguments) { RedirectStandardOutput = true, RedirectStandardError = true })!;
+        process.OutputDataReceived += (_, _) => { };
+        process.ErrorDataReceived += (_, _) => { };
+        process.BeginOutputReadLine();
+        process.BeginErrorReadLine();
+        processes.Add(process);
+
+        for (var i = 0; i < 100; i++)
+        {
+            try
+            {
+                using var probe = new TcpClient();
+                probe.Connect(IPAddress.Loopback, port);
+                return;
+            }
+            catch (SocketException)
+            {
+                Thread.Sleep(100);
+            }
+        }
+
+        throw new InvalidOperationException($"{file} does not listen on {port}");
+    }
+
+    public void Dispose()
+    {
+        foreach (var process in processes)
+        {
+            process.Kill(true);
+            process.WaitForExit();
+        }
+
+        Target.Dispose();
+        Run("userdel", SocksUser);
+        Directory.Delete(folder, true);
+    }
+}
