@@ -103,8 +103,10 @@ public class ProxyTunnelTests : IClassFixture<ProxyServers>
         var tunnel = NewTunnel("socks5", null);
         tunnel.ProxyPort = ProxyServers.FreePort();
 
-        Assert.NotEqual(CompletionCode.SUCCESS, await ConnectAsync(tunnel));
+        var code = await ConnectAsync(tunnel);
+
         Assert.IsType<SocketException>(tunnel.DisconnectionCause);
+        Assert.Equal(tunnel.DisconnectionCause.Message, DaldevelProtocolsHelper.StringFromError(code));
     }
 
     [Fact]

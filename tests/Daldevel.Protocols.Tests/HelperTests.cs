@@ -1,0 +1,55 @@
+using Daldevel.Protocols;
+using Daldevel.Protocols.Core;
+using Xunit;
+
+namespace Daldevel.Protocols.Tests;
+
+public class HelperTests
+{
+    [Fact]
+    public void Error_texts_escape_sequences_initialize_and_version()
+    {
+        DaldevelProtocols.Initialize(true);
+
+        Assert.Equal("Operation timed out.", DaldevelProtocolsHelper.StringFromError(CompletionCode.FAIL_TIMEOUT));
+        Assert.Equal("Operation failed", DaldevelProtocolsHelper.StringFromError(987654));
+        Assert.Equal("ls -l\r\n\u001b[0m\tA\u0041é😀\"?",
+            DaldevelProtocolsHelper.SequenceFromString(@"ls -l\r\n\e[0m\t\x41\101\u00e9\U0001F600\""\?"));
+        Assert.Matches(@"^Daldevel\.ProtocolsSharp: [\d.]+ OS: Linux$", DaldevelProtocols.Version);
+    }
+
+    [Fact]
+    public void Malformed_escapes_stay_as_written()
+    {
+        Assert.Equal(@"a\xZZ\8\q\", DaldevelProtocolsHelper.SequenceFromString(@"a\xZZ\8\q\"));
+        Assert.Equal(@"\x4", DaldevelProtocolsHelper.SequenceFromString(@"\x4"));
+        Assert.Equal(string.Empty, DaldevelProtocolsHelper.SequenceFromString(null));
+    }
+
+    private static ProxyType ProxyTypeFor(string destination, string? exclude, bool excludeLocal, string? proxyHost = "proxy.example.org")
+    {
+        var upper = new Upper(_ => { });
+        upper.SetValue(Upper.PROXY_TYPE, (long)ProxyType.PROXY_TYPE_SOCKS5);
+        upper.SetString(Upper.PROXY_HOST, proxyHost);
+        upper.SetString(CommonProperty.HOST_NAME, destination);
+        upper.SetString(Upper.PROXY_EXCLUDE, exclude);
+        upper.SetValue(Upper.PROXY_EXCLUDE_SIMPLE_HOSTNAMES, excludeLocal);
+        return DaldevelProtocolsHelper.GetProxyType(upper);
+    }
+
+    [Fact]
+    public void Proxy_type_follows_the_exclusion_list_for_the_destination()
+    {
+        const string exclude = "*.intra.example, .corp.example, 10.1.?.*";
+
+        Assert.Equal(ProxyType.PROXY_TYPE_SOCKS5, ProxyTypeFor("www.example.org", exclude, true));
+        Assert.Equal(ProxyType.PROXY_TYPE_NONE, ProxyTypeFor("db.intra.example", exclude, false));
+        Assert.Equal(ProxyType.PROXY_TYPE_NONE, ProxyTypeFor("git.corp.example", exclude, false));
+        Assert.Equal(ProxyType.PROXY_TYPE_NONE, ProxyTypeFor("10.1.2.3", exclude, false));
+        Assert.Equal(ProxyType.PROXY_TYPE_SOCKS5, ProxyTypeFor("10.1.23.4", exclude, false));
+        Assert.Equal(ProxyType.PROXY_TYPE_NONE, ProxyTypeFor("127.0.0.1", null, true));
+        Assert.Equal(ProxyType.PROXY_TYPE_SOCKS5, ProxyTypeFor("127.0.0.1", null, false));
+        Assert.Equal(ProxyType.PROXY_TYPE_SOCKS5, ProxyTypeFor("www.example.org", null, true, "127.0.0.1"));
+        Assert.Equal(ProxyType.PROXY_TYPE_NONE, ProxyTypeFor("www.example.org", null, false, null));
+    }
+}
