@@ -96,12 +96,12 @@ public sealed class ProxyServers : IDisposable
 
     public ProxyServers()
     {
-        if (Run("id", SocksUser) != 0)
+        if (Run("/usr/bin/id", SocksUser) != 0)
         {
-            Run("useradd", $"-M -s /usr/sbin/nologin {SocksUser}");
+            Run("/usr/sbin/useradd", $"-M -s /usr/sbin/nologin {SocksUser}");
         }
 
-        Run("sh", $"-c \"echo '{SocksUser}:{Password}' | chpasswd\"");
+        Run("/bin/sh", $"-c \"echo '{SocksUser}:{Password}' | /usr/sbin/chpasswd\"");
 
         SocksPort = FreePort();
         File.WriteAllText(Path.Combine(folder, "danted.conf"), $$"""
@@ -184,7 +184,7 @@ public sealed class ProxyServers : IDisposable
         }
 
         Target.Dispose();
-        Run("userdel", SocksUser);
+        Run("/usr/sbin/userdel", SocksUser);
         Directory.Delete(folder, true);
     }
 }
