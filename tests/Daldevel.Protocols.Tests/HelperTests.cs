@@ -52,4 +52,16 @@ public class HelperTests
         Assert.Equal(ProxyType.PROXY_TYPE_SOCKS5, ProxyTypeFor("www.example.org", null, true, "127.0.0.1"));
         Assert.Equal(ProxyType.PROXY_TYPE_NONE, ProxyTypeFor("www.example.org", null, false, null));
     }
+
+    [Fact]
+    public void Proxy_command_line_takes_host_port_and_user()
+    {
+        var upper = new Upper(_ => { });
+        upper.SetString(Upper.CONFIG_PROXY_COMMAND_LINE, "ssh -W %h:%p %u@jump -o X=100%% %");
+        upper.SetString(CommonProperty.HOST_NAME, "db.example");
+        upper.SetValue(CommonProperty.PORT, 5432L);
+        upper.SetString(CommonProperty.USER, "bob");
+
+        Assert.Equal("ssh -W db.example:5432 bob@jump -o X=100% %", upper.NeedCommand(Upper.CONFIG_PROXY_COMMAND_LINE));
+    }
 }

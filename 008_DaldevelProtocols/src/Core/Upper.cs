@@ -335,7 +335,7 @@ internal partial class Upper
             }
             else
             {
-                var code = format[atPosition + 1];
+                var code = atPosition + 1 < format.Length ? format[atPosition + 1] : '\0';
 
                 // Host name.
                 if (code == 'h')
@@ -368,7 +368,7 @@ internal partial class Upper
                     var task = InteractiveStringAsync(
                         1, "User:",
                         Interactive.Type.ECHO_ON | Interactive.Type.OPTIONAL, "");
-                    stringBuilder.Append(task);
+                    stringBuilder.Append(task.GetAwaiter().GetResult());
                     continue;
                 }
 
