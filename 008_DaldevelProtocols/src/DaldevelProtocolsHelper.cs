@@ -4,6 +4,7 @@ using System.IO;
 using System.Text;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
+using Upper = Daldevel.Protocols.Core.Upper;
 #nullable enable
 
 namespace Daldevel.Protocols
@@ -65,6 +66,9 @@ namespace Daldevel.Protocols
             {
                 return ProxyType.PROXY_TYPE_NONE;
             }
+
+            // The exclusions name destinations.
+            host = upper.String(2) ?? string.Empty;
 
             if (upper.Value((int)Upper.PROXY_EXCLUDE_SIMPLE_HOSTNAMES, 0) != 0)
             {
@@ -206,6 +210,8 @@ namespace Daldevel.Protocols
                         return "Buffer too small.";
                     case CompletionCode.FAIL_PROTOCOL_ERROR:
                         return "Protocol error.";
+                    case CompletionCode.FAIL_KEX:
+                        return "The SSH key exchange failed.";
                     case CompletionCode.FTP_FAIL_BAD_REPLY:
                         return "The server sent a bad reply.";
                     case CompletionCode.FTP_FAIL_LOGGIN_DENIED:

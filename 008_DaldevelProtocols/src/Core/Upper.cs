@@ -11,7 +11,7 @@ namespace Daldevel.Protocols.Core;
 
 // This class holds the strings and values used for callbacks, and forwards callbacks to the client application.
 
-internal class Upper
+internal partial class Upper
 {
     private readonly Dictionary<int, object> strings = new Dictionary<int, object>();
     private readonly Dictionary<int, long> values = new Dictionary<int, long>();
@@ -335,7 +335,7 @@ internal class Upper
             }
             else
             {
-                var code = format[atPosition + 1];
+                var code = atPosition + 1 < format.Length ? format[atPosition + 1] : '\0';
 
                 // Host name.
                 if (code == 'h')
@@ -368,7 +368,7 @@ internal class Upper
                     var task = InteractiveStringAsync(
                         1, "User:",
                         Interactive.Type.ECHO_ON | Interactive.Type.OPTIONAL, "");
-                    stringBuilder.Append(task);
+                    stringBuilder.Append(task.GetAwaiter().GetResult());
                     continue;
                 }
 
