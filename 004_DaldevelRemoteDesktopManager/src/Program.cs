@@ -5,6 +5,7 @@ using System.Windows.Forms;
 using AppKit;
 using Daldevel.RemoteDesktopManager.Business.Options;
 using Daldevel.RemoteDesktopManager.Managers;
+using Daldevel.Protocols;
 
 namespace Daldevel.RemoteDesktopManager
 {
@@ -27,9 +28,13 @@ namespace Daldevel.RemoteDesktopManager
             // The macOS stand-in keeps the user defaults in the same folder.
             Environment.SetEnvironmentVariable(FileManager.SettingsDirectoryVariable, settingsDirectory);
             NSApplication.Init();
+            DaldevelProtocols.SshKnownHostsPath = Path.Combine(settingsDirectory, "known_hosts");
+            DaldevelProtocols.SslCertificateKnownHostsPath = Path.Combine(settingsDirectory, "known_certificates");
+            DaldevelProtocols.Initialize();
 
             LogManager.LogInfo($"Starting {ApplicationManager.ApplicationName} {ApplicationManager.Version}, settings in {settingsDirectory}");
             LogManager.LogInfo("Installation " + UserDefaultsManager.ApplicationInstallUniqueID);
+            LogManager.LogInfo(DaldevelProtocols.Version);
 
             bool firstStart = !OptionManager.OptionsFileExists;
             Option options = OptionManager.LoadOptions();
