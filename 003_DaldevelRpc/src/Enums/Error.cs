@@ -5,5 +5,8 @@ namespace Daldevel.Rpc.Enums
         Internal = 0,
         InterfaceID = 1 << 0,
         ProcedureID = 1 << 1,
+        None = Internal,
+        InterfaceNotFound = InterfaceID,
+        ProcedureNotFound = ProcedureID,
     }
 }

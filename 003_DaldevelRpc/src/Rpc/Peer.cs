@@ -47,7 +47,7 @@ namespace Daldevel.Rpc.Rpc
             }
 
             Assembly assembly = AppDomain.CurrentDomain.GetAssemblies()
-                .FirstOrDefault(a => a.FullName != null && a.FullName.Contains(ProxyGenerator.GeneratedAssemblyName));
+                .FirstOrDefault(a => a.GetName().Name == ProxyGenerator.GetAssemblyName(type));
 
             if (assembly == null)
             {
@@ -129,8 +129,7 @@ namespace Daldevel.Rpc.Rpc
             {
                 resultMessage = new ResultMessage(message.CallID, message.InterfaceID, message.ProcedureID, Error.InterfaceNotFound);
             }
-
-            if (!callees.HasProcedure(message.InterfaceID, message.ProcedureID))
+            else if (!callees.HasProcedure(message.InterfaceID, message.ProcedureID))
             {
                 resultMessage = new ResultMessage(message.CallID, message.InterfaceID, message.ProcedureID, Error.ProcedureNotFound);
             }
@@ -175,9 +174,9 @@ namespace Daldevel.Rpc.Rpc
 
         private Interface GetProxyInterface(Type type, bool implemented)
         {
-            if (!interfaces.TryGetInterface(Interface.GetInterfaceName(type), out Interface @interface))
+            if (!interfaces.TryGetInterface(Interface.GetInterfaceName(type), out Interface @interface) || @interface.Procedures.Any(p => p.MethodInfo == null))
             {
-                Interface response = ResolveProxyInterface(type, implemented);
+                Interface response = @interface ?? ResolveProxyInterface(type, implemented);
 
                 if (response == null)
                 {

@@ -18,6 +18,8 @@ namespace Daldevel.Rpc.Rpc
     {
         public static string GeneratedAssemblyName => "Daldevel.Rpc.Generated.Implementation";
 
+        public static string GetAssemblyName(Type type) => $"{GeneratedAssemblyName}.{type.FullName}";
+
         private readonly HashSet<string> implementedAccessor = new HashSet<string>();
 
         private readonly Dictionary<string, string> returnTypes = new Dictionary<string, string>()
@@ -68,7 +70,7 @@ namespace {0}
     }
 }");
 
-            return this.CompileAssembly(codeBuilder.ToString());
+            return this.CompileAssembly(codeBuilder.ToString(), GetAssemblyName(type));
         }
 
         private static void AppendProxyCallback(StringBuilder sb, string interfaceName, string methodName, List<string> @params)
@@ -89,7 +91,7 @@ namespace {0}
 ", interfaceName, methodName));
         }
 
-        private Assembly CompileAssembly(string code)
+        private Assembly CompileAssembly(string code, string assemblyName)
         {
             var references = new List<MetadataReference>();
 
@@ -104,7 +106,7 @@ namespace {0}
                 }
             }
 
-            CSharpCompilation compilation = CSharpCompilation.Create(GeneratedAssemblyName)
+            CSharpCompilation compilation = CSharpCompilation.Create(assemblyName)
             .WithOptions(new CSharpCompilationOptions(OutputKind.DynamicallyLinkedLibrary))
             .AddReferences(references)
             .AddSyntaxTrees(CSharpSyntaxTree.ParseText(code));
@@ -202,11 +204,9 @@ namespace {0}
 
             AppendProxyCallback(sb, interfaceName, method.Name, parameters);
 
-            int outParamCounter = 0;
-
             foreach (ParameterInfo outParam in outParameters)
             {
-                sb.AppendLine($"            {outParam.Name} = @p1[{outParamCounter++}] as {this.GetReturnType(outParam.ParameterType)};");
+                sb.AppendLine($"            {outParam.Name} = @p1[{outParam.Position}] as {this.GetReturnType(outParam.ParameterType)};");
             }
 
             if (method.ReturnType.FullName != "System.Void")

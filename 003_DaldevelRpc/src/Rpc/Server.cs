@@ -74,7 +74,11 @@ namespace Daldevel.Rpc.Rpc
 
         private void HandleRegisterMessage(ConnectedClient client, RegisterMessage message)
         {
-            interfaces.AddRange(message.Interfaces);
+            foreach (var @interface in message.Interfaces)
+            {
+                @interface.LoadFromResponse(interfaces.Add(@interface));
+            }
+
             client.RegisteredInterfaces.SetRange(message.Interfaces.Where(i => i.Flags.HasFlag(InterfaceFlags.Implemented)).ToArray());
             message.Flags = message.Flags | HeaderFlags.Response;
             client.Connection.Send(message);
