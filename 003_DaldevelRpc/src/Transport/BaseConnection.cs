@@ -53,6 +53,7 @@ namespace Daldevel.Rpc.Transport
         public bool DoServerHandshake()
         {
             MessageInterceptor<HandshakeMessage> interceptor = InterceptHandshakeMessage();
+            Start();
 
             if (!interceptor.Wait(1_000_000))
             {
