@@ -66,7 +66,7 @@ namespace Daldevel.Rpc.Tests
         }
 
         [Fact]
-        public void ClientCallsObjectServedOverTlsWithACertificateThatItsMachineTrusts()
+        public async Task ClientCallsObjectServedOverTlsWithACertificateThatItsMachineTrusts()
         {
             using var key = RSA.Create(2048);
             var request = new CertificateRequest("CN=localhost", key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
@@ -94,9 +94,9 @@ namespace Daldevel.Rpc.Tests
                 using var client = Process.Start(start);
                 var output = client.StandardOutput.ReadToEndAsync();
                 var errors = client.StandardError.ReadToEndAsync();
-                Assert.True(client.WaitForExit(60_000));
-                Assert.True(client.ExitCode == 0, errors.Result);
-                Assert.Equal("9", output.Result.Trim());
+                await client.WaitForExitAsync().WaitAsync(TimeSpan.FromMinutes(1));
+                Assert.True(client.ExitCode == 0, await errors);
+                Assert.Equal("9", (await output).Trim());
             }
             finally
             {
@@ -106,7 +106,7 @@ namespace Daldevel.Rpc.Tests
         }
 
         [Fact]
-        public void ServerCallsBackObjectThatTheClientRegistered()
+        public async Task ServerCallsBackObjectThatTheClientRegistered()
         {
             var (server, client) = ConnectOverPipe(new Calc());
             try
@@ -114,8 +114,7 @@ namespace Daldevel.Rpc.Tests
                 var bell = new Bell();
                 client.RegisterCallee(bell);
                 server.InstanciateProxy<IBell>().Ring("ding");
-                Assert.True(bell.Rung.Task.Wait(10_000));
-                Assert.Equal("ding", bell.Rung.Task.Result);
+                Assert.Equal("ding", await bell.Rung.Task.WaitAsync(TimeSpan.FromSeconds(10)));
                 // The client's own calls still reach the server's object.
                 Assert.Equal(3, client.InstanciateProxy<ICalc>().Add(1, 2));
             }
@@ -127,18 +126,18 @@ namespace Daldevel.Rpc.Tests
         }
 
         [Fact]
-        public void ServerWithMultipleClientsServesThemAtOnce()
+        public async Task ServerWithMultipleClientsServesThemAtOnce()
         {
             var server = new Server(new TcpServerSettings(IPAddress.Loopback, 0), allowMultipleClients: true);
             server.RegisterCallee(new Calc());
             var clients = Enumerable.Range(0, 3).Select(_ => new Client(new TcpClientSettings("127.0.0.1", server.Port))).ToArray();
             try
             {
-                var sums = Task.WhenAll(clients.Select((client, n) => Task.Run(() =>
+                var sums = await Task.WhenAll(clients.Select((client, n) => Task.Run(() =>
                 {
                     var calc = client.InstanciateProxy<ICalc>();
                     return Enumerable.Range(0, 20).Sum(i => calc.Add(n, i));
-                }))).Result;
+                })));
                 Assert.Equal([190, 210, 230], sums);
                 // A server shared by several clients makes no proxies to call them back.
                 Assert.Throws<InvalidOperationException>(() => server.InstanciateProxy<IBell>());
@@ -152,7 +151,7 @@ namespace Daldevel.Rpc.Tests
         }
 
         [Fact]
-        public void ConnectionRegisterDisconnectionAndErrorEventsFire()
+        public async Task ConnectionRegisterDisconnectionAndErrorEventsFire()
         {
             var name = PipeName();
             var server = new Server(new PipeServerSettings(name));
@@ -169,13 +168,12 @@ namespace Daldevel.Rpc.Tests
             client.OnError += (_, message) => errors.Add(message);
             try
             {
-                Assert.True(connected.Task.Wait(10_000));
+                await connected.Task.WaitAsync(TimeSpan.FromSeconds(10));
                 var calc = client.InstanciateProxy<ICalc>();
-                Assert.True(registered.Task.Wait(10_000));
-                Assert.Equal("ICalc", registered.Task.Result);
+                Assert.Equal("ICalc", await registered.Task.WaitAsync(TimeSpan.FromSeconds(10)));
 
                 client.Close();
-                Assert.True(disconnected.Task.Wait(10_000));
+                await disconnected.Task.WaitAsync(TimeSpan.FromSeconds(10));
                 // A call on a closed connection gives the default value and an error.
                 Assert.Equal(0, calc.Add(1, 1));
                 Assert.Contains("has been closed", Assert.Single(errors));
@@ -199,8 +197,7 @@ namespace Daldevel.Rpc.Tests
             {
                 var calc = client.InstanciateProxy<ICalc>();
                 Assert.Equal(0, calc.Divide(1, 0));
-                Assert.Contains("DivideByZeroException", Assert.Single(serverErrors) + typeof(DivideByZeroException).Name);
-                Assert.Contains("Attempted to divide by zero", serverErrors[0]);
+                Assert.Contains("Attempted to divide by zero", Assert.Single(serverErrors));
                 Assert.Contains("ICalc.Divide received an error", Assert.Single(clientErrors));
                 // The failure does not break the connection.
                 Assert.Equal(2, calc.Divide(4, 2));
