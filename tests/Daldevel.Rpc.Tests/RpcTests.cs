@@ -183,6 +183,13 @@ namespace Daldevel.Rpc.Tests
                 client.Close();
                 server.Close();
             }
+
+            // A client sees the server go away.
+            (server, client) = ConnectOverPipe(new Calc());
+            var serverGone = new TaskCompletionSource();
+            client.OnDisconnection += _ => serverGone.TrySetResult();
+            server.Close();
+            await serverGone.Task.WaitAsync(TimeSpan.FromSeconds(10));
         }
 
         [Fact]

@@ -20,10 +20,5 @@ namespace Daldevel.Rpc.Structures
             writer.Write(ID);
             writer.Write(Name);
         }
-
-        public override string ToString()
-        {
-            return Name;
-        }
     }
 }
