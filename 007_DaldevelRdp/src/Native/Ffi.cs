@@ -20,7 +20,7 @@ namespace Daldevel.Rdp.Native
         /// harmless, but each EntryPoint string, or the method name where none is given, must match
         /// a native export exactly or the call fails at runtime with EntryPointNotFoundException.
         /// </summary>
-        internal static class Ffi
+        internal static partial class Ffi
         {
             #region Macros
 

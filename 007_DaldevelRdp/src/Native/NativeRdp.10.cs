@@ -47,7 +47,7 @@ namespace Daldevel.Rdp.Native
 				// SetString's boolean decides notification. True raises OnSettingChanged; false
 				// returns quietly with no exception, so a refused write shows only when the
 				// property is read back.
-				if (this.SetString(Ffi.GetSettings(this.Handle), key, value))
+				if (SetString(Ffi.GetSettings(this.Handle), key, value))
 				{
 					// Because of the null-conditional call, a write with no subscribers still
 					// reaches the native settings; only the notification is skipped.
@@ -81,7 +81,7 @@ namespace Daldevel.Rdp.Native
 					throw new Exception("key FreeRDP_AcceptedCert not found");
 				}
 
-				if (this.SetString(Ffi.GetSettings(this.Handle), key, value))
+				if (SetString(Ffi.GetSettings(this.Handle), key, value))
 				{
 					OnSettingChanged?.Invoke(this, Settings.FreeRDP_AcceptedCert);
 				}
@@ -110,7 +110,7 @@ namespace Daldevel.Rdp.Native
 					throw new Exception("key FreeRDP_ActionScript not found");
 				}
 
-				if (this.SetString(Ffi.GetSettings(this.Handle), key, value))
+				if (SetString(Ffi.GetSettings(this.Handle), key, value))
 				{
 					OnSettingChanged?.Invoke(this, Settings.FreeRDP_ActionScript);
 				}
@@ -142,7 +142,7 @@ namespace Daldevel.Rdp.Native
 				// value goes straight to SetString with no trimming or null check here. Whatever
 				// SetString does with an empty or null string decides the outcome and whether the
 				// event fires.
-				if (this.SetString(Ffi.GetSettings(this.Handle), key, value))
+				if (SetString(Ffi.GetSettings(this.Handle), key, value))
 				{
 					OnSettingChanged?.Invoke(this, Settings.FreeRDP_AllowedTlsCiphers);
 				}
@@ -171,7 +171,7 @@ namespace Daldevel.Rdp.Native
 					throw new Exception("key FreeRDP_AlternateShell not found");
 				}
 
-				if (this.SetString(Ffi.GetSettings(this.Handle), key, value))
+				if (SetString(Ffi.GetSettings(this.Handle), key, value))
 				{
 					OnSettingChanged?.Invoke(this, Settings.FreeRDP_AlternateShell);
 				}
@@ -200,7 +200,7 @@ namespace Daldevel.Rdp.Native
 					throw new Exception("key FreeRDP_AssistanceFile not found");
 				}
 
-				if (this.SetString(Ffi.GetSettings(this.Handle), key, value))
+				if (SetString(Ffi.GetSettings(this.Handle), key, value))
 				{
 					OnSettingChanged?.Invoke(this, Settings.FreeRDP_AssistanceFile);
 				}
@@ -229,7 +229,7 @@ namespace Daldevel.Rdp.Native
 
 				// Each call reads Handle at that moment, so if Handle is replaced between a get
 				// and a set, the two address different native settings.
-				if (this.SetString(Ffi.GetSettings(this.Handle), key, value))
+				if (SetString(Ffi.GetSettings(this.Handle), key, value))
 				{
 					OnSettingChanged?.Invoke(this, Settings.FreeRDP_AuthenticationPackageList);
 				}
@@ -256,7 +256,7 @@ namespace Daldevel.Rdp.Native
 					throw new Exception("key FreeRDP_AuthenticationServiceClass not found");
 				}
 
-				if (this.SetString(Ffi.GetSettings(this.Handle), key, value))
+				if (SetString(Ffi.GetSettings(this.Handle), key, value))
 				{
 					// Subscribers receive the enum member, not the new value. A handler that needs
 					// the value must read this property again, which repeats the key lookup.
@@ -290,7 +290,7 @@ namespace Daldevel.Rdp.Native
 
 				// The write happens before the event, so a handler that reads CardName, or this
 				// property, during the notification sees the value just stored.
-				if (this.SetString(Ffi.GetSettings(this.Handle), key, value))
+				if (SetString(Ffi.GetSettings(this.Handle), key, value))
 				{
 					OnSettingChanged?.Invoke(this, Settings.FreeRDP_BitmapCachePersistFile);
 				}
@@ -317,7 +317,7 @@ namespace Daldevel.Rdp.Native
 					throw new Exception("key FreeRDP_CardName not found");
 				}
 
-				if (this.SetString(Ffi.GetSettings(this.Handle), key, value))
+				if (SetString(Ffi.GetSettings(this.Handle), key, value))
 				{
 					// The event is invoked synchronously on the setter's thread. If a handler
 					// throws, the exception leaves the setter after the native value has already
@@ -349,7 +349,7 @@ namespace Daldevel.Rdp.Native
 					throw new Exception("key FreeRDP_CertificateAcceptedFingerprints not found");
 				}
 
-				if (this.SetString(Ffi.GetSettings(this.Handle), key, value))
+				if (SetString(Ffi.GetSettings(this.Handle), key, value))
 				{
 					// With several subscribers, the multicast delegate calls them in subscription
 					// order, each with the same sender and Settings member.
@@ -382,7 +382,7 @@ namespace Daldevel.Rdp.Native
 
 				// Setting the same text twice raises the event twice if SetString returns true
 				// both times. No comparison with the old value is made here.
-				if (this.SetString(Ffi.GetSettings(this.Handle), key, value))
+				if (SetString(Ffi.GetSettings(this.Handle), key, value))
 				{
 					OnSettingChanged?.Invoke(this, Settings.FreeRDP_CertificateName);
 				}
@@ -413,7 +413,7 @@ namespace Daldevel.Rdp.Native
 
 				// The setter returns nothing, so a false from SetString is dropped; callers that
 				// must know the write took effect have to read ClientAddress back.
-				if (this.SetString(Ffi.GetSettings(this.Handle), key, value))
+				if (SetString(Ffi.GetSettings(this.Handle), key, value))
 				{
 					OnSettingChanged?.Invoke(this, Settings.FreeRDP_ClientAddress);
 				}
@@ -444,7 +444,7 @@ namespace Daldevel.Rdp.Native
 
 				// Nothing here locks. Two threads setting ClientDir each do their own lookup and
 				// write, and the final value and event order are not controlled by this code.
-				if (this.SetString(Ffi.GetSettings(this.Handle), key, value))
+				if (SetString(Ffi.GetSettings(this.Handle), key, value))
 				{
 					OnSettingChanged?.Invoke(this, Settings.FreeRDP_ClientDir);
 				}
@@ -475,7 +475,7 @@ namespace Daldevel.Rdp.Native
 
 				// The sender passed to the event is this instance, so one handler attached to
 				// several clients can still tell which one changed.
-				if (this.SetString(Ffi.GetSettings(this.Handle), key, value))
+				if (SetString(Ffi.GetSettings(this.Handle), key, value))
 				{
 					OnSettingChanged?.Invoke(this, Settings.FreeRDP_ClientHostname);
 				}
@@ -504,7 +504,7 @@ namespace Daldevel.Rdp.Native
 					throw new Exception("key FreeRDP_ClientProductId not found");
 				}
 
-				if (this.SetString(Ffi.GetSettings(this.Handle), key, value))
+				if (SetString(Ffi.GetSettings(this.Handle), key, value))
 				{
 					OnSettingChanged?.Invoke(this, Settings.FreeRDP_ClientProductId);
 				}
@@ -533,7 +533,7 @@ namespace Daldevel.Rdp.Native
 					throw new Exception("key FreeRDP_ClipboardUseSelection not found");
 				}
 
-				if (this.SetString(Ffi.GetSettings(this.Handle), key, value))
+				if (SetString(Ffi.GetSettings(this.Handle), key, value))
 				{
 					OnSettingChanged?.Invoke(this, Settings.FreeRDP_ClipboardUseSelection);
 				}
@@ -564,7 +564,7 @@ namespace Daldevel.Rdp.Native
 
 				// The event fires only after SetString reports success, so listeners never hear
 				// about a ComputerName write that SetString refused.
-				if (this.SetString(Ffi.GetSettings(this.Handle), key, value))
+				if (SetString(Ffi.GetSettings(this.Handle), key, value))
 				{
 					OnSettingChanged?.Invoke(this, Settings.FreeRDP_ComputerName);
 				}
@@ -595,7 +595,7 @@ namespace Daldevel.Rdp.Native
 
 				// The steps run in a fixed order: key lookup, settings fetch, SetString, then the
 				// event. Moving the event earlier would let handlers see the old value.
-				if (this.SetString(Ffi.GetSettings(this.Handle), key, value))
+				if (SetString(Ffi.GetSettings(this.Handle), key, value))
 				{
 					OnSettingChanged?.Invoke(this, Settings.FreeRDP_ConfigPath);
 				}
@@ -626,7 +626,7 @@ namespace Daldevel.Rdp.Native
 
 				// The event carries Settings.FreeRDP_ConnectionFile, whose name mirrors the key
 				// literal above. Listeners that switch on the enum rely on that pairing.
-				if (this.SetString(Ffi.GetSettings(this.Handle), key, value))
+				if (SetString(Ffi.GetSettings(this.Handle), key, value))
 				{
 					OnSettingChanged?.Invoke(this, Settings.FreeRDP_ConnectionFile);
 				}
@@ -657,7 +657,7 @@ namespace Daldevel.Rdp.Native
 
 				// If SetString returns false the property stays silent, so a later read shows the
 				// earlier ContainerName value or whatever the native side kept.
-				if (this.SetString(Ffi.GetSettings(this.Handle), key, value))
+				if (SetString(Ffi.GetSettings(this.Handle), key, value))
 				{
 					OnSettingChanged?.Invoke(this, Settings.FreeRDP_ContainerName);
 				}
@@ -686,7 +686,7 @@ namespace Daldevel.Rdp.Native
 					throw new Exception("key FreeRDP_CspName not found");
 				}
 
-				if (this.SetString(Ffi.GetSettings(this.Handle), key, value))
+				if (SetString(Ffi.GetSettings(this.Handle), key, value))
 				{
 					// Handlers are invoked with the member for this one setting, never a batch, so
 					// updating several properties raises one event per successful write.
@@ -719,7 +719,7 @@ namespace Daldevel.Rdp.Native
 
 				// The path text is passed on unchanged; relative and absolute forms are treated
 				// alike by this code.
-				if (this.SetString(Ffi.GetSettings(this.Handle), key, value))
+				if (SetString(Ffi.GetSettings(this.Handle), key, value))
 				{
 					OnSettingChanged?.Invoke(this, Settings.FreeRDP_CurrentPath);
 				}
@@ -750,7 +750,7 @@ namespace Daldevel.Rdp.Native
 
 				// Writing an empty Domain goes through the same path as any other value; whether
 				// it counts as success is left to SetString.
-				if (this.SetString(Ffi.GetSettings(this.Handle), key, value))
+				if (SetString(Ffi.GetSettings(this.Handle), key, value))
 				{
 					OnSettingChanged?.Invoke(this, Settings.FreeRDP_Domain);
 				}
@@ -779,7 +779,7 @@ namespace Daldevel.Rdp.Native
 					throw new Exception("key FreeRDP_DrivesToRedirect not found");
 				}
 
-				if (this.SetString(Ffi.GetSettings(this.Handle), key, value))
+				if (SetString(Ffi.GetSettings(this.Handle), key, value))
 				{
 					// One event is raised for the whole string, even if the write changes several
 					// entries inside it.
@@ -812,7 +812,7 @@ namespace Daldevel.Rdp.Native
 
 				// The value goes to SetString unchecked; the file is neither opened nor created
 				// here.
-				if (this.SetString(Ffi.GetSettings(this.Handle), key, value))
+				if (SetString(Ffi.GetSettings(this.Handle), key, value))
 				{
 					OnSettingChanged?.Invoke(this, Settings.FreeRDP_DumpRemoteFxFile);
 				}
@@ -843,7 +843,7 @@ namespace Daldevel.Rdp.Native
 
 				// This write follows the same rule as the others: the event fires only on a true
 				// result.
-				if (this.SetString(Ffi.GetSettings(this.Handle), key, value))
+				if (SetString(Ffi.GetSettings(this.Handle), key, value))
 				{
 					OnSettingChanged?.Invoke(this, Settings.FreeRDP_DynamicDSTTimeZoneKeyName);
 				}
@@ -872,7 +872,7 @@ namespace Daldevel.Rdp.Native
 					throw new Exception("key FreeRDP_GatewayAcceptedCert not found");
 				}
 
-				if (this.SetString(Ffi.GetSettings(this.Handle), key, value))
+				if (SetString(Ffi.GetSettings(this.Handle), key, value))
 				{
 					OnSettingChanged?.Invoke(this, Settings.FreeRDP_GatewayAcceptedCert);
 				}
@@ -903,7 +903,7 @@ namespace Daldevel.Rdp.Native
 
 				// Subscribers are told that FreeRDP_GatewayAccessToken changed, but the token
 				// itself is not passed in the event.
-				if (this.SetString(Ffi.GetSettings(this.Handle), key, value))
+				if (SetString(Ffi.GetSettings(this.Handle), key, value))
 				{
 					OnSettingChanged?.Invoke(this, Settings.FreeRDP_GatewayAccessToken);
 				}
@@ -932,7 +932,7 @@ namespace Daldevel.Rdp.Native
 					throw new Exception("key FreeRDP_GatewayAvdAadtenantid not found");
 				}
 
-				if (this.SetString(Ffi.GetSettings(this.Handle), key, value))
+				if (SetString(Ffi.GetSettings(this.Handle), key, value))
 				{
 					OnSettingChanged?.Invoke(this, Settings.FreeRDP_GatewayAvdAadtenantid);
 				}
@@ -963,7 +963,7 @@ namespace Daldevel.Rdp.Native
 
 				// A true result from SetString is the only condition for the event, whatever the
 				// format text contains.
-				if (this.SetString(Ffi.GetSettings(this.Handle), key, value))
+				if (SetString(Ffi.GetSettings(this.Handle), key, value))
 				{
 					OnSettingChanged?.Invoke(this, Settings.FreeRDP_GatewayAvdAccessAadFormat);
 				}
@@ -992,7 +992,7 @@ namespace Daldevel.Rdp.Native
 
 				// The failure paths match the other properties: a missing key throws before
 				// writing, and a false result stays silent.
-				if (this.SetString(Ffi.GetSettings(this.Handle), key, value))
+				if (SetString(Ffi.GetSettings(this.Handle), key, value))
 				{
 					OnSettingChanged?.Invoke(this, Settings.FreeRDP_GatewayAvdAccessTokenFormat);
 				}
@@ -1021,7 +1021,7 @@ namespace Daldevel.Rdp.Native
 					throw new Exception("key FreeRDP_GatewayAvdActivityhint not found");
 				}
 
-				if (this.SetString(Ffi.GetSettings(this.Handle), key, value))
+				if (SetString(Ffi.GetSettings(this.Handle), key, value))
 				{
 					OnSettingChanged?.Invoke(this, Settings.FreeRDP_GatewayAvdActivityhint);
 				}
@@ -1049,7 +1049,7 @@ namespace Daldevel.Rdp.Native
 				}
 
 				// Path text is written exactly as given, with no joining or escaping done here.
-				if (this.SetString(Ffi.GetSettings(this.Handle), key, value))
+				if (SetString(Ffi.GetSettings(this.Handle), key, value))
 				{
 					OnSettingChanged?.Invoke(this, Settings.FreeRDP_GatewayAvdArmpath);
 				}
@@ -1079,7 +1079,7 @@ namespace Daldevel.Rdp.Native
 
 				// The event sender is this instance, and the argument is
 				// Settings.FreeRDP_GatewayAvdClientID, matching the literal above.
-				if (this.SetString(Ffi.GetSettings(this.Handle), key, value))
+				if (SetString(Ffi.GetSettings(this.Handle), key, value))
 				{
 					OnSettingChanged?.Invoke(this, Settings.FreeRDP_GatewayAvdClientID);
 				}
@@ -1108,7 +1108,7 @@ namespace Daldevel.Rdp.Native
 				}
 
 				// Nothing checks that value forms a valid URL before SetString receives it.
-				if (this.SetString(Ffi.GetSettings(this.Handle), key, value))
+				if (SetString(Ffi.GetSettings(this.Handle), key, value))
 				{
 					OnSettingChanged?.Invoke(this, Settings.FreeRDP_GatewayAvdDiagnosticserviceurl);
 				}
@@ -1139,7 +1139,7 @@ namespace Daldevel.Rdp.Native
 
 				// As elsewhere, an unchanged value may still raise the event; only SetString's
 				// result decides.
-				if (this.SetString(Ffi.GetSettings(this.Handle), key, value))
+				if (SetString(Ffi.GetSettings(this.Handle), key, value))
 				{
 					OnSettingChanged?.Invoke(this, Settings.FreeRDP_GatewayAvdGeo);
 				}
@@ -1168,7 +1168,7 @@ namespace Daldevel.Rdp.Native
 
 				// Writing this URL raises a single event for this key and does not touch any other
 				// gateway setting.
-				if (this.SetString(Ffi.GetSettings(this.Handle), key, value))
+				if (SetString(Ffi.GetSettings(this.Handle), key, value))
 				{
 					OnSettingChanged?.Invoke(this, Settings.FreeRDP_GatewayAvdHubdiscoverygeourl);
 				}
@@ -1198,7 +1198,7 @@ namespace Daldevel.Rdp.Native
 
 				// The event follows the write, so handlers that read GatewayAvdScope see the new
 				// text.
-				if (this.SetString(Ffi.GetSettings(this.Handle), key, value))
+				if (SetString(Ffi.GetSettings(this.Handle), key, value))
 				{
 					OnSettingChanged?.Invoke(this, Settings.FreeRDP_GatewayAvdScope);
 				}
@@ -1228,7 +1228,7 @@ namespace Daldevel.Rdp.Native
 				}
 
 				// When SetString returns false, the setter ends with no event and no exception.
-				if (this.SetString(Ffi.GetSettings(this.Handle), key, value))
+				if (SetString(Ffi.GetSettings(this.Handle), key, value))
 				{
 					OnSettingChanged?.Invoke(this, Settings.FreeRDP_GatewayAvdWvdEndpointPool);
 				}
@@ -1259,7 +1259,7 @@ namespace Daldevel.Rdp.Native
 
 				// Once SetString has succeeded and the event is raised, the native value has
 				// already changed. A handler exception cannot undo the write.
-				if (this.SetString(Ffi.GetSettings(this.Handle), key, value))
+				if (SetString(Ffi.GetSettings(this.Handle), key, value))
 				{
 					OnSettingChanged?.Invoke(this, Settings.FreeRDP_GatewayAzureActiveDirectory);
 				}

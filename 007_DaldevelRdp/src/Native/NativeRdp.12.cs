@@ -33,7 +33,7 @@ namespace Daldevel.Rdp.Native
             }
 
             IntPtr settings = Ffi.GetSettings(this.Handle);
-            bool success = this.SetString(settings, key, value);
+            bool success = SetString(settings, key, value);
 
             if (success)
             {
@@ -69,7 +69,7 @@ namespace Daldevel.Rdp.Native
             }
 
             IntPtr settings = Ffi.GetSettings(this.Handle);
-            bool success = this.SetString(settings, key, value);
+            bool success = SetString(settings, key, value);
 
             if (success)
             {
@@ -105,7 +105,7 @@ namespace Daldevel.Rdp.Native
             }
 
             IntPtr settings = Ffi.GetSettings(this.Handle);
-            bool success = this.SetString(settings, key, value);
+            bool success = SetString(settings, key, value);
 
             if (success)
             {
@@ -141,7 +141,7 @@ namespace Daldevel.Rdp.Native
             }
 
             IntPtr settings = Ffi.GetSettings(this.Handle);
-            bool success = this.SetString(settings, key, value);
+            bool success = SetString(settings, key, value);
 
             if (success)
             {
@@ -177,7 +177,7 @@ namespace Daldevel.Rdp.Native
             }
 
             IntPtr settings = Ffi.GetSettings(this.Handle);
-            bool success = this.SetString(settings, key, value);
+            bool success = SetString(settings, key, value);
 
             if (success)
             {
@@ -213,7 +213,7 @@ namespace Daldevel.Rdp.Native
             }
 
             IntPtr settings = Ffi.GetSettings(this.Handle);
-            bool success = this.SetString(settings, key, value);
+            bool success = SetString(settings, key, value);
 
             if (success)
             {
@@ -249,7 +249,7 @@ namespace Daldevel.Rdp.Native
             }
 
             IntPtr settings = Ffi.GetSettings(this.Handle);
-            bool success = this.SetString(settings, key, value);
+            bool success = SetString(settings, key, value);
 
             if (success)
             {
@@ -285,7 +285,7 @@ namespace Daldevel.Rdp.Native
             }
 
             IntPtr settings = Ffi.GetSettings(this.Handle);
-            bool success = this.SetString(settings, key, value);
+            bool success = SetString(settings, key, value);
 
             if (success)
             {
@@ -321,7 +321,7 @@ namespace Daldevel.Rdp.Native
             }
 
             IntPtr settings = Ffi.GetSettings(this.Handle);
-            bool success = this.SetString(settings, key, value);
+            bool success = SetString(settings, key, value);
 
             if (success)
             {
@@ -357,7 +357,7 @@ namespace Daldevel.Rdp.Native
             }
 
             IntPtr settings = Ffi.GetSettings(this.Handle);
-            bool success = this.SetString(settings, key, value);
+            bool success = SetString(settings, key, value);
 
             if (success)
             {
@@ -393,7 +393,7 @@ namespace Daldevel.Rdp.Native
             }
 
             IntPtr settings = Ffi.GetSettings(this.Handle);
-            bool success = this.SetString(settings, key, value);
+            bool success = SetString(settings, key, value);
 
             if (success)
             {
@@ -429,7 +429,7 @@ namespace Daldevel.Rdp.Native
             }
 
             IntPtr settings = Ffi.GetSettings(this.Handle);
-            bool success = this.SetString(settings, key, value);
+            bool success = SetString(settings, key, value);
 
             if (success)
             {
@@ -465,7 +465,7 @@ namespace Daldevel.Rdp.Native
             }
 
             IntPtr settings = Ffi.GetSettings(this.Handle);
-            bool success = this.SetString(settings, key, value);
+            bool success = SetString(settings, key, value);
 
             if (success)
             {
@@ -501,7 +501,7 @@ namespace Daldevel.Rdp.Native
             }
 
             IntPtr settings = Ffi.GetSettings(this.Handle);
-            bool success = this.SetString(settings, key, value);
+            bool success = SetString(settings, key, value);
 
             if (success)
             {
@@ -537,7 +537,7 @@ namespace Daldevel.Rdp.Native
             }
 
             IntPtr settings = Ffi.GetSettings(this.Handle);
-            bool success = this.SetString(settings, key, value);
+            bool success = SetString(settings, key, value);
 
             if (success)
             {
@@ -573,7 +573,7 @@ namespace Daldevel.Rdp.Native
             }
 
             IntPtr settings = Ffi.GetSettings(this.Handle);
-            bool success = this.SetString(settings, key, value);
+            bool success = SetString(settings, key, value);
 
             if (success)
             {
@@ -609,7 +609,7 @@ namespace Daldevel.Rdp.Native
             }
 
             IntPtr settings = Ffi.GetSettings(this.Handle);
-            bool success = this.SetString(settings, key, value);
+            bool success = SetString(settings, key, value);
 
             if (success)
             {
@@ -645,7 +645,7 @@ namespace Daldevel.Rdp.Native
             }
 
             IntPtr settings = Ffi.GetSettings(this.Handle);
-            bool success = this.SetString(settings, key, value);
+            bool success = SetString(settings, key, value);
 
             if (success)
             {
@@ -681,7 +681,7 @@ namespace Daldevel.Rdp.Native
             }
 
             IntPtr settings = Ffi.GetSettings(this.Handle);
-            bool success = this.SetString(settings, key, value);
+            bool success = SetString(settings, key, value);
 
             if (success)
             {
@@ -717,7 +717,7 @@ namespace Daldevel.Rdp.Native
             }
 
             IntPtr settings = Ffi.GetSettings(this.Handle);
-            bool success = this.SetString(settings, key, value);
+            bool success = SetString(settings, key, value);
 
             if (success)
             {
@@ -753,7 +753,7 @@ namespace Daldevel.Rdp.Native
             }
 
             IntPtr settings = Ffi.GetSettings(this.Handle);
-            bool success = this.SetString(settings, key, value);
+            bool success = SetString(settings, key, value);
 
             if (success)
             {
@@ -789,7 +789,7 @@ namespace Daldevel.Rdp.Native
             }
 
             IntPtr settings = Ffi.GetSettings(this.Handle);
-            bool success = this.SetString(settings, key, value);
+            bool success = SetString(settings, key, value);
 
             if (success)
             {
@@ -825,7 +825,7 @@ namespace Daldevel.Rdp.Native
             }
 
             IntPtr settings = Ffi.GetSettings(this.Handle);
-            bool success = this.SetString(settings, key, value);
+            bool success = SetString(settings, key, value);
 
             if (success)
             {
@@ -861,7 +861,7 @@ namespace Daldevel.Rdp.Native
             }
 
             IntPtr settings = Ffi.GetSettings(this.Handle);
-            bool success = this.SetString(settings, key, value);
+            bool success = SetString(settings, key, value);
 
             if (success)
             {

@@ -298,7 +298,7 @@ namespace Daldevel.Rdp.Native
             if (clipboardChannel is CliprdrImpl impl)
             {
                 var clipboard = impl.Clipboard;
-                var data = clipboard.GetData(Cliprdr.CF_UNICODETEXT);
+                var data = clipboard.GetData(Ffi.CF_UNICODETEXT);
 
                 if (data != null)
                 {

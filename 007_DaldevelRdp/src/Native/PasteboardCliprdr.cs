@@ -1013,8 +1013,8 @@ namespace Daldevel.Rdp.Native
 			string filepath = files[(int)fileContentsRequest.listIndex];
 
 			CLIPRDR_FILE_CONTENTS_RESPONSE fileContentsResponse = new CLIPRDR_FILE_CONTENTS_RESPONSE();
-			fileContentsResponse.common.msgType = (ushort)CliprdrMsgType.CB_FILECONTENTS_RESPONSE;
-			fileContentsResponse.common.msgFlags = (ushort)MessageFlags.ResponseOk;
+			fileContentsResponse.common.msgType = (short)CliprdrMsgType.CB_FILECONTENTS_RESPONSE;
+			fileContentsResponse.common.msgFlags = (short)MessageFlags.ResponseOk;
 			fileContentsResponse.streamId = fileContentsRequest.streamId;
 
 			using (NSFileManager fileManager = NSFileManager.DefaultManager)

@@ -277,7 +277,7 @@ internal class PasteboardFileContentsRequest : NSFilePresenter
 	}
 	
 	private uint SendRequest(CLIPRDR_FILE_CONTENTS_REQUEST request) {
-		request.common.msgType = (UInt16)CliprdrMessageType.CB_FILECONTENTS_REQUEST;
+		request.common.msgType = (short)CliprdrMessageType.CB_FILECONTENTS_REQUEST;
 		request.common.msgFlags = 0;
 		request.streamId = (UInt32)StreamId;
 		request.listIndex = (UInt32)listIndex;

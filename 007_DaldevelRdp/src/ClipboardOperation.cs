@@ -1,0 +1,10 @@
+namespace Daldevel.Rdp
+{
+    public enum ClipboardOperation
+    {
+        ClientCopy,
+        ClientPaste,
+        ServerCopy,
+        ServerPaste,
+    }
+}

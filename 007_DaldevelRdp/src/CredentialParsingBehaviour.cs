@@ -1,0 +1,11 @@
+namespace Daldevel.Rdp
+{
+    public enum CredentialParsingBehaviour
+    {
+        None = 0,
+        Mstsc = 1,
+
+        AsIs = None,
+        Simulate = Mstsc,
+    }
+}

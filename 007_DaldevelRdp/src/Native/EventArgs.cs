@@ -1,0 +1,3 @@
+namespace Daldevel.Rdp.Native.EventArgs
+{
+}

@@ -1,0 +1,7 @@
+namespace Daldevel.Rdp.Native
+{
+    internal interface IEnvSetting
+    {
+        void Unset();
+    }
+}

@@ -1,0 +1,20 @@
+// Stand-in for Xamarin.Mac's AppKit.NSPasteboardItem: the types an item offers and the provider of its data.
+using System.Collections.Generic;
+using Foundation;
+
+namespace AppKit
+{
+    public class NSPasteboardItem : NSObject
+    {
+        internal List<string> Types { get; } = new List<string>();
+
+        internal NSPasteboardItemDataProvider Provider { get; private set; }
+
+        public bool SetDataProviderForTypes(NSPasteboardItemDataProvider dataProvider, string[] types)
+        {
+            Provider = dataProvider;
+            Types.AddRange(types);
+            return true;
+        }
+    }
+}
