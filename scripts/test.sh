@@ -8,4 +8,5 @@ if [ -n "$pkgs" ] && ! dpkg -s $pkgs >/dev/null 2>&1; then
     apt-get update
     DEBIAN_FRONTEND=noninteractive apt-get install -y --no-install-recommends $pkgs
 fi
+stubs/DaldevelRdp/setup.sh
 dotnet test Daldevel.sln

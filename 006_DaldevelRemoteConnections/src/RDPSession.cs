@@ -543,7 +543,7 @@ namespace Daldevel.RemoteConnections
             }
         }
 
-        private bool OnVerifyCertificateCallback(string host, short port, string commonName, string subject, string issuer, string fingerprint, uint flags)
+        private bool OnVerifyCertificateCallback(string host, int port, string commonName, string subject, string issuer, string fingerprint, uint flags)
         {
             if (OnVerifyCertificate == null)
             {
@@ -552,7 +552,7 @@ namespace Daldevel.RemoteConnections
             return OnVerifyCertificate(subject, issuer, fingerprint);
         }
 
-        private bool OnVerifyX509CertificateCallback(string certificate, string hostname, short port, uint flags)
+        private bool OnVerifyX509CertificateCallback(string certificate, string hostname, int port, uint flags)
         {
             if (OnVerifyX509Certificate == null)
             {

@@ -1,9 +1,10 @@
 #!/usr/bin/env bash
-# Installs FreeRDP 3 from the bookworm-backports suite (the suite's line is derived from this machine's own apt
-# sources) and builds the native RDP library stand-in (libDaldevelRdp.so) with cmake. Called by scripts/test.sh.
+# Installs FreeRDP 3 (library, shadow server, winpr-hash) from the bookworm-backports suite, whose line is derived
+# from this machine's own apt sources, and the X tools that the RDP tests use; then builds the native RDP library
+# stand-in (libDaldevelRdp.so) with cmake. Called by scripts/test.sh.
 set -euo pipefail
 cd "$(dirname "$0")"
-pkgs="freerdp3-dev freerdp3-shadow-x11 xvfb x11-utils x11-xserver-utils xdotool"
+pkgs="cmake gcc libc6-dev pkg-config freerdp3-dev freerdp3-shadow-x11 winpr3-utils xvfb x11-xserver-utils xdotool"
 if ! dpkg -s $pkgs >/dev/null 2>&1; then
     list=/etc/apt/sources.list.d/bookworm-backports.sources
     if ! grep -rqs 'bookworm-backports' /etc/apt/sources.list /etc/apt/sources.list.d/; then

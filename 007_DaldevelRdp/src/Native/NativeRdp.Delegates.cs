@@ -28,11 +28,11 @@ namespace Daldevel.Rdp.Native
 
         public delegate void RegionUpdatedEventHandler(int x, int y, int width, int height);
 
-        public delegate bool VerifyCertificateEventHandler(string host, short port, string commonName, string subject, string issuer, string fingerprint, uint flags);
+        public delegate bool VerifyCertificateEventHandler(string host, int port, string commonName, string subject, string issuer, string fingerprint, uint flags);
 
-        public delegate bool VerifyX509CertificateEventHandler(X509Certificate certificate, string host, short port, uint flags);
+        public delegate bool VerifyX509CertificateEventHandler(X509Certificate certificate, string host, int port, uint flags);
 
-        public delegate bool VerifyX509CertificateRawEventHandler(string certificate, string host, short port, uint flags);
+        public delegate bool VerifyX509CertificateRawEventHandler(string certificate, string host, int port, uint flags);
 
         #endregion
 
@@ -68,11 +68,11 @@ namespace Daldevel.Rdp.Native
 
         [UnmanagedFunctionPointerAttribute(CallingConvention.Cdecl)]
         [return: MarshalAs(UnmanagedType.I1)]
-        public delegate bool VerifyCertificateCallback(IntPtr context, IntPtr host, short port, IntPtr commonName, IntPtr subject, IntPtr issuer, IntPtr fingerprint, uint flags);
+        public delegate bool VerifyCertificateCallback(IntPtr context, IntPtr host, ushort port, IntPtr commonName, IntPtr subject, IntPtr issuer, IntPtr fingerprint, uint flags);
 
         [UnmanagedFunctionPointerAttribute(CallingConvention.Cdecl)]
         [return: MarshalAs(UnmanagedType.I1)]
-        public delegate bool VerifyX509CertificateCallback(IntPtr context, IntPtr data, UIntPtr length, IntPtr hostname, short port, uint flags);
+        public delegate bool VerifyX509CertificateCallback(IntPtr context, IntPtr data, UIntPtr length, IntPtr hostname, ushort port, uint flags);
 
         [UnmanagedFunctionPointerAttribute(CallingConvention.Cdecl)]
         public delegate int LogonErrorInfoCallback(IntPtr context, uint data, uint type);

@@ -527,7 +527,7 @@ namespace Daldevel.Rdp.Native
             OnSetCursor?.Invoke(id);
         }
 
-        private bool _OnVerifyCertificate(IntPtr context, IntPtr host, short port, IntPtr commonName, IntPtr subject,
+        private bool _OnVerifyCertificate(IntPtr context, IntPtr host, ushort port, IntPtr commonName, IntPtr subject,
             IntPtr issuer, IntPtr fingerprint, uint flags)
         {
             return OnVerifyCertificate?.Invoke(host.FromCString(), port, commonName.FromCString(),
@@ -536,7 +536,7 @@ namespace Daldevel.Rdp.Native
                    false;
         }
 
-        private bool _OnVerifyX509Certificate(IntPtr context, IntPtr data, UIntPtr length, IntPtr hostname, short port,
+        private bool _OnVerifyX509Certificate(IntPtr context, IntPtr data, UIntPtr length, IntPtr hostname, ushort port,
             uint flags)
         {
             // Must convert certificate string to bytes array
