@@ -1,0 +1,228 @@
+using System.Diagnostics;
+using System.Net;
+using System.Net.Sockets;
+using System.Runtime.InteropServices;
+using Daldevel.Rdp.Native;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Daldevel.Rdp.Tests;
+
+/// <summary>
+/// An Xvfb display on a free display number and two freerdp-shadow-cli3 servers showing it on 127.0.0.1 (free ports):
+/// one with TLS and no authentication, one with NLA against a SAM file. All in a temporary folder.
+/// </summary>
+public sealed class RdpServers : IDisposable
+{
+    public const string User = "tester";
+    public const string Password = "Secret123!";
+
+    private readonly List<Process> processes = new();
+
+    public string Root { get; } = Directory.CreateTempSubdirectory("daldevel-rdp-").FullName;
+    public string Display { get; }
+    public int TlsPort { get; }
+    public int NlaPort { get; }
+
+    public RdpServers()
+    {
+        // NTLM needs MD4, which OpenSSL 3 has in its legacy provider only; set before FreeRDP loads OpenSSL
+        var opensslConf = Path.Combine(Root, "openssl.cnf");
+        File.WriteAllText(opensslConf, "openssl_conf = init\n[init]\nproviders = providers\n[providers]\ndefault = on\nlegacy = on\n[on]\nactivate = 1\n");
+        Daldevel.Rdp.Environment.Set("OPENSSL_CONF", opensslConf);
+
+        int number = 0;
+        for (int n = 90 + System.Environment.ProcessId % 400; ; n++)
+        {
+            if (!File.Exists($"/tmp/.X{n}-lock") && !File.Exists($"/tmp/.X11-unix/X{n}"))
+            {
+                number = n;
+                break;
+            }
+        }
+        Display = $":{number}";
+        Start("Xvfb", $"{Display} -screen 0 1024x768x24 -nolisten tcp", Root);
+        Wait(() => File.Exists($"/tmp/.X11-unix/X{number}"), "Xvfb");
+
+        var hash = Run("winpr-hash3", $"-u {User} -p {Password} -f sam").Trim();
+        File.WriteAllText(Path.Combine(Root, "SAM"), hash + "\n");
+
+        TlsPort = FreePort();
+        Start("freerdp-shadow-cli3", $"/bind-address:127.0.0.1 /port:{TlsPort} -auth /sec:tls", Directory.CreateDirectory(Path.Combine(Root, "tls")).FullName, opensslConf);
+        NlaPort = FreePort();
+        Start("freerdp-shadow-cli3", $"/bind-address:127.0.0.1 /port:{NlaPort} /sec:nla /sam-file:{Path.Combine(Root, "SAM")}", Directory.CreateDirectory(Path.Combine(Root, "nla")).FullName, opensslConf);
+        Wait(() => Listening(TlsPort) && Listening(NlaPort), "freerdp-shadow-cli3");
+    }
+
+    /// <summary>
+    /// A new client of one of the servers, its frame buffer allocated, connection info set.
+    /// </summary>
+    public Session Client(int port, string user = User, string password = Password, bool nla = false, uint width = 1024, uint height = 768)
+    {
+        Assert.True(NativeRdp.TryCreate(out var rdp));
+        var session = new Session(rdp, width, height);
+        rdp.HomePath = Directory.CreateDirectory(Path.Combine(Root, "client-" + Guid.NewGuid().ToString("N"))).FullName;
+        rdp.SetConnectionInfo("127.0.0.1", user, password, string.Empty, 32, (uint)port, 0);
+        rdp.TlsSecurity = !nla;
+        rdp.NlaSecurity = nla;
+        rdp.RdpSecurity = false;
+        return session;
+    }
+
+    public string X(string tool, string arguments) => Run(tool, arguments, ("DISPLAY", Display));
+
+    public static int FreePort()
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+        return port;
+    }
+
+    private static bool Listening(int port)
+    {
+        try
+        {
+            using var client = new TcpClient();
+            client.Connect(IPAddress.Loopback, port);
+            return true;
+        }
+        catch (SocketException)
+        {
+            return false;
+        }
+    }
+
+    private void Start(string file, string arguments, string home, string opensslConf = null)
+    {
+        var info = new ProcessStartInfo(file, arguments) { RedirectStandardOutput = true, RedirectStandardError = true, WorkingDirectory = home };
+        info.Environment["HOME"] = home;
+        info.Environment["DISPLAY"] = Display;
+        if (opensslConf != null)
+        {
+            info.Environment["OPENSSL_CONF"] = opensslConf;
+        }
+        var process = Process.Start(info)!;
+        process.OutputDataReceived += (_, _) => { };
+        process.ErrorDataReceived += (_, _) => { };
+        process.BeginOutputReadLine();
+        process.BeginErrorReadLine();
+        processes.Add(process);
+    }
+
+    private static string Run(string file, string arguments, params (string, string)[] environment)
+    {
+        var info = new ProcessStartInfo(file, arguments) { RedirectStandardOutput = true, RedirectStandardError = true };
+        foreach (var (name, value) in environment)
+        {
+            info.Environment[name] = value;
+        }
+        using var process = Process.Start(info)!;
+        var output = process.StandardOutput.ReadToEnd();
+        process.WaitForExit();
+        return output;
+    }
+
+    private static void Wait(Func<bool> ready, string what)
+    {
+        var end = DateTime.UtcNow.AddSeconds(20);
+        while (!ready())
+        {
+            if (DateTime.UtcNow > end)
+            {
+                throw new TimeoutException($"{what} did not start");
+            }
+            Thread.Sleep(100);
+        }
+    }
+
+    public void Dispose()
+    {
+        foreach (var process in processes)
+        {
+            try
+            {
+                process.Kill();
+                process.WaitForExit(5000);
+            }
+            catch (InvalidOperationException)
+            {
+            }
+            process.Dispose();
+        }
+
+        try
+        {
+            Directory.Delete(Root, true);
+        }
+        catch (IOException)
+        {
+        }
+    }
+}
+
+[CollectionDefinition(Name)]
+public class RdpCollection : ICollectionFixture<RdpServers>
+{
+    public const string Name = "rdp";
+}
+
+/// <summary>
+/// A client with its frame buffer, and the event loop run on the test's thread.
+/// </summary>
+public sealed class Session : IDisposable
+{
+    public NativeRdp Rdp { get; }
+    public IntPtr Buffer { get; private set; }
+    public int Width { get; private set; }
+    public int Regions;
+
+    public Session(NativeRdp rdp, uint width, uint height)
+    {
+        Rdp = rdp;
+        Width = (int)width;
+        Buffer = Marshal.AllocHGlobal((int)(width * height * 4));
+        rdp.SetDesktopWidth(width);
+        rdp.SetDesktopHeight(height);
+        rdp.InitialBuffer = Buffer;
+        rdp.OnRegionUpdated += (x, y, w, h) => Interlocked.Increment(ref Regions);
+        rdp.OnDesktopSizeChanged += (w, h) =>
+        {
+            Marshal.FreeHGlobal(Buffer);
+            Buffer = Marshal.AllocHGlobal(w * h * 4);
+            Width = w;
+            return Buffer;
+        };
+    }
+
+    public void AcceptCertificate() => Rdp.OnVerifyX509Certificate += (certificate, host, port, flags) => true;
+
+    /// <summary>
+    /// Runs the event loop until the condition holds (true) or the time is up (false).
+    /// </summary>
+    public bool Pump(Func<bool> until, int milliseconds = 15000)
+    {
+        var end = DateTime.UtcNow.AddMilliseconds(milliseconds);
+        while (DateTime.UtcNow < end)
+        {
+            Rdp.WaitForSingleObject();
+            Assert.True(Rdp.CheckEventHandles(Buffer), "connection lost");
+            if (until())
+            {
+                return true;
+            }
+        }
+        return false;
+    }
+
+    public uint Pixel(int x, int y) => (uint)Marshal.ReadInt32(Buffer, (y * Width + x) * 4);
+
+    public void Dispose()
+    {
+        Rdp.Disconnect();
+        Rdp.Dispose();
+        Marshal.FreeHGlobal(Buffer);
+    }
+}
