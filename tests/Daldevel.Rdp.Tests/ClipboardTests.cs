@@ -1,0 +1,134 @@
+using System.Runtime.InteropServices;
+using System.Text;
+using Daldevel.Rdp.Native;
+using Xunit;
+
+namespace Daldevel.Rdp.Tests;
+
+/// <summary>
+/// The shadow server has no clipboard channel: the tests drive CliprdrImpl through a CliprdrClientContext laid out as
+/// FreeRDP's client API defines it, calling the Server* slots as the channel does and catching the Client* calls.
+/// </summary>
+public class ClipboardTests : IDisposable
+{
+    private static List<(CliprdrFunctions, byte[])> sent;
+
+    private readonly IntPtr context = Marshal.AllocHGlobal(22 * IntPtr.Size);
+
+    public unsafe ClipboardTests()
+    {
+        sent = new();
+
+        for (int i = 0; i < 22; i++)
+        {
+            Marshal.WriteIntPtr(context, i * IntPtr.Size, IntPtr.Zero);
+        }
+
+        Marshal.WriteIntPtr(context, (int)CliprdrFunctions.ClientCapabilities * IntPtr.Size, (IntPtr)(delegate* unmanaged[Cdecl]<IntPtr, IntPtr, uint>)&ClientCapabilities);
+        Marshal.WriteIntPtr(context, (int)CliprdrFunctions.ClientFormatList * IntPtr.Size, (IntPtr)(delegate* unmanaged[Cdecl]<IntPtr, IntPtr, uint>)&ClientFormatList);
+        Marshal.WriteIntPtr(context, (int)CliprdrFunctions.ClientFormatDataRequest * IntPtr.Size, (IntPtr)(delegate* unmanaged[Cdecl]<IntPtr, IntPtr, uint>)&ClientFormatDataRequest);
+        Marshal.WriteIntPtr(context, (int)CliprdrFunctions.ClientFormatDataResponse * IntPtr.Size, (IntPtr)(delegate* unmanaged[Cdecl]<IntPtr, IntPtr, uint>)&ClientFormatDataResponse);
+    }
+
+    [UnmanagedCallersOnly(CallConvs = new[] { typeof(System.Runtime.CompilerServices.CallConvCdecl) })]
+    private static uint ClientCapabilities(IntPtr context, IntPtr pdu) => Sent(CliprdrFunctions.ClientCapabilities, pdu);
+
+    [UnmanagedCallersOnly(CallConvs = new[] { typeof(System.Runtime.CompilerServices.CallConvCdecl) })]
+    private static uint ClientFormatList(IntPtr context, IntPtr pdu) => Sent(CliprdrFunctions.ClientFormatList, pdu);
+
+    [UnmanagedCallersOnly(CallConvs = new[] { typeof(System.Runtime.CompilerServices.CallConvCdecl) })]
+    private static uint ClientFormatDataRequest(IntPtr context, IntPtr pdu) => Sent(CliprdrFunctions.ClientFormatDataRequest, pdu);
+
+    [UnmanagedCallersOnly(CallConvs = new[] { typeof(System.Runtime.CompilerServices.CallConvCdecl) })]
+    private static uint ClientFormatDataResponse(IntPtr context, IntPtr pdu) => Sent(CliprdrFunctions.ClientFormatDataResponse, pdu);
+
+    private static uint Sent(CliprdrFunctions slot, IntPtr pdu)
+    {
+        sent.Add((slot, Capture(slot, pdu)));
+        return 0;
+    }
+
+    // the formats of a format list, the requested format of a request, the data of a response
+    private static byte[] Capture(CliprdrFunctions slot, IntPtr data)
+    {
+        switch (slot)
+        {
+            case CliprdrFunctions.ClientFormatList:
+                var list = Marshal.PtrToStructure<CLIPRDR_FORMAT_LIST>(data);
+                return Enumerable.Range(0, (int)list.numFormats)
+                    .SelectMany(i => BitConverter.GetBytes(Marshal.PtrToStructure<CLIPRDR_FORMAT>(list.formats + i * Marshal.SizeOf<CLIPRDR_FORMAT>()).formatId)).ToArray();
+            case CliprdrFunctions.ClientFormatDataRequest:
+                return BitConverter.GetBytes(Marshal.PtrToStructure<CLIPRDR_FORMAT_DATA_REQUEST>(data).requestedFormatId);
+            case CliprdrFunctions.ClientFormatDataResponse:
+                var response = Marshal.PtrToStructure<CLIPRDR_FORMAT_DATA_RESPONSE>(data);
+                var bytes = new byte[response.common.dataLen];
+                if (response.requestedFormatData != IntPtr.Zero)
+                {
+                    Marshal.Copy(response.requestedFormatData, bytes, 0, bytes.Length);
+                }
+                return bytes;
+            default:
+                return Array.Empty<byte>();
+        }
+    }
+
+    private unsafe uint Server<T>(CliprdrFunctions slot, T pdu) where T : struct
+    {
+        var ptr = Marshal.AllocHGlobal(Marshal.SizeOf<T>());
+        try
+        {
+            Marshal.StructureToPtr(pdu, ptr, false);
+            var function = (delegate* unmanaged[Cdecl]<IntPtr, IntPtr, uint>)Marshal.ReadIntPtr(context, (int)slot * IntPtr.Size);
+            return function(context, ptr);
+        }
+        finally
+        {
+            Marshal.FreeHGlobal(ptr);
+        }
+    }
+
+    private static uint[] Formats(byte[] list) => Enumerable.Range(0, list.Length / 4).Select(i => BitConverter.ToUInt32(list, i * 4)).ToArray();
+
+    [Fact]
+    public void TextCrossesTheClipboardChannelBothWays()
+    {
+        using var impl = new CliprdrImpl(context, new CliprdrSettings());
+        string received = null;
+        impl.OnServerClipboardData += () => received = Encoding.Unicode.GetString(impl.Clipboard.GetData(NativeRdp.Ffi.CF_UNICODETEXT)).TrimEnd('\0');
+
+        // monitor ready: the client answers with its capabilities and its (empty) format list
+        Assert.Equal(0u, Server(CliprdrFunctions.MonitorReady, new CLIPRDR_HEADER()));
+        Assert.Equal(new[] { CliprdrFunctions.ClientCapabilities, CliprdrFunctions.ClientFormatList }, sent.Select(x => x.Item1));
+
+        // server copies: the client asks for unicode text and keeps what comes
+        var format = Marshal.AllocHGlobal(Marshal.SizeOf<CLIPRDR_FORMAT>());
+        Marshal.StructureToPtr(new CLIPRDR_FORMAT { formatId = NativeRdp.Ffi.CF_UNICODETEXT }, format, false);
+        Server(CliprdrFunctions.ServerFormatList, new CLIPRDR_FORMAT_LIST { numFormats = 1, formats = format });
+        Marshal.FreeHGlobal(format);
+        Assert.Equal(BitConverter.GetBytes(NativeRdp.Ffi.CF_UNICODETEXT), sent.Last(x => x.Item1 == CliprdrFunctions.ClientFormatDataRequest).Item2);
+
+        var text = Encoding.Unicode.GetBytes("from the server\0");
+        var data = Marshal.AllocHGlobal(text.Length);
+        Marshal.Copy(text, 0, data, text.Length);
+        Server(CliprdrFunctions.ServerFormatDataResponse, new CLIPRDR_FORMAT_DATA_RESPONSE
+        {
+            common = new CLIPRDR_HEADER { msgFlags = (short)CliprdrMessageFlags.CB_RESPONSE_OK, dataLen = (uint)text.Length },
+            requestedFormatData = data,
+        });
+        Marshal.FreeHGlobal(data);
+        Assert.Equal("from the server", received);
+
+        // client copies: the format list offers unicode text, which the server then reads
+        impl.Clipboard.SetData(impl.Clipboard.GetFormatId(NativeRdp.MIME_TEXT_PLAIN), Encoding.UTF8.GetBytes("from the client\0"));
+        impl.SendFormatList();
+        Assert.Contains(NativeRdp.Ffi.CF_UNICODETEXT, Formats(sent.Last(x => x.Item1 == CliprdrFunctions.ClientFormatList).Item2));
+
+        Server(CliprdrFunctions.ServerFormatDataRequest, new CLIPRDR_FORMAT_DATA_REQUEST { requestedFormatId = NativeRdp.Ffi.CF_UNICODETEXT });
+        Assert.Equal("from the client", Encoding.Unicode.GetString(sent.Last(x => x.Item1 == CliprdrFunctions.ClientFormatDataResponse).Item2).TrimEnd('\0'));
+    }
+
+    public void Dispose()
+    {
+        Marshal.FreeHGlobal(context);
+    }
+}
