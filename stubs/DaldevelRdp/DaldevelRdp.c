@@ -32,7 +32,7 @@
 
 #define EXPORT __attribute__((visibility("default")))
 #define CRED_MAX 512
-#define MAX_VCS 16
+#define MAX_VCS 8
 
 typedef UINT (*cs_authenticate)(rdpContext*, char*, int, char*, int, char*, int, int);
 typedef void (*cs_clipboard_update)(rdpContext*, const char*, int);
@@ -288,6 +288,17 @@ static BOOL VCAPITYPE cs_vc_entry(PCHANNEL_ENTRY_POINTS_EX pEntryPoints, PVOID p
 	                                 cs_vc_init_event) == CHANNEL_RC_OK;
 }
 
+/* FreeRDP loads an entry function once: one entry per channel */
+#define VC_ENTRY(n)                                                                   \
+	static BOOL VCAPITYPE cs_vc_entry_##n(PCHANNEL_ENTRY_POINTS_EX ep, PVOID handle) \
+	{                                                                                 \
+		return cs_vc_entry(ep, handle);                                               \
+	}
+VC_ENTRY(0) VC_ENTRY(1) VC_ENTRY(2) VC_ENTRY(3) VC_ENTRY(4) VC_ENTRY(5) VC_ENTRY(6) VC_ENTRY(7)
+static const PVIRTUALCHANNELENTRYEX cs_vc_entries[MAX_VCS] = { cs_vc_entry_0, cs_vc_entry_1, cs_vc_entry_2,
+	                                                           cs_vc_entry_3, cs_vc_entry_4, cs_vc_entry_5,
+	                                                           cs_vc_entry_6, cs_vc_entry_7 };
+
 static BOOL cs_load_channels(freerdp* instance)
 {
 	csContext* cs = CS(instance);
@@ -308,11 +319,11 @@ static BOOL cs_load_channels(freerdp* instance)
 				break;
 			strncpy(vc->name, name, CHANNEL_NAME_LEN);
 			vc->context = instance->context;
-			cs->vcs[cs->vcCount++] = vc;
 
 			if (freerdp_channels_client_load_ex(instance->context->channels, instance->context->settings,
-			                                    cs_vc_entry, vc) != 0)
+			                                    cs_vc_entries[cs->vcCount], vc) != 0)
 				WLog_WARN("Daldevel.Rdp", "failed to load channel %s", name);
+			cs->vcs[cs->vcCount++] = vc;
 		}
 
 		free(names);

@@ -27,32 +27,41 @@ public sealed class RdpServers : IDisposable
 
     public RdpServers()
     {
-        // NTLM needs MD4, which OpenSSL 3 has in its legacy provider only; set before FreeRDP loads OpenSSL
-        var opensslConf = Path.Combine(Root, "openssl.cnf");
-        File.WriteAllText(opensslConf, "openssl_conf = init\n[init]\nproviders = providers\n[providers]\ndefault = on\nlegacy = on\n[on]\nactivate = 1\n");
-        Daldevel.Rdp.Environment.Set("OPENSSL_CONF", opensslConf);
-
-        int number = 0;
-        for (int n = 90 + System.Environment.ProcessId % 400; ; n++)
+        try
         {
-            if (!File.Exists($"/tmp/.X{n}-lock") && !File.Exists($"/tmp/.X11-unix/X{n}"))
+            // NTLM needs MD4, which OpenSSL 3 has in its legacy provider only; set before FreeRDP loads OpenSSL
+            var opensslConf = Path.Combine(Root, "openssl.cnf");
+            File.WriteAllText(opensslConf, "openssl_conf = init\n[init]\nproviders = providers\n[providers]\ndefault = on\nlegacy = on\n[on]\nactivate = 1\n");
+            Daldevel.Rdp.Environment.Set("OPENSSL_CONF", opensslConf);
+
+            int number = 90 + System.Environment.ProcessId % 400;
+            while (File.Exists($"/tmp/.X{number}-lock") || File.Exists($"/tmp/.X11-unix/X{number}"))
             {
-                number = n;
-                break;
+                number++;
             }
+            Display = $":{number}";
+            Start("Xvfb", $"{Display} -screen 0 1024x768x24 -nolisten tcp", Root);
+            Wait(() => File.Exists($"/tmp/.X11-unix/X{number}"), "Xvfb");
+
+            var hash = Run("winpr-hash3", $"-u {User} -p {Password} -f sam").Trim();
+            File.WriteAllText(Path.Combine(Root, "SAM"), hash + "\n");
+
+            TlsPort = FreePort();
+            do
+            {
+                NlaPort = FreePort();
+            }
+            while (NlaPort == TlsPort);
+
+            Start("freerdp-shadow-cli3", $"/bind-address:127.0.0.1 /port:{TlsPort} -auth /sec:tls", Directory.CreateDirectory(Path.Combine(Root, "tls")).FullName, opensslConf);
+            Start("freerdp-shadow-cli3", $"/bind-address:127.0.0.1 /port:{NlaPort} /sec:nla /sam-file:{Path.Combine(Root, "SAM")}", Directory.CreateDirectory(Path.Combine(Root, "nla")).FullName, opensslConf);
+            Wait(() => Listening(TlsPort) && Listening(NlaPort), "freerdp-shadow-cli3");
         }
-        Display = $":{number}";
-        Start("Xvfb", $"{Display} -screen 0 1024x768x24 -nolisten tcp", Root);
-        Wait(() => File.Exists($"/tmp/.X11-unix/X{number}"), "Xvfb");
-
-        var hash = Run("winpr-hash3", $"-u {User} -p {Password} -f sam").Trim();
-        File.WriteAllText(Path.Combine(Root, "SAM"), hash + "\n");
-
-        TlsPort = FreePort();
-        Start("freerdp-shadow-cli3", $"/bind-address:127.0.0.1 /port:{TlsPort} -auth /sec:tls", Directory.CreateDirectory(Path.Combine(Root, "tls")).FullName, opensslConf);
-        NlaPort = FreePort();
-        Start("freerdp-shadow-cli3", $"/bind-address:127.0.0.1 /port:{NlaPort} /sec:nla /sam-file:{Path.Combine(Root, "SAM")}", Directory.CreateDirectory(Path.Combine(Root, "nla")).FullName, opensslConf);
-        Wait(() => Listening(TlsPort) && Listening(NlaPort), "freerdp-shadow-cli3");
+        catch
+        {
+            Dispose();
+            throw;
+        }
     }
 
     /// <summary>
@@ -105,11 +114,24 @@ public sealed class RdpServers : IDisposable
             info.Environment["OPENSSL_CONF"] = opensslConf;
         }
         var process = Process.Start(info)!;
-        process.OutputDataReceived += (_, _) => { };
-        process.ErrorDataReceived += (_, _) => { };
+        process.OutputDataReceived += (_, e) => Log(e.Data);
+        process.ErrorDataReceived += (_, e) => Log(e.Data);
         process.BeginOutputReadLine();
         process.BeginErrorReadLine();
         processes.Add(process);
+    }
+
+    private readonly List<string> log = new();
+
+    private void Log(string line)
+    {
+        lock (log)
+        {
+            if (line != null && log.Count < 200)
+            {
+                log.Add(line);
+            }
+        }
     }
 
     private static string Run(string file, string arguments, params (string, string)[] environment)
@@ -125,14 +147,18 @@ public sealed class RdpServers : IDisposable
         return output;
     }
 
-    private static void Wait(Func<bool> ready, string what)
+    private void Wait(Func<bool> ready, string what)
     {
-        var end = DateTime.UtcNow.AddSeconds(20);
+        var end = DateTime.UtcNow.AddSeconds(60);
         while (!ready())
         {
             if (DateTime.UtcNow > end)
             {
-                throw new TimeoutException($"{what} did not start");
+                lock (log)
+                {
+                    var exited = string.Join(", ", processes.Where(x => x.HasExited).Select(x => $"{x.StartInfo.FileName} {x.StartInfo.Arguments} exited {x.ExitCode}"));
+                    throw new TimeoutException($"{what} did not start: {exited}\n{string.Join("\n", log)}");
+                }
             }
             Thread.Sleep(100);
         }
