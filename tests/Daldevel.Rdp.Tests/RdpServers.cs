@@ -41,7 +41,7 @@ public sealed class RdpServers : IDisposable
             }
             Display = $":{number}";
             Start("Xvfb", $"{Display} -screen 0 1024x768x24 -nolisten tcp", Root);
-            Wait(() => File.Exists($"/tmp/.X11-unix/X{number}"), "Xvfb");
+            Wait(() => Run("xset", $"-display {Display} q", out var status) != null && status == 0, "Xvfb");
 
             var hash = Run("winpr-hash3", $"-u {User} -p {Password} -f sam").Trim();
             File.WriteAllText(Path.Combine(Root, "SAM"), hash + "\n");
@@ -134,7 +134,9 @@ public sealed class RdpServers : IDisposable
         }
     }
 
-    private static string Run(string file, string arguments, params (string, string)[] environment)
+    private static string Run(string file, string arguments, params (string, string)[] environment) => Run(file, arguments, out _, environment);
+
+    private static string Run(string file, string arguments, out int status, params (string, string)[] environment)
     {
         var info = new ProcessStartInfo(file, arguments) { RedirectStandardOutput = true, RedirectStandardError = true };
         foreach (var (name, value) in environment)
@@ -144,6 +146,7 @@ public sealed class RdpServers : IDisposable
         using var process = Process.Start(info)!;
         var output = process.StandardOutput.ReadToEnd();
         process.WaitForExit();
+        status = process.ExitCode;
         return output;
     }
 
