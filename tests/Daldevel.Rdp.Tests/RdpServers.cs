@@ -167,14 +167,21 @@ public sealed class RdpServers : IDisposable
         }
     }
 
+    [DllImport("libc")]
+    private static extern int kill(int pid, int signal);
+
     public void Dispose()
     {
         foreach (var process in processes)
         {
             try
             {
-                process.Kill();
-                process.WaitForExit(5000);
+                // SIGTERM, so that Xvfb removes its lock and socket
+                kill(process.Id, 15);
+                if (!process.WaitForExit(5000))
+                {
+                    process.Kill();
+                }
             }
             catch (InvalidOperationException)
             {
