@@ -1,23 +1,30 @@
 using System.Runtime.InteropServices;
 using System.Text;
+using AppKit;
 using Daldevel.Rdp.Native;
+using Foundation;
 using Xunit;
 
 namespace Daldevel.Rdp.Tests;
 
 /// <summary>
-/// The shadow server has no clipboard channel: the tests drive CliprdrImpl through a CliprdrClientContext laid out as
-/// FreeRDP's client API defines it, calling the Server* slots as the channel does and catching the Client* calls.
+/// The shadow server has no clipboard channel: the tests drive the clipboards (CliprdrImpl, and PasteboardCliprdr on the
+/// macOS stand-in's pasteboard) through a CliprdrClientContext laid out as FreeRDP's client API defines it, calling the
+/// Server* slots as the channel does and catching the Client* calls.
 /// </summary>
 public class ClipboardTests : IDisposable
 {
     private static List<(CliprdrFunctions, byte[])> sent;
+
+    // the server's answer to a format data request, if it gives one
+    private static Action<uint> answerDataRequest;
 
     private readonly IntPtr context = Marshal.AllocHGlobal(22 * IntPtr.Size);
 
     public unsafe ClipboardTests()
     {
         sent = new();
+        answerDataRequest = null;
 
         for (int i = 0; i < 22; i++)
         {
@@ -26,6 +33,7 @@ public class ClipboardTests : IDisposable
 
         Marshal.WriteIntPtr(context, (int)CliprdrFunctions.ClientCapabilities * IntPtr.Size, (IntPtr)(delegate* unmanaged[Cdecl]<IntPtr, IntPtr, uint>)&ClientCapabilities);
         Marshal.WriteIntPtr(context, (int)CliprdrFunctions.ClientFormatList * IntPtr.Size, (IntPtr)(delegate* unmanaged[Cdecl]<IntPtr, IntPtr, uint>)&ClientFormatList);
+        Marshal.WriteIntPtr(context, (int)CliprdrFunctions.ClientFormatListResponse * IntPtr.Size, (IntPtr)(delegate* unmanaged[Cdecl]<IntPtr, IntPtr, uint>)&ClientFormatListResponse);
         Marshal.WriteIntPtr(context, (int)CliprdrFunctions.ClientFormatDataRequest * IntPtr.Size, (IntPtr)(delegate* unmanaged[Cdecl]<IntPtr, IntPtr, uint>)&ClientFormatDataRequest);
         Marshal.WriteIntPtr(context, (int)CliprdrFunctions.ClientFormatDataResponse * IntPtr.Size, (IntPtr)(delegate* unmanaged[Cdecl]<IntPtr, IntPtr, uint>)&ClientFormatDataResponse);
     }
@@ -37,7 +45,19 @@ public class ClipboardTests : IDisposable
     private static uint ClientFormatList(IntPtr context, IntPtr pdu) => Sent(CliprdrFunctions.ClientFormatList, pdu);
 
     [UnmanagedCallersOnly(CallConvs = new[] { typeof(System.Runtime.CompilerServices.CallConvCdecl) })]
-    private static uint ClientFormatDataRequest(IntPtr context, IntPtr pdu) => Sent(CliprdrFunctions.ClientFormatDataRequest, pdu);
+    private static uint ClientFormatListResponse(IntPtr context, IntPtr pdu) => Sent(CliprdrFunctions.ClientFormatListResponse, pdu);
+
+    [UnmanagedCallersOnly(CallConvs = new[] { typeof(System.Runtime.CompilerServices.CallConvCdecl) })]
+    private static uint ClientFormatDataRequest(IntPtr context, IntPtr pdu)
+    {
+        var format = Marshal.PtrToStructure<CLIPRDR_FORMAT_DATA_REQUEST>(pdu).requestedFormatId;
+        var answer = answerDataRequest;
+        if (answer != null)
+        {
+            Task.Run(() => answer(format));
+        }
+        return Sent(CliprdrFunctions.ClientFormatDataRequest, pdu);
+    }
 
     [UnmanagedCallersOnly(CallConvs = new[] { typeof(System.Runtime.CompilerServices.CallConvCdecl) })]
     private static uint ClientFormatDataResponse(IntPtr context, IntPtr pdu) => Sent(CliprdrFunctions.ClientFormatDataResponse, pdu);
@@ -87,6 +107,38 @@ public class ClipboardTests : IDisposable
         }
     }
 
+    private uint ServerFormatList(uint formatId)
+    {
+        var format = Marshal.AllocHGlobal(Marshal.SizeOf<CLIPRDR_FORMAT>());
+        try
+        {
+            Marshal.StructureToPtr(new CLIPRDR_FORMAT { formatId = formatId }, format, false);
+            return Server(CliprdrFunctions.ServerFormatList, new CLIPRDR_FORMAT_LIST { numFormats = 1, formats = format });
+        }
+        finally
+        {
+            Marshal.FreeHGlobal(format);
+        }
+    }
+
+    private uint ServerFormatDataResponse(byte[] bytes)
+    {
+        var data = Marshal.AllocHGlobal(bytes.Length);
+        try
+        {
+            Marshal.Copy(bytes, 0, data, bytes.Length);
+            return Server(CliprdrFunctions.ServerFormatDataResponse, new CLIPRDR_FORMAT_DATA_RESPONSE
+            {
+                common = new CLIPRDR_HEADER { msgFlags = (short)CliprdrMessageFlags.CB_RESPONSE_OK, dataLen = (uint)bytes.Length },
+                requestedFormatData = data,
+            });
+        }
+        finally
+        {
+            Marshal.FreeHGlobal(data);
+        }
+    }
+
     private static uint[] Formats(byte[] list) => Enumerable.Range(0, list.Length / 4).Select(i => BitConverter.ToUInt32(list, i * 4)).ToArray();
 
     [Fact]
@@ -101,21 +153,10 @@ public class ClipboardTests : IDisposable
         Assert.Equal(new[] { CliprdrFunctions.ClientCapabilities, CliprdrFunctions.ClientFormatList }, sent.Select(x => x.Item1));
 
         // server copies: the client asks for unicode text and keeps what comes
-        var format = Marshal.AllocHGlobal(Marshal.SizeOf<CLIPRDR_FORMAT>());
-        Marshal.StructureToPtr(new CLIPRDR_FORMAT { formatId = NativeRdp.Ffi.CF_UNICODETEXT }, format, false);
-        Server(CliprdrFunctions.ServerFormatList, new CLIPRDR_FORMAT_LIST { numFormats = 1, formats = format });
-        Marshal.FreeHGlobal(format);
+        ServerFormatList(NativeRdp.Ffi.CF_UNICODETEXT);
         Assert.Equal(BitConverter.GetBytes(NativeRdp.Ffi.CF_UNICODETEXT), sent.Last(x => x.Item1 == CliprdrFunctions.ClientFormatDataRequest).Item2);
 
-        var text = Encoding.Unicode.GetBytes("from the server\0");
-        var data = Marshal.AllocHGlobal(text.Length);
-        Marshal.Copy(text, 0, data, text.Length);
-        Server(CliprdrFunctions.ServerFormatDataResponse, new CLIPRDR_FORMAT_DATA_RESPONSE
-        {
-            common = new CLIPRDR_HEADER { msgFlags = (short)CliprdrMessageFlags.CB_RESPONSE_OK, dataLen = (uint)text.Length },
-            requestedFormatData = data,
-        });
-        Marshal.FreeHGlobal(data);
+        ServerFormatDataResponse(Encoding.Unicode.GetBytes("from the server\0"));
         Assert.Equal("from the server", received);
 
         // client copies: the format list offers unicode text, which the server then reads
@@ -125,6 +166,32 @@ public class ClipboardTests : IDisposable
 
         Server(CliprdrFunctions.ServerFormatDataRequest, new CLIPRDR_FORMAT_DATA_REQUEST { requestedFormatId = NativeRdp.Ffi.CF_UNICODETEXT });
         Assert.Equal("from the client", Encoding.Unicode.GetString(sent.Last(x => x.Item1 == CliprdrFunctions.ClientFormatDataResponse).Item2).TrimEnd('\0'));
+    }
+
+    [Fact]
+    public void PasteboardTextCrossesTheClipboardChannelBothWays()
+    {
+        var mainThread = new Thread(() => NSRunLoop.Main.Run()) { IsBackground = true };
+        mainThread.Start();
+        var pasteboard = NSPasteboard.GeneralPasteboard;
+        using var cliprdr = new PasteboardCliprdr(context, new CliprdrSettings { EnableManagedClipboard = true, RenderTimeout = TimeSpan.FromSeconds(10) });
+
+        // server copies: the pasteboard offers text that is fetched from the server when read
+        answerDataRequest = format => ServerFormatDataResponse(Encoding.Unicode.GetBytes("from the server\r\nline 2\0"));
+        ServerFormatList(NativeRdp.Ffi.CF_UNICODETEXT);
+        Assert.Contains("public.utf8-plain-text", pasteboard.Types);
+        Assert.Empty(sent.Where(x => x.Item1 == CliprdrFunctions.ClientFormatDataRequest));
+        Assert.Equal("from the server\nline 2", pasteboard.GetStringForType("public.utf8-plain-text"));
+        Assert.Equal(BitConverter.GetBytes(NativeRdp.Ffi.CF_UNICODETEXT), sent.Single(x => x.Item1 == CliprdrFunctions.ClientFormatDataRequest).Item2);
+
+        // client copies: the format list offers unicode text made from the pasteboard's text
+        pasteboard.ClearContents();
+        pasteboard.SetStringForType("from the client\nline 2", "public.utf8-plain-text");
+        Server(CliprdrFunctions.MonitorReady, new CLIPRDR_HEADER());
+        Assert.Contains(NativeRdp.Ffi.CF_UNICODETEXT, Formats(sent.Last(x => x.Item1 == CliprdrFunctions.ClientFormatList).Item2));
+
+        Server(CliprdrFunctions.ServerFormatDataRequest, new CLIPRDR_FORMAT_DATA_REQUEST { requestedFormatId = NativeRdp.Ffi.CF_UNICODETEXT });
+        Assert.Equal("from the client\r\nline 2", Encoding.Unicode.GetString(sent.Last(x => x.Item1 == CliprdrFunctions.ClientFormatDataResponse).Item2).TrimEnd('\0'));
     }
 
     public void Dispose()
