@@ -945,9 +945,15 @@ EXPORT void csharp_freerdp_sync_toggle_keys(freerdp* instance)
 
 /* ---------------------------------------------------------------- touch and pen */
 
+/* the managed side gives pressure as 0x10 (its FREERDP_TOUCH_HAS_PRESSURE) */
+#define CS_TOUCH_HAS_PRESSURE 0x10
+
 EXPORT BOOLEAN csharp_freerdp_client_handle_touch(freerdp* instance, UINT32 flags, UINT32 finger, UINT32 pressure,
                                                   INT32 x, INT32 y)
 {
+	if (flags & CS_TOUCH_HAS_PRESSURE)
+		flags = (flags & ~(UINT32)CS_TOUCH_HAS_PRESSURE) | FREERDP_TOUCH_HAS_PRESSURE;
+
 	return freerdp_client_handle_touch((rdpClientContext*)instance->context, flags, (INT32)finger, pressure, x, y)
 	           ? 1
 	           : 0;
