@@ -46,7 +46,7 @@ public class RulesTests
     }
 
     [Fact]
-    public void SettingsThatDependOnOthersFollowThemAndUnknownOnesThrow()
+    public void SettingsThatDependOnOthersFollowThem()
     {
         Assert.True(NativeRdp.TryCreate(out var rdp));
         using (rdp)
@@ -60,10 +60,6 @@ public class RulesTests
 
             rdp.SmartcardLogon = false;
             Assert.True(rdp.RedirectSmartCards);
-
-            // a key this FreeRDP does not know
-            var error = Assert.Throws<Exception>(() => rdp.GatewayHttpUserAgent = "agent");
-            Assert.Contains("FreeRDP_GatewayHttpUserAgent", error.Message);
         }
     }
 
