@@ -1,7 +1,6 @@
 using System;
 using AppKit;
 using Daldevel.RemoteDesktopManager.Business;
-using Daldevel.RemoteDesktopManager.Business.Settings;
 using Daldevel.RemoteDesktopManager.Properties;
 using Daldevel.Rdp.Native;
 using Daldevel.Utils;

@@ -1,5 +1,5 @@
 // Stand-in for Xamarin.Mac's Foundation.NSRunLoop: the main run loop is a queue of actions that the thread which runs
-// it (the program's main thread) executes in order, until it is stopped. While no loop runs, an action that must run
+// it (from then on the main thread) executes in order, until it is stopped. While no loop runs, an action that must run
 // on the main thread runs on the calling thread. Its SynchronizationContext posts to the queue.
 using System;
 using System.Collections.Concurrent;
@@ -22,6 +22,8 @@ namespace Foundation
 
         public SynchronizationContext SynchronizationContext { get; }
 
+        internal static Thread MainThread { get; private set; }
+
         public bool IsRunning => thread != null;
 
         public bool IsCurrentThread => thread == Thread.CurrentThread;
@@ -29,6 +31,7 @@ namespace Foundation
         public void Run()
         {
             thread = Thread.CurrentThread;
+            MainThread = thread;
             stopped = false;
             try
             {
@@ -54,6 +57,22 @@ namespace Foundation
         internal void Post(Action action)
         {
             queue.Add(action);
+        }
+
+        internal void Invoke(Action action, bool wait)
+        {
+            if (wait)
+            {
+                Invoke(action);
+            }
+            else if (Thread.CurrentThread == MainThread)
+            {
+                action();
+            }
+            else
+            {
+                Post(action);
+            }
         }
 
         internal void Invoke(Action action)
