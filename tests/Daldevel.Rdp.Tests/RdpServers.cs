@@ -40,7 +40,7 @@ public sealed class RdpServers : IDisposable
                 number++;
             }
             Display = $":{number}";
-            Start("Xvfb", $"{Display} -screen 0 1024x768x24 -nolisten tcp", Root);
+            Start("Xvfb", $"{Display} -screen 0 1024x768x24 -nolisten tcp -noreset", Root);
             Wait(() => Run("xset", $"-display {Display} q", out var status) != null && status == 0, "Xvfb");
 
             var hash = Run("winpr-hash3", $"-u {User} -p {Password} -f sam").Trim();
