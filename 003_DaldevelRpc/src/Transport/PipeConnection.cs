@@ -61,9 +61,9 @@ namespace Daldevel.Rpc.Transport
 
         protected override void Send(byte[] data, int offset, int length)
         {
-            if (Connected)
+            lock (writeLock)
             {
-                lock (writeLock)
+                if (Connected)
                 {
                     this.client.Write(data, offset, length);
                     this.client.Flush();
@@ -82,7 +82,10 @@ namespace Daldevel.Rpc.Transport
 
             try
             {
-                this.client?.Dispose();
+                lock (writeLock)
+                {
+                    this.client?.Dispose();
+                }
             }
             catch (Exception ex)
             {

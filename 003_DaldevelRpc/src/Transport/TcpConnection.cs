@@ -95,9 +95,9 @@ namespace Daldevel.Rpc.Transport
 
         protected override void Send(byte[] data, int offset, int length)
         {
-            if (this.Connected)
+            using (this.writeLock.EnterScope())
             {
-                using (this.writeLock.EnterScope())
+                if (this.Connected)
                 {
                     this.stream.Write(data, offset, length);
                     this.stream.Flush();
@@ -116,7 +116,10 @@ namespace Daldevel.Rpc.Transport
 
             try
             {
-                this.tcpClient?.Close();
+                using (this.writeLock.EnterScope())
+                {
+                    this.tcpClient?.Close();
+                }
             }
             catch (Exception e)
             {
