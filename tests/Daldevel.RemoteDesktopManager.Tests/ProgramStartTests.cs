@@ -91,6 +91,11 @@ public class ProgramStartTests
             Assert.Contains("The trial period is over", Log(folder));
             Assert.DoesNotContain("Run loop started", Log(folder));
 
+            // A trial start moved into the future does not extend the trial.
+            File.WriteAllText(Path.Combine(folder, "NSUserDefaults.json"),
+                JsonSerializer.Serialize(new Dictionary<string, string> { ["DaldevelTrialStart"] = DateTime.UtcNow.AddDays(365).ToString("o") }));
+            Assert.Equal(3, RunOnce(folder));
+
             var info = new ProcessStartInfo("dotnet") { RedirectStandardError = true };
             info.ArgumentList.Add(typeof(Program).Assembly.Location);
             info.Environment.Remove("DALDEVEL_SETTINGS_DIR");

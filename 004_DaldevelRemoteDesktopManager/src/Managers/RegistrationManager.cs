@@ -28,10 +28,15 @@ namespace Daldevel.RemoteDesktopManager.Managers
             get
             {
                 string value = NSUserDefaults.StandardUserDefaults.StringForKey(DALDEVEL_TRIAL_START_KEY);
-                if (!DateTime.TryParse(value, CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind, out DateTime start))
+                DateTime start = DateTime.UtcNow;
+                if (value == null)
                 {
-                    start = DateTime.UtcNow;
                     NSUserDefaults.StandardUserDefaults.SetString(start.ToString("o", CultureInfo.InvariantCulture), DALDEVEL_TRIAL_START_KEY);
+                }
+                else if (!DateTime.TryParse(value, CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind, out start) || start > DateTime.UtcNow)
+                {
+                    // A start that can't be read or lies in the future ends the trial rather than extending it.
+                    return 0;
                 }
 
                 return Math.Max(0, TrialDays - (int)(DateTime.UtcNow - start).TotalDays);
