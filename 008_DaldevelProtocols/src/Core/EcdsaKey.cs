@@ -475,24 +475,18 @@ internal class EcdsaKey:PublicKey
 		if (pub is null)
 			throw new FailException(CompletionCode.FAIL);
 
-        var vector = new Asn1EncodableVector();
+        var vector2 = new Asn1EncodableVector();
         {
-			vector.Add(new DerInteger(0));
-
-            var vector2 = new Asn1EncodableVector();
+            var vector3 = new Asn1EncodableVector();
             {
-	            var vector3 = new Asn1EncodableVector();
-                {
-                    vector3.Add(new DerObjectIdentifier("1.2.840.10045.2.1"));
-                    vector3.Add(new DerObjectIdentifier(GetOid(curveType)));
-                }
-                vector2.Add(new DerSequence(vector3));
-	            vector2.Add(new DerBitString(new byte[1].Concat(pub.Q.Normalize().GetEncoded()).ToArray()));
-			}
-			vector.Add(new DerSequence(vector2));
+                vector3.Add(new DerObjectIdentifier("1.2.840.10045.2.1"));
+                vector3.Add(new DerObjectIdentifier(GetOid(curveType)));
+            }
+            vector2.Add(new DerSequence(vector3));
+            vector2.Add(new DerBitString(pub.Q.Normalize().GetEncoded()));
 		}
 
-		var seq = new DerSequence(vector);
+		var seq = new DerSequence(vector2);
 		return PublicKey.SavePublicPkcs8Common(seq.GetEncoded(), upper);
 	}
 

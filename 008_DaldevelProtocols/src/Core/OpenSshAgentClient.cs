@@ -1,6 +1,6 @@
 using System.Net.Sockets;
 
-using Daldevel.Protocols.Core.Ssh;
+using static Daldevel.Protocols.Core.Ssh;
 
 namespace Daldevel.Protocols.Core
 {

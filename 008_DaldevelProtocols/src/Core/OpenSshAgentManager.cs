@@ -1,6 +1,6 @@
 using System.Collections.ObjectModel;
 
-using Daldevel.Protocols.Core.Ssh;
+using static Daldevel.Protocols.Core.Ssh;
 
 namespace Daldevel.Protocols.Core
 {

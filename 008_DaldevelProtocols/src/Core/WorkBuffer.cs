@@ -103,6 +103,49 @@ internal class WorkBuffer : Stream
         Size -= count;
     }
 
+    #region SSH
+
+    // Reserves the length of a string to be written after; CompleteString(mark) fills it in.
+    public int StartString()
+    {
+        var mark = Size;
+        AllocSpan(mark, 4);
+        return mark;
+    }
+
+    public void CompleteString(int mark)
+    {
+        BinaryPrimitives.WriteInt32BigEndian(data.AsSpan(mark), Size - mark - 4);
+    }
+
+    public void WriteSshInt8(byte value) => AppendByte(value);
+
+    public void WriteSshInt32(int value) => BinaryPrimitives.WriteInt32BigEndian(AllocSpan(Size, 4), value);
+
+    public void WriteSshInt64(long value) => BinaryPrimitives.WriteInt64BigEndian(AllocSpan(Size, 8), value);
+
+    public void WriteSshString() => WriteSshInt32(0);
+
+    public void WriteSshString(string text)
+    {
+        var mark = StartString();
+        AppendUtf8(text);
+        CompleteString(mark);
+    }
+
+    public void WriteSshString(ReadOnlySpan<byte> bytes)
+    {
+        WriteSshInt32(bytes.Length);
+        Append(bytes);
+    }
+
+    public void WriteSshMpint(Org.BouncyCastle.Math.BigInteger value) =>
+        WriteSshString(value.SignValue == 0 ? [] : value.ToByteArray());
+
+    public void WriteSshEcpoint(Org.BouncyCastle.Math.EC.ECPoint point) => WriteSshString(point.Normalize().GetEncoded());
+
+    #endregion
+
     #region Stream
 
     public override bool CanRead => true;
