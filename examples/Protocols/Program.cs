@@ -15,6 +15,12 @@ if (args.Length < 1)
           knock <host> <interval-ms> <tcp:port|udp:port>...
           helper error <code> | helper escape <text> | helper version
           sequence <host> <port> <step>...   steps: delay:<ms>:<text>  prompt:<regex>:<text>  (%c in a text: the clipboard)
+          key info <file> [password]          the format, type, size, comment and public key of a key file
+          key convert <file> <openssh|putty|pkcs1|pkcs8|public|public-openssh|public-pkcs1|public-pkcs8> [password] [new-password]
+          key generate <rsa|dsa|ecdsa|ed25519> <bits> [new-password]   prints the new key in OpenSSH form
+          key fingerprint <file> <md5|sha1|sha256>
+          agent <list | add <file>... | add-text <file> <info> | remove <md5-fingerprint> | clear>
+                 the key agent on $SSH_AUTH_SOCK (the keys stay in it after the run)
         """);
     return 2;
 }
@@ -149,6 +155,106 @@ switch (args[0])
         Console.WriteLine();
         Console.WriteLine($"sequence: {DaldevelProtocolsHelper.StringFromError(result)}");
         return result == CompletionCode.SUCCESS ? 0 : 1;
+    }
+    case "key":
+    {
+        using var converter = new KeyConverter();
+        var passwordIndex = a[0] == "convert" ? 3 : 2;
+        var password = a.Length > passwordIndex && a[0] is "info" or "convert" ? new SecretString(a[passwordIndex]) : null!;
+        var result = a[0] switch
+        {
+            "generate" => converter.Generate(Enum.Parse<SshKeyType>(a[1], true), int.Parse(a[2])),
+            "fingerprint" when File.ReadAllText(a[1]).Contains("PRIVATE") || File.ReadAllText(a[1]).StartsWith("PuTTY")
+                => converter.SetPrivateAsPublic(File.ReadAllText(a[1])),
+            "fingerprint" => converter.SetPublic(File.ReadAllText(a[1])),
+            _ => converter.Set(File.ReadAllText(a[1]), password)
+        };
+        if (result == CompletionCode.SUCCESS)
+        {
+            var newPassword = a[0] == "generate" ? (a.Length > 3 ? new SecretString(a[3]) : null!) : a.Length > 4 ? new SecretString(a[4]) : null!;
+            switch (a[0])
+            {
+                case "info":
+                    result = converter.MakePublicOpenSshText();
+                    Console.WriteLine($"format: {converter.GetFormat(a[1])}, type: {converter.GetAlgo()}, bits: {converter.GetBitCount()}, " +
+                        $"encrypted: {converter.GetIsCrypted()}, comment: {converter.GetCommentText()}");
+                    break;
+                case "fingerprint":
+                    Console.WriteLine(converter.GetFingerprintText(Enum.Parse<SshFingerprintType>(a[2], true)));
+                    break;
+                case "generate":
+                    result = converter.MakeOpenSshText(newPassword);
+                    break;
+                default:
+                    result = a[2] switch
+                    {
+                        "openssh" => converter.MakeOpenSshText(newPassword),
+                        "putty" => converter.MakePuttyText(newPassword),
+                        "pkcs1" => converter.MakePkcs1Text(newPassword),
+                        "pkcs8" => converter.MakePkcs8Text(newPassword),
+                        "public" => converter.MakePublicText(),
+                        "public-openssh" => converter.MakePublicOpenSshText(),
+                        "public-pkcs1" => converter.MakePublicPkcs1PemText(),
+                        "public-pkcs8" => converter.MakePublicPkcs8PemText(),
+                        _ => throw new ArgumentException($"unknown format {a[2]}")
+                    };
+                    break;
+            }
+
+            Console.Write(converter.GetKeyText());
+        }
+
+        if (result != CompletionCode.SUCCESS)
+        {
+            Console.Error.WriteLine($"failed: {DaldevelProtocolsHelper.StringFromError(result)} {converter.GetLogText()}");
+            return 1;
+        }
+
+        break;
+    }
+    case "agent":
+    {
+        DAgent.Log += (_, _, text) => Console.Error.WriteLine(text);
+        DAgent.NeedKeyPassword += (path, info) =>
+        {
+            Console.Error.Write($"password of {path ?? info}: ");
+            return new SecretString(Console.ReadLine() ?? string.Empty);
+        };
+        DAgent.ActionOnClose = DAgent.CloseMode.KEEP_ALL;
+        DAgent.Create();
+        DAgent.Start();
+        if (!DAgent.IsRunning)
+        {
+            return 1;
+        }
+
+        var results = a[0] switch
+        {
+            "add" => a.Skip(1).Select(path => DAgent.AddKeyFromFile(path)).ToArray(),
+            "add-text" => [DAgent.AddKeyFromText(File.ReadAllText(a[1]), a[2])],
+            _ => []
+        };
+        if (a[0] == "remove")
+        {
+            DAgent.RemoveKey(DAgent.GetKeyList().Single(k => k.Fingerprint.Equals(a[1].Replace(":", ""), StringComparison.OrdinalIgnoreCase)));
+        }
+        else if (a[0] == "clear")
+        {
+            DAgent.RemoveAllKeys();
+        }
+
+        foreach (var key in DAgent.GetKeyList())
+        {
+            Console.WriteLine($"{key.BitCount} {key.Fingerprint} {key.Comment} ({key.Algorithm})");
+        }
+
+        DAgent.Release();
+        foreach (var result in results.Where(r => r != CompletionCode.SUCCESS))
+        {
+            Console.Error.WriteLine($"failed: {DaldevelProtocolsHelper.StringFromError(result)}");
+        }
+
+        return results.All(r => r == CompletionCode.SUCCESS) ? 0 : 1;
     }
     default:
         Console.Error.WriteLine($"unknown command {args[0]}");

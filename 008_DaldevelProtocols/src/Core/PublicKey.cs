@@ -95,14 +95,19 @@ internal abstract class PublicKey
         return Convert.ToBase64String(buffer.AsSpan(4));
     }
 
-    public static PublicKey From(PublicKey key, Certificate cert) => key switch
+    public static PublicKey From(PublicKey key, Certificate cert)
     {
-        RsaKey rsa => new RsaCert(rsa, cert),
-        DsaKey dsa => new DsaCert(dsa, cert),
-        EcdsaKey ecdsa => new EcdsaCert(ecdsa, cert),
-        Ed25519Key ed25519 => new Ed25519Cert(ed25519, cert),
-        _ => throw new FailException(CompletionCode.FAIL_NOT_IMPLEMENTED)
-    };
+        PublicKey certKey = key switch
+        {
+            RsaKey rsa => new RsaCert(rsa, cert),
+            DsaKey dsa => new DsaCert(dsa, cert),
+            EcdsaKey ecdsa => new EcdsaCert(ecdsa, cert),
+            Ed25519Key ed25519 => new Ed25519Cert(ed25519, cert),
+            _ => throw new FailException(CompletionCode.FAIL_NOT_IMPLEMENTED)
+        };
+        certKey.Comment = key.Comment;
+        return certKey;
+    }
 
     private static PublicKey WithoutCert(PublicKey key) => key switch
     {
