@@ -253,10 +253,15 @@ public sealed class KeyTests : IDisposable
         Assert.Equal(CompletionCode.FAIL_PROTOCOL_ERROR, converter.SetPublic("ssh-ed25519 AAAAC3NzaC1lZDI1NTE5AAAAIA== comment"));
     }
 
-    [Fact]
-    public void CertificateIsCheckedAgainstItsAuthority()
+    // ssh-keygen signs with rsa-sha2-512 for an RSA authority.
+    [Theory]
+    [InlineData("ed25519")]
+    [InlineData("rsa")]
+    [InlineData("ecdsa")]
+    [InlineData("dsa")]
+    public void CertificateIsCheckedAgainstItsAuthority(string caType)
     {
-        var ca = SshKeygen("ed25519", 0, "", "ca");
+        var ca = SshKeygen(caType, 0, "", "ca");
         var path = SshKeygen("ecdsa", 256, "", "key");
         Run("ssh-keygen", "-q", "-s", ca, "-I", "id", "-n", "user", path + ".pub");
         var cert = File.ReadAllText(path + "-cert.pub");

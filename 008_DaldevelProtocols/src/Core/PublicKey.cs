@@ -1,4 +1,5 @@
 using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using Org.BouncyCastle.Asn1;
 using Org.BouncyCastle.Asn1.Nist;
@@ -145,6 +146,32 @@ internal abstract class PublicKey
         }
 
         return key;
+    }
+
+    // The key of an X.509 certificate; with a host, only when the system trusts the certificate for that host.
+    public static PublicKey? PublicFromDer(ReadOnlySpan<byte> der, string? host, Upper upper)
+    {
+        using var certificate = X509CertificateLoader.LoadCertificate(der);
+
+        if (host != null)
+        {
+            using var chain = new X509Chain();
+            if (!chain.Build(certificate) || !certificate.MatchesHostname(host))
+            {
+                upper.LogMessage("The server certificate is not trusted for " + host);
+                return null;
+            }
+        }
+
+        try
+        {
+            return FromPublicInfo(SubjectPublicKeyInfo.GetInstance(certificate.PublicKey.ExportSubjectPublicKeyInfo()));
+        }
+        catch (FailException)
+        {
+            upper.LogMessage("Unsupported certificate key: " + certificate.PublicKey.Oid.FriendlyName);
+            return null;
+        }
     }
 
     private static PublicKey FromPublicInfo(SubjectPublicKeyInfo info)
@@ -556,7 +583,7 @@ internal abstract class PublicKey
                 der = Pkcs1Cipher(parts[0].Trim(), false, password, iv, der);
                 return FromPkcs1(text, der);
             }
-            catch (Exception e) when (e is CryptographicException or ArgumentException or InvalidOperationException or FailException)
+            catch (Exception)
             {
                 return null; // wrong password: the padding or the ASN.1 inside is wrong
             }
@@ -612,9 +639,9 @@ internal abstract class PublicKey
         {
             info = PrivateKeyInfoFactory.CreatePrivateKeyInfo(password.ToCharArray(), EncryptedPrivateKeyInfo.GetInstance(der));
         }
-        catch (Exception e) when (e is InvalidCipherTextException or ArgumentException or InvalidCastException or InvalidOperationException)
+        catch (Exception)
         {
-            return null; // wrong password
+            return null; // wrong password: the padding or the ASN.1 inside is wrong
         }
 
         return FromPrivateInfo(info, upper);
