@@ -10,6 +10,7 @@ public sealed class AgentTests : IDisposable
     private readonly string dir = Directory.CreateTempSubdirectory("agent").FullName;
     private readonly string socket;
     private readonly Process agent;
+    private readonly string? previousSocket = Environment.GetEnvironmentVariable("SSH_AUTH_SOCK");
 
     public AgentTests()
     {
@@ -26,6 +27,7 @@ public sealed class AgentTests : IDisposable
 
     public void Dispose()
     {
+        Environment.SetEnvironmentVariable("SSH_AUTH_SOCK", previousSocket);
         agent.Kill();
         agent.WaitForExit();
         Directory.Delete(dir, true);

@@ -179,6 +179,10 @@ public sealed class KeyTests : IDisposable
             Assert.Equal(expected, PublicOf(Run("ssh-keygen", "-i", "-m", format, "-f", file)));
         }
 
+        DaldevelProtocolsHelper.StringFromPublicKeyFile(publicFiles[0].Item1, out var blob, out var comment);
+        Assert.Equal(expected.Split(' ')[1], blob);
+        Assert.Equal("key comment", comment);
+
         var oneLine = Write("public-openssh", converter.MakePublicOpenSshText());
         Assert.Equal(File.ReadAllText(path + ".pub").Trim(), File.ReadAllText(oneLine).Trim());
     }

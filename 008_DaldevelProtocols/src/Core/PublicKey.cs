@@ -610,7 +610,7 @@ internal abstract class PublicKey
         };
         using var _ = algorithm;
 
-        var keySize = name switch { "AES-128-CBC" => 16, "AES-192-CBC" => 24, _ => name == "AES-256-CBC" ? 32 : 24 };
+        var keySize = name switch { "AES-128-CBC" => 16, "AES-256-CBC" => 32, _ => 24 };
         var passwordBytes = Encoding.UTF8.GetBytes(password);
         var key = new List<byte>();
         var digest = Array.Empty<byte>();
