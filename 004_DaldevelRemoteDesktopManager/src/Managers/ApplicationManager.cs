@@ -7,6 +7,11 @@ namespace Daldevel.RemoteDesktopManager.Managers
     {
         public static string ApplicationName => "Remote Desktop Manager";
 
+        /// <summary>
+        /// Whether this is the launcher edition (sessions only, no data source management) rather than the application.
+        /// </summary>
+        public static bool IsLauncher => false;
+
         public static Version Version => Assembly.GetEntryAssembly()?.GetName().Version ?? typeof(ApplicationManager).Assembly.GetName().Version;
     }
 }

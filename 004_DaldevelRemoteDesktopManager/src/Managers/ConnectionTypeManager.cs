@@ -920,7 +920,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
                     case Connection.InheritedID:
                         resolver = new CredentialInheritedResolver(engine, connection.Credentials);
                         break;
-                    case Connection.ParentID:
+                    case Connection.ParentCredentialID:
                         resolver = new CredentialParentResolver(engine, connection.Credentials);
                         break;
                     case Connection.StaticPersonalCredentialVariableID:

@@ -17,6 +17,8 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
         public static string OptionsFileName => Path.Combine(SettingsDirectory, "RemoteDesktopManager.cfg");
 
+        public static string OptionExtensionFileName => Path.Combine(SettingsDirectory, "RemoteDesktopManager.ext.cfg");
+
         public static string LogFileName => Path.Combine(SettingsDirectory, "Logs", "RemoteDesktopManager.log");
     }
 }

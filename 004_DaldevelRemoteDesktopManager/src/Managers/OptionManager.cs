@@ -11,6 +11,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
         private static readonly object sync = new object();
         private static XmlSerializer serializer;
         private static Option options;
+        private static OptionExtension optionExtension;
 
         public static Option Options
         {
@@ -24,6 +25,21 @@ namespace Daldevel.RemoteDesktopManager.Managers
         }
 
         public static bool OptionsFileExists => File.Exists(FileManager.OptionsFileName);
+
+        public static bool OptionsLoaded
+        {
+            get
+            {
+                lock (sync)
+                {
+                    return options != null;
+                }
+            }
+        }
+
+        public static OptionSensitive OptionSensitive { get; } = new OptionSensitive();
+
+        public static OptionExtension OptionExtension => optionExtension ??= LoadOptionExtension();
 
         private static XmlSerializer Serializer => serializer ??= new XmlSerializer(typeof(Option));
 
@@ -75,6 +91,44 @@ namespace Daldevel.RemoteDesktopManager.Managers
                 File.Move(tempFileName, fileName, true);
             }
             LogManager.LogDebug("Options saved to " + fileName);
+        }
+
+        public static void SaveOptionsSensitive()
+        {
+            SaveOptions(false);
+        }
+
+        private static OptionExtension LoadOptionExtension()
+        {
+            string fileName = FileManager.OptionExtensionFileName;
+            if (File.Exists(fileName))
+            {
+                try
+                {
+                    using (var reader = XmlReader.Create(fileName))
+                    {
+                        return (OptionExtension)new XmlSerializer(typeof(OptionExtension)).Deserialize(reader);
+                    }
+                }
+                catch (InvalidOperationException ex)
+                {
+                    LogManager.LogError("Unable to read " + fileName + ": " + ex.GetBaseException().Message);
+                }
+            }
+            return new OptionExtension();
+        }
+
+        public static void SaveOptionExtension()
+        {
+            string fileName = FileManager.OptionExtensionFileName;
+            lock (sync)
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(fileName));
+                using (var writer = XmlWriter.Create(fileName, new XmlWriterSettings { Indent = true }))
+                {
+                    new XmlSerializer(typeof(OptionExtension)).Serialize(writer, OptionExtension);
+                }
+            }
         }
     }
 }

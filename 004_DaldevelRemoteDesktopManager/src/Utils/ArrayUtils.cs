@@ -11,6 +11,19 @@ namespace Daldevel.Utils
             return items == null || !items.Any();
         }
 
+        public static T[] OrEmpty<T>(this T[] items)
+        {
+            return items ?? Array.Empty<T>();
+        }
+
+        public static void ForEach<T>(this IEnumerable<T> items, Action<T> action)
+        {
+            foreach (T item in items)
+            {
+                action(item);
+            }
+        }
+
         public static void Remove<T>(List<T> items, Predicate<T> match)
         {
             items?.RemoveAll(match);

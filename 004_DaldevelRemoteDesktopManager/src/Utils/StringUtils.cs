@@ -9,6 +9,25 @@ namespace Daldevel.Utils
             return value ?? string.Empty;
         }
 
+        public static string[] ToSingleArray(this string value)
+        {
+            return new[] { value };
+        }
+
+        public static string EnsureTraillingSlash(string value)
+        {
+            if (string.IsNullOrEmpty(value))
+            {
+                return "\\";
+            }
+            return value.EndsWith('\\') ? value : value + "\\";
+        }
+
+        public static string FromSecureString(System.Security.SecureString value)
+        {
+            return value is null ? null : new System.Net.NetworkCredential(string.Empty, value).Password;
+        }
+
         public static string EncodeBase64(byte[] data)
         {
             return Convert.ToBase64String(data);

@@ -1,9 +1,12 @@
 using System;
+using System.Xml.Serialization;
 
 namespace Daldevel.RemoteDesktopManager.Business.DataSources
 {
     [Serializable]
-    public class GoogleDriveConnectionDataSource : BaseConnectionDataSource
+    public class GoogleDriveConnectionDataSource : UnavailableConnectionDataSource
     {
+        [XmlIgnore]
+        public override DataSourceType DataSourceType => DataSourceType.GoogleDrive;
     }
 }

@@ -1,9 +1,12 @@
 using System;
+using System.Xml.Serialization;
 
 namespace Daldevel.RemoteDesktopManager.Business.DataSources
 {
     [Serializable]
-    public class HubConnectionDataSource : BaseConnectionDataSource
+    public class HubConnectionDataSource : UnavailableConnectionDataSource
     {
+        [XmlIgnore]
+        public override DataSourceType DataSourceType => DataSourceType.HubSqlServer;
     }
 }

@@ -1,9 +1,12 @@
 using System;
+using System.Xml.Serialization;
 
 namespace Daldevel.RemoteDesktopManager.Business.DataSources
 {
     [Serializable]
-    public class HubPersonalConnectionDataSource : BaseConnectionDataSource
+    public class HubPersonalConnectionDataSource : UnavailableConnectionDataSource
     {
+        [XmlIgnore]
+        public override DataSourceType DataSourceType => DataSourceType.HubSqlServerPersonal;
     }
 }

@@ -1,9 +1,12 @@
 using System;
+using System.Xml.Serialization;
 
 namespace Daldevel.RemoteDesktopManager.Business.DataSources
 {
     [Serializable]
-    public class MariaDBConnectionDataSource : BaseConnectionDataSource
+    public class MariaDBConnectionDataSource : UnavailableConnectionDataSource
     {
+        [XmlIgnore]
+        public override DataSourceType DataSourceType => DataSourceType.MariaDB;
     }
 }

@@ -1,9 +1,12 @@
 using System;
+using System.Xml.Serialization;
 
 namespace Daldevel.RemoteDesktopManager.Business.DataSources
 {
     [Serializable]
-    public class WebConnectionDataSource : BaseConnectionDataSource
+    public class WebConnectionDataSource : UnavailableConnectionDataSource
     {
+        [XmlIgnore]
+        public override DataSourceType DataSourceType => DataSourceType.Web;
     }
 }

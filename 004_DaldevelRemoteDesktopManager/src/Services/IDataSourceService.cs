@@ -1,0 +1,57 @@
+using System;
+using Daldevel.RemoteDesktopManager.Business.DataSources;
+
+namespace Daldevel.RemoteDesktopManager.Services
+{
+    public interface IService
+    {
+        string ServiceName { get; }
+    }
+
+    public class DataSourceChangedEventArgs : EventArgs
+    {
+        public DataSourceChangedEventArgs(BaseConnectionDataSource dataSource)
+        {
+            DataSource = dataSource;
+        }
+
+        public BaseConnectionDataSource DataSource { get; }
+    }
+
+    public class DataSourceChangingEventArgs : EventArgs
+    {
+        public DataSourceChangingEventArgs(BaseConnectionDataSource currentDataSource, BaseConnectionDataSource newDataSource)
+        {
+            CurrentDataSource = currentDataSource;
+            NewDataSource = newDataSource;
+        }
+
+        public BaseConnectionDataSource CurrentDataSource { get; }
+
+        public BaseConnectionDataSource NewDataSource { get; }
+    }
+
+    public interface IDataSourceService : IService
+    {
+        delegate void DataSourceChangedEventHandler(BaseConnectionDataSource sender, DataSourceChangedEventArgs e);
+
+        delegate void DataSourceChangingEventHandler(BaseConnectionDataSource sender, DataSourceChangingEventArgs e);
+
+        event DataSourceChangedEventHandler DataSourceChanged;
+
+        event DataSourceChangingEventHandler DataSourceChanging;
+
+        BaseConnectionDataSource[] DataSources { get; }
+
+        BaseConnectionDataSource GetDefaultDataSource();
+
+        BaseConnectionDataSource FindDataSource(Guid id);
+    }
+
+    public interface IDataSourceTypeService : IService
+    {
+        BaseConnectionDataSource[] DataSourceTypes { get; }
+
+        void RegisterDataSource(BaseConnectionDataSource dataSource);
+    }
+}
