@@ -3,6 +3,7 @@ using System.IO;
 using System.Threading;
 using System.Windows.Forms;
 using AppKit;
+using Daldevel.RemoteDesktopManager.Business.DataSources;
 using Daldevel.RemoteDesktopManager.Business.Options;
 using Daldevel.RemoteDesktopManager.Managers;
 using Daldevel.Protocols;
@@ -64,8 +65,12 @@ namespace Daldevel.RemoteDesktopManager
                 LogManager.LogInfo("Registered");
             }
 
+            LogManager.LogInfo($"{ConnectionTypeManager.Descriptors.Length} entry types registered");
+            OpenDefaultDataSource(settingsDirectory);
+
             LogManager.LogInfo($"Check for updates at start: {options.CheckForUpdateAtStartup}, key agent at start: {options.StartKeyAgentOnApplicationStart}");
 
+            Application.Tick += (sender, e) => DataSourceManager.Tick();
             using (new Timer(_ => NSApplication.SharedApplication.BeginInvokeOnMainThread(Application.RaiseTick), null, 1000, 1000))
             {
                 LogManager.LogInfo("Run loop started");
@@ -76,6 +81,39 @@ namespace Daldevel.RemoteDesktopManager
             OptionManager.SaveOptions(false);
             LogManager.LogInfo("Stopped");
             return 0;
+        }
+
+        /// <summary>
+        /// Opens the data source that the options mark as default (on a first start, a SQLite data source in the
+        /// settings folder), upgrades its database when needed and applies its settings and policies.
+        /// </summary>
+        private static void OpenDefaultDataSource(string settingsDirectory)
+        {
+            DataSourceManager.MigrateDataSources(DataSourceManager.DataSources);
+            BaseConnectionDataSource dataSource = DataSourceManager.GetDefaultDataSource();
+            if (dataSource is null)
+            {
+                dataSource = new SQLiteConnectionDataSource
+                {
+                    Name = "Local Data Source",
+                    Database = Path.Combine(settingsDirectory, "Connections.db"),
+                    IsDefault = true
+                };
+                OptionManager.OptionSensitive.AddDataSource(dataSource);
+                OptionManager.SaveOptionsSensitive();
+                LogManager.LogInfo("Data source created: " + dataSource.Name);
+            }
+
+            ConnectionManager.SetDataSource(dataSource);
+            ConnectionEngine engine = EngineCurrencyManager.CurrentEngine;
+            if (DataSourceManager.IsDatabaseUpgradeRequired(dataSource) && DataSourceManager.UpgradeDatabase(engine))
+            {
+                engine.Load();
+            }
+            DataSourceManager.ApplyPolicies(engine, engine.DataSourceSettings, true);
+            DataSourceManager.ProcessDataSourceSettingsPolicies(engine, true);
+            DataSourceManager.ProcessDataSourceSystemMessage(engine);
+            LogManager.LogInfo($"Data source {dataSource.Name} ({dataSource.DataSourceType}) open: {(dataSource.IsReady ? "ready" : "unavailable")}, {engine.Connections.Length} entries");
         }
 
         private static string GetSettingsDirectory(string[] args)

@@ -12,6 +12,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
         private static XmlSerializer serializer;
         private static Option options;
         private static OptionExtension optionExtension;
+        private static OptionSensitive optionSensitive;
 
         public static Option Options
         {
@@ -37,7 +38,17 @@ namespace Daldevel.RemoteDesktopManager.Managers
             }
         }
 
-        public static OptionSensitive OptionSensitive { get; } = new OptionSensitive();
+        public static OptionSensitive OptionSensitive
+        {
+            get
+            {
+                Option current = Options;
+                lock (sync)
+                {
+                    return optionSensitive ??= UnpackOptionSensitive(current);
+                }
+            }
+        }
 
         public static OptionExtension OptionExtension => optionExtension ??= LoadOptionExtension();
 
@@ -71,6 +82,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
             lock (sync)
             {
                 options = result;
+                optionSensitive = null;
             }
             return result;
         }
@@ -93,9 +105,44 @@ namespace Daldevel.RemoteDesktopManager.Managers
             LogManager.LogDebug("Options saved to " + fileName);
         }
 
+        /// <summary>
+        /// Packs the sensitive options, obfuscated with this installation's id, into the options and saves them.
+        /// </summary>
         public static void SaveOptionsSensitive()
         {
+            OptionSensitive sensitive = OptionSensitive;
+            using (var writer = new StringWriter())
+            {
+                new XmlSerializer(typeof(OptionSensitive)).Serialize(writer, sensitive);
+                string packed = UnsafeEncryptionManager.Obfuscate(writer.ToString(), SensitiveKey);
+                Options.OptionSensitivePacked = System.Text.Encoding.ASCII.GetBytes(packed);
+            }
             SaveOptions(false);
+        }
+
+        private static string SensitiveKey => UserDefaultsManager.ApplicationInstallUniqueID.ToString();
+
+        /// <summary>
+        /// The sensitive options packed in the options; options of older versions keep the data sources in plain.
+        /// </summary>
+        private static OptionSensitive UnpackOptionSensitive(Option option)
+        {
+            if (option.OptionSensitivePacked is { Length: > 0 } packed)
+            {
+                try
+                {
+                    string xml = UnsafeEncryptionManager.Deobfuscate(System.Text.Encoding.ASCII.GetString(packed), SensitiveKey);
+                    using (var reader = new StringReader(xml))
+                    {
+                        return (OptionSensitive)new XmlSerializer(typeof(OptionSensitive)).Deserialize(reader);
+                    }
+                }
+                catch (Exception ex) when (ex is InvalidOperationException or FormatException or System.Security.Cryptography.CryptographicException)
+                {
+                    LogManager.LogError("Unable to read the data sources of the options: " + ex.GetBaseException().Message);
+                }
+            }
+            return new OptionSensitive { DataSources = option.DataSourcesLegacy };
         }
 
         private static OptionExtension LoadOptionExtension()

@@ -2,34 +2,63 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Daldevel.RemoteDesktopManager.Business.DataSources;
-using Daldevel.RemoteDesktopManager.Managers;
+using System.Xml.Serialization;
 
 namespace Daldevel.RemoteDesktopManager.Business.Options
 {
     /// <summary>
-    /// The options that hold secrets: the data sources (with their passwords), kept in the options file.
+    /// The options that hold secrets (the data sources, with their passwords), packed into the options file.
     /// </summary>
+    [Serializable]
     public class OptionSensitive
     {
-        public BaseConnectionDataSource[] DataSources => OptionManager.Options.DataSourcesLegacy ?? Array.Empty<BaseConnectionDataSource>();
+        private readonly List<BaseConnectionDataSource> dataSources = new List<BaseConnectionDataSource>();
 
-        public bool HasDataSources => DataSources.Length > 0;
+        [XmlArrayItem(typeof(DaldevelOnlineDriveConnectionDataSource))]
+        [XmlArrayItem(typeof(DropBoxConnectionDataSource))]
+        [XmlArrayItem(typeof(FtpConnectionDataSource))]
+        [XmlArrayItem(typeof(GoogleDriveConnectionDataSource))]
+        [XmlArrayItem(typeof(HubConnectionDataSource))]
+        [XmlArrayItem(typeof(HubPersonalConnectionDataSource))]
+        [XmlArrayItem(typeof(MariaDBConnectionDataSource))]
+        [XmlArrayItem(typeof(MySQLConnectionDataSource))]
+        [XmlArrayItem(typeof(RDMOConnectionDataSource))]
+        [XmlArrayItem(typeof(RDMSConnectionDataSource))]
+        [XmlArrayItem(typeof(S3ConnectionDataSource))]
+        [XmlArrayItem(typeof(SFTPConnectionDataSource))]
+        [XmlArrayItem(typeof(SQLServerConnectionDataSource))]
+        [XmlArrayItem(typeof(SQLiteConnectionDataSource))]
+        [XmlArrayItem(typeof(WebConnectionDataSource))]
+        [XmlArrayItem(typeof(WebDavConnectionDataSource))]
+        [XmlArrayItem(typeof(XmlConnectionDataSource))]
+        [XmlArray("DataSources")]
+        public BaseConnectionDataSource[] DataSources
+        {
+            get { return dataSources.ToArray(); }
+            set
+            {
+                dataSources.Clear();
+                dataSources.AddRange(value ?? Array.Empty<BaseConnectionDataSource>());
+            }
+        }
 
-        public BaseConnectionDataSource FirstDataSource => DataSources.FirstOrDefault();
+        [XmlIgnore]
+        public bool HasDataSources => dataSources.Count > 0;
+
+        [XmlIgnore]
+        public BaseConnectionDataSource FirstDataSource => dataSources.FirstOrDefault();
 
         public void AddDataSource(BaseConnectionDataSource dataSource)
         {
-            OptionManager.Options.DataSourcesLegacy = DataSources.Append(dataSource).ToArray();
+            dataSources.Add(dataSource);
         }
 
         public bool RemoveDataSource(BaseConnectionDataSource dataSource)
         {
-            BaseConnectionDataSource[] dataSources = DataSources;
-            if (!dataSources.Contains(dataSource))
+            if (!dataSources.Remove(dataSource))
             {
                 return false;
             }
-            OptionManager.Options.DataSourcesLegacy = dataSources.Where(d => d != dataSource).ToArray();
             dataSource.IsRemoved = true;
             return true;
         }
