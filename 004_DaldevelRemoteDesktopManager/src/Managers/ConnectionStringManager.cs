@@ -2,6 +2,7 @@ using Daldevel.RemoteDesktopManager.Business;
 using Microsoft.Data.SqlClient;
 using System;
 using System.Collections.Generic;
+using System.Data.Common;
 using System.Reflection;
 using Daldevel.Utils;
 
@@ -247,7 +248,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
             try
             {
-                var builder = new SqlConnectionStringBuilder(connectionString);
+                var builder = CreateBuilder(connectionString);
 
                 foreach (var paramName in paramNames)
                 {
@@ -308,6 +309,22 @@ namespace Daldevel.RemoteDesktopManager.Managers
             }
 
             return ConnectionStringManager.SetParamValueInConnectionString(connectionString, currentParamName, newValue);
+        }
+
+        /// <summary>
+        /// A SQL Server string is read with the SQL Server builder (which knows its keyword synonyms); the strings of the
+        /// other providers (Provider=, Driver=, Host=...) with the general one.
+        /// </summary>
+        private static DbConnectionStringBuilder CreateBuilder(string connectionString)
+        {
+            try
+            {
+                return new SqlConnectionStringBuilder(connectionString);
+            }
+            catch (ArgumentException)
+            {
+                return new DbConnectionStringBuilder { ConnectionString = connectionString };
+            }
         }
 
         private static string GetDefaultHostParamNameForDataProviderType(ConnectionStringDataProviderType providerType)
@@ -386,7 +403,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
             try
             {
-                var builder = new SqlConnectionStringBuilder(connectionString);
+                var builder = CreateBuilder(connectionString);
 
                 foreach (var paramName in paramNames)
                 {
@@ -413,7 +430,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
             try
             {
-                var builder = new SqlConnectionStringBuilder(connectionString);
+                var builder = CreateBuilder(connectionString);
 
                 // Always add the new value, but if the new value is empty, the parameter will be removed.
                 if (builder.ContainsKey(paramName))
