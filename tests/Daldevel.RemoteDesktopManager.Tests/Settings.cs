@@ -24,6 +24,9 @@ public sealed class Settings : IDisposable
 
     public void Dispose()
     {
+        // A data source opened by a test is no longer current, nor the licence's data source.
+        EngineCurrencyManager.SetCurrentEngine(null);
+        RegistrationManager.LicenseDatasourceID = Guid.Empty;
         FileManager.SettingsDirectory = null;
         Environment.SetEnvironmentVariable(FileManager.SettingsDirectoryVariable, null);
         NSUserDefaults.ResetStandardUserDefaults();

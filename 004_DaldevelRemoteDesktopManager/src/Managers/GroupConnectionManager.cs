@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
@@ -176,8 +177,8 @@ namespace Daldevel.RemoteDesktopManager.Managers
             return groupMain;
         }
 
-        private static readonly Dictionary<string, string[]> splittedGroupCache = new Dictionary<string, string[]>();
-        private static readonly Dictionary<string, string[]> splittedGroupWithoutEmptyEntriesCache = new Dictionary<string, string[]>();
+        private static readonly ConcurrentDictionary<string, string[]> splittedGroupCache = new ConcurrentDictionary<string, string[]>();
+        private static readonly ConcurrentDictionary<string, string[]> splittedGroupWithoutEmptyEntriesCache = new ConcurrentDictionary<string, string[]>();
 
         public static List<Business.Connection> GetSessionToolGroupList(ConnectionEngine engine, Business.Connection[] connections)
         {
@@ -467,7 +468,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
                 }
 
                 splittedGroup = folder.Split('\\', StringSplitOptions.RemoveEmptyEntries);
-                splittedGroupWithoutEmptyEntriesCache.Add(folder, splittedGroup);
+                splittedGroupWithoutEmptyEntriesCache.TryAdd(folder, splittedGroup);
             }
             else
             {
@@ -477,7 +478,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
                 }
 
                 splittedGroup = folder.Split('\\');
-                splittedGroupCache.Add(folder, splittedGroup);
+                splittedGroupCache.TryAdd(folder, splittedGroup);
             }
 
             return splittedGroup;
@@ -730,6 +731,10 @@ namespace Daldevel.RemoteDesktopManager.Managers
             {
                 treeSource = Kernel.UIService.FrmMain?.CurrentAllConnectionTree;
             }
+
+            // Without a tree (no window) no folder is selected: every folder of the entry changes.
+            if (treeSource is null)
+                return connection.Groups.Where(g => g != groupName).ToArray();
 
             IEnumerable<Client.ITreeListNode> selectedConnections = null;
             if (treeSource is not null)
