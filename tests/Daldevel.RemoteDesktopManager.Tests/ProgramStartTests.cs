@@ -58,6 +58,10 @@ public class ProgramStartTests
             string log = Log(folder);
             Assert.Contains("First start: options created", log);
             Assert.Contains("Trial: 30 days remaining", log);
+            Assert.Contains("97 entry types registered", log);
+            Assert.Contains("Data source created: Local Data Source", log);
+            Assert.Contains("Data source Local Data Source (SQLite) open: ready, 0 entries", log);
+            Assert.True(File.Exists(Path.Combine(folder, "Connections.db")));
             Assert.Contains("Run loop started", log);
             Assert.Contains("Run loop stopped", log);
 
@@ -67,6 +71,8 @@ public class ProgramStartTests
             log = Log(folder);
             Assert.Contains("Options read from", log);
             Assert.Contains("key agent at start: True", log);
+            Assert.Equal(1, log.Split("Data source created").Length - 1);
+            Assert.Equal(2, log.Split("Data source Local Data Source (SQLite) open: ready").Length - 1);
             Assert.Equal(2, log.Split("Stopped").Length - 1);
             var installations = log.Split('\n').Where(l => l.Contains("[INFO] Installation ")).Select(l => l[l.IndexOf("Installation")..]).ToArray();
             Assert.Equal(2, installations.Length);
