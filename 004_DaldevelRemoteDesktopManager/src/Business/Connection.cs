@@ -178,6 +178,12 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public RootConnection Root { get; set; }
 
+        /// <summary>
+        /// The sub-connections that older versions kept inside the entry (now entries of their own, see <see cref="ParentID"/>).
+        /// </summary>
+        [XmlArrayItem("Connection")]
+        public Connection[] SubConnections { get; set; }
+
         private static XmlSerializer Serializer => serializer ??= new XmlSerializer(typeof(Connection));
 
         public static bool IsStaticCredentialID(string id)

@@ -171,6 +171,17 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         [DefaultValue(null)]
         public string FileName { get; set; }
+
+        /// <summary>
+        /// The document's content when it is kept in the entry rather than in the file that <see cref="FileName"/> names.
+        /// </summary>
+        public byte[] EmbeddedData { get; set; }
+
+        /// <summary>
+        /// The content is kept as an attachment of the entry in the data source.
+        /// </summary>
+        [DefaultValue(false)]
+        public bool DataInAttachment { get; set; }
     }
 
     [Serializable]

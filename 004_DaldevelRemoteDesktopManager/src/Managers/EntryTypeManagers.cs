@@ -1,7 +1,9 @@
 using System;
+using System.IO;
 using System.Linq;
 using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Business.VPNTypeDescriptors;
+using Daldevel.Utils;
 
 namespace Daldevel.RemoteDesktopManager.Managers
 {
@@ -171,6 +173,113 @@ namespace Daldevel.RemoteDesktopManager.Managers
         public static bool SupportExternal(ConnectionEngine engine, Connection connection)
         {
             return Find(engine, connection.Document.DocumentType, connection.Document.ConnectionSubType)?.SupportExternal == true;
+        }
+
+        public static DocumentTypeDescriptor Find(ConnectionEngine engine, Connection connection)
+        {
+            return connection is null ? null : Find(engine, connection.Document.DocumentType, connection.Document.ConnectionSubType);
+        }
+
+        public static DocumentTypeDescriptor Find(ConnectionEngine engine, string fileName)
+        {
+            return Find(engine, GetDocumentTypeFromExtension(fileName), null);
+        }
+
+        public static DocumentConnectionType GetDocumentTypeFromExtension(string fileName)
+        {
+            string extension = Path.GetExtension(fileName ?? string.Empty);
+            return Descriptors.FirstOrDefault(d => d.Extensions.Contains(extension, StringComparer.OrdinalIgnoreCase))?.Kind ?? DocumentConnectionType.Unknown;
+        }
+
+        public static string GetTypeID(DocumentConnectionType documentType, string connectionSubType)
+        {
+            return string.IsNullOrEmpty(connectionSubType) ? documentType.ToString() : documentType + connectionSubType;
+        }
+
+        /// <summary>
+        /// The file patterns of a document kind ("*.pdf"), every file for a kind without extensions.
+        /// </summary>
+        public static string[] GetFilter(ConnectionEngine engine, DocumentConnectionType documentType, string connectionSubType)
+        {
+            string[] extensions = Find(engine, documentType, connectionSubType)?.Extensions;
+            return extensions.IsNullOrEmpty() ? new[] { "*" } : extensions.Select(e => "*" + e).ToArray();
+        }
+
+        public static string[] GetFilter(ConnectionEngine engine, Connection connection)
+        {
+            return GetFilter(engine, connection.Document.DocumentType, connection.Document.ConnectionSubType);
+        }
+
+        /// <summary>
+        /// The kinds that are text and can be edited in place.
+        /// </summary>
+        public static bool IsEditor(Connection connection)
+        {
+            return connection?.Document.DocumentType is DocumentConnectionType.Text or DocumentConnectionType.Markdown or DocumentConnectionType.Html;
+        }
+
+        public static bool IsEmbeddedDataInAttachment(Connection connection) => connection?.Document.DataInAttachment == true;
+
+        public static byte[] ExportDocumentToBytes(ConnectionEngine engine, Connection connection)
+        {
+            DocumentConnection document = connection.Document;
+            if (document.EmbeddedData != null)
+            {
+                return document.EmbeddedData;
+            }
+            return !string.IsNullOrEmpty(document.FileName) && File.Exists(document.FileName) ? File.ReadAllBytes(document.FileName) : Array.Empty<byte>();
+        }
+
+        public static string ExportDocumentToString(ConnectionEngine engine, Connection connection)
+        {
+            return Convert.ToBase64String(ExportDocumentToBytes(engine, connection));
+        }
+
+        /// <summary>
+        /// The document as text: the text kinds as they are, HTML without its tags when <paramref name="stripMarkup"/>.
+        /// </summary>
+        public static string ExportDocumentToText(ConnectionEngine engine, Connection connection, bool stripMarkup, bool keepLineBreaks)
+        {
+            if (!IsEditor(connection))
+            {
+                return string.Empty;
+            }
+            string text = System.Text.Encoding.UTF8.GetString(ExportDocumentToBytes(engine, connection));
+            if (stripMarkup && connection.Document.DocumentType == DocumentConnectionType.Html)
+            {
+                text = System.Net.WebUtility.HtmlDecode(System.Text.RegularExpressions.Regex.Replace(text, "<[^>]*>", string.Empty));
+            }
+            return keepLineBreaks ? text : text.Replace("\r", string.Empty).Replace('\n', ' ');
+        }
+
+        /// <summary>
+        /// The file to open: the linked file, or the embedded content written to a temporary file (read only unless asked otherwise).
+        /// </summary>
+        public static string PrepareDocument(ConnectionEngine engine, Connection connection, bool tempDocumentReadOnly = true)
+        {
+            DocumentConnection document = connection.Document;
+            if (document.EmbeddedData is null)
+            {
+                return document.FileName;
+            }
+            string folder = Path.Combine(Path.GetTempPath(), "rdm-documents", connection.IDString);
+            Directory.CreateDirectory(folder);
+            string fileName = Path.Combine(folder, Path.GetFileName(document.FileName ?? connection.Name));
+            if (File.Exists(fileName))
+            {
+                File.SetAttributes(fileName, FileAttributes.Normal);
+            }
+            File.WriteAllBytes(fileName, document.EmbeddedData);
+            SetReadOnlyStateOnOpen(engine, connection, fileName, OpenConnectionMode.Default, tempDocumentReadOnly);
+            return fileName;
+        }
+
+        public static void SetReadOnlyStateOnOpen(ConnectionEngine engine, Connection connection, string fileName, OpenConnectionMode openConnectionMode, bool readOnly)
+        {
+            if (!string.IsNullOrEmpty(fileName) && File.Exists(fileName))
+            {
+                File.SetAttributes(fileName, readOnly ? FileAttributes.ReadOnly : FileAttributes.Normal);
+            }
         }
     }
 

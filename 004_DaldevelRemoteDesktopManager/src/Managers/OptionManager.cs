@@ -13,6 +13,9 @@ namespace Daldevel.RemoteDesktopManager.Managers
         private static Option options;
         private static OptionExtension optionExtension;
         private static OptionSensitive optionSensitive;
+        [ThreadStatic]
+        private static bool loading;
+        private static bool saveAfterLoad;
 
         public static Option Options
         {
@@ -62,6 +65,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
             {
                 try
                 {
+                    loading = true;
                     using (var reader = XmlReader.Create(fileName))
                     {
                         result = (Option)Serializer.Deserialize(reader);
@@ -71,6 +75,10 @@ namespace Daldevel.RemoteDesktopManager.Managers
                 catch (InvalidOperationException ex)
                 {
                     LogManager.LogError("Unable to read the options in " + fileName + ", the default options are used: " + ex.GetBaseException().Message);
+                }
+                finally
+                {
+                    loading = false;
                 }
             }
 
@@ -84,11 +92,22 @@ namespace Daldevel.RemoteDesktopManager.Managers
                 options = result;
                 optionSensitive = null;
             }
+            if (saveAfterLoad)
+            {
+                saveAfterLoad = false;
+                SaveOptions(false);
+            }
             return result;
         }
 
         public static void SaveOptions(bool refresh)
         {
+            // Options read from an older version ask to be saved while they are read: saved once they are.
+            if (loading)
+            {
+                saveAfterLoad = true;
+                return;
+            }
             Option current = Options;
             string fileName = FileManager.OptionsFileName;
             lock (sync)

@@ -1,4 +1,5 @@
 using System;
+using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Business.DataSources;
 
 namespace Daldevel.RemoteDesktopManager.Services
@@ -53,5 +54,34 @@ namespace Daldevel.RemoteDesktopManager.Services
         BaseConnectionDataSource[] DataSourceTypes { get; }
 
         void RegisterDataSource(BaseConnectionDataSource dataSource);
+    }
+
+    public interface IBaseConnectionTypeService : IService
+    {
+        IConnectionTypeDescriptor[] Descriptors { get; }
+    }
+
+    public interface IBaseConnectionTypeService<TType, TDescriptor> : IBaseConnectionTypeService where TDescriptor : IConnectionTypeDescriptor
+    {
+        new TDescriptor[] Descriptors { get; }
+
+        TDescriptor Find(ConnectionEngine engine, Connection connection);
+
+        TDescriptor Find(ConnectionEngine engine, TType connectionType, string connectionSubType);
+    }
+
+    public interface IDocumentTypeService : IService
+    {
+        string PrepareDocument(ConnectionEngine engine, Connection connection, bool tempDocumentReadOnly = true);
+    }
+
+    public interface INameIDService : IService
+    {
+        string GetNameID(ConnectionType connectionType, string connectionSubType);
+    }
+
+    public interface IMigrationConnectionService : IService
+    {
+        bool MigrateDataSource(ConnectionEngine engine);
     }
 }
