@@ -115,7 +115,7 @@ public class DataSourceTests
     public void DuplicateIdsAreRenewedAndServerDataSourcesReportThemselvesUnavailable()
     {
         using var settings = new Settings();
-        var first = new MariaDBConnectionDataSource { Name = "Maria", Server = "127.0.0.1" };
+        var first = new HubConnectionDataSource { Name = "Hub", Server = "hub.example.org" };
         var second = new SQLServerConnectionDataSource { Name = "Sql", ID = first.ID };
         var third = SQLite(settings, "Third");
         Guid thirdId = third.ID;
