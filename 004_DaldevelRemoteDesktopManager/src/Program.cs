@@ -110,7 +110,10 @@ namespace Daldevel.RemoteDesktopManager
             {
                 engine.Load();
             }
-            DataSourceManager.ApplyPolicies(engine, engine.DataSourceSettings, true);
+            if (!DataSourceManager.ApplyPolicies(engine, engine.DataSourceSettings, true))
+            {
+                LogManager.LogError($"The policies of the data source {dataSource.Name} could not be applied.");
+            }
             DataSourceManager.ProcessDataSourceSettingsPolicies(engine, true);
             DataSourceManager.ProcessDataSourceSystemMessage(engine);
             LogManager.LogInfo($"Data source {dataSource.Name} ({dataSource.DataSourceType}) open: {(dataSource.IsReady ? "ready" : "unavailable")}, {engine.Connections.Length} entries");

@@ -142,7 +142,6 @@ namespace Daldevel.RemoteDesktopManager.Business
             SupportExternal = true;
             SupportFullscreen = true;
             SupportKeepTabOpenedOnDisconnect = true;
-            SupportCredentials = false;
         }
     }
 }
