@@ -3,6 +3,9 @@ using System.Xml.Serialization;
 
 namespace Daldevel.RemoteDesktopManager.Business.DataSources
 {
+    /// <summary>
+    /// Stand-in: entries kept on the Hub service, which can't be reached here; the data source reports itself unavailable.
+    /// </summary>
     [Serializable]
     public class HubConnectionDataSource : UnavailableConnectionDataSource
     {
