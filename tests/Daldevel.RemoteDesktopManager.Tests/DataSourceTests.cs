@@ -60,6 +60,21 @@ public class DataSourceTests
     }
 
     [Fact]
+    public void DataSourcesOfOlderOptionsAreKeptByTheNextSave()
+    {
+        using var settings = new Settings();
+        File.WriteAllText(FileManager.OptionsFileName,
+            "<Option><DataSources><XmlConnectionDataSource><Name>Old</Name><IsDefault>true</IsDefault></XmlConnectionDataSource></DataSources></Option>");
+        OptionManager.LoadOptions();
+        Assert.Equal("Old", DataSourceManager.GetDefaultDataSource().Name);
+
+        OptionManager.SaveOptions(false);
+        OptionManager.LoadOptions();
+
+        Assert.Equal("Old", Assert.Single(DataSourceManager.DataSources).Name);
+    }
+
+    [Fact]
     public void ASQLiteDatabaseIsUpgradedThenKeepsEntriesAndSettings()
     {
         using var settings = new Settings();

@@ -129,14 +129,17 @@ namespace Daldevel.RemoteDesktopManager.Managers
         /// </summary>
         public static void SaveOptionsSensitive()
         {
-            OptionSensitive sensitive = OptionSensitive;
+            Options.OptionSensitivePacked = Pack(OptionSensitive);
+            SaveOptions(false);
+        }
+
+        private static byte[] Pack(OptionSensitive sensitive)
+        {
             using (var writer = new StringWriter())
             {
                 new XmlSerializer(typeof(OptionSensitive)).Serialize(writer, sensitive);
-                string packed = UnsafeEncryptionManager.Obfuscate(writer.ToString(), SensitiveKey);
-                Options.OptionSensitivePacked = System.Text.Encoding.ASCII.GetBytes(packed);
+                return System.Text.Encoding.ASCII.GetBytes(UnsafeEncryptionManager.Obfuscate(writer.ToString(), SensitiveKey));
             }
-            SaveOptions(false);
         }
 
         private static string SensitiveKey => UserDefaultsManager.ApplicationInstallUniqueID.ToString();
@@ -161,7 +164,13 @@ namespace Daldevel.RemoteDesktopManager.Managers
                     LogManager.LogError("Unable to read the data sources of the options: " + ex.GetBaseException().Message);
                 }
             }
-            return new OptionSensitive { DataSources = option.DataSourcesLegacy };
+            var legacy = new OptionSensitive { DataSources = option.DataSourcesLegacy };
+            if (legacy.HasDataSources)
+            {
+                // The plain list is not written back: the next save keeps the data sources packed.
+                option.OptionSensitivePacked = Pack(legacy);
+            }
+            return legacy;
         }
 
         private static OptionExtension LoadOptionExtension()
