@@ -85,7 +85,7 @@ namespace Daldevel.RemoteDesktopManager
 
         /// <summary>
         /// Opens the data source that the options mark as default (on a first start, a SQLite data source in the
-        /// settings folder), upgrades its database when needed and applies its settings and policies.
+        /// settings folder), upgrades its database and migrates its entries when needed and applies its settings and policies.
         /// </summary>
         private static void OpenDefaultDataSource(string settingsDirectory)
         {
@@ -109,6 +109,10 @@ namespace Daldevel.RemoteDesktopManager
             if (DataSourceManager.IsDatabaseUpgradeRequired(dataSource) && DataSourceManager.UpgradeDatabase(engine))
             {
                 engine.Load();
+            }
+            if (dataSource.IsReady && !dataSource.IsReadOnly && MigrationConnectionManager.MigrateDataSource(engine))
+            {
+                LogManager.LogInfo("Entries of an older version migrated");
             }
             if (!DataSourceManager.ApplyPolicies(engine, engine.DataSourceSettings, true))
             {
