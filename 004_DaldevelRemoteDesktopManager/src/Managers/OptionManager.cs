@@ -11,6 +11,11 @@ namespace Daldevel.RemoteDesktopManager.Managers
         private static readonly object sync = new object();
         private static XmlSerializer serializer;
         private static Option options;
+        private static OptionExtension optionExtension;
+        private static OptionSensitive optionSensitive;
+        [ThreadStatic]
+        private static bool loading;
+        private static bool saveAfterLoad;
 
         public static Option Options
         {
@@ -25,6 +30,31 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
         public static bool OptionsFileExists => File.Exists(FileManager.OptionsFileName);
 
+        public static bool OptionsLoaded
+        {
+            get
+            {
+                lock (sync)
+                {
+                    return options != null;
+                }
+            }
+        }
+
+        public static OptionSensitive OptionSensitive
+        {
+            get
+            {
+                Option current = Options;
+                lock (sync)
+                {
+                    return optionSensitive ??= UnpackOptionSensitive(current);
+                }
+            }
+        }
+
+        public static OptionExtension OptionExtension => optionExtension ??= LoadOptionExtension();
+
         private static XmlSerializer Serializer => serializer ??= new XmlSerializer(typeof(Option));
 
         public static Option LoadOptions()
@@ -35,6 +65,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
             {
                 try
                 {
+                    loading = true;
                     using (var reader = XmlReader.Create(fileName))
                     {
                         result = (Option)Serializer.Deserialize(reader);
@@ -44,6 +75,10 @@ namespace Daldevel.RemoteDesktopManager.Managers
                 catch (InvalidOperationException ex)
                 {
                     LogManager.LogError("Unable to read the options in " + fileName + ", the default options are used: " + ex.GetBaseException().Message);
+                }
+                finally
+                {
+                    loading = false;
                 }
             }
 
@@ -55,12 +90,24 @@ namespace Daldevel.RemoteDesktopManager.Managers
             lock (sync)
             {
                 options = result;
+                optionSensitive = null;
+            }
+            if (saveAfterLoad)
+            {
+                saveAfterLoad = false;
+                SaveOptions(false);
             }
             return result;
         }
 
         public static void SaveOptions(bool refresh)
         {
+            // Options read from an older version ask to be saved while they are read: saved once they are.
+            if (loading)
+            {
+                saveAfterLoad = true;
+                return;
+            }
             Option current = Options;
             string fileName = FileManager.OptionsFileName;
             lock (sync)
@@ -75,6 +122,88 @@ namespace Daldevel.RemoteDesktopManager.Managers
                 File.Move(tempFileName, fileName, true);
             }
             LogManager.LogDebug("Options saved to " + fileName);
+        }
+
+        /// <summary>
+        /// Packs the sensitive options, obfuscated with this installation's id, into the options and saves them.
+        /// </summary>
+        public static void SaveOptionsSensitive()
+        {
+            Options.OptionSensitivePacked = Pack(OptionSensitive);
+            SaveOptions(false);
+        }
+
+        private static byte[] Pack(OptionSensitive sensitive)
+        {
+            using (var writer = new StringWriter())
+            {
+                new XmlSerializer(typeof(OptionSensitive)).Serialize(writer, sensitive);
+                return System.Text.Encoding.ASCII.GetBytes(UnsafeEncryptionManager.Obfuscate(writer.ToString(), SensitiveKey));
+            }
+        }
+
+        private static string SensitiveKey => UserDefaultsManager.ApplicationInstallUniqueID.ToString();
+
+        /// <summary>
+        /// The sensitive options packed in the options; options of older versions keep the data sources in plain.
+        /// </summary>
+        private static OptionSensitive UnpackOptionSensitive(Option option)
+        {
+            if (option.OptionSensitivePacked is { Length: > 0 } packed)
+            {
+                try
+                {
+                    string xml = UnsafeEncryptionManager.Deobfuscate(System.Text.Encoding.ASCII.GetString(packed), SensitiveKey);
+                    using (var reader = new StringReader(xml))
+                    {
+                        return (OptionSensitive)new XmlSerializer(typeof(OptionSensitive)).Deserialize(reader);
+                    }
+                }
+                catch (Exception ex) when (ex is InvalidOperationException or FormatException or System.Security.Cryptography.CryptographicException)
+                {
+                    LogManager.LogError("Unable to read the data sources of the options: " + ex.GetBaseException().Message);
+                }
+            }
+            var legacy = new OptionSensitive { DataSources = option.DataSourcesLegacy };
+            if (legacy.HasDataSources)
+            {
+                // The plain list is not written back: the next save keeps the data sources packed.
+                option.OptionSensitivePacked = Pack(legacy);
+            }
+            return legacy;
+        }
+
+        private static OptionExtension LoadOptionExtension()
+        {
+            string fileName = FileManager.OptionExtensionFileName;
+            if (File.Exists(fileName))
+            {
+                try
+                {
+                    using (var reader = XmlReader.Create(fileName))
+                    {
+                        return (OptionExtension)new XmlSerializer(typeof(OptionExtension)).Deserialize(reader);
+                    }
+                }
+                catch (InvalidOperationException ex)
+                {
+                    LogManager.LogError("Unable to read " + fileName + ": " + ex.GetBaseException().Message);
+                }
+            }
+            return new OptionExtension();
+        }
+
+        public static void SaveOptionExtension()
+        {
+            string fileName = FileManager.OptionExtensionFileName;
+            lock (sync)
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(fileName));
+                using (var writer = XmlWriter.Create(fileName, new XmlWriterSettings { Indent = true }))
+                {
+                    new XmlSerializer(typeof(OptionExtension)).Serialize(writer, OptionExtension);
+                }
+            }
         }
     }
 }

@@ -1,9 +1,15 @@
 using System;
+using System.Xml.Serialization;
 
 namespace Daldevel.RemoteDesktopManager.Business.DataSources
 {
+    /// <summary>
+    /// Stand-in: entries kept on an FTP server, which can't be reached here; the data source reports itself unavailable.
+    /// </summary>
     [Serializable]
-    public class FtpConnectionDataSource : BaseConnectionDataSource
+    public class FtpConnectionDataSource : UnavailableConnectionDataSource
     {
+        [XmlIgnore]
+        public override DataSourceType DataSourceType => DataSourceType.Ftp;
     }
 }

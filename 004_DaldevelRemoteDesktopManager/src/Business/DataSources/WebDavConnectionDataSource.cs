@@ -1,9 +1,15 @@
 using System;
+using System.Xml.Serialization;
 
 namespace Daldevel.RemoteDesktopManager.Business.DataSources
 {
+    /// <summary>
+    /// Stand-in: entries kept on a WebDAV server, which can't be reached here; the data source reports itself unavailable.
+    /// </summary>
     [Serializable]
-    public class WebDavConnectionDataSource : BaseConnectionDataSource
+    public class WebDavConnectionDataSource : UnavailableConnectionDataSource
     {
+        [XmlIgnore]
+        public override DataSourceType DataSourceType => DataSourceType.WebDav;
     }
 }

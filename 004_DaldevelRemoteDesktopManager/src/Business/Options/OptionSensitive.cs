@@ -1,0 +1,75 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Daldevel.RemoteDesktopManager.Business.DataSources;
+using System.Xml.Serialization;
+
+namespace Daldevel.RemoteDesktopManager.Business.Options
+{
+    /// <summary>
+    /// The options that hold secrets (the data sources, with their passwords), packed into the options file.
+    /// </summary>
+    [Serializable]
+    public class OptionSensitive
+    {
+        private readonly List<BaseConnectionDataSource> dataSources = new List<BaseConnectionDataSource>();
+
+        [XmlArrayItem(typeof(DaldevelOnlineDriveConnectionDataSource))]
+        [XmlArrayItem(typeof(DropBoxConnectionDataSource))]
+        [XmlArrayItem(typeof(FtpConnectionDataSource))]
+        [XmlArrayItem(typeof(GoogleDriveConnectionDataSource))]
+        [XmlArrayItem(typeof(HubConnectionDataSource))]
+        [XmlArrayItem(typeof(HubPersonalConnectionDataSource))]
+        [XmlArrayItem(typeof(MariaDBConnectionDataSource))]
+        [XmlArrayItem(typeof(MySQLConnectionDataSource))]
+        [XmlArrayItem(typeof(RDMOConnectionDataSource))]
+        [XmlArrayItem(typeof(RDMSConnectionDataSource))]
+        [XmlArrayItem(typeof(S3ConnectionDataSource))]
+        [XmlArrayItem(typeof(SFTPConnectionDataSource))]
+        [XmlArrayItem(typeof(SQLServerConnectionDataSource))]
+        [XmlArrayItem(typeof(SQLiteConnectionDataSource))]
+        [XmlArrayItem(typeof(WebConnectionDataSource))]
+        [XmlArrayItem(typeof(WebDavConnectionDataSource))]
+        [XmlArrayItem(typeof(XmlConnectionDataSource))]
+        [XmlArray("DataSources")]
+        public BaseConnectionDataSource[] DataSources
+        {
+            get { return dataSources.ToArray(); }
+            set
+            {
+                dataSources.Clear();
+                dataSources.AddRange(value ?? Array.Empty<BaseConnectionDataSource>());
+            }
+        }
+
+        [XmlIgnore]
+        public bool HasDataSources => dataSources.Count > 0;
+
+        [XmlIgnore]
+        public BaseConnectionDataSource FirstDataSource => dataSources.FirstOrDefault();
+
+        public void AddDataSource(BaseConnectionDataSource dataSource)
+        {
+            dataSources.Add(dataSource);
+        }
+
+        public bool RemoveDataSource(BaseConnectionDataSource dataSource)
+        {
+            if (!dataSources.Remove(dataSource))
+            {
+                return false;
+            }
+            dataSource.IsRemoved = true;
+            return true;
+        }
+    }
+
+    /// <summary>
+    /// Options kept apart from the main file: the system messages that the user chose not to see again.
+    /// </summary>
+    [Serializable]
+    public class OptionExtension
+    {
+        public List<IgnoredSystemMessageInfo> IgnoredSystemMessageList { get; set; } = new List<IgnoredSystemMessageInfo>();
+    }
+}
