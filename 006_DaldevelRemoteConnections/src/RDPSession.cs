@@ -154,11 +154,11 @@ namespace Daldevel.RemoteConnections
 
             Rdp = rdp;
             Rdp.InitialBuffer = MemoryBuffer.Handle;
-            Rdp.HomePath = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
+            Rdp.HomePath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.UserProfile);
             Rdp.SetConsoleMode(settings.ConsoleMode, settings.RestrictedAdminMode);
             if (!string.IsNullOrEmpty(settings.LoadBalanceInfo))
             {
-                Rdp.LoadBalanceInfo = settings.LoadBalanceInfo;
+                NativeRdp.SetLoadBalanceInfo(Rdp, settings.LoadBalanceInfo);
             }
             Rdp.RedirectClipboard = settings.RedirectClipboard;
             if (settings.RedirectClipboard)
@@ -422,7 +422,7 @@ namespace Daldevel.RemoteConnections
             parsingBehaviour = CredentialParsingBehaviour.Simulate;
             if (!string.IsNullOrEmpty(settings.Username) && !string.IsNullOrEmpty(settings.Password))
             {
-                if (reason == AuthReason.MismatchedCredentials || reason == AuthReason.NLA)
+                if (reason == AuthReason.AUTH_TLS || reason == AuthReason.AUTH_NLA)
                 {
                     return true;
                 }
@@ -507,7 +507,7 @@ namespace Daldevel.RemoteConnections
             parsingBehaviour = CredentialParsingBehaviour.Simulate;
             if (!string.IsNullOrEmpty(settings.GatewayUsername) && !string.IsNullOrEmpty(settings.GatewayPassword))
             {
-                if (reason == AuthReason.MismatchedCredentials || reason == AuthReason.NLA)
+                if (reason == AuthReason.AUTH_TLS || reason == AuthReason.AUTH_NLA)
                 {
                     return false;
                 }

@@ -26,6 +26,16 @@ namespace Foundation
             return dictionary;
         }
 
+        public static NSDictionary FromObjectsAndKeys(NSObject[] objects, NSObject[] keys)
+        {
+            var dictionary = new NSDictionary();
+            for (int i = 0; i < objects.Length && i < keys.Length; i++)
+            {
+                dictionary.Values[keys[i].ToString()] = objects[i];
+            }
+            return dictionary;
+        }
+
         public bool ContainsKey(NSObject key)
         {
             return Values.ContainsKey(key.ToString());

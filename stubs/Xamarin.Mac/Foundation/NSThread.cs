@@ -15,5 +15,7 @@ namespace Foundation
         public static NSThread Current => new NSThread(Thread.CurrentThread);
 
         public bool IsMainThread => thread == NSRunLoop.MainThread;
+
+        public static bool IsMain => Thread.CurrentThread == NSRunLoop.MainThread;
     }
 }

@@ -1,0 +1,83 @@
+using System.Runtime.InteropServices;
+using Daldevel.Rdp.Native;
+using Daldevel.Rdp.Tests;
+using Xunit;
+
+namespace Daldevel.RemoteConnections.Tests;
+
+[Collection(RdpCollection.Name)]
+public class SessionTests
+{
+    private readonly RdpServers servers;
+
+    public SessionTests(RdpServers servers)
+    {
+        this.servers = servers;
+    }
+
+    private RDPSettings Settings(int port, string password = RdpServers.Password, bool nla = false, int width = 1024, int height = 768) => new()
+    {
+        Host = "127.0.0.1",
+        Port = (uint)port,
+        Username = RdpServers.User,
+        Password = password,
+        UseTLS = !nla,
+        UseNLA = nla,
+        Width = width,
+        Height = height,
+
+    };
+
+    private static bool Wait(Func<bool> condition, int milliseconds = 15000)
+    {
+        var end = DateTime.UtcNow.AddMilliseconds(milliseconds);
+        while (!condition())
+        {
+            if (DateTime.UtcNow > end)
+            {
+                return false;
+            }
+            Thread.Sleep(50);
+        }
+        return true;
+    }
+
+    private static uint Pixel(IRDPSession session, int x, int y)
+    {
+        var buffer = session.GetBuffer();
+        return buffer == null || buffer.Handle == 0 ? 0 : (uint)Marshal.ReadInt32(buffer.Handle, (y * session.Width + x) * 4);
+    }
+
+    [Fact]
+    public void InProcessSessionShowsTheDesktopTakesInputAndDisconnects()
+    {
+        servers.X("xsetroot", "-solid #2a6f3c");
+        var regions = 0;
+        (int, int) size = default;
+        using var disconnected = new ManualResetEventSlim();
+
+        using var session = new RDPSession();
+        session.SetSettings(Settings(servers.TlsPort, width: 800, height: 600));
+        session.OnVerifyX509Certificate = (data, host, port, flags) => data.Contains("BEGIN CERTIFICATE") && port == servers.TlsPort ? 1 : 0;
+        session.OnRegionUpdated = (x, y, w, h) => Interlocked.Increment(ref regions);
+        session.OnDesktopSizeChanged = (w, h) => size = (w, h);
+        session.OnDisconnectionCompleted = disconnected.Set;
+
+        var error = session.Connect();
+        Assert.True(error == 0, session.GetErrorInfoString(error));
+        session.StartUpdateProcess();
+        Assert.True(session.Connected);
+
+        // the server gives its own size: the buffer follows it
+        Assert.True(Wait(() => regions > 0 && Pixel(session, 1000, 700) == 0xFF2A6F3C));
+        Assert.Equal((1024, 768), size);
+        Assert.Equal(1024 * 768 * 4, session.GetBuffer().Size);
+
+        session.SendMouseInput(NativeRdp.PTRFLAGS_MOVE, 321, 234);
+        Assert.True(Wait(() => servers.X("xdotool", "getmouselocation").StartsWith("x:321 y:234")));
+
+        session.Disconnect();
+        Assert.True(disconnected.Wait(10000));
+        Assert.False(session.Connected);
+    }
+}
