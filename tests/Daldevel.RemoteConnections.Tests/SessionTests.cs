@@ -80,4 +80,53 @@ public class SessionTests
         Assert.True(disconnected.Wait(10000));
         Assert.False(session.Connected);
     }
+
+    [Fact]
+    public void SandboxedSessionRunsInTheHelperAndReportsItsDeath()
+    {
+        servers.X("xsetroot", "-solid #c04020");
+        var regions = 0;
+        var asked = new List<string>();
+        string certificate = null;
+        using var terminated = new ManualResetEventSlim();
+
+        using var session = new SandboxedRDPSession(null, true, terminated.Set, (output, isError) => { });
+        Assert.True(session.Launched);
+
+        // no password stored: the helper asks for one, the answer goes back through the ref strings
+        session.SetSettings(Settings(servers.NlaPort, password: string.Empty, nla: true, width: 800, height: 600));
+        session.OnAuthentication = (ref string user, ref string password, ref string domain) =>
+        {
+            asked.Add(user);
+            password = RdpServers.Password;
+            return true;
+        };
+        session.OnVerifyX509Certificate = (data, host, port, flags) =>
+        {
+            certificate = $"{host}:{port}";
+            return 1;
+        };
+        session.OnRegionUpdated = (x, y, w, h) => Interlocked.Increment(ref regions);
+        session.OnDesktopSizeChanged = (w, h) => { };
+
+        var error = session.Connect();
+        Assert.True(error == 0, session.GetErrorInfoString(error));
+        session.StartUpdateProcess();
+        Assert.Equal(new[] { RdpServers.User }, asked);
+        Assert.Equal($"127.0.0.1:{servers.NlaPort}", certificate);
+        Assert.True(session.Connected);
+
+        // frames come through shared memory, mapped again at the server's size
+        Assert.True(Wait(() => regions > 0 && Pixel(session, 1000, 700) == 0xFFC04020));
+        Assert.Equal((1024, 768), (session.Width, session.Height));
+
+        session.SendMouseInput(NativeRdp.PTRFLAGS_MOVE, 123, 45);
+        Assert.True(Wait(() => servers.X("xdotool", "getmouselocation").StartsWith("x:123 y:45")));
+
+        var process = (RDPProcess)typeof(SandboxedRDPSession).GetField("process", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(session);
+        var helper = (System.Diagnostics.Process)typeof(RDPProcess).GetField("process", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(process);
+        helper.Kill();
+        Assert.True(terminated.Wait(10000));
+        Assert.False(session.Connected);
+    }
 }

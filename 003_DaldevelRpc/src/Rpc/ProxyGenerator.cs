@@ -271,6 +271,11 @@ namespace {0}
                 return string.Empty;
             }
 
+            if (type.IsGenericType)
+            {
+                return $"{type.GetGenericTypeDefinition().FullName.Split('`')[0]}<{string.Join(", ", type.GetGenericArguments().Select(this.GetReturnType))}>";
+            }
+
             if (!this.returnTypes.TryGetValue(type.FullName, out string typeName))
             {
                 return type.FullName;
