@@ -129,4 +129,45 @@ public class SessionTests
         Assert.True(terminated.Wait(10000));
         Assert.False(session.Connected);
     }
+
+    [Fact]
+    public void RefusedConnectionWrongPasswordAndRefusedCertificateGiveTheirErrorCodes()
+    {
+        // nothing listens: the desktop size is settled (scaled, even width) before the connection fails
+        using (var session = new RDPSession())
+        {
+            var settings = Settings(RdpServers.FreePort(), width: 333, height: 201);
+            settings.OptimizeForRetinaDisplays = true;
+            settings.ScaleFactor = 1.5;
+            session.SetSettings(settings);
+
+            var error = session.Connect();
+            Assert.Equal("ERRCONNECT_CONNECT_TRANSPORT_FAILED", NativeRdp.GetLastErrorName((uint)error));
+            Assert.Equal(NativeRdp.GetLastErrorString((uint)error), session.GetErrorInfoString(error));
+            Assert.Equal((498, 301), (settings.Width, settings.Height));
+            Assert.False(session.Connected);
+        }
+
+        // stored credentials are not asked for again: the server refuses the wrong password
+        using (var session = new RDPSession())
+        {
+            var asked = false;
+            session.SetSettings(Settings(servers.NlaPort, password: "wrong", nla: true));
+            session.OnVerifyX509Certificate = (data, host, port, flags) => 1;
+            session.OnAuthentication = (ref string user, ref string password, ref string domain) => asked = true;
+
+            var error = session.Connect();
+            Assert.Equal("ERRCONNECT_AUTHENTICATION_FAILED", NativeRdp.GetLastErrorName((uint)error));
+            Assert.Equal(NativeRdp.GetLastErrorString((uint)error), session.GetErrorInfoString(error));
+            Assert.False(asked);
+        }
+
+        // with nobody to ask, the server's certificate is refused
+        using (var session = new RDPSession())
+        {
+            session.SetSettings(Settings(servers.TlsPort));
+            var error = session.Connect();
+            Assert.Equal("ERRCONNECT_TLS_CONNECT_FAILED", NativeRdp.GetLastErrorName((uint)error));
+        }
+    }
 }
