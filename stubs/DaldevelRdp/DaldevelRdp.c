@@ -1091,13 +1091,13 @@ EXPORT int csharp_freerdp_create_virtual_channels(freerdp* instance, const char*
 	return cs->virtualChannelNames ? 1 : 0;
 }
 
-/* message is a BSTR (UTF-16); size is its length in characters; the channel carries it as UTF-8 */
+/* message is a BSTR (UTF-16); size is its length in bytes, as RDPSession gives it; the channel carries the UTF-16 text,
+ * the form in which RDPSession reads what arrives */
 EXPORT UINT32 csharp_freerdp_channel_write(freerdp* instance, const char* name, const WCHAR* message, int size)
 {
 	csContext* cs = CS(instance);
 	csVirtualChannel* vc = NULL;
-	size_t length = 0;
-	char* data;
+	BYTE* data;
 	UINT rc;
 
 	for (size_t i = 0; i < cs->vcCount; i++)
@@ -1109,11 +1109,12 @@ EXPORT UINT32 csharp_freerdp_channel_write(freerdp* instance, const char* name, 
 	if (!vc->openHandle)
 		return CHANNEL_RC_NOT_OPEN;
 
-	data = ConvertWCharNToUtf8Alloc(message, (size_t)size, &length);
+	data = malloc(size > 0 ? (size_t)size : 1);
 	if (!data)
 		return CHANNEL_RC_NO_MEMORY;
+	memcpy(data, message, size > 0 ? (size_t)size : 0);
 
-	rc = vc->entryPoints.pVirtualChannelWriteEx(vc->initHandle, vc->openHandle, data, (ULONG)length, data);
+	rc = vc->entryPoints.pVirtualChannelWriteEx(vc->initHandle, vc->openHandle, data, (ULONG)size, data);
 	if (rc != CHANNEL_RC_OK)
 		free(data);
 	return rc;
