@@ -4,9 +4,16 @@ using Daldevel.Rdp.Native;
 
 // Connects to an RDP server, reports what arrives and sends the input given on the command line:
 //   host port user password [tls|nla] [seconds] [move:X,Y] [click:X,Y] [type:TEXT] [key:SCANCODE]
+// or runs a session of 006 (Sessions.cs): session|sandboxed host port user [password] ...
+if (args.Length > 0 && (args[0] == "session" || args[0] == "sandboxed"))
+{
+    return Sessions.Run(args);
+}
+
 if (args.Length < 4)
 {
     Console.WriteLine("usage: host port user password [tls|nla] [seconds] [move:X,Y] [click:X,Y] [type:TEXT] [key:SCANCODE]");
+    Console.WriteLine("       session|sandboxed host port user [password] [tls|nla] [seconds] [move:X,Y] [type:TEXT] [jump:CHANNEL:TEXT]");
     return 2;
 }
 
