@@ -54,6 +54,8 @@ public class SessionTests
         servers.X("xsetroot", "-solid #2a6f3c");
         var regions = 0;
         (int, int) size = default;
+        (uint, uint) cursor = default;
+        var cursorsSet = 0;
         using var disconnected = new ManualResetEventSlim();
 
         using var session = new RDPSession();
@@ -61,6 +63,8 @@ public class SessionTests
         session.OnVerifyX509Certificate = (data, host, port, flags) => data.Contains("BEGIN CERTIFICATE") && port == servers.TlsPort ? 1 : 0;
         session.OnRegionUpdated = (x, y, w, h) => Interlocked.Increment(ref regions);
         session.OnDesktopSizeChanged = (w, h) => size = (w, h);
+        session.OnNewCursor = (id, data, x, y, w, h, hotX, hotY) => cursor = (w, h);
+        session.OnSetCursor = id => Interlocked.Increment(ref cursorsSet);
         session.OnDisconnectionCompleted = disconnected.Set;
 
         var error = session.Connect();
@@ -75,6 +79,16 @@ public class SessionTests
 
         session.SendMouseInput(NativeRdp.PTRFLAGS_MOVE, 321, 234);
         Assert.True(Wait(() => servers.X("xdotool", "getmouselocation").StartsWith("x:321 y:234")));
+
+        // another cursor on the display comes as a new pointer, which is then set
+        var change = 0;
+        Assert.True(Wait(() =>
+        {
+            servers.X("xsetroot", change++ % 2 == 0 ? "-cursor_name watch" : "-cursor_name left_ptr");
+            Thread.Sleep(300);
+            return cursorsSet > 0;
+        }));
+        Assert.NotEqual(0u, cursor.Item1 * cursor.Item2);
 
         session.Disconnect();
         Assert.True(disconnected.Wait(10000));
@@ -108,6 +122,13 @@ public class SessionTests
         };
         session.OnRegionUpdated = (x, y, w, h) => Interlocked.Increment(ref regions);
         session.OnDesktopSizeChanged = (w, h) => { };
+        byte[] cursor = null;
+        session.OnNewCursor = (id, data, x, y, w, h, hotX, hotY) =>
+        {
+            var pixels = new byte[w * h * 4];
+            Marshal.Copy((IntPtr)data, pixels, 0, pixels.Length);
+            cursor = pixels;
+        };
 
         var error = session.Connect();
         Assert.True(error == 0, session.GetErrorInfoString(error));
@@ -122,6 +143,16 @@ public class SessionTests
 
         session.SendMouseInput(NativeRdp.PTRFLAGS_MOVE, 123, 45);
         Assert.True(Wait(() => servers.X("xdotool", "getmouselocation").StartsWith("x:123 y:45")));
+
+        // the cursor's pixels come through shared memory named after it
+        var change = 0;
+        Assert.True(Wait(() =>
+        {
+            servers.X("xsetroot", change++ % 2 == 0 ? "-cursor_name watch" : "-cursor_name left_ptr");
+            Thread.Sleep(300);
+            return cursor != null;
+        }));
+        Assert.Contains(cursor, b => b != 0);
 
         var process = (RDPProcess)typeof(SandboxedRDPSession).GetField("process", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(session);
         var helper = (System.Diagnostics.Process)typeof(RDPProcess).GetField("process", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(process);
