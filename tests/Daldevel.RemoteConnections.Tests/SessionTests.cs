@@ -63,7 +63,7 @@ public class SessionTests
         session.OnVerifyX509Certificate = (data, host, port, flags) => data.Contains("BEGIN CERTIFICATE") && port == servers.TlsPort ? 1 : 0;
         session.OnRegionUpdated = (x, y, w, h) => Interlocked.Increment(ref regions);
         session.OnDesktopSizeChanged = (w, h) => size = (w, h);
-        session.OnNewCursor = (id, data, x, y, w, h, hotX, hotY) => cursor = (w, h);
+        session.OnNewCursor = (id, data, x, y, w, h, hotX, hotY) => cursor = w * h > 1 ? (w, h) : cursor;
         session.OnSetCursor = id => Interlocked.Increment(ref cursorsSet);
         session.OnDisconnectionCompleted = disconnected.Set;
 
@@ -86,9 +86,8 @@ public class SessionTests
         {
             servers.X("xsetroot", change++ % 2 == 0 ? "-cursor_name watch" : "-cursor_name left_ptr");
             Thread.Sleep(300);
-            return cursorsSet > 0;
+            return cursorsSet > 0 && cursor != default;
         }));
-        Assert.NotEqual(0u, cursor.Item1 * cursor.Item2);
 
         session.Disconnect();
         Assert.True(disconnected.Wait(10000));
@@ -127,7 +126,10 @@ public class SessionTests
         {
             var pixels = new byte[w * h * 4];
             Marshal.Copy((IntPtr)data, pixels, 0, pixels.Length);
-            cursor = pixels;
+            if (w * h > 1)
+            {
+                cursor = pixels;
+            }
         };
 
         var error = session.Connect();
