@@ -161,6 +161,7 @@ public class SessionTests
         helper.Kill();
         Assert.True(terminated.Wait(10000));
         Assert.False(session.Connected);
+        File.Delete($"/dev/shm/daldevel-rdp-{process.ID}");
     }
 
     [Fact]
@@ -202,5 +203,29 @@ public class SessionTests
             var error = session.Connect();
             Assert.Equal("ERRCONNECT_TLS_CONNECT_FAILED", NativeRdp.GetLastErrorName((uint)error));
         }
+    }
+
+    [Fact]
+    public void UnifiedMemorySurfaceOfTheHelperIsLookedUpByItsId()
+    {
+        servers.X("xsetroot", "-solid #3050a0");
+        var surfaces = new List<uint>();
+
+        using var session = new SandboxedRDPSession(null, true, () => { }, (output, isError) => { });
+        var settings = Settings(servers.TlsPort, width: 800, height: 600);
+        settings.UseUnifiedMemory = true;
+        session.SetSettings(settings);
+        session.OnVerifyX509Certificate = (data, host, port, flags) => 1;
+        session.OnDesktopSizeChanged = (w, h) => { };
+        session.OnSurfaceCreated = id => surfaces.Add(id);
+
+        Assert.Equal(0, session.Connect());
+        session.StartUpdateProcess();
+
+        // the server's size makes a new surface, which the application finds by the id it is given
+        Assert.True(Wait(() => surfaces.Count > 0 && Pixel(session, 1000, 700) == 0xFF3050A0));
+        Assert.True(session.GetBuffer().SurfaceBacked);
+        Assert.Equal(1024 * 768 * 4, session.GetBuffer().Size);
+        session.Disconnect();
     }
 }
