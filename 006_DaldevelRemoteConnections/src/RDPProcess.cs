@@ -83,17 +83,23 @@ namespace Daldevel.RemoteConnections
             }
 
             var end = DateTime.UtcNow + LaunchTimeout;
-            while (!ready.Wait(100))
+            try
             {
-                if (process.HasExited || DateTime.UtcNow > end)
+                while (!ready.Wait(100))
                 {
-                    Stop();
-                    server.Close();
-                    return false;
+                    if (process.HasExited || DateTime.UtcNow > end)
+                    {
+                        Stop();
+                        server.Close();
+                        return false;
+                    }
                 }
             }
+            finally
+            {
+                RDMProxy.ClientConnectedCallback = null;
+            }
 
-            RDMProxy.ClientConnectedCallback = null;
             RDPProxy = server.InstanciateProxy<IRDPProxy>();
             SetConnected(true);
             return true;

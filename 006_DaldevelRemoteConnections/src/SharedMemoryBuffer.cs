@@ -6,7 +6,8 @@ namespace Daldevel.RemoteConnections
 {
     /// <summary>
     /// A pixel buffer that two processes map by name: the process that draws creates it (and removes the name when it
-    /// lets it go), the other one opens it (size 0: as large as it is). The memory is a file under /dev/shm, named after the id.
+    /// lets it go), the other one opens it (size 0: as large as it is). The memory is a file under /dev/shm, named after
+    /// the id, that only the user can read.
     /// </summary>
     public unsafe class SharedMemoryBuffer : IMemoryBuffer
     {
@@ -28,7 +29,12 @@ namespace Daldevel.RemoteConnections
                 File.Delete(path);
             }
 
-            file = MemoryMappedFile.CreateFromFile(path, create ? FileMode.CreateNew : FileMode.Open, null, size, MemoryMappedFileAccess.ReadWrite);
+            var options = new FileStreamOptions { Mode = create ? FileMode.CreateNew : FileMode.Open, Access = FileAccess.ReadWrite, Share = FileShare.ReadWrite };
+            if (create && !OperatingSystem.IsWindows())
+            {
+                options.UnixCreateMode = UnixFileMode.UserRead | UnixFileMode.UserWrite;
+            }
+            file = MemoryMappedFile.CreateFromFile(new FileStream(path, options), null, size, MemoryMappedFileAccess.ReadWrite, HandleInheritability.None, false);
             view = file.CreateViewAccessor(0, size, MemoryMappedFileAccess.ReadWrite);
             Size = size > 0 ? size : (int)new FileInfo(path).Length;
             byte* pointer = null;
