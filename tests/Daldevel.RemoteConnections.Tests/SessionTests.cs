@@ -13,6 +13,8 @@ public class SessionTests
     public SessionTests(RdpServers servers)
     {
         this.servers = servers;
+        // the helper process gets the OpenSSL configuration (legacy provider for NTLM) that the servers use
+        System.Environment.SetEnvironmentVariable("OPENSSL_CONF", Path.Combine(servers.Root, "openssl.cnf"));
     }
 
     private RDPSettings Settings(int port, string password = RdpServers.Password, bool nla = false, int width = 1024, int height = 768) => new()
