@@ -27,7 +27,6 @@ public class SessionTests
         UseNLA = nla,
         Width = width,
         Height = height,
-
     };
 
     private static bool Wait(Func<bool> condition, int milliseconds = 15000)
@@ -212,8 +211,9 @@ public class SessionTests
     {
         servers.X("xsetroot", "-solid #3050a0");
         var surfaces = new List<uint>();
+        var terminated = false;
 
-        using var session = new SandboxedRDPSession(null, true, () => { }, (output, isError) => { });
+        using var session = new SandboxedRDPSession(null, true, () => terminated = true, (output, isError) => { });
         var settings = Settings(servers.TlsPort, width: 800, height: 600);
         settings.UseUnifiedMemory = true;
         session.SetSettings(settings);
@@ -228,6 +228,10 @@ public class SessionTests
         Assert.True(Wait(() => surfaces.Count > 0 && Pixel(session, 1000, 700) == 0xFF3050A0));
         Assert.True(session.GetBuffer().SurfaceBacked);
         Assert.Equal(1024 * 768 * 4, session.GetBuffer().Size);
+
+        // a helper that ends after a disconnection has not ended unexpectedly
         session.Disconnect();
+        session.Close();
+        Assert.False(Wait(() => terminated, 1000));
     }
 }
