@@ -35,6 +35,7 @@ internal static partial class CommonProperty
     public const int ENVIRONMENT = 62;
     public const int TERMINAL_DIRECTORY = 65;
     public const int HOST_ADDRESS = 68;
+    public const int SFTP_SHELL = 71;
 
     // Values.
     public const int PORT = 1;
@@ -57,6 +58,9 @@ internal static partial class CommonProperty
     public const int TRY_SMART_CARD_CERT_AUTH = 57;
     public const int COMPRESSION = 65;
     public const int PROXY_EXCLUDE_SIMPLE_HOSTNAMES = 70;
+    public const int SERVER_TYPE = 71;
+    public const int PING_HI_LEVEL = 72;
+    public const int PRESERVE_TIME = 73;
 }
 
 internal partial class Upper
@@ -82,6 +86,8 @@ internal static partial class Keys
     public const int SESSION_VALUE_SSH_PORT = CommonProperty.PORT;
     public const int SESSION_VALUE_PROXY_NETWORK_FAMILY_HINT = CommonProperty.INTERNET_PROTOCOL;
     public const int SFTP_VALUE_COMMAND = CommonProperty.SERVER_COMMAND;
+    public const int SFTP_VALUE_SHELL = CommonProperty.SFTP_SHELL;
+    public const int SERVER_VALUE_TYPE = CommonProperty.SERVER_TYPE;
 }
 
 internal static partial class Argument

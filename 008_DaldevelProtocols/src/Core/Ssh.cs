@@ -126,10 +126,11 @@ internal class Ssh
                     await AckDataAsync(buffer.Length).ConfigureAwait(false);
                     return buffer.Length;
                 }
+                int leftLength = left.Length;
                 left.CopyTo(buffer.Span);
                 pendingBytes = null;
-                await AckDataAsync(left.Length).ConfigureAwait(false);
-                return left.Length;
+                await AckDataAsync(leftLength).ConfigureAwait(false);
+                return leftLength;
             }
             var newData = await data.DequeueAsync(cancellationToken).ConfigureAwait(false);
             if (newData == null)

@@ -19,6 +19,8 @@ internal class WorkBuffer : Stream
 
     public Span<byte> Span => data.AsSpan(0, Size);
 
+    public byte[] ByteArray => data;
+
     public Memory<byte> Memory => data.AsMemory(0, Size);
 
     public byte this[int index]
@@ -94,6 +96,22 @@ internal class WorkBuffer : Stream
     {
         Size = 0;
         position = 0;
+    }
+
+    // The data ends at index.
+    public void Delete(int index)
+    {
+        Size = index;
+    }
+
+    // Exchanges the contents of the two buffers.
+    public void Swap(WorkBuffer other)
+    {
+        (data, other.data) = (other.data, data);
+        (position, other.position) = (other.position, position);
+        int size = Size;
+        Size = other.Size;
+        other.Size = size;
     }
 
     // Remove count bytes at index, the rest moves down.
