@@ -141,7 +141,7 @@ internal class KnownHosts
             
             foreach (var testHost in hostNames)
             {
-                if (testHost == hostName)
+                if (testHost == hostName || IsHashedHost(testHost, hostName))
                 {
                     return true;
                 }
@@ -160,5 +160,25 @@ internal class KnownHosts
         }
 
         return false;
+    }
+
+    // A host hashed as ssh-keygen -H writes it: |1|base64(salt)|base64(HMAC-SHA1 of the host name keyed by the salt).
+    private static bool IsHashedHost(string entry, string hostName)
+    {
+        var parts = entry.Split('|');
+        if (parts.Length != 4 || parts[1] != "1")
+        {
+            return false;
+        }
+
+        try
+        {
+            var hash = HMACSHA1.HashData(Convert.FromBase64String(parts[2]), System.Text.Encoding.UTF8.GetBytes(hostName));
+            return Convert.ToBase64String(hash) == parts[3];
+        }
+        catch (FormatException)
+        {
+            return false;
+        }
     }
 }

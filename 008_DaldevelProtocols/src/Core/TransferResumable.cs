@@ -111,7 +111,7 @@ internal class TransferResumable : Transfer
             if (fileType == FileType.FILE)
             {
                 var info = new FileInfo(source.path);
-                source.modify = info.LastAccessTime;
+                source.modify = info.LastWriteTime;
                 source.size = info.Length;
                 size += source.size;
             }
