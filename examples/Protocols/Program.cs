@@ -21,6 +21,14 @@ if (args.Length < 1)
           key fingerprint <file> <md5|sha1|sha256>
           agent <list | add <file>... | add-text <file> <info> | remove <md5-fingerprint> | clear>
                  the key agent on $SSH_AUTH_SOCK (the keys stay in it after the run)
+          sftp [options] <user@host[:port]> <operation> [arguments]
+                 ls <path>[/] | get <remote>... <local-dir> | put <local>... <remote-dir> | cat <remote> <bytes>
+                 | write <remote> <text> | rename <path> <new-name> | rm <remote>... | mkdir <remote>
+                 | cp <remote>... <remote-dir> | mv <remote>... <remote-dir> | exec <command>
+                 options: --password <p> --key <file> --key-password <p> --cert <file> --agent --sudo <password>
+                 --jump <user@host[:port]> --jump-password <p> --proxy <socks4|socks5|http>:<host>:<port>[:<user>:<password>]
+                 --ciphers <list> --macs <list> --kex <list> --compress --preserve-time --overwrite --known-hosts <file>
+                 --verbose <level>   (a missing password and an unknown host key are asked on the console)
         """);
     return 2;
 }
@@ -255,6 +263,132 @@ switch (args[0])
         }
 
         return results.All(r => r == CompletionCode.SUCCESS) ? 0 : 1;
+    }
+    case "sftp":
+    {
+        var options = new Dictionary<string, string>();
+        var i = 0;
+        for (; a[i].StartsWith("--"); i++)
+        {
+            options[a[i][2..]] = a[i][2..] is "agent" or "compress" or "preserve-time" or "overwrite" ? "" : a[++i];
+        }
+
+        string? Option(string name) => options.TryGetValue(name, out var value) ? value : null;
+        SecretString? Secret(string name) => Option(name) is { } value ? new SecretString(value) : null;
+        string[]? List(string name) => Option(name)?.Split(',');
+        (string user, string host, int port) Destination(string text)
+        {
+            var at = text.Split('@', 2);
+            var hostPort = at[1].Split(':');
+            return (at[0], hostPort[0], hostPort.Length > 1 ? int.Parse(hostPort[1]) : 22);
+        }
+
+        var (user, host, port) = Destination(a[i]);
+        var operation = a[i + 1];
+        var rest = a[(i + 2)..];
+        DaldevelProtocols.SshKnownHostsPath = Option("known-hosts");
+        using var client = new SftpClient
+        {
+            User = user, Host = host, Port = port, Password = Secret("password"), SshKeyPath = Option("key"),
+            SshKeyPassword = Secret("key-password"), SshCertificateData = Option("cert") is { } cert ? File.ReadAllText(cert) : null,
+            UseAgent = options.ContainsKey("agent"), Compression = options.ContainsKey("compress"),
+            PreserveTime = options.ContainsKey("preserve-time"), VerboseLevel = short.Parse(Option("verbose") ?? "0"),
+            SelectedAlgorithms = new SshAlgorithms { Ciphers = List("ciphers"), Macs = List("macs"), KeyExchanges = List("kex") }
+        };
+        if (Option("jump") is { } jump)
+        {
+            var (jumpUser, jumpHost, jumpPort) = Destination(jump);
+            client.Jumps = [new SshJump { User = jumpUser, Host = jumpHost, Port = jumpPort, Password = Secret("jump-password") }];
+        }
+
+        if (Option("proxy")?.Split(':') is { } proxy)
+        {
+            client.ProxyType = proxy[0] switch
+            {
+                "socks4" => ProxyType.PROXY_TYPE_SOCKS4,
+                "socks5" => ProxyType.PROXY_TYPE_SOCKS5,
+                "http" => ProxyType.PROXY_TYPE_HTTP,
+                _ => throw new ArgumentException($"unknown proxy type {proxy[0]}")
+            };
+            client.ProxyHost = proxy[1];
+            client.ProxyPort = int.Parse(proxy[2]);
+            client.ProxyUser = proxy.Length > 3 ? proxy[3] : null;
+            client.ProxyPassword = proxy.Length > 4 ? new SecretString(proxy[4]) : null;
+        }
+
+        client.Log += (_, type, text) => Console.Error.Write($"{type}: {text}");
+        client.Interactive += (_, question) =>
+        {
+            Console.Error.Write($"{question.Prompt} ");
+            question.Response = Console.ReadLine();
+        };
+        client.SshServerAuthentication += (_, code, fingerprint) =>
+        {
+            Console.Error.Write($"{code} host key SHA256:{fingerprint}; remember (r), this time (o) or refuse (n)? ");
+            return Console.ReadLine() switch
+            {
+                "r" => SshServerAuthenticationResponse.SSH_SERVER_AUTHENTICATION_REMEMBER,
+                "o" => SshServerAuthenticationResponse.SSH_SERVER_AUTHENTICATION_ONE_TIME,
+                _ => SshServerAuthenticationResponse.SSH_SERVER_AUTHENTICATION_ABORT
+            };
+        };
+        client.FileExist += (_, name) =>
+        {
+            Console.Error.Write($"{name} exists; overwrite (o), skip (s) or abort (a)? ");
+            return Console.ReadLine() switch
+            {
+                "o" => FileExistsResponse.FILE_EXISTS_OVERWRITE,
+                "s" => FileExistsResponse.FILE_EXISTS_SKIP,
+                _ => FileExistsResponse.FILE_EXISTS_ABORT
+            };
+        };
+        try
+        {
+            await client.ConnectAsync();
+        }
+        catch (FailException e)
+        {
+            Console.Error.WriteLine($"failed: {DaldevelProtocolsHelper.StringFromError((CompletionCode)e.HResult)}");
+            return 1;
+        }
+
+        var cancel = new CancellationTokenSource();
+        var mode = options.ContainsKey("overwrite") ? TransferMode.TRANSFER_MODE_OVERWRITE : TransferMode.TRANSFER_MODE_DETECT_CONFLICTS;
+        var memory = operation == "cat" ? new byte[int.Parse(rest[1])] : [];
+        var result = operation switch
+        {
+            "ls" => await client.ListAsync(rest[0], cancel),
+            "get" => await client.DownloadAsync(rest[..^1], rest[^1], null, cancel, null, mode),
+            "put" => await client.UploadAsync(rest[..^1], rest[^1], null, cancel, null),
+            "cat" => await client.DownloadAsync(rest[0], memory, null, cancel, null),
+            "write" => await client.UploadAsync(Encoding.UTF8.GetBytes(rest[1]), rest[0], null, cancel, null),
+            "rename" => await client.RenameAsync(rest[0], rest[1], cancel),
+            "rm" => await client.DeleteAsync(rest, cancel),
+            "mkdir" => await client.NewDirAsync(rest[0], cancel),
+            "cp" => await client.CopyAsync(rest[..^1], rest[^1], cancel),
+            "mv" => await client.MoveAsync(rest[..^1], rest[^1], cancel),
+            "exec" => await client.ExecuteAsync(rest[0], Secret("sudo"), cancel),
+            _ => throw new ArgumentException($"unknown operation {operation}")
+        };
+        foreach (var item in result.List ?? [])
+        {
+            Console.WriteLine($"{(item.IsDirectory ? "d" : "-")} {item.Size,12} {item.LastModified:u} {item.Name}");
+        }
+
+        foreach (var item in result.Details ?? [])
+        {
+            Console.WriteLine($"{item.Name}: {DaldevelProtocolsHelper.StringFromError(item.Result)}");
+        }
+
+        Console.Write(operation == "cat" ? Encoding.UTF8.GetString(memory) : result.Reply);
+        client.Disconnect();
+        if (result.Result != CompletionCode.SUCCESS)
+        {
+            Console.Error.WriteLine($"failed: {DaldevelProtocolsHelper.StringFromError(result.Result)}");
+            return 1;
+        }
+
+        break;
     }
     default:
         Console.Error.WriteLine($"unknown command {args[0]}");

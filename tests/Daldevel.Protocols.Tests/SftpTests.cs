@@ -210,4 +210,40 @@ public sealed class SftpTests(SshServer server)
             Directory.Delete(local, true);
         }
     }
+
+    [Fact]
+    public async Task RenamesDeletesMakesDirectoriesCopiesAndMoves()
+    {
+        server.Start();
+        HomeFile("ops/a.txt", "a");
+        HomeFile("ops/tree/b.txt", "b");
+        var ops = server.Home + "/ops";
+        using var client = await ConnectAsync();
+
+        Assert.Equal(CompletionCode.SUCCESS, (await client.NewDirAsync(ops + "/made", Cancel())).Result);
+        Assert.True(Directory.Exists(ops + "/made"));
+        Assert.Equal(CompletionCode.SUCCESS, (await client.RenameAsync(ops + "/a.txt", "renamed.txt", Cancel())).Result);
+        Assert.Equal("a", File.ReadAllText(ops + "/renamed.txt"));
+        Assert.Equal(CompletionCode.SUCCESS, (await client.CopyAsync([ops + "/renamed.txt", ops + "/tree"], ops + "/made", Cancel())).Result);
+        Assert.Equal("a", File.ReadAllText(ops + "/renamed.txt"));
+        Assert.Equal("b", File.ReadAllText(ops + "/made/tree/b.txt"));
+        Assert.Equal(CompletionCode.SUCCESS, (await client.MoveAsync([ops + "/tree"], ops + "/made/tree", Cancel())).Result);
+        Assert.False(Directory.Exists(ops + "/tree"));
+        Assert.Equal("b", File.ReadAllText(ops + "/made/tree/tree/b.txt"));
+        Assert.Equal(CompletionCode.SUCCESS, (await client.DeleteAsync([ops + "/made"], Cancel())).Result);
+        Assert.False(Directory.Exists(ops + "/made"));
+        Assert.True(File.Exists(ops + "/renamed.txt"));
+    }
+
+    [Fact]
+    public async Task ExecutesCommandsAndGivesSudoItsPassword()
+    {
+        server.Start();
+        using var client = await ConnectAsync();
+        var echo = await client.ExecuteAsync("echo $USER; echo out", Cancel());
+        Assert.Equal(CompletionCode.SUCCESS, echo.Result);
+        Assert.Equal($"{SshServer.User}\nout\n", echo.Reply);
+        var sudo = await client.ExecuteAsync("sudo -S -k -p '' id -u", new SecretString(server.Password), Cancel());
+        Assert.Equal("0\n", sudo.Reply);
+    }
 }
