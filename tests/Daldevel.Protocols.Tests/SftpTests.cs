@@ -246,4 +246,165 @@ public sealed class SftpTests(SshServer server)
         var sudo = await client.ExecuteAsync("sudo -S -k -p '' id -u", new SecretString(server.Password), Cancel());
         Assert.Equal("0\n", sudo.Reply);
     }
+
+    [Theory]
+    [InlineData("cipher", "aes128-gcm@openssh.com")]
+    [InlineData("cipher", "aes256-gcm@openssh.com")]
+    [InlineData("cipher", "chacha20-poly1305@openssh.com")]
+    [InlineData("cipher", "aes256-ctr")]
+    [InlineData("cipher", "aes192-cbc")]
+    [InlineData("cipher", "3des-cbc")]
+    [InlineData("mac", "hmac-sha2-256-etm@openssh.com")]
+    [InlineData("mac", "hmac-sha2-512-etm@openssh.com")]
+    [InlineData("mac", "hmac-sha1-etm@openssh.com")]
+    [InlineData("mac", "hmac-md5-96")]
+    [InlineData("mac", "hmac-sha2-512")]
+    [InlineData("kex", "ecdh-sha2-nistp521")]
+    [InlineData("kex", "diffie-hellman-group-exchange-sha256")]
+    [InlineData("kex", "diffie-hellman-group16-sha512")]
+    [InlineData("kex", "diffie-hellman-group14-sha1")]
+    [InlineData("kex", "diffie-hellman-group1-sha1")]
+    [InlineData("hostkey", "rsa-sha2-512")]
+    [InlineData("hostkey", "ecdsa-sha2-nistp256")]
+    [InlineData("compression", "zlib@openssh.com")]
+    public async Task ChosenAlgorithmIsUsed(string kind, string name)
+    {
+        server.Start("Ciphers +3des-cbc,aes192-cbc", "MACs +hmac-md5-96,hmac-sha1-etm@openssh.com",
+            "KexAlgorithms +diffie-hellman-group14-sha1,diffie-hellman-group1-sha1", "Compression yes");
+        var log = new List<string>();
+        using var client = await ConnectAsync(c =>
+        {
+            c.Password = new SecretString(server.Password);
+            c.VerboseLevel = 2;
+            c.Log += (_, _, text) => { lock (log) log.Add(text); };
+            c.Compression = kind == "compression";
+            c.SelectedAlgorithms = kind switch
+            {
+                "cipher" => new SshAlgorithms { Ciphers = [name] },
+                "mac" => new SshAlgorithms { Ciphers = ["aes128-ctr"], Macs = [name] },
+                "kex" => new SshAlgorithms { KeyExchanges = [name] },
+                "hostkey" => new SshAlgorithms { HostKeys = [name] },
+                _ => new SshAlgorithms()
+            };
+        });
+        var data = new byte[200000];
+        Random.Shared.NextBytes(data);
+        Assert.Equal(CompletionCode.SUCCESS, (await client.UploadAsync(data, server.Home + "/algo.bin", null, Cancel(), null)).Result);
+        var back = new byte[data.Length];
+        Assert.Equal(CompletionCode.SUCCESS, (await client.DownloadAsync(server.Home + "/algo.bin", back, null, Cancel(), null)).Result);
+        Assert.Equal(data, back);
+        lock (log)
+            Assert.Contains(log, l => l.StartsWith("Selected algorithms") && l.Contains(name));
+    }
+
+    [Fact]
+    public async Task LongTransferSurvivesRekeysThatTheServerStarts()
+    {
+        server.Start("RekeyLimit 256K");
+        using var client = await ConnectAsync();
+        var data = new byte[1000000];
+        Random.Shared.NextBytes(data);
+        var back = new byte[data.Length];
+        var cancel = Cancel();
+        Assert.Equal(CompletionCode.SUCCESS, (await client.UploadAsync(data, server.Home + "/big.bin", null, cancel, null).WaitAsync(cancel.Token)).Result);
+        Assert.Equal(CompletionCode.SUCCESS, (await client.DownloadAsync(server.Home + "/big.bin", back, null, cancel, null).WaitAsync(cancel.Token)).Result);
+        Assert.Equal(data, back);
+    }
+
+    private static async Task<IDaldevelProtocolsResult> CompletedAsync(SftpClient client, nint id)
+    {
+        Assert.NotEqual(0, id);
+        for (var i = 0; i < 3000; i++)
+        {
+            if (client.GetCompletedTransfer(id) is { } result)
+                return result;
+            await Task.Delay(20);
+        }
+
+        throw new TimeoutException();
+    }
+
+    [Fact]
+    public async Task ConflictsAreDetectedAndAnswered()
+    {
+        server.Start();
+        var remote = server.Home + "/conflict";
+        HomeFile("conflict/a.txt", "old");
+        var local = Directory.CreateTempSubdirectory("dldsftp").FullName;
+        try
+        {
+            File.WriteAllText(local + "/a.txt", "new");
+            File.WriteAllText(local + "/b.txt", "b");
+            var answer = FileExistsResponse.FILE_EXISTS_SKIP;
+            var asked = new List<string>();
+            using var client = await ConnectAsync();
+            client.FileExist += (_, name) => { asked.Add(name); return answer; };
+
+            var id = client.Upload([local + "/a.txt", local + "/b.txt"], remote, TransferMode.TRANSFER_MODE_DETECT_CONFLICTS);
+            var detected = (SftpResult)await CompletedAsync(client, id);
+            Assert.True(detected.IsResumable);
+            Assert.Equal([CompletionCode.FAIL_FILE_DOES_EXIST, CompletionCode.SUCCESS], detected.Details.Select(d => d.Result));
+            Assert.False(File.Exists(remote + "/b.txt"));
+            Assert.Equal(id, client.ResumeSkipAll(id));
+            await CompletedAsync(client, id);
+            Assert.Equal("old", File.ReadAllText(remote + "/a.txt"));
+            Assert.Equal("b", File.ReadAllText(remote + "/b.txt"));
+
+            Assert.Equal(CompletionCode.FAIL_FILE_DOES_EXIST, (await CompletedAsync(client, client.Upload(local + "/a.txt", remote))).Result);
+            Assert.Equal("old", File.ReadAllText(remote + "/a.txt"));
+            answer = FileExistsResponse.FILE_EXISTS_ABORT;
+            Assert.Equal(CompletionCode.FAIL_ABORTED, (await CompletedAsync(client, client.Upload(local + "/a.txt", remote))).Result);
+            answer = FileExistsResponse.FILE_EXISTS_OVERWRITE;
+            Assert.Equal(CompletionCode.SUCCESS, (await CompletedAsync(client, client.Upload(local + "/a.txt", remote))).Result);
+            Assert.Equal("new", File.ReadAllText(remote + "/a.txt"));
+            Assert.Equal(3, asked.Count);
+            Assert.All(asked, name => Assert.EndsWith("a.txt", name));
+
+            File.WriteAllText(local + "/a.txt", "newer");
+            await CompletedAsync(client, client.Upload(local + "/a.txt", remote, TransferMode.TRANSFER_MODE_OVERWRITE));
+            Assert.Equal("newer", File.ReadAllText(remote + "/a.txt"));
+            Assert.Equal(3, asked.Count);
+        }
+        finally
+        {
+            Directory.Delete(local, true);
+        }
+    }
+
+    [Fact]
+    public async Task TransferPausesResumesAndAborts()
+    {
+        server.Start();
+        var local = Directory.CreateTempSubdirectory("dldsftp").FullName;
+        try
+        {
+            var data = new byte[3000000];
+            Random.Shared.NextBytes(data);
+            File.WriteAllBytes(local + "/big.bin", data);
+            using var client = await ConnectAsync();
+
+            var id = client.Upload(local + "/big.bin", server.Home);
+            client.PauseTransfer(id);
+            await Task.Delay(500);
+            var paused = client.PeekTransferProgress(id)!.Progress;
+            await Task.Delay(300);
+            Assert.False(client.PeekTransferProgress(id)!.Completed);
+            Assert.Equal(paused, client.PeekTransferProgress(id)!.Progress);
+            Assert.True(paused < data.Length);
+            client.UnpauseTransfer(id);
+            Assert.Equal(CompletionCode.SUCCESS, (await CompletedAsync(client, id)).Result);
+            Assert.Equal(data, File.ReadAllBytes(server.Home + "/big.bin"));
+
+            id = client.Upload(local + "/big.bin", server.Home + "/aborted", TransferMode.TRANSFER_MODE_OVERWRITE);
+            client.PauseTransfer(id);
+            client.Abort(id);
+            client.UnpauseTransfer(id);
+            Assert.NotEqual(CompletionCode.SUCCESS, (await CompletedAsync(client, id)).Result);
+            Assert.Equal(CompletionCode.SUCCESS, (await client.ListAsync(server.Home + "/", Cancel())).Result);
+        }
+        finally
+        {
+            Directory.Delete(local, true);
+        }
+    }
 }

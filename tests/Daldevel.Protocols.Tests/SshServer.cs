@@ -19,6 +19,7 @@ public sealed class SshServer : IDisposable
 
     private readonly List<Process> processes = new();
     private Process? sshd;
+    private string? current;
 
     public SshServer()
     {
@@ -48,6 +49,13 @@ public sealed class SshServer : IDisposable
     // Restarts sshd with these lines at the top of its configuration (the first value of a keyword wins).
     public void Start(params string[] lines)
     {
+        var config = string.Join("\n", lines);
+        if (sshd != null && config == current)
+        {
+            return;
+        }
+
+        current = config;
         Stop();
         Port = ProxyServers.FreePort();
         File.WriteAllText(Path.Combine(Folder, "sshd_config"), string.Join("\n", lines) + $"""

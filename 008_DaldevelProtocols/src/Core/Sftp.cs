@@ -759,7 +759,7 @@ namespace Daldevel.Protocols.Core
                     Directory.CreateDirectory(destPath);
                 } else
                 {
-                    FileStream? file = Helper.FileNew(destPath, transfer.isOverwrite);
+                    FileStream? file = Helper.FileNew(destPath, transfer.isOverwrite && item.result == CompletionCode.SUCCESS);
                     if (file == null)
                     {
                         if (await transfer.LocalFileExist(item, destPath, upper))
@@ -1341,7 +1341,7 @@ namespace Daldevel.Protocols.Core
             {
                 exists = true;
 
-                if (transfer.isSkip)
+                if (transfer.isSkip || (transfer.isResuming && item.result != CompletionCode.SUCCESS))
                 {
                     item.result = CompletionCode.FAIL_FILE_DOES_EXIST;
                     return (exists, overwrite);

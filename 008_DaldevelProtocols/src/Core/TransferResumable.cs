@@ -136,7 +136,7 @@ internal class TransferResumable : Transfer
     {
         if (Helper.FileItemType(destPath) == FileType.FILE)
         {
-            if (isSkip)
+            if (isSkip || (isResuming && item.result != CompletionCode.SUCCESS))
             {
                 item.result = CompletionCode.FAIL_FILE_DOES_EXIST;
                 return true; // skip it
