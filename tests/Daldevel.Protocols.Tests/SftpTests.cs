@@ -407,4 +407,32 @@ public sealed class SftpTests(SshServer server)
             Directory.Delete(local, true);
         }
     }
+
+    [Fact]
+    public async Task FailuresEndInErrorResults()
+    {
+        server.Start(NoInteractive);
+        var wrong = server.NewClient();
+        wrong.Password = new SecretString("wrong");
+        var failure = await Assert.ThrowsAsync<FailException>(() => wrong.ConnectAsync().WaitAsync(TimeSpan.FromSeconds(60)));
+        Assert.Equal(ConnectionState.Disconnected, wrong.State);
+        Assert.NotEqual(CompletionCode.SUCCESS, (CompletionCode)failure.HResult);
+
+        var closed = new SftpClient { Host = "127.0.0.1", Port = ProxyServers.FreePort(), User = SshServer.User, Password = new SecretString(server.Password) };
+        await Assert.ThrowsAnyAsync<Exception>(() => closed.ConnectAsync().WaitAsync(TimeSpan.FromSeconds(60)));
+        Assert.Contains("refused", DaldevelProtocolsHelper.StringFromError(closed.DisconnectionReason));
+
+        using var client = await ConnectAsync();
+        var disconnected = new TaskCompletionSource();
+        client.Disconnected += (_, _) => disconnected.TrySetResult();
+        var data = new byte[3000000];
+        var id = client.Upload(data, server.Home + "/cut.bin");
+        client.PauseTransfer(id);
+        await Task.Delay(300);
+        server.Stop();
+        client.UnpauseTransfer(id);
+        await disconnected.Task.WaitAsync(TimeSpan.FromSeconds(60));
+        Assert.NotEqual(CompletionCode.SUCCESS, (await CompletedAsync(client, id)).Result);
+        Assert.Equal(ConnectionState.Disconnected, client.State);
+    }
 }

@@ -125,12 +125,14 @@ public sealed class SshServer : IDisposable
         return process.ExitCode;
     }
 
-    private void Stop()
+    // Ends sshd and its sessions.
+    public void Stop()
     {
         if (sshd != null)
         {
             sshd.Kill(true);
             sshd.WaitForExit();
+            sshd = null;
         }
     }
 

@@ -601,6 +601,7 @@ namespace Daldevel.Protocols.Core
                     quickQueue.Enqueue(new Transfer());
                     detectQueue.Enqueue(new Transfer());
                     operationQueue.Enqueue(new Transfer());
+                    upper.Cancel.CancelAfter(1000);
 
                     await sftpTasks;
                 }
