@@ -5,7 +5,9 @@ using Xunit;
 
 namespace Daldevel.Protocols.Tests;
 
-public class ProxyTunnelTests : IClassFixture<ProxyServers>
+// In the collection of the SSH tests, which go through the same proxies (one set of proxy users at a time).
+[Collection("ssh")]
+public class ProxyTunnelTests
 {
     private readonly ProxyServers servers;
 

@@ -5,7 +5,7 @@ namespace Daldevel.Protocols.Tests;
 
 // SftpClient against Debian's sshd: log-in methods, the host key check, transfers and commands.
 [Collection("ssh")]
-public sealed class SftpTests(SshServer server)
+public sealed class SftpTests(SshServer server, ProxyServers proxies)
 {
     private const string NoPassword = "PasswordAuthentication no";
     private const string NoInteractive = "KbdInteractiveAuthentication no";
@@ -434,5 +434,40 @@ public sealed class SftpTests(SshServer server)
         await disconnected.Task.WaitAsync(TimeSpan.FromSeconds(60));
         Assert.NotEqual(CompletionCode.SUCCESS, (await CompletedAsync(client, id)).Result);
         Assert.Equal(ConnectionState.Disconnected, client.State);
+    }
+
+    [Theory]
+    [InlineData("jump")]
+    [InlineData("socks5")]
+    [InlineData("http")]
+    public async Task ConnectsThroughJumpHostsAndProxies(string way)
+    {
+        server.Start();
+        int Accepted() { lock (server.Log) return server.Log.Count(l => l.StartsWith("Accepted")); }
+        var before = Accepted();
+        using var client = await ConnectAsync(c =>
+        {
+            c.Password = new SecretString(server.Password);
+            switch (way)
+            {
+                case "jump":
+                    c.Jumps = [new SshJump { Host = "127.0.0.1", Port = server.Port, User = SshServer.User, Password = new SecretString(server.Password) }];
+                    break;
+                case "socks5":
+                    c.ProxyType = ProxyType.PROXY_TYPE_SOCKS5;
+                    c.ProxyHost = "127.0.0.1";
+                    c.ProxyPort = proxies.SocksPort;
+                    break;
+                case "http":
+                    c.ProxyType = ProxyType.PROXY_TYPE_HTTP;
+                    c.ProxyHost = "127.0.0.1";
+                    c.ProxyPort = proxies.HttpPort;
+                    c.ProxyUser = ProxyServers.HttpUser;
+                    c.ProxyPassword = new SecretString(proxies.Password);
+                    break;
+            }
+        });
+        Assert.Equal(CompletionCode.SUCCESS, (await client.ListAsync(server.Home + "/", Cancel())).Result);
+        Assert.Equal(before + (way == "jump" ? 2 : 1), Accepted());
     }
 }

@@ -146,4 +146,4 @@ public sealed class SshServer : IDisposable
 }
 
 [CollectionDefinition("ssh")]
-public sealed class SshCollection : ICollectionFixture<SshServer>;
+public sealed class SshCollection : ICollectionFixture<SshServer>, ICollectionFixture<ProxyServers>;
