@@ -25,7 +25,8 @@ if (args.Length < 1)
                  ls <path>[/] | get <remote>... <local-dir> | put <local>... <remote-dir> | cat <remote> <bytes>
                  | write <remote> <text> | rename <path> <new-name> | rm <remote>... | mkdir <remote>
                  | cp <remote>... <remote-dir> | mv <remote>... <remote-dir> | exec <command>
-                 options: --password <p> --key <file> --key-password <p> --cert <file> --agent --sudo <password>
+                 options: --password <p> --key <file> --key-data <file> --key-password <p> --cert <file> --agent
+                 --sudo <password>
                  --jump <user@host[:port]> --jump-password <p> --proxy <socks4|socks5|http>:<host>:<port>[:<user>:<password>]
                  --ciphers <list> --macs <list> --kex <list> --compress --preserve-time --overwrite --known-hosts <file>
                  --verbose <level>   (a missing password and an unknown host key are asked on the console)
@@ -290,6 +291,7 @@ switch (args[0])
         using var client = new SftpClient
         {
             User = user, Host = host, Port = port, Password = Secret("password"), SshKeyPath = Option("key"),
+            SshKeyData = Option("key-data") is { } keyData ? File.ReadAllText(keyData) : null,
             SshKeyPassword = Secret("key-password"), SshCertificateData = Option("cert") is { } cert ? File.ReadAllText(cert) : null,
             UseAgent = options.ContainsKey("agent"), Compression = options.ContainsKey("compress"),
             PreserveTime = options.ContainsKey("preserve-time"), VerboseLevel = short.Parse(Option("verbose") ?? "0"),
