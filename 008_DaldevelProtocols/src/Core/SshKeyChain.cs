@@ -89,9 +89,5 @@ internal class SshKeyChain
         return reply;
     }
 
-    private void Add(PublicKey key)
-    {
-        if (!keys.Any(k => PublicKey.AreEquals(k, key)))
-            keys.Add(key);
-    }
+    private void Add(PublicKey key) => keys.Add(key);
 }
