@@ -3,7 +3,9 @@ using Xunit;
 
 namespace Daldevel.Protocols.Tests;
 
-// DAgent over the socket of Debian's ssh-agent, checked with ssh-add on the same socket.
+// DAgent over the socket of Debian's ssh-agent, checked with ssh-add on the same socket. In the collection of the SSH
+// tests, which point SSH_AUTH_SOCK at an agent of their own.
+[Collection("ssh")]
 public sealed class AgentTests : IDisposable
 {
     private const string Password = "secret pass";
