@@ -12,8 +12,8 @@ public class EntryTypeTests
     public void TheRegistryAnswersForEachType()
     {
         using var settings = new Settings();
-        Assert.Equal(97, ConnectionTypeManager.Descriptors.Length);
-        Assert.Equal(96, ConnectionTypeManager.Connectors.Length);
+        Assert.Equal(98, ConnectionTypeManager.Descriptors.Length);
+        Assert.Equal(97, ConnectionTypeManager.Connectors.Length);
 
         var rdp = new Connection { ConnectionType = ConnectionType.RDP, Name = "Desk" };
         Assert.Equal("RDP (Microsoft Remote Desktop)", ConnectionTypeManager.GetTypeName(engine, rdp));

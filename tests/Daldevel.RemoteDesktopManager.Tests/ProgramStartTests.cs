@@ -58,7 +58,7 @@ public class ProgramStartTests
             string log = Log(folder);
             Assert.Contains("First start: options created", log);
             Assert.Contains("Trial: 30 days remaining", log);
-            Assert.Contains("97 entry types registered", log);
+            Assert.Contains("98 entry types registered", log);
             Assert.Contains("Data source created: Local Data Source", log);
             Assert.Contains("Data source Local Data Source (SQLite) open: ready, 0 entries", log);
             Assert.True(File.Exists(Path.Combine(folder, "Connections.db")));

@@ -124,6 +124,16 @@ namespace Daldevel.RemoteDesktopManager.Business
         [DefaultValue(null)]
         public string Url { get; set; }
 
+        /// <summary>
+        /// The address of a web entry, which it keeps as its Url.
+        /// </summary>
+        [XmlIgnore]
+        public string WebBrowserUrl
+        {
+            get => Url;
+            set => Url = value;
+        }
+
         [DefaultValue(0)]
         public int HostPort { get; set; }
 

@@ -114,6 +114,12 @@ namespace Daldevel.RemoteDesktopManager.Business
         [DefaultValue(WebBrowserExtensionMode.Default)]
         public WebBrowserExtensionMode WebBrowserExtensionMode { get; set; }
 
+        /// <summary>
+        /// The control that submits the site's login form, when discovery finds none.
+        /// </summary>
+        [DefaultValue(null)]
+        public string SubmitControlId { get; set; }
+
         public bool HasType(DataEntryConnectionType type)
         {
             return ConnectionTypeInfos.Any(info => info.DataEntryConnectionType == type);
@@ -270,6 +276,12 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         [DefaultValue(WebBrowserExtensionMode.Default)]
         public WebBrowserExtensionMode WebBrowserExtensionMode { get; set; }
+
+        /// <summary>
+        /// The control that submits the site's login form, when discovery finds none.
+        /// </summary>
+        [DefaultValue(null)]
+        public string SubmitControlId { get; set; }
     }
 
     [Serializable]

@@ -173,7 +173,7 @@ namespace Daldevel.RemoteDesktopManager.Business
         public class OAuth2Api
         {
             private readonly ApiInvoker apiInvoker = ApiInvoker.GetInstance();
-            private readonly String basePath = "https://api.getgo.com/oauth/v2";
+            private readonly String basePath = OptionManager.Options.GoToAssistApiUrl + "/oauth/v2";
 
             /// <summary>
             /// Exchanges the code captured by the sign-in page for tokens; redirectUri must match
@@ -242,9 +242,9 @@ namespace Daldevel.RemoteDesktopManager.Business
         /// </summary>
         private static readonly System.Net.CookieContainer cookieContainer = new System.Net.CookieContainer();
 
-        private const string API_PATH_COMPANIES = "https://api.getgo.com/G2A/rest/v1/companies";
-        private const string API_PATH_SESSIONS = "https://api.getgo.com/G2A/rest/v1/sessions";
-        private const string APPLICATION_URL = "https://api.getgo.com";
+        private static string API_PATH_COMPANIES => OptionManager.Options.GoToAssistApiUrl + "/G2A/rest/v1/companies";
+        private static string API_PATH_SESSIONS => OptionManager.Options.GoToAssistApiUrl + "/G2A/rest/v1/sessions";
+        private static string APPLICATION_URL => OptionManager.Options.GoToAssistApiUrl;
         private const string CONSUMER_KEY = "YOUR_CONSUMER_KEY";
         private const string CONSUMER_SECRET = "YOUR_CONSUMER_SECRET";
         private const string EXECUTABLE_NAME = "g2ax_expert_mac_x86.dmg";
@@ -259,7 +259,7 @@ namespace Daldevel.RemoteDesktopManager.Business
         /// </summary>
         public static string GenerateAccessToken(ConnectionEngine engine, string userName, string userPassword, string refreshToken = "", Guid connectionID = new Guid())
         {
-            ConnectionEngine.CurrencyManager.AssertNotNull(ref engine);
+            EngineCurrencyManager.AssertNotNull(ref engine);
 
             OAuth2Api api = new OAuth2Api();
 
@@ -395,8 +395,8 @@ namespace Daldevel.RemoteDesktopManager.Business
 
                             // Stops once offset plus page size covers the total: with 120 machines
                             // and pages of 50, offsets 0 and 50 recurse, and offset 100 brings 20
-                            // more, since 100 + 20 >= 120.
-                            if (offset + machines.Count >= totalNumMachines)
+                            // more, since 100 + 20 >= 120. An empty page ends the paging too.
+                            if (machines.Count == 0 || offset + machines.Count >= totalNumMachines)
                             {
                                 return unattendedMachines;
                             }
@@ -449,7 +449,7 @@ namespace Daldevel.RemoteDesktopManager.Business
                     }
                 }
 
-                Process.Start("open", FileUtils.Combine(FileManager.TempDirectory, EXECUTABLE_NAME, "\\"));
+                Process.Start("open", FileUtils.Combine(FileManager.TempDirectory, EXECUTABLE_NAME, "/"));
             }
             catch(Exception e)
             {
@@ -466,7 +466,7 @@ namespace Daldevel.RemoteDesktopManager.Business
             {
                 var accessToken = GenerateAccessToken(engine, userName, password, refreshToken, connectionID);
                 Process.Start("open", GenerateUrl(accessToken, machineUuid));
-                Process.Start("open", FileUtils.Combine(FileManager.TempDirectory, EXECUTABLE_NAME, "\\"));
+                Process.Start("open", FileUtils.Combine(FileManager.TempDirectory, EXECUTABLE_NAME, "/"));
             }
             catch (Exception e)
             {
@@ -480,7 +480,7 @@ namespace Daldevel.RemoteDesktopManager.Business
         /// </summary>
         private static HttpWebRequest CreateMachineGetRequest(string companyId, string accessToken, int offset = 0)
         {
-            HttpWebRequest http = (HttpWebRequest)WebRequest.Create("https://api.getgo.com/G2A/rest/v1/companies/" + companyId + "/machines?offset=" + offset);
+            HttpWebRequest http = (HttpWebRequest)WebRequest.Create(API_PATH_COMPANIES + "/" + companyId + "/machines?offset=" + offset);
             http.Accept = ("application/json");
 
             http.ContentType = ("application/json");

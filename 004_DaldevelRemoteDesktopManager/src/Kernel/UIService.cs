@@ -1,8 +1,12 @@
 using System;
+using System.Linq;
+using System.Web;
 using System.Windows.Forms;
 using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Business.DataSources;
 using Daldevel.RemoteDesktopManager.Managers;
+using Daldevel.RemoteDesktopManager.Services;
+using WebKit;
 
 namespace Daldevel.RemoteDesktopManager.Kernel
 {
@@ -39,6 +43,8 @@ namespace Daldevel.RemoteDesktopManager.Kernel
         }
 
         public static void ShowMessage(string message) => Show("Message", message);
+
+        public static void ShowErrorMessage(string message) => Show("Error", message);
 
         public static DialogResult ShowYesNoWarningMessage(string message)
         {
@@ -77,6 +83,55 @@ namespace Daldevel.RemoteDesktopManager.Kernel
         /// <summary>
         /// Setting up an authenticator needs a QR code shown to the user: not possible without a window.
         /// </summary>
+        /// <summary>
+        /// The GoToAssist sign-in, in a web view with no window: the sign-in page is loaded and, with autoLogin, its
+        /// login form is found, filled with the user name and password and submitted. A sign-in that ends on the
+        /// application's address gives the authorization code of that address's query; otherwise the code is empty.
+        /// </summary>
+        public static string ShowGoToAssistLogin(ConnectionEngine engine, string userName, string password, bool autoLogin, string applicationUrl, string authorizationUrl)
+        {
+            Show("GoToAssist", "Sign-in at " + authorizationUrl);
+            var webView = new WebView();
+            webView.Navigate(authorizationUrl);
+            if (autoLogin)
+            {
+                HtmlDiscoverResult form = HtmlDiscoverHelper.Discover(webView.MainFrame, new Connection { WebBrowserUrl = authorizationUrl });
+                if (form.Discovered)
+                {
+                    DomHtmlElement[] controls = webView.MainFrame.GetAllElements<DomHtmlElement>().ToArray();
+                    if (FindControl(controls, form.UserNameControlId) is DomHtmlInputElement user)
+                        user.Value = userName;
+                    if (FindControl(controls, form.PasswordControlId) is DomHtmlInputElement pwd)
+                        pwd.Value = password;
+                    FindControl(controls, form.SubmitControlId)?.Click(webView);
+                }
+            }
+
+            string url = webView.MainFrameUrl ?? string.Empty;
+            if (!url.StartsWith(applicationUrl, StringComparison.OrdinalIgnoreCase) || !Uri.TryCreate(url, UriKind.Absolute, out Uri uri))
+            {
+                Show("Error", "The GoToAssist sign-in did not end: " + url);
+                return string.Empty;
+            }
+            return HttpUtility.ParseQueryString(uri.Query)["code"] ?? string.Empty;
+        }
+
+        private static DomHtmlElement FindControl(DomHtmlElement[] controls, string id)
+        {
+            return string.IsNullOrEmpty(id) ? null : controls.FirstOrDefault(control => control.GetAttribute("id") == id)
+                ?? controls.FirstOrDefault(control => control.GetAttribute("name") == id);
+        }
+
+        /// <summary>
+        /// The computer picker: with no window to pick in, the first unattended machine of the company.
+        /// </summary>
+        public static string SelectGoToAssistComputer(ConnectionEngine engine, string companyId, string accessToken)
+        {
+            GoToAssistMachine machine = GoToAssistHelper.GetUnnatendedMachines(companyId, accessToken).FirstOrDefault();
+            Show("Question", machine == null ? "No GoToAssist computer to pick." : $"GoToAssist computer: {machine.MachineName} ({machine.MachineStatus})");
+            return machine?.MachineUuid;
+        }
+
         public static bool ConfigureGoogleAuthenticator(ConnectionEngine engine, TwoFactorInfo twoFactorInfo, bool isOptional)
         {
             Show("Question", "An authenticator application must be configured, which needs a window.");

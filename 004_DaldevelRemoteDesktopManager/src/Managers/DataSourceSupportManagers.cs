@@ -42,6 +42,16 @@ namespace Daldevel.RemoteDesktopManager.Managers
         {
             LogManager.LogDebug($"No offline copy to reset for {engine?.DataSource?.Name}.");
         }
+
+        /// <summary>
+        /// No data source keeps an offline copy here, so none can go offline.
+        /// </summary>
+        public static bool IsSupported(ConnectionEngine engine) => false;
+
+        public static void GoOffline(ConnectionEngine engine, bool automatic)
+        {
+            LogManager.LogInfo($"{engine?.DataSource?.Name} can't go offline: no offline copy is kept.");
+        }
     }
 
     public static class PowerShellManager

@@ -141,12 +141,17 @@ namespace Daldevel.RemoteDesktopManager.Managers
     }
 
     /// <summary>
-    /// Loads the add-ons that the options name. Add-ons are assemblies of the maker that can't be had here: none is found.
+    /// Registers the add-ons that the program holds itself and loads the ones that the options name. Those are assemblies
+    /// of the maker that can't be had here: none is found.
     /// </summary>
     public static class AddOnManager
     {
         public static void Load()
         {
+            foreach (Type type in typeof(AddOnManager).Assembly.GetTypes().Where(type => !type.IsAbstract && typeof(BaseSessionAddOnOptional).IsAssignableFrom(type)))
+            {
+                ConnectionTypeManager.RegisterAddOn((ISessionAddOn)Activator.CreateInstance(type), false);
+            }
             string[] installed = OptionManager.OptionsLoaded ? OptionManager.Options.InstalledAddOns : null;
             foreach (string addOn in installed ?? Array.Empty<string>())
             {

@@ -20,5 +20,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
         public static string OptionExtensionFileName => Path.Combine(SettingsDirectory, "RemoteDesktopManager.ext.cfg");
 
         public static string LogFileName => Path.Combine(SettingsDirectory, "Logs", "RemoteDesktopManager.log");
+
+        public static string TempDirectory => Path.GetTempPath();
     }
 }

@@ -5,7 +5,6 @@ using System.Security.Cryptography.X509Certificates;
 using AppKit;
 using CoreGraphics;
 using Daldevel.RemoteDesktopManager.Business;
-using Daldevel.RemoteDesktopManager.Business.Macros;
 using Foundation;
 using ObjCRuntime;
 using WebKit;

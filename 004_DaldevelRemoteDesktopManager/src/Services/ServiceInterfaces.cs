@@ -84,4 +84,44 @@ namespace Daldevel.RemoteDesktopManager.Services
     {
         bool MigrateDataSource(ConnectionEngine engine);
     }
+
+    // [Security and integrations] (issue 16): CyberArk AIM, domains, network
+    public interface ICyberArkAimService : IService
+    {
+        CyberArkAimPassword GetPassword(ConnectionEngine engine, CyberArkAimParameter parameters);
+    }
+
+    public interface IDomainService : IService
+    {
+        bool ContainsDomain(string username);
+
+        string EnsureDomain(string userName, string domain);
+
+        string GetDomain(string userName);
+
+        string GetUserFullName(string domain, string username);
+
+        bool SplitDomainAndUserName(string userName, out string splitUserName, out string splitDomain);
+
+        string TrimDomain(string userName);
+    }
+
+    /// <summary>
+    /// Tells whether a host can be reached, now and on each change, until disposed.
+    /// </summary>
+    public interface INetworkReachabilityObserver : IDisposable
+    {
+        bool IsReachable { get; }
+    }
+
+    public interface INetworkService : IService
+    {
+        string GetIPv4Address(string networkInterface);
+
+        string GetPrimaryIPv4Address();
+
+        string GetPrimaryNetworkInterface();
+
+        INetworkReachabilityObserver CreateNetworkReachabilityObserver(string host, Action<bool> reachabilityChanged);
+    }
 }

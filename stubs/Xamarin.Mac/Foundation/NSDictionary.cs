@@ -36,6 +36,13 @@ namespace Foundation
             return dictionary;
         }
 
+        public NSObject ObjectForKey(NSObject key)
+        {
+            return Values.TryGetValue(key.ToString(), out NSObject value) ? value : null;
+        }
+
+        public NSObject ValueForKey(NSString key) => ObjectForKey(key);
+
         public bool ContainsKey(NSObject key)
         {
             return Values.ContainsKey(key.ToString());

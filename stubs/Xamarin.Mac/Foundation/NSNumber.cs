@@ -18,6 +18,8 @@ namespace Foundation
             return new NSNumber(value);
         }
 
+        public long LongValue => Convert.ToInt64(value, CultureInfo.InvariantCulture);
+
         public bool BoolValue => Convert.ToBoolean(value, CultureInfo.InvariantCulture);
 
         public override string ToString()

@@ -1,4 +1,4 @@
-// Stand-in for Xamarin.Mac's Foundation.NSUrl: file URLs.
+// Stand-in for Xamarin.Mac's Foundation.NSUrl: file URLs, and URLs read from a string.
 using System;
 using System.IO;
 
@@ -23,7 +23,21 @@ namespace Foundation
             return new NSUrl(full);
         }
 
-        public string AbsoluteString => new Uri(Path).AbsoluteUri;
+        private string text;
+
+        /// <summary>
+        /// Null for a string that is no URL (a space, a bad escape); a string without a scheme is a relative URL.
+        /// </summary>
+        public static NSUrl FromString(string url)
+        {
+            if (url == null || url.Contains(' ') || !Uri.TryCreate(url, UriKind.RelativeOrAbsolute, out Uri uri))
+                return null;
+            return new NSUrl(uri.IsAbsoluteUri ? uri.AbsolutePath : url) { text = url };
+        }
+
+        public string Scheme => text == null ? Uri.UriSchemeFile : Uri.TryCreate(text, UriKind.Absolute, out Uri uri) ? uri.Scheme : null;
+
+        public string AbsoluteString => text ?? new Uri(Path).AbsoluteUri;
 
         public override string ToString() => AbsoluteString;
     }

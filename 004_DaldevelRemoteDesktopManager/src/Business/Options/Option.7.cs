@@ -22,6 +22,12 @@ namespace Daldevel.RemoteDesktopManager.Business.Options
         [DefaultValue(false)]
         public bool ShowNetwrixPasswordSecureMyAccountSetting { get; set; }
 
+        /// <summary>
+        /// The address of the GoToAssist API, its sign-in and the address it sends the sign-in back to.
+        /// </summary>
+        [DefaultValue("https://api.getgo.com")]
+        public string GoToAssistApiUrl { get; set; } = "https://api.getgo.com";
+
         #endregion
 
         #region PropertyValue

@@ -65,11 +65,32 @@ namespace Daldevel.RemoteDesktopManager.Business.Options
     }
 
     /// <summary>
-    /// Options kept apart from the main file: the system messages that the user chose not to see again.
+    /// Options kept apart from the main file: the system messages that the user chose not to see again, the GoToAssist
+    /// refresh token of each entry.
     /// </summary>
     [Serializable]
     public class OptionExtension
     {
         public List<IgnoredSystemMessageInfo> IgnoredSystemMessageList { get; set; } = new List<IgnoredSystemMessageInfo>();
+
+        public List<GoToAssistRefreshToken> GoToAssistRefreshTokens { get; set; } = new List<GoToAssistRefreshToken>();
+
+        /// <summary>
+        /// Keeps the entry's new refresh token in place of its last one, and saves.
+        /// </summary>
+        public void AddGoToAssistRefreshToken(Guid connectionID, string refreshToken)
+        {
+            GoToAssistRefreshTokens.RemoveAll(token => token.ConnectionID == connectionID);
+            GoToAssistRefreshTokens.Add(new GoToAssistRefreshToken { ConnectionID = connectionID, RefreshToken = refreshToken });
+            Managers.OptionManager.SaveOptionExtension();
+        }
+    }
+
+    [Serializable]
+    public class GoToAssistRefreshToken
+    {
+        public Guid ConnectionID { get; set; }
+
+        public string RefreshToken { get; set; }
     }
 }

@@ -1,0 +1,8 @@
+namespace Daldevel.RemoteDesktopManager.Business
+{
+    public enum BatchActionResultStatus
+    {
+        Success,
+        Error
+    }
+}

@@ -1,0 +1,8 @@
+namespace Daldevel.RemoteDesktopManager.Business
+{
+    public enum GoToAssistOpenSessionModes
+    {
+        StartWithoutAMachine,
+        StartWithAMachine
+    }
+}

@@ -1,0 +1,15 @@
+// Stand-in for Xamarin.Mac's Foundation.NSArray: an ordered list of objects, each given out by its handle.
+using System;
+using System.Collections.Generic;
+
+namespace Foundation
+{
+    public class NSArray : NSObject
+    {
+        internal List<NSObject> Items { get; } = new List<NSObject>();
+
+        public nuint Count => (nuint)Items.Count;
+
+        public IntPtr ValueAt(nuint index) => ObjCRuntime.Runtime.GetHandle(Items[(int)index]);
+    }
+}
