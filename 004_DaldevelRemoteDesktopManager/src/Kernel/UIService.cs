@@ -108,12 +108,15 @@ namespace Daldevel.RemoteDesktopManager.Kernel
             }
 
             string url = webView.MainFrameUrl ?? string.Empty;
-            if (!url.StartsWith(applicationUrl, StringComparison.OrdinalIgnoreCase) || !Uri.TryCreate(url, UriKind.Absolute, out Uri uri))
+            string code = url.StartsWith(applicationUrl, StringComparison.OrdinalIgnoreCase) && Uri.TryCreate(url, UriKind.Absolute, out Uri uri)
+                ? HttpUtility.ParseQueryString(uri.Query)["code"]
+                : null;
+            if (string.IsNullOrEmpty(code))
             {
                 Show("Error", "The GoToAssist sign-in did not end: " + url);
                 return string.Empty;
             }
-            return HttpUtility.ParseQueryString(uri.Query)["code"] ?? string.Empty;
+            return code;
         }
 
         private static DomHtmlElement FindControl(DomHtmlElement[] controls, string id)
