@@ -3,6 +3,7 @@ using System.IO;
 using System.Threading;
 using System.Windows.Forms;
 using AppKit;
+using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Business.DataSources;
 using Daldevel.RemoteDesktopManager.Business.Options;
 using Daldevel.RemoteDesktopManager.Managers;
@@ -69,6 +70,7 @@ namespace Daldevel.RemoteDesktopManager
             OpenDefaultDataSource(settingsDirectory);
 
             LogManager.LogInfo($"Check for updates at start: {options.CheckForUpdateAtStartup}, key agent at start: {options.StartKeyAgentOnApplicationStart}");
+            NetworkHelper.GoOfflineOnNetworkChange = options.AutoGoOfflineOnNetworkChange;
 
             Application.Tick += (sender, e) => DataSourceManager.Tick();
             using (new Timer(_ => NSApplication.SharedApplication.BeginInvokeOnMainThread(Application.RaiseTick), null, 1000, 1000))
