@@ -98,7 +98,7 @@ namespace SystemConfiguration
             uint value = BitConverter.ToUInt32(address.GetAddressBytes(), 0);
             Route best = Routes().Where(route => (route.Flags & RouteUp) != 0 && route.Matches(value) && IsUp(route.Interface)
                     && (value != 0 || route.Mask == 0))
-                .OrderByDescending(route => route.Mask == 0 ? 0 : PrefixLength(route.Mask)).ThenBy(route => route.Metric).FirstOrDefault();
+                .OrderByDescending(route => PrefixLength(route.Mask)).ThenBy(route => route.Metric).FirstOrDefault();
             if (best == null)
                 return 0;
             return (best.Flags & RouteGateway) == 0 && value != 0

@@ -7,8 +7,6 @@ namespace WebKit
     {
         private readonly WebFrame frame = new WebFrame(null);
 
-        public NSUrl Url => NSUrl.FromString(frame.Url);
-
         public void LoadRequest(NSUrlRequest request) => frame.Load(request.Url.AbsoluteString);
     }
 }
