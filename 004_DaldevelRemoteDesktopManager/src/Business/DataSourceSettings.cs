@@ -85,6 +85,8 @@ namespace Daldevel.RemoteDesktopManager.Business
         [DefaultValue(null)]
         public string UserName { get; set; }
 
+        public TwoFactorInfo TwoFactorInfo { get; set; }
+
         public string ToXml(bool offline)
         {
             using var writer = new StringWriter();
@@ -138,7 +140,22 @@ namespace Daldevel.RemoteDesktopManager.Business
 
     public class TwoFactorInfo
     {
+        public TwoFactorAuthenticationType AuthenticationType { get; set; }
+
+        public bool IsConfigured { get; set; }
+
+        /// <summary>
+        /// The authenticator's secret (base32), or the public id of a Yubikey.
+        /// </summary>
         public string Key { get; set; }
+
+        public string DuoApiHostname { get; set; }
+
+        public string DuoIntegrationKey { get; set; }
+
+        public string DuoSecretKey { get; set; }
+
+        public string DuoUsername { get; set; }
     }
 
     public class AttachmentItem

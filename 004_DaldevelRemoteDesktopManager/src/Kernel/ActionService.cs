@@ -32,6 +32,13 @@ namespace Daldevel.RemoteDesktopManager.Kernel
             engine.DataSource?.ResolvePasswords(engine, connection);
         }
 
+        public static void ResolveSensitivesAndPasswords(ConnectionEngine engine, Connection connection)
+        {
+            EngineCurrencyManager.AssertNotNull(ref engine, true);
+            engine.DataSource?.ResolveSensitives(engine, connection);
+            engine.DataSource?.ResolvePasswords(engine, connection);
+        }
+
         /// <summary>
         /// Makes a sub-connection a standalone entry of its parent's folder.
         /// </summary>

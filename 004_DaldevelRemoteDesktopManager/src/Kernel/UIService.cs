@@ -1,8 +1,11 @@
 using System;
+using System.Linq;
 using System.Windows.Forms;
 using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Business.DataSources;
+using Daldevel.RemoteDesktopManager.Core;
 using Daldevel.RemoteDesktopManager.Managers;
+using PasswordManagerAccess.Duo;
 
 namespace Daldevel.RemoteDesktopManager.Kernel
 {
@@ -82,5 +85,120 @@ namespace Daldevel.RemoteDesktopManager.Kernel
             Show("Question", "An authenticator application must be configured, which needs a window.");
             return false;
         }
+
+        public static void ShowErrorMessage(string message) => Show("Error", message);
+
+        public static void ShowErrorMessage(string caption, string message) => Show("Error", $"{caption}: {message}");
+
+        public static DialogResult ShowYesNoCancelMessage(Drawing.Image image, string message, string yesButton, string noButton)
+        {
+            Show("Question", $"{message} [{yesButton}] [{noButton}]");
+            return DialogResult.Yes;
+        }
+
+        /// <summary>
+        /// A text that the user types: with no window, a line read from the console (none at its end: canceled).
+        /// </summary>
+        private static string Ask(string question)
+        {
+            Show("Prompt", question);
+            return Console.In.ReadLine();
+        }
+
+        /// <summary>
+        /// A code with the choice to remember this device: the line "CODE" or "CODE remember".
+        /// </summary>
+        private static PromptResult AskCode(string question)
+        {
+            string line = Ask(question);
+            if (line == null)
+            {
+                return new PromptResult { Canceled = true };
+            }
+            string[] words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+            return new PromptResult { Result = words.FirstOrDefault() ?? string.Empty, Remember = words.Skip(1).Contains("remember") };
+        }
+
+        public static string ShowKeyAgentKeyPassword(string keyName) => Ask($"Password of the private key {keyName}");
+
+        public static string ShowTwoFactorCode(string name) => Ask($"{name} code");
+
+        public static ISharePasswordResult ShowOnePasswordLogin(ConnectionEngine engine, string databaseName)
+        {
+            string password = Ask($"Master password of the 1Password data {databaseName}");
+            return new PromptResult { Canceled = password == null, Passphrase = password };
+        }
+
+        public static IPasscodeResult ShowPasswordManagementTwoFactorLogin(ConnectionEngine engine, PasswordManagerAccessTwoFactorMode mode, bool rememberMeVisible)
+        {
+            PromptResult result = AskCode($"{mode} code");
+            result.Remember &= rememberMeVisible;
+            return result;
+        }
+
+        public static IDuo2FAResult ShowPasswordManagerAccessDuo2FA(DuoDevice[] devices, bool showRemember, bool showPasscode, bool isLastPass)
+        {
+            DuoDevice device = devices?.FirstOrDefault(d => d.Factors.Length > 0);
+            Show("Question", device == null ? "No Duo device to choose" : $"Duo: {device.Name}, {device.Factors[0]}");
+            return new PromptResult { Canceled = device == null, DuoDevice = device, DuoFactor = device?.Factors[0] ?? default };
+        }
+
+        public static ISelectOnePasswordEntryResult ShowSelectOnePasswordEntry(ConnectionEngine engine, CredentialsConnection credentialsConnection)
+        {
+            string uuid = Ask($"1Password entry of {credentialsConnection.OnePasswordName} (its id)");
+            return new PromptResult { Canceled = uuid == null, UuId = uuid };
+        }
+
+        public static IZohoTwoFactorResult ShowZohoVaultTwoFactorAuthentification(ConnectionEngine engine)
+        {
+            PromptResult result = AskCode("Zoho Vault code");
+            return new ZohoTwoFactorResult { Cancel = result.Canceled, Code = result.Result, RememberMe = result.Remember };
+        }
+
+        /// <summary>
+        /// Setting up a second factor needs a window: canceled.
+        /// </summary>
+        public static ITwoFactorConfigurationResult ShowTwoFactorConfiguration(TwoFactorAuthenticationType type, TwoFactorInfo info)
+        {
+            Show("Question", "A second factor must be configured, which needs a window.");
+            return new PromptResult { Canceled = true, Info = info };
+        }
+
+        private class PromptResult : ISharePasswordResult, IPasscodeResult, IDuo2FAResult, ISelectOnePasswordEntryResult, ITwoFactorConfigurationResult
+        {
+            public bool Canceled { get; set; }
+
+            public string Passphrase { get; set; }
+
+            public string Result { get; set; }
+
+            public bool Remember { get; set; }
+
+            public DuoDevice DuoDevice { get; set; }
+
+            public DuoFactor DuoFactor { get; set; }
+
+            public string UuId { get; set; }
+
+            public TwoFactorInfo Info { get; set; }
+        }
+
+        private class ZohoTwoFactorResult : IZohoTwoFactorResult
+        {
+            public bool Cancel { get; set; }
+
+            public string Code { get; set; }
+
+            public bool RememberMe { get; set; }
+        }
+    }
+
+    public interface IZohoTwoFactorResult
+    {
+        bool Cancel { get; }
+
+        string Code { get; }
+
+        bool RememberMe { get; }
     }
 }

@@ -1,30 +1,211 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
+using System.Security.Cryptography;
 using Daldevel.RemoteDesktopManager.Business;
+using Daldevel.RemoteDesktopManager.Business.Options;
 
 namespace Daldevel.RemoteDesktopManager.Managers
 {
     /// <summary>
-    /// The application password and authenticator key of the application lock, kept in the user defaults.
+    /// The application lock: the application password (its hash in the encryption options), the system logon flag (in the
+    /// user defaults) and the second factors (in the keychain).
     /// </summary>
     public static class LockManager
     {
         private const string IntegratedFlagKey = "DaldevelLockIntegrated";
+        private const string FingerprintKey = "DaldevelLockFingerprint";
+        private const string KeychainService = "Daldevel.RemoteDesktopManager.Lock";
+        private const string IntegratedValue = "[INTEGRATED]";
 
-        public static string ApplicationPasswordHash { get; set; }
+        private static readonly Dictionary<string, string> secondFactors = new Dictionary<string, string>();
 
-        public static string GoogleAuthenticatorKey { get; set; }
+        public static string ApplicationPasswordHash
+        {
+            get => OptionManager.OptionEncryption.Hash;
+            set
+            {
+                OptionManager.OptionEncryption.Hash = value;
+                OptionManager.SaveOptionsEncryption();
+            }
+        }
+
+        public static string GoogleAuthenticatorKey
+        {
+            get => GetSecondFactor(nameof(Option.TwoFactorGoogleAuthenticator));
+            set => SetSecondFactor(nameof(Option.TwoFactorGoogleAuthenticator), value);
+        }
+
+        public static string Yubikey
+        {
+            get => GetSecondFactor(nameof(Option.TwoFactorYubiKey));
+            set => SetSecondFactor(nameof(Option.TwoFactorYubiKey), value);
+        }
+
+        public static string DuoAuthenticationAccountName
+        {
+            get => GetSecondFactor(nameof(Option.TwoFactorDuo));
+            set => SetSecondFactor(nameof(Option.TwoFactorDuo), value);
+        }
+
+        public static bool IsLocked { get; set; }
+
+        public static bool ProtectWithFingerprint
+        {
+            get => Foundation.NSUserDefaults.StandardUserDefaults.BoolForKey(FingerprintKey);
+            set => Foundation.NSUserDefaults.StandardUserDefaults.SetString(value ? "true" : "false", FingerprintKey);
+        }
 
         /// <summary>
         /// The application can be locked with its own password only where the system gives no integrated logon.
         /// </summary>
         public static bool CanLockWithApplicationPassword => !string.IsNullOrEmpty(ApplicationPasswordHash);
 
+        public static bool CanLockWithWindowsPassword => IsIntegrated;
+
+        public static bool CanLockWithGoogleAuthenticator => !string.IsNullOrEmpty(GoogleAuthenticatorKey);
+
+        public static bool CanLockWithYubikey => !string.IsNullOrEmpty(Yubikey);
+
+        public static bool CanLockWithDuo => !string.IsNullOrEmpty(DuoAuthenticationAccountName);
+
+        public static bool CanLockApplication => CanLockWithApplicationPassword || CanLockWithWindowsPassword || CanLockWithGoogleAuthenticator
+                                                 || CanLockWithYubikey || CanLockWithDuo || ProtectWithFingerprint;
+
         public static bool IsIntegrated => Foundation.NSUserDefaults.StandardUserDefaults.BoolForKey(IntegratedFlagKey);
 
         public static void SaveIntegratedFlag()
         {
             Foundation.NSUserDefaults.StandardUserDefaults.SetString("true", IntegratedFlagKey);
+        }
+
+        public static void ClearApplicationLogon()
+        {
+            ApplicationPasswordHash = null;
+            Foundation.NSUserDefaults.StandardUserDefaults.RemoveObject(IntegratedFlagKey);
+        }
+
+        /// <summary>
+        /// Keeps the password's PBKDF2 hash (SHA-256) with its salt and iteration count.
+        /// </summary>
+        public static void SaveApplicationLogon(string password, int nIterations)
+        {
+            byte[] salt = RandomNumberGenerator.GetBytes(16);
+            byte[] hash = Rfc2898DeriveBytes.Pbkdf2(password, salt, nIterations, HashAlgorithmName.SHA256, 32);
+            Foundation.NSUserDefaults.StandardUserDefaults.RemoveObject(IntegratedFlagKey);
+            ApplicationPasswordHash = $"{nIterations}:{Convert.ToBase64String(salt)}:{Convert.ToBase64String(hash)}";
+        }
+
+        public static bool ValidateApplicationLogon(string password)
+        {
+            string[] parts = (ApplicationPasswordHash ?? string.Empty).Split(':');
+            if (parts.Length != 3 || !int.TryParse(parts[0], out int iterations) || password == null)
+            {
+                return false;
+            }
+            byte[] hash = Rfc2898DeriveBytes.Pbkdf2(password, Convert.FromBase64String(parts[1]), iterations, HashAlgorithmName.SHA256, 32);
+            return CryptographicOperations.FixedTimeEquals(hash, Convert.FromBase64String(parts[2]));
+        }
+
+        /// <summary>
+        /// Options encrypted with the application password are read with the key derived from it.
+        /// </summary>
+        public static void DecryptOptions(string password)
+        {
+            if (!OptionManager.Options.ApplicationPasswordEncrypt)
+            {
+                return;
+            }
+            string[] parts = ApplicationPasswordHash.Split(':');
+            UnsafeAdvancedEncryptionManager.Masterkey = Rfc2898DeriveBytes.Pbkdf2(password + "|options", Convert.FromBase64String(parts[1]), int.Parse(parts[0]), HashAlgorithmName.SHA256, 32);
+        }
+
+        public static void ExtractLockInfo(out string password)
+        {
+            password = IsIntegrated ? IntegratedValue : ApplicationPasswordHash;
+        }
+
+        public static bool IsIntegratedSecurityPassword(string password) => password == IntegratedValue;
+
+        /// <summary>
+        /// The system's own logon dialog can't be had here: a system account is never confirmed.
+        /// </summary>
+        public static bool ValidateIntegratedSecurity(string userName, string password)
+        {
+            LogManager.LogInfo($"The system logon of {userName} can't be checked on this machine.");
+            return false;
+        }
+
+        public static void Lock(bool minimize, bool isAutomatic)
+        {
+            if (!CanLockApplication)
+            {
+                return;
+            }
+            IsLocked = true;
+            LogManager.LogInfo(isAutomatic ? "Application locked automatically" : "Application locked");
+        }
+
+        public static void DisconnectDataSource(ConnectionEngine engine, AutoDisconnectState state)
+        {
+            EngineCurrencyManager.AssertNotNull(ref engine, true);
+            LogManager.LogInfo($"Data source {engine.DataSource?.Name} disconnected ({state})");
+            if (engine == EngineCurrencyManager.CurrentEngine)
+            {
+                ConnectionManager.SetDataSource(null);
+            }
+        }
+
+        public static bool EnsureDataSourceUnlockedTwoFactor(ConnectionEngine engine, TwoFactorInfo info)
+        {
+            return TwoFactorManager.Validate(engine, info);
+        }
+
+        public static bool EnsureDataSourceUnlockedTwoFactorLegacy(ConnectionEngine engine)
+        {
+            EngineCurrencyManager.AssertNotNull(ref engine, true);
+            return TwoFactorManager.Validate(engine, engine.DataSource?.Context.UserSettings?.TwoFactorInfo);
+        }
+
+        private static string GetSecondFactor(string name)
+        {
+            lock (secondFactors)
+            {
+                if (!secondFactors.TryGetValue(name, out string value))
+                {
+                    value = KeychainManager.LoadStringFromKeychain(KeychainService, name) ?? string.Empty;
+                    secondFactors[name] = value;
+                }
+                return value;
+            }
+        }
+
+        private static void SetSecondFactor(string name, string value)
+        {
+            lock (secondFactors)
+            {
+                if (string.IsNullOrEmpty(value))
+                {
+                    KeychainManager.DeleteObjectFromKeychain(KeychainService, name);
+                }
+                else
+                {
+                    KeychainManager.SaveStringToKeychain(KeychainService, name, value);
+                }
+                secondFactors[name] = value ?? string.Empty;
+            }
+        }
+
+        /// <summary>
+        /// Forgets what was read from the keychain, for another settings folder.
+        /// </summary>
+        public static void Reset()
+        {
+            lock (secondFactors)
+            {
+                secondFactors.Clear();
+            }
+            IsLocked = false;
         }
     }
 

@@ -38,6 +38,34 @@ namespace Daldevel.RemoteDesktopManager.Managers
                 return value is null ? (keepUnknown ? match.Value : string.Empty) : ReplaceVariables(engine, value, connection, depth + 1, keepUnknown);
             });
         }
+
+        /// <summary>
+        /// The environment variables of a text (%NAME%).
+        /// </summary>
+        public static string ExpandVariables(ConnectionEngine engine, string text)
+        {
+            return string.IsNullOrEmpty(text) ? text : Environment.ExpandEnvironmentVariables(text);
+        }
+
+        /// <summary>
+        /// A copy of the entry whose private key settings have their variables replaced.
+        /// </summary>
+        public static Connection ApplyVariables(ConnectionEngine engine, bool resolveSensitive, bool keepUnknown, Connection connection, bool silent = false, bool resolvePrivateKey = false)
+        {
+            Connection copy = connection.Clone(true, true);
+            if (resolvePrivateKey)
+            {
+                if (copy.Credentials?.PrivateKey is DataPrivateKey privateKey)
+                {
+                    privateKey.PrivateKeyFileName = ExpandVariables(engine, ReplaceVariables(engine, privateKey.PrivateKeyFileName, copy, 0, keepUnknown));
+                }
+                if (copy.Terminal != null)
+                {
+                    copy.Terminal.PrivateKeyPath = ExpandVariables(engine, ReplaceVariables(engine, copy.Terminal.PrivateKeyPath, copy, 0, keepUnknown));
+                }
+            }
+            return copy;
+        }
     }
 
     /// <summary>

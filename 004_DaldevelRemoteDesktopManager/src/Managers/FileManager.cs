@@ -19,6 +19,8 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
         public static string OptionExtensionFileName => Path.Combine(SettingsDirectory, "RemoteDesktopManager.ext.cfg");
 
+        public static string OptionEncryptionFileName => Path.Combine(SettingsDirectory, "RemoteDesktopManager.enc.cfg");
+
         public static string LogFileName => Path.Combine(SettingsDirectory, "Logs", "RemoteDesktopManager.log");
     }
 }

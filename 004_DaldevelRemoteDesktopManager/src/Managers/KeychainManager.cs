@@ -318,7 +318,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
             };
 
             var recordToUpdate = new SecRecord(SecKind.GenericPassword) {
-                Server = serviceName,
+                Service = serviceName,
                 Account = accountName,
                 ValueData = password
             };

@@ -38,6 +38,19 @@ namespace Daldevel.RemoteDesktopManager.Managers
             Write("ERROR", ex.ToString());
         }
 
+        public static void LogSilentError(Exception ex, bool alwaysLogToFile)
+        {
+            LogSilentError(ex);
+        }
+
+        /// <summary>
+        /// The key agent signed with one of its keys.
+        /// </summary>
+        public static void LogKeyAgentKeyUsed(string message)
+        {
+            Write("INFO", "Key agent: key used " + message);
+        }
+
         private static void Write(string level, string message)
         {
             string line = $"{DateTime.Now:yyyy-MM-dd HH:mm:ss.fff} [{level}] {message}{Environment.NewLine}";

@@ -22,13 +22,13 @@ using PasswordManagerAccess.Common;
 using PasswordManagerAccess.Duo;
 using PasswordManagerAccess.OnePassword;
 using PasswordManagerAccess.OnePassword.Ui;
-using RemoteDesktopManager.Resources;
-using Core.Kernel;
-using Core.DataManager;
+using Daldevel.Resources;
 using System.Windows.Forms;
 
 namespace Daldevel.RemoteDesktopManager.Managers
 {
+    using Client = PasswordManagerAccess.OnePassword.Client;
+
     public static class OnePasswordManager
     {
         public enum OnePasswordStatus

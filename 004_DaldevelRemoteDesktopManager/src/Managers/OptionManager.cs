@@ -13,6 +13,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
         private static Option options;
         private static OptionExtension optionExtension;
         private static OptionSensitive optionSensitive;
+        private static OptionEncryption optionEncryption;
         [ThreadStatic]
         private static bool loading;
         private static bool saveAfterLoad;
@@ -55,6 +56,8 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
         public static OptionExtension OptionExtension => optionExtension ??= LoadOptionExtension();
 
+        public static OptionEncryption OptionEncryption => optionEncryption ??= LoadFile<OptionEncryption>(FileManager.OptionEncryptionFileName);
+
         private static XmlSerializer Serializer => serializer ??= new XmlSerializer(typeof(Option));
 
         public static Option LoadOptions()
@@ -91,6 +94,8 @@ namespace Daldevel.RemoteDesktopManager.Managers
             {
                 options = result;
                 optionSensitive = null;
+                optionExtension = null;
+                optionEncryption = null;
             }
             if (saveAfterLoad)
             {
@@ -173,16 +178,17 @@ namespace Daldevel.RemoteDesktopManager.Managers
             return legacy;
         }
 
-        private static OptionExtension LoadOptionExtension()
+        private static OptionExtension LoadOptionExtension() => LoadFile<OptionExtension>(FileManager.OptionExtensionFileName);
+
+        private static T LoadFile<T>(string fileName) where T : new()
         {
-            string fileName = FileManager.OptionExtensionFileName;
             if (File.Exists(fileName))
             {
                 try
                 {
                     using (var reader = XmlReader.Create(fileName))
                     {
-                        return (OptionExtension)new XmlSerializer(typeof(OptionExtension)).Deserialize(reader);
+                        return (T)new XmlSerializer(typeof(T)).Deserialize(reader);
                     }
                 }
                 catch (InvalidOperationException ex)
@@ -190,7 +196,44 @@ namespace Daldevel.RemoteDesktopManager.Managers
                     LogManager.LogError("Unable to read " + fileName + ": " + ex.GetBaseException().Message);
                 }
             }
-            return new OptionExtension();
+            return new T();
+        }
+
+        public static void SaveOptionsEncryption()
+        {
+            string fileName = FileManager.OptionEncryptionFileName;
+            lock (sync)
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(fileName));
+                using (var writer = XmlWriter.Create(fileName, new XmlWriterSettings { Indent = true }))
+                {
+                    new XmlSerializer(typeof(OptionEncryption)).Serialize(writer, OptionEncryption);
+                }
+                File.SetUnixFileMode(fileName, UnixFileMode.UserRead | UnixFileMode.UserWrite);
+            }
+        }
+
+        /// <summary>
+        /// Reads the sensitive options again, once the application is unlocked.
+        /// </summary>
+        public static void LoadSensitiveOptions()
+        {
+            Option current = Options;
+            lock (sync)
+            {
+                optionSensitive = UnpackOptionSensitive(current);
+            }
+        }
+
+        /// <summary>
+        /// Moves the data sources that older versions kept in plain in the options into the sensitive options.
+        /// </summary>
+        public static void MigrateOptionsToSensitive()
+        {
+            if (Options.OptionSensitivePacked is not { Length: > 0 } && OptionSensitive.HasDataSources)
+            {
+                SaveOptionsSensitive();
+            }
         }
 
         public static void SaveOptionExtension()

@@ -9,6 +9,8 @@ using PasswordManagerAccess.ZohoVault;
 
 namespace Daldevel.RemoteDesktopManager.Managers
 {
+	using Client = PasswordManagerAccess.ZohoVault.Client;
+
 	public static class ZohoVaultManager
 	{
 		#region Members

@@ -175,7 +175,7 @@ namespace Daldevel.RemoteDesktopManager.Services
         {
             if (!OptionManager.OptionEncryption.IsEncryptedByLock)
             {
-                if (Utils.ArrayUtils.IsNullOrEmpty(OptionManager.OptionEncryption.LocalKeyStored))
+                if (ArrayUtils.IsNullOrEmpty(OptionManager.OptionEncryption.LocalKeyStored))
                 {
                     LogManager.LogSilentError(new Exception("ApplicationLogon: LocalKeyStored is null!"), true);
                     OptionManager.OptionEncryption.LocalKeyStored = Managed.GenerateKey(32);

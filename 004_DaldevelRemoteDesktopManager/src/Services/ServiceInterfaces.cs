@@ -84,4 +84,66 @@ namespace Daldevel.RemoteDesktopManager.Services
     {
         bool MigrateDataSource(ConnectionEngine engine);
     }
+    // Issue 16 [Security and integrations]: key agent, keychain, password managers, two-factor, lock
+    public interface ILockService : IService
+    {
+        bool CanLockApplication { get; }
+
+        bool CanLockWithApplicationPassword { get; }
+
+        bool CanLockWithDuo { get; }
+
+        bool CanLockWithGoogleAuthenticator { get; }
+
+        bool CanLockWithWindowsPassword { get; }
+
+        bool CanLockWithYubikey { get; }
+
+        string GoogleAuthenticatorKey { get; set; }
+
+        string IntegratedValue { get; }
+
+        bool IsLocked { get; }
+
+        bool ProtectWithFingerprint { get; set; }
+
+        string Yubikey { get; set; }
+
+        string DuoAuthenticationAccountName { get; set; }
+
+        void ClearApplicationLogon();
+
+        void DisconnectDataSource(ConnectionEngine engine, AutoDisconnectState state);
+
+        bool EnsureApplicationUnlocked(string password, bool localKeyAlreadyObtained = false);
+
+        bool EnsureDataSourceUnlockedTwoFactor(ConnectionEngine engine, TwoFactorInfo mfaInfo);
+
+        bool EnsureDataSourceUnlockedTwoFactorLegacy(ConnectionEngine engine);
+
+        void EnsureLockedIfNeeded();
+
+        void Lock(bool minimize, bool isAutomatic = false);
+
+        void SaveApplicationLogon(string password, int nIterations = 1000);
+
+        void SaveIntegratedFlag();
+    }
+
+    public interface IOnePasswordService : IService
+    {
+        PasswordManagerAccess.OnePassword.VaultInfo[] Vaults { get; }
+
+        OnePasswordManagement.Keychain GetKeyChain(ConnectionEngine engine, string databaseName);
+
+        OnePasswordManagement.Keychain GetKeyChain(ConnectionEngine engine, string databaseName, string password);
+
+        OnePasswordManagement.Keychain GetKeyChain(ConnectionEngine engine, CredentialsConnection credentialsConnection);
+
+        OnePasswordManagement.KeychainItem SelectOnePasswordEntry(ConnectionEngine engine, CredentialsConnection credentialConnection);
+
+        PasswordManagerAccess.OnePassword.Session Initialize(ConnectionEngine engine, string username, string password, string accountKey, string uuid, string url, OnePasswordLoginMethod loginMethod);
+
+        PasswordManagerAccess.OnePassword.Session Initialize(ConnectionEngine engine, string username, string password, string accountKey, string uuid, OnePasswordWebEndpoint endpoint, OnePasswordLoginMethod loginMethod);
+    }
 }

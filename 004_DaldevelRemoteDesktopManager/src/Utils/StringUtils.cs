@@ -28,6 +28,19 @@ namespace Daldevel.Utils
             return value is null ? null : new System.Net.NetworkCredential(string.Empty, value).Password;
         }
 
+        public static string SecureStringToString(System.Security.SecureString value) => FromSecureString(value);
+
+        public static System.Security.SecureString ToSecureString(this string value)
+        {
+            var result = new System.Security.SecureString();
+            foreach (char c in value ?? string.Empty)
+            {
+                result.AppendChar(c);
+            }
+            result.MakeReadOnly();
+            return result;
+        }
+
         public static string EncodeBase64(byte[] data)
         {
             return Convert.ToBase64String(data);

@@ -38,6 +38,8 @@ namespace Foundation
             return new NSData(copy, (nuint)bytes.Length, true);
         }
 
+        public static NSData FromString(string value) => FromArray(System.Text.Encoding.UTF8.GetBytes(value));
+
         public byte[] ToArray()
         {
             var bytes = new byte[(int)Length];

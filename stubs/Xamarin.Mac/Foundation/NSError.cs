@@ -5,9 +5,20 @@ namespace Foundation
     {
         public string LocalizedDescription { get; }
 
+        public nint Code { get; }
+
+        public string LocalizedFailureReason { get; }
+
         public NSError(string description)
         {
             LocalizedDescription = description;
+        }
+
+        public NSError(nint code, string description, string failureReason = null)
+        {
+            Code = code;
+            LocalizedDescription = description;
+            LocalizedFailureReason = failureReason;
         }
 
         public override string ToString() => LocalizedDescription;

@@ -38,6 +38,14 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
         [XmlIgnore]
         public string IDString => ID.ToString();
 
+        public string DuoApiHostname { get; set; }
+
+        public string DuoIntegrationKey { get; set; }
+
+        public string DuoSecretKey { get; set; }
+
+        public string DuoUsername { get; set; }
+
         [XmlIgnore]
         public abstract DataSourceType DataSourceType { get; }
 

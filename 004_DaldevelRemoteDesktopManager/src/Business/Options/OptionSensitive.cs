@@ -48,6 +48,11 @@ namespace Daldevel.RemoteDesktopManager.Business.Options
         [XmlIgnore]
         public BaseConnectionDataSource FirstDataSource => dataSources.FirstOrDefault();
 
+        /// <summary>
+        /// What the Zoho Vault client remembers, one entry a name and account (name|identifier|obfuscated value).
+        /// </summary>
+        public List<string> ZohoVaultSecureStorageList { get; set; } = new List<string>();
+
         public void AddDataSource(BaseConnectionDataSource dataSource)
         {
             dataSources.Add(dataSource);
@@ -71,5 +76,35 @@ namespace Daldevel.RemoteDesktopManager.Business.Options
     public class OptionExtension
     {
         public List<IgnoredSystemMessageInfo> IgnoredSystemMessageList { get; set; } = new List<IgnoredSystemMessageInfo>();
+
+        /// <summary>
+        /// The key files that the key agent loads at its start.
+        /// </summary>
+        public List<string> KeyAgentLoadedPrivateKeyFiles { get; set; } = new List<string>();
+
+        [XmlIgnore]
+        public IEnumerable<string> KeyAgentLoadedPrivateKeyFilesArray => KeyAgentLoadedPrivateKeyFiles.ToArray();
+
+        /// <summary>
+        /// The devices that 1Password remembers, one entry an account (identifier|obfuscated value).
+        /// </summary>
+        public List<string> OnePasswordWebRememberMeList { get; set; } = new List<string>();
+    }
+}
+
+namespace Daldevel.RemoteDesktopManager.Business.Options
+{
+    /// <summary>
+    /// How the options are protected: the application password's hash and this installation's local key, kept apart
+    /// from the options that they unlock.
+    /// </summary>
+    [Serializable]
+    public class OptionEncryption
+    {
+        public bool IsEncryptedByLock { get; set; }
+
+        public byte[] LocalKeyStored { get; set; }
+
+        public string Hash { get; set; }
     }
 }

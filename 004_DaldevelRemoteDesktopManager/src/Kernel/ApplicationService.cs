@@ -1,0 +1,9 @@
+using Daldevel.RemoteDesktopManager.Managers;
+
+namespace Daldevel.RemoteDesktopManager.Kernel
+{
+    public static class ApplicationService
+    {
+        public static string ApplicationName => ApplicationManager.ApplicationName;
+    }
+}
