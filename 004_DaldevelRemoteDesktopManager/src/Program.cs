@@ -66,9 +66,19 @@ namespace Daldevel.RemoteDesktopManager
             }
 
             LogManager.LogInfo($"{ConnectionTypeManager.Descriptors.Length} entry types registered");
+            if (!UnlockApplication())
+            {
+                LogManager.LogError("The application stays locked.");
+                return 4;
+            }
             OpenDefaultDataSource(settingsDirectory);
 
             LogManager.LogInfo($"Check for updates at start: {options.CheckForUpdateAtStartup}, key agent at start: {options.StartKeyAgentOnApplicationStart}");
+            if (options.StartKeyAgentOnApplicationStart)
+            {
+                KeyAgentManager.StartAgent(EngineCurrencyManager.CurrentEngine);
+                LogManager.LogInfo(KeyAgentManager.IsRunning ? $"Key agent started: {KeyAgentManager.GetAllKeys().Length} keys" : "The key agent did not start");
+            }
 
             Application.Tick += (sender, e) => DataSourceManager.Tick();
             using (new Timer(_ => NSApplication.SharedApplication.BeginInvokeOnMainThread(Application.RaiseTick), null, 1000, 1000))
@@ -81,6 +91,35 @@ namespace Daldevel.RemoteDesktopManager
             OptionManager.SaveOptions(false);
             LogManager.LogInfo("Stopped");
             return 0;
+        }
+
+        /// <summary>
+        /// A locked application (application password, second factors, Touch ID) asks to be unlocked before anything is
+        /// opened; with no window, the password is read from the console.
+        /// </summary>
+        private static bool UnlockApplication()
+        {
+            Kernel.LockService.EnsureLockedIfNeeded();
+            while (Kernel.LockService.IsLocked)
+            {
+                string password = LockManager.CanLockWithApplicationPassword || LockManager.CanLockWithWindowsPassword
+                    ? Kernel.UIService.ShowApplicationPassword()
+                    : string.Empty;
+                if (password == null)
+                {
+                    return false;
+                }
+                if (!Kernel.LockService.EnsureApplicationUnlocked(password))
+                {
+                    LogManager.LogInfo("Unable to unlock the application");
+                    if (!LockManager.CanLockWithApplicationPassword && !LockManager.CanLockWithWindowsPassword)
+                    {
+                        return false;
+                    }
+                }
+            }
+            LogManager.LogInfo("Application unlocked");
+            return true;
         }
 
         /// <summary>

@@ -62,10 +62,20 @@ namespace Daldevel.RemoteDesktopManager.Kernel
     }
 
     /// <summary>
-    /// The application lock: the settings that the data source policies change.
+    /// The application lock (the service of Services.LockService).
     /// </summary>
     public static class LockService
     {
+        private static readonly Services.ILockService service = new Services.LockService();
+
+        public static bool IsLocked => service.IsLocked;
+
+        public static void EnsureLockedIfNeeded() => service.EnsureLockedIfNeeded();
+
+        public static bool EnsureApplicationUnlocked(string password) => service.EnsureApplicationUnlocked(password);
+
+        public static void Lock(bool minimize, bool isAutomatic = false) => service.Lock(minimize, isAutomatic);
+
         public static string GoogleAuthenticatorKey
         {
             get => LockManager.GoogleAuthenticatorKey;
@@ -74,7 +84,7 @@ namespace Daldevel.RemoteDesktopManager.Kernel
 
         public static void ClearApplicationLogon()
         {
-            LockManager.ApplicationPasswordHash = null;
+            service.ClearApplicationLogon();
         }
 
         public static void SaveIntegratedFlag()

@@ -123,6 +123,8 @@ namespace Daldevel.RemoteDesktopManager.Kernel
 
         public static string ShowTwoFactorCode(string name) => Ask($"{name} code");
 
+        public static string ShowApplicationPassword() => Ask("Application password");
+
         public static ISharePasswordResult ShowOnePasswordLogin(ConnectionEngine engine, string databaseName)
         {
             string password = Ask($"Master password of the 1Password data {databaseName}");

@@ -1,24 +1,19 @@
 using System;
-using System.Collections.Generic;
 using System.Diagnostics;
 using System.Security.Cryptography;
 using Daldevel.RemoteDesktopManager.Business;
-using Daldevel.RemoteDesktopManager.Business.Options;
 
 namespace Daldevel.RemoteDesktopManager.Managers
 {
     /// <summary>
-    /// The application lock: the application password (its hash in the encryption options), the system logon flag (in the
-    /// user defaults) and the second factors (in the keychain).
+    /// The application lock: the application password (its hash) and the second factors in the encryption options, the
+    /// system logon flag and Touch ID in the user defaults.
     /// </summary>
     public static class LockManager
     {
         private const string IntegratedFlagKey = "DaldevelLockIntegrated";
         private const string FingerprintKey = "DaldevelLockFingerprint";
-        private const string KeychainService = "Daldevel.RemoteDesktopManager.Lock";
         private const string IntegratedValue = "[INTEGRATED]";
-
-        private static readonly Dictionary<string, string> secondFactors = new Dictionary<string, string>();
 
         public static string ApplicationPasswordHash
         {
@@ -32,20 +27,32 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
         public static string GoogleAuthenticatorKey
         {
-            get => GetSecondFactor(nameof(Option.TwoFactorGoogleAuthenticator));
-            set => SetSecondFactor(nameof(Option.TwoFactorGoogleAuthenticator), value);
+            get => OptionManager.OptionEncryption.GoogleAuthenticatorKey;
+            set
+            {
+                OptionManager.OptionEncryption.GoogleAuthenticatorKey = value;
+                OptionManager.SaveOptionsEncryption();
+            }
         }
 
         public static string Yubikey
         {
-            get => GetSecondFactor(nameof(Option.TwoFactorYubiKey));
-            set => SetSecondFactor(nameof(Option.TwoFactorYubiKey), value);
+            get => OptionManager.OptionEncryption.Yubikey;
+            set
+            {
+                OptionManager.OptionEncryption.Yubikey = value;
+                OptionManager.SaveOptionsEncryption();
+            }
         }
 
         public static string DuoAuthenticationAccountName
         {
-            get => GetSecondFactor(nameof(Option.TwoFactorDuo));
-            set => SetSecondFactor(nameof(Option.TwoFactorDuo), value);
+            get => OptionManager.OptionEncryption.DuoAuthenticationAccountName;
+            set
+            {
+                OptionManager.OptionEncryption.DuoAuthenticationAccountName = value;
+                OptionManager.SaveOptionsEncryption();
+            }
         }
 
         public static bool IsLocked { get; set; }
@@ -165,47 +172,6 @@ namespace Daldevel.RemoteDesktopManager.Managers
         {
             EngineCurrencyManager.AssertNotNull(ref engine, true);
             return TwoFactorManager.Validate(engine, engine.DataSource?.Context.UserSettings?.TwoFactorInfo);
-        }
-
-        private static string GetSecondFactor(string name)
-        {
-            lock (secondFactors)
-            {
-                if (!secondFactors.TryGetValue(name, out string value))
-                {
-                    value = KeychainManager.LoadStringFromKeychain(KeychainService, name) ?? string.Empty;
-                    secondFactors[name] = value;
-                }
-                return value;
-            }
-        }
-
-        private static void SetSecondFactor(string name, string value)
-        {
-            lock (secondFactors)
-            {
-                if (string.IsNullOrEmpty(value))
-                {
-                    KeychainManager.DeleteObjectFromKeychain(KeychainService, name);
-                }
-                else
-                {
-                    KeychainManager.SaveStringToKeychain(KeychainService, name, value);
-                }
-                secondFactors[name] = value ?? string.Empty;
-            }
-        }
-
-        /// <summary>
-        /// Forgets what was read from the keychain, for another settings folder.
-        /// </summary>
-        public static void Reset()
-        {
-            lock (secondFactors)
-            {
-                secondFactors.Clear();
-            }
-            IsLocked = false;
         }
     }
 

@@ -95,8 +95,8 @@ namespace Daldevel.RemoteDesktopManager.Business.Options
 namespace Daldevel.RemoteDesktopManager.Business.Options
 {
     /// <summary>
-    /// How the options are protected: the application password's hash and this installation's local key, kept apart
-    /// from the options that they unlock.
+    /// How the options are protected: the application password's hash, the second factors of the lock and this
+    /// installation's local key, kept apart from the options that they unlock.
     /// </summary>
     [Serializable]
     public class OptionEncryption
@@ -106,5 +106,11 @@ namespace Daldevel.RemoteDesktopManager.Business.Options
         public byte[] LocalKeyStored { get; set; }
 
         public string Hash { get; set; }
+
+        public string GoogleAuthenticatorKey { get; set; }
+
+        public string Yubikey { get; set; }
+
+        public string DuoAuthenticationAccountName { get; set; }
     }
 }
