@@ -103,4 +103,20 @@ public class KeyAgentTests
         Assert.False(KeyAgentManager.IsRunning);
         Assert.Contains("no identities", agent.List());
     }
+
+    [Fact]
+    public void TheStartStartsTheAgentWithTheRememberedKeyFiles()
+    {
+        using var settings = new Settings();
+        using var agent = new SshAgent(settings.Folder);
+        string key = Path.Combine(settings.Folder, "remembered");
+        Run("ssh-keygen", "-q", "-t", "rsa", "-b", "2048", "-N", "", "-C", "remembered-key", "-f", key);
+        OptionManager.Options.StartKeyAgentOnApplicationStart = true;
+        OptionManager.SaveOptions(false);
+        OptionManager.OptionExtension.KeyAgentLoadedPrivateKeyFiles.Add(key);
+        OptionManager.SaveOptionExtension();
+
+        Assert.Equal(0, LockTests.Start(settings.Folder, "", () => agent.List().Contains("remembered-key")));
+        Assert.Contains("Key agent started: 1 keys", settings.Log);
+    }
 }

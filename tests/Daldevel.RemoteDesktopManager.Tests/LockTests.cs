@@ -9,7 +9,7 @@ public class LockTests
     private const string Secret = "KRSXG5CTMVRXEZLUKRSXG5CTMVRXEZLU";
 
     // Starts the program on the folder, types the lines on its console, and returns its exit code once it runs or stops.
-    private static int Start(string folder, string typed)
+    internal static int Start(string folder, string typed, Func<bool>? whileRunning = null)
     {
         var info = new ProcessStartInfo("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true };
         info.ArgumentList.Add(typeof(Program).Assembly.Location);
@@ -25,7 +25,10 @@ public class LockTests
         while (Runs(log) == runs && !process.HasExited && DateTime.UtcNow < deadline)
             Thread.Sleep(100);
         if (!process.HasExited)
+        {
+            Assert.True(whileRunning?.Invoke() ?? true);
             process.Kill();
+        }
         process.WaitForExit();
         return Runs(log) > runs ? 0 : process.ExitCode;
     }
