@@ -88,7 +88,9 @@ namespace Daldevel.RemoteDesktopManager
             }
             LogManager.LogInfo("Run loop stopped");
 
-            OptionManager.SaveOptions(false);
+            // What was remembered while running (devices, key files) is in the sensitive and extension options.
+            OptionManager.SaveOptionsSensitive();
+            OptionManager.SaveOptionExtension();
             LogManager.LogInfo("Stopped");
             return 0;
         }
