@@ -11,5 +11,13 @@ namespace Foundation
         public nuint Count => (nuint)Items.Count;
 
         public IntPtr ValueAt(nuint index) => ObjCRuntime.Runtime.GetHandle(Items[(int)index]);
+
+        public static NSArray FromIntPtrs(ObjCRuntime.NativeHandle[] values)
+        {
+            var array = new NSArray();
+            foreach (ObjCRuntime.NativeHandle value in values)
+                array.Items.Add(ObjCRuntime.Runtime.GetNSObject(value));
+            return array;
+        }
     }
 }
