@@ -143,8 +143,6 @@ namespace Daldevel.RemoteDesktopManager.Kernel
             return false;
         }
 
-        public static void ShowErrorMessage(string message) => Show("Error", message);
-
         public static void ShowErrorMessage(string caption, string message) => Show("Error", $"{caption}: {message}");
 
         public static DialogResult ShowYesNoCancelMessage(Drawing.Image image, string message, string yesButton, string noButton)
