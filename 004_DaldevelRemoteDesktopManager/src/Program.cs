@@ -29,6 +29,7 @@ namespace Daldevel.RemoteDesktopManager
             // The macOS stand-in keeps the user defaults in the same folder.
             Environment.SetEnvironmentVariable(FileManager.SettingsDirectoryVariable, settingsDirectory);
             NSApplication.Init();
+            ServiceContainer.Register<BaseKeyboardSimulator>(new MacKeyboardSimulator());
             DaldevelProtocols.SshKnownHostsPath = Path.Combine(settingsDirectory, "known_hosts");
             DaldevelProtocols.SslCertificateKnownHostsPath = Path.Combine(settingsDirectory, "known_certificates");
             DaldevelProtocols.Initialize();
@@ -59,6 +60,7 @@ namespace Daldevel.RemoteDesktopManager
                     return 3;
                 }
                 LogManager.LogInfo($"Trial: {remainingDays} days remaining");
+                TrayNotifierManager.Initialize();
             }
             else
             {
@@ -70,7 +72,7 @@ namespace Daldevel.RemoteDesktopManager
 
             LogManager.LogInfo($"Check for updates at start: {options.CheckForUpdateAtStartup}, key agent at start: {options.StartKeyAgentOnApplicationStart}");
 
-            Application.Tick += (sender, e) => DataSourceManager.Tick();
+            Application.Tick += DataSourceManager.Tick;
             using (new Timer(_ => NSApplication.SharedApplication.BeginInvokeOnMainThread(Application.RaiseTick), null, 1000, 1000))
             {
                 LogManager.LogInfo("Run loop started");

@@ -127,6 +127,22 @@ namespace Daldevel.RemoteDesktopManager.Business
         [DefaultValue(0)]
         public int HostPort { get; set; }
 
+        [XmlIgnore]
+        public string Host
+        {
+            get
+            {
+                ConnectionTypeDescriptor.SplitHost(Url, out string host, out _);
+                return host;
+            }
+        }
+
+        /// <summary>
+        /// The passwords that the entry had before, the latest first.
+        /// </summary>
+        [XmlArrayItem("PasswordHistory")]
+        public DataProtection.PasswordHistory[] PasswordHistory { get; set; }
+
         [DefaultValue(null)]
         public string CredentialConnectionID { get; set; }
 
@@ -175,6 +191,54 @@ namespace Daldevel.RemoteDesktopManager.Business
         public DataConnectionString DataConnectionString { get; set; } = new DataConnectionString();
 
         public ConnectionSecurity Security { get; set; } = new ConnectionSecurity();
+
+        public ConnectionEvents Events { get; set; } = new ConnectionEvents();
+
+        /// <summary>
+        /// The entry's own image: "[palette]" or "[palette;accent]" colours the default image of its type, any other
+        /// name is one of the custom images (CustomImageManager).
+        /// </summary>
+        [DefaultValue(null)]
+        public string ImageName { get; set; }
+
+        /// <summary>
+        /// An image of the entry's own (PNG, ICO, JPEG or SVG bytes).
+        /// </summary>
+        [DefaultValue(null)]
+        public byte[] Image { get; set; }
+
+        [XmlIgnore]
+        public bool HasImage => Image != null && Image.Length > 0;
+
+        [XmlIgnore]
+        public string ImageMD5 => HasImage ? Convert.ToHexString(System.Security.Cryptography.MD5.HashData(Image)) : ImageName;
+
+        /// <summary>
+        /// The custom image of the data source's library that the entry links to.
+        /// </summary>
+        [DefaultValue(null)]
+        public string CustomImageID { get; set; }
+
+        [XmlIgnore]
+        public bool HasLinkedImage => !string.IsNullOrEmpty(CustomImageID);
+
+        /// <summary>
+        /// Of the root entry: what the entries may do at their events that run commands, when the data source leaves it to the root.
+        /// </summary>
+        [DefaultValue(RiskyEvents.Unspecified)]
+        public RiskyEvents RiskyEvents { get; set; }
+
+        /// <summary>
+        /// The host's network card, woken by Wake-on-LAN before connecting.
+        /// </summary>
+        [DefaultValue(null)]
+        public string MACAddress { get; set; }
+
+        [DefaultValue("255.255.255.255")]
+        public string WakeOnLanBroadcastAddress { get; set; } = "255.255.255.255";
+
+        [DefaultValue(9)]
+        public int WakeOnLanPort { get; set; } = 9;
 
         public RootConnection Root { get; set; }
 
@@ -264,6 +328,19 @@ namespace Daldevel.RemoteDesktopManager.Business
             copy.groupMain = groupMain;
             copy.IsGlobal = IsGlobal;
             return copy;
+        }
+
+        [XmlIgnore]
+        public IEnumerable<Connection> Children => SubConnections ?? Enumerable.Empty<Connection>();
+
+        public string GetNameFormatted(ConnectionEngine engine)
+        {
+            return Managers.VariableManager.ReplaceVariables(engine, Name, this);
+        }
+
+        public void ClearPasswordHistory()
+        {
+            PasswordHistory = null;
         }
 
         public override string ToString()

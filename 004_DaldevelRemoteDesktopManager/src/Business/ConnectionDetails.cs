@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System;
 using System.ComponentModel;
 using System.Linq;
@@ -82,7 +83,7 @@ namespace Daldevel.RemoteDesktopManager.Business
         public DataEntryConnectionTypeInfo[] ConnectionTypeInfos { get; set; } = Array.Empty<DataEntryConnectionTypeInfo>();
 
         [XmlIgnore]
-        public DataEntryConnectionType[] ConnectionTypes => ConnectionTypeInfos.Select(info => info.DataEntryConnectionType).ToArray();
+        public List<DataEntryConnectionTypeInfo> ConnectionTypes => ConnectionTypeInfos.ToList();
 
         [DefaultValue(null)]
         public string CredentialConnectionID { get; set; }

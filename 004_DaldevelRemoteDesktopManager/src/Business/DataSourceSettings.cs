@@ -50,6 +50,9 @@ namespace Daldevel.RemoteDesktopManager.Business
         /// </summary>
         public string[] ExcludedTypes { get; set; }
 
+        [DefaultValue(RiskyEvents.Unspecified)]
+        public RiskyEvents RiskyEvents { get; set; }
+
         [DefaultValue(MajorVersionMismatchMode.Warning)]
         public MajorVersionMismatchMode MajorVersionMismatchMode { get; set; }
 

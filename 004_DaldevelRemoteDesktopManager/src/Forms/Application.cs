@@ -4,7 +4,7 @@ namespace System.Windows.Forms
 {
     public static class Application
     {
-        public static event EventHandler Tick;
+        public static event Action Tick;
 
         public static string ProductVersion =>
             typeof(Application).Assembly.GetCustomAttribute<AssemblyInformationalVersionAttribute>()?.InformationalVersion
@@ -12,7 +12,7 @@ namespace System.Windows.Forms
 
         public static void RaiseTick()
         {
-            Tick?.Invoke(null, EventArgs.Empty);
+            Tick?.Invoke();
         }
     }
 }

@@ -26,6 +26,51 @@ namespace Daldevel.RemoteDesktopManager.Kernel
             OptionManager.SaveOptionsSensitive();
         }
 
+        public static void ResolveSensitivesAndPasswords(ConnectionEngine engine, params Connection[] connections)
+        {
+            EngineCurrencyManager.AssertNotNull(ref engine, true);
+            foreach (Connection connection in connections ?? System.Array.Empty<Connection>())
+            {
+                engine.DataSource?.ResolvePasswords(engine, connection);
+            }
+        }
+
+        /// <summary>
+        /// The value itself: a sensitive value is resolved when the entry's passwords are (ResolveSensitivesAndPasswords).
+        /// </summary>
+        public static string ResolveSensitiveOrPassword(ConnectionEngine engine, string value)
+        {
+            return value;
+        }
+
+        /// <summary>
+        /// Entries checked out by the user are checked in when their session closes; the data sources here have no check-out.
+        /// </summary>
+        public static void CheckInAutomatically(ConnectionEngine engine, Connection connection, ConnectionWatcher connectionWatcher)
+        {
+            LogManager.LogDebug($"No check-out to end for {connection?.Name}");
+        }
+
+        /// <summary>
+        /// Runs a macro entry (session tool) for an entry: its typing macro is typed into the entry's session.
+        /// </summary>
+        public static void ExecuteMacroScriptTool(ConnectionEngine engine, Connection connection, Connection macroConnection, ExecuteMacroScriptMode mode, bool prompt, bool silent)
+        {
+            if (macroConnection?.Events.AfterConnectionTypingMacro is string macro && macro.Length > 0)
+            {
+                SendKeyManager.Send(engine, macro, macroConnection.Events.AfterConnectionTypingMacroDelayValue, macroConnection.Events.AfterConnectionTypingMacroCommandDelayValue,
+                    connection, connection != null && connection.AllowPasswordVariable && (engine.DataSource?.Context.AllowSendKeyPassword ?? false));
+            }
+        }
+
+        /// <summary>
+        /// Types the macro of a macro entry into the application that has the focus.
+        /// </summary>
+        public static void ExecuteTypingMacro(ConnectionEngine engine, Connection macroConnection)
+        {
+            ExecuteMacroScriptTool(engine, null, macroConnection, ExecuteMacroScriptMode.ExecuteAll, false, false);
+        }
+
         public static void ResolvePasswords(ConnectionEngine engine, Connection connection, OpenConnectionParameter parameters)
         {
             EngineCurrencyManager.AssertNotNull(ref engine, true);

@@ -19,6 +19,13 @@ namespace Daldevel.RemoteDesktopManager.Kernel
         void RefreshSelectedDataSource();
     }
 
+    public class PromptVariableResult
+    {
+        public bool Canceled { get; set; }
+
+        public string Variable { get; set; }
+    }
+
     public class SystemMessageResult
     {
         public bool DontShowMessageAgain { get; set; }
@@ -32,6 +39,11 @@ namespace Daldevel.RemoteDesktopManager.Kernel
     {
         public static IMainForm FrmMain { get; set; }
 
+        /// <summary>
+        /// Whether the main window is there (its entry trees need the images of the entries).
+        /// </summary>
+        public static bool Initialized => FrmMain != null;
+
         private static void Show(string kind, string message)
         {
             LogManager.LogInfo($"[{kind}] {message}");
@@ -39,6 +51,68 @@ namespace Daldevel.RemoteDesktopManager.Kernel
         }
 
         public static void ShowMessage(string message) => Show("Message", message);
+
+        public static void ShowErrorMessage(string message) => Show("Error", message);
+
+        public static void ShowErrorMessage(string message, bool showDetails) => Show("Error", message);
+
+        public static bool ShowConfirmationMessage(string message)
+        {
+            Show("Question", message);
+            return true;
+        }
+
+        /// <summary>
+        /// Answers Retry.
+        /// </summary>
+        public static bool ShowRetryMessage(string message)
+        {
+            Show("Question", message + " [Retry] [Cancel]");
+            return true;
+        }
+
+        public static DialogResult ShowYesNoCancelMessage(Drawing.Image image, string message, string yesButton, string noButton, string cancelButton, object valideWindow = null)
+        {
+            Show("Question", $"{message} [{yesButton}] [{noButton}] [{cancelButton}]");
+            return DialogResult.Yes;
+        }
+
+        /// <summary>
+        /// Runs the work while a progress message would be shown.
+        /// </summary>
+        public static void ShowWaitProgress(string message, Action action)
+        {
+            Show("Progress", message);
+            action();
+        }
+
+        /// <summary>
+        /// Runs the action on the main thread and waits for it.
+        /// </summary>
+        public static void Invoke(Action action) => ThreadManager.Invoke(action);
+
+        /// <summary>
+        /// The message of an entry before it opens; a pass code asked with it must be typed, which needs a window.
+        /// </summary>
+        public static bool PromptBeforeConnectionMessage(ConnectionEngine engine, ConnectionEvents connectionEvents)
+        {
+            Show("Message", connectionEvents.BeforeConnectionPromptMessage);
+            if (!string.IsNullOrEmpty(connectionEvents.BeforeConnectionPassCode))
+            {
+                Show("Question", "A pass code must be typed, which needs a window.");
+                return false;
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// The message of an entry before it opens, with a comment for the session's tab: OK, with no comment.
+        /// </summary>
+        public static PromptVariableResult PromptBeforeConnectionMessageWithVariable(ConnectionEngine engine, ConnectionEvents connectionEvents, EventMessagePromptMode promptMode)
+        {
+            Show("Message", connectionEvents.BeforeConnectionPromptMessage + " [OK] [Cancel]");
+            return new PromptVariableResult { Variable = string.Empty };
+        }
 
         public static DialogResult ShowYesNoWarningMessage(string message)
         {

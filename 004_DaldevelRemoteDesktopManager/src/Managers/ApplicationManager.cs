@@ -12,6 +12,8 @@ namespace Daldevel.RemoteDesktopManager.Managers
         /// </summary>
         public static bool IsLauncher => false;
 
+        public static ApplicationDescriptor Descriptor { get; } = new ApplicationDescriptor();
+
         public static Version Version => Assembly.GetEntryAssembly()?.GetName().Version ?? typeof(ApplicationManager).Assembly.GetName().Version;
     }
 }

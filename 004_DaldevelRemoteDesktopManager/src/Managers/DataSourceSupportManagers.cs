@@ -1,3 +1,4 @@
+using Daldevel.Utils;
 using System;
 using System.Diagnostics;
 using Daldevel.RemoteDesktopManager.Business;
@@ -50,6 +51,16 @@ namespace Daldevel.RemoteDesktopManager.Managers
         /// Whether the program runs as the PowerShell module rather than the application.
         /// </summary>
         public static bool IsPowerShell => false;
+
+        /// <summary>
+        /// Runs a script that uses the entry ($connection, $RDM...) in PowerShell (pwsh), the entry's fields given as variables.
+        /// </summary>
+        public static void RunScript(ConnectionEngine engine, Connection connection, OpenSessionComment prompt, string script)
+        {
+            string prefix = connection == null ? string.Empty
+                : $"$connection = [pscustomobject]@{{ Name = '{connection.Name.Replace("'", "''")}'; ID = '{connection.ID}'; Host = '{ConnectionTypeManager.GetHost(engine, connection).NullToEmpty().Replace("'", "''")}' }}; $RDM = $connection; ";
+            BusinessHelper.RunCommandLine(engine, "pwsh -NoProfile -Command '" + (prefix + script).Replace("'", "'\\''") + "'", true, null, true, 0, false, false, false, 0);
+        }
     }
 
     public static class SystemManager
@@ -60,6 +71,22 @@ namespace Daldevel.RemoteDesktopManager.Managers
     public class Policy
     {
         public bool DisableOpenWithParameters { get; set; }
+
+        public PolicyType.ClipboardCopyMethodType ClipboardCopyMethod { get; set; }
+
+        public bool ForceDisableAllSessionEvents { get; set; }
+
+        public bool ForceUpdatingAllUpdateAndBeta { get; set; }
+    }
+
+    public static class PolicyType
+    {
+        public enum ClipboardCopyMethodType
+        {
+            Default,
+            Legacy,
+            Secure
+        }
     }
 
     /// <summary>

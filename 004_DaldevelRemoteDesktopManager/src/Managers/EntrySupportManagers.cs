@@ -15,6 +15,35 @@ namespace Daldevel.RemoteDesktopManager.Managers
     {
         private static readonly Regex variablePattern = new Regex(@"\$([A-Z_]+)\$", RegexOptions.Compiled);
 
+        public static string ReplaceVariables(ConnectionEngine engine, string text, Connection connection, int depth, bool includePassword, bool escape)
+        {
+            return ReplaceVariables(engine, text, connection, depth);
+        }
+
+        /// <summary>
+        /// The environment variables of a text (%NAME% or $NAME), as the shell would expand them.
+        /// </summary>
+        public static string ExpandVariables(ConnectionEngine engine, string text)
+        {
+            if (string.IsNullOrEmpty(text))
+            {
+                return text;
+            }
+            text = Environment.ExpandEnvironmentVariables(text);
+            return Regex.Replace(text, @"\$([A-Za-z_][A-Za-z0-9_]*)", m => Environment.GetEnvironmentVariable(m.Groups[1].Value) ?? m.Value);
+        }
+
+        /// <summary>
+        /// A copy of the entry with the variables of its host and user name replaced.
+        /// </summary>
+        public static Connection ApplyVariables(ConnectionEngine engine, bool silent, bool resolvePrivateKey, Connection connection)
+        {
+            Connection copy = connection.Clone(true, true);
+            copy.Url = ReplaceVariables(engine, copy.Url, connection);
+            copy.Name = ReplaceVariables(engine, copy.Name, connection);
+            return copy;
+        }
+
         public static string ReplaceVariables(ConnectionEngine engine, string text, Connection connection, int depth = 0, bool keepUnknown = true)
         {
             if (string.IsNullOrEmpty(text) || connection is null || !text.Contains('$') || depth > 5)
@@ -143,8 +172,20 @@ namespace Daldevel.RemoteDesktopManager.Managers
     /// <summary>
     /// Loads the add-ons that the options name. Add-ons are assemblies of the maker that can't be had here: none is found.
     /// </summary>
+    public class AddOnInfo
+    {
+        public string SvgName { get; set; }
+
+        public ImagePaletteType ImagePaletteType { get; set; }
+    }
+
     public static class AddOnManager
     {
+        /// <summary>
+        /// The add-on of an id among those installed: none can be had on this machine (see Load).
+        /// </summary>
+        public static AddOnInfo GetAddOnInfo(Guid addOnID) => null;
+
         public static void Load()
         {
             string[] installed = OptionManager.OptionsLoaded ? OptionManager.Options.InstalledAddOns : null;

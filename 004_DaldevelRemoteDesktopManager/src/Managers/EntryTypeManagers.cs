@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System;
 using System.IO;
 using System.Linq;
@@ -11,6 +12,29 @@ namespace Daldevel.RemoteDesktopManager.Managers
     {
         public static GroupConnectionTypeDescriptor[] Descriptors { get; } = Enum.GetValues<GroupConnectionType>().Distinct()
             .Select(kind => new GroupConnectionTypeDescriptor(kind, kind == GroupConnectionType.Database ? "Database" : kind.ToString())).ToArray();
+
+        /// <summary>
+        /// Makes the folders of the entries relative to the folder that holds the selection, as they are pasted elsewhere.
+        /// </summary>
+        public static void TrimGroupsFromSelection(Connection[] connections, Connection[] selection)
+        {
+            string root = selection.Select(x => x.ParentGroupName).OrderBy(x => x.Length).FirstOrDefault();
+            if (string.IsNullOrEmpty(root))
+            {
+                return;
+            }
+            foreach (Connection connection in connections)
+            {
+                if (connection.Group.StartsWith(root + "\\", StringComparison.OrdinalIgnoreCase))
+                {
+                    connection.Group = connection.Group.Substring(root.Length + 1);
+                }
+                else if (string.Equals(connection.Group, root, StringComparison.OrdinalIgnoreCase))
+                {
+                    connection.Group = string.Empty;
+                }
+            }
+        }
 
         public static GroupConnectionTypeDescriptor Find(GroupConnectionType groupType, string connectionSubType)
         {
@@ -124,6 +148,89 @@ namespace Daldevel.RemoteDesktopManager.Managers
         public static string GetHostDomain(Connection connection) => connection.DataEntry.Domain ?? string.Empty;
 
         public static string GetHostPassword(Connection connection) => connection.DataEntry.Password ?? string.Empty;
+
+        public static Connection CreateConnection(ConnectionEngine engine, DataEntryConnectionType connectionType)
+        {
+            var connection = new Connection { ConnectionType = ConnectionType.DataEntry, Name = Find(engine, connectionType, null)?.Name ?? connectionType.ToString() };
+            connection.DataEntry.ConnectionTypeInfos = new[] { new DataEntryConnectionTypeInfo { DataEntryConnectionType = connectionType } };
+            return connection;
+        }
+
+        public static string GetTypeID(DataEntryConnectionType connectionType, string connectionSubType)
+        {
+            return string.IsNullOrEmpty(connectionSubType) ? connectionType.ToString() : connectionType + connectionSubType;
+        }
+
+        /// <summary>
+        /// Data entries have no session to embed: a tab shows them unless they open in a window of their own.
+        /// </summary>
+        public static ConnectionDisplayMode GetDataEntryDisplayMode(ConnectionDisplayMode displayMode)
+        {
+            return displayMode == ConnectionDisplayMode.External || displayMode == ConnectionDisplayMode.ModalWindow ? displayMode : ConnectionDisplayMode.EmbeddedTabbed;
+        }
+
+        /// <summary>
+        /// The fields of the entry that can be copied to the clipboard, those that have a value.
+        /// </summary>
+        public static ConnectionCustomAction[] GetEnabledClipboardCustomAction(ConnectionEngine engine, Connection connection)
+        {
+            var actions = new List<ConnectionCustomAction>();
+            DataEntryConnection dataEntry = connection?.DataEntry;
+            if (dataEntry == null)
+            {
+                return actions.ToArray();
+            }
+            if (!string.IsNullOrEmpty(dataEntry.Host)) actions.Add(new ConnectionCustomAction("Copy host", nameof(DataEntryConnection.Host), false));
+            if (!string.IsNullOrEmpty(dataEntry.Url)) actions.Add(new ConnectionCustomAction("Copy URL", nameof(DataEntryConnection.Url), false));
+            if (!string.IsNullOrEmpty(dataEntry.UserName)) actions.Add(new ConnectionCustomAction("Copy user name", nameof(DataEntryConnection.UserName), false));
+            if (!string.IsNullOrEmpty(dataEntry.Domain)) actions.Add(new ConnectionCustomAction("Copy domain", nameof(DataEntryConnection.Domain), false));
+            if (!string.IsNullOrEmpty(dataEntry.Password)) actions.Add(new ConnectionCustomAction("Copy password", nameof(DataEntryConnection.Password), true));
+            return actions.ToArray();
+        }
+
+        public static void SuppliedLoginCredentials(ConnectionEngine engine, Connection connection, OpenSessionComment comment) => Touch(connection, "Login credentials supplied", comment, null);
+
+        public static void TouchCopyConnectionString(ConnectionEngine engine, Connection connection, OpenSessionComment prompt) => Touch(connection, "Connection string copied", prompt, null);
+
+        public static void TouchCopyCustomData(ConnectionEngine engine, Connection connection, string customDataLabel, OpenSessionComment prompt = null, ConnectionLogMessage logMessage = ConnectionLogMessage.Details | ConnectionLogMessage.Info | ConnectionLogMessage.Security)
+        {
+            Touch(connection, $"{customDataLabel} copied", prompt, null);
+        }
+
+        public static void TouchCopyDomain(ConnectionEngine engine, Connection connection, OpenSessionComment prompt, string description) => Touch(connection, "Domain copied", prompt, description);
+
+        public static void TouchCopyPassword(ConnectionEngine engine, Connection connection, OpenSessionComment prompt, string description) => Touch(connection, "Password copied", prompt, description);
+
+        public static void TouchCopyUserName(ConnectionEngine engine, Connection connection, OpenSessionComment prompt, string description) => Touch(connection, "User name copied", prompt, description);
+
+        public static void TouchCredentialUsed(ConnectionEngine engine, Connection credential, Connection connection, CredentialRepositoryDestination destination, string description = "")
+        {
+            Touch(credential, $"Credentials used by {connection?.Name} ({destination})", null, description);
+        }
+
+        public static void TouchExecuteTypingMacro(ConnectionEngine engine, Connection connection, OpenSessionComment prompt) => Touch(connection, "Typing macro executed", prompt, null);
+
+        public static void TouchLoginCredentials(ConnectionEngine engine, Connection connection, OpenSessionComment prompt) => Touch(connection, "Login credentials used", prompt, null);
+
+        public static void TouchViewPassword(ConnectionEngine engine, Connection connection, OpenSessionComment prompt, string description, string reason)
+        {
+            Touch(connection, "Password viewed", prompt, string.IsNullOrEmpty(reason) ? description : description + " " + reason);
+        }
+
+        /// <summary>
+        /// Writes the use of an entry's data to the activity log, with the user's comment.
+        /// </summary>
+        private static void Touch(Connection connection, string action, OpenSessionComment comment, string description)
+        {
+            if (connection == null)
+            {
+                return;
+            }
+            string text = $"{connection.Name} ({connection.ID}): {action}";
+            if (!string.IsNullOrEmpty(description)) text += " - " + description;
+            if (!string.IsNullOrEmpty(comment?.Comment)) text += " - " + comment.Comment;
+            LogManager.LogInfo(text);
+        }
     }
 
     public static class ContactTypeManager
@@ -339,6 +446,13 @@ namespace Daldevel.RemoteDesktopManager.Managers
         {
             return PamTypeDescriptor.Find(Descriptors, connection.PAM.PamType, connection.PAM.ConnectionSubType);
         }
+
+        public static PamTypeDescriptor Find(ConnectionEngine engine, PamConnectionType pamType, string connectionSubType, string templateID)
+        {
+            return PamTypeDescriptor.Find(Descriptors, pamType, connectionSubType);
+        }
+
+        public static PamTypeDescriptor[] GetDescriptors(ConnectionEngine engine) => Descriptors;
     }
 
     public static class PamProviderTypeManager
@@ -383,6 +497,12 @@ namespace Daldevel.RemoteDesktopManager.Managers
             new VPNTypeDescriptor(VPNApplication.Custom, "Custom"),
             new VPNTypeDescriptor(VPNApplication.None, "Existing VPN", true)
         };
+
+        public static VPNTypeDescriptor Find(ConnectionEngine engine, VPNApplication application, string applicationSubType)
+        {
+            return Descriptors.FirstOrDefault(d => d.Application == application && string.Equals(d.ApplicationSubType ?? string.Empty, applicationSubType ?? string.Empty, StringComparison.OrdinalIgnoreCase))
+                ?? Descriptors.FirstOrDefault(d => d.Application == application);
+        }
 
         public static bool IsSupported(ConnectionEngine engine, VPNConnection vpn)
         {

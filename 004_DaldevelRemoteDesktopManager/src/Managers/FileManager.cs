@@ -19,6 +19,13 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
         public static string OptionExtensionFileName => Path.Combine(SettingsDirectory, "RemoteDesktopManager.ext.cfg");
 
+        public static string UpdateHistoryFileName => Path.Combine(SettingsDirectory, "UpdateHistory.xml");
+
+        /// <summary>
+        /// Empty files, one per file extension, whose icons the program shows for documents.
+        /// </summary>
+        public static string ExtensionsDirectory => Directory.CreateDirectory(Path.Combine(SettingsDirectory, "Extensions")).FullName;
+
         public static string LogFileName => Path.Combine(SettingsDirectory, "Logs", "RemoteDesktopManager.log");
     }
 }

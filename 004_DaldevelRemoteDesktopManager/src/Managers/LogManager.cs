@@ -22,6 +22,11 @@ namespace Daldevel.RemoteDesktopManager.Managers
             Write("DEBUG", ex.ToString());
         }
 
+        public static void LogDebugErrorWithoutErrorHandling(Exception ex)
+        {
+            LogDebug(ex);
+        }
+
         public static void LogError(string message)
         {
             Write("ERROR", message);

@@ -121,6 +121,10 @@ namespace Daldevel.RemoteDesktopManager.Managers
                 }
                 File.Move(tempFileName, fileName, true);
             }
+            if (optionExtension != null)
+            {
+                SaveOptionExtension();
+            }
             LogManager.LogDebug("Options saved to " + fileName);
         }
 

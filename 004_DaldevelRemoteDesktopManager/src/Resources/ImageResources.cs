@@ -1,12 +1,88 @@
+using System.Collections.Generic;
+using System.Text.RegularExpressions;
 using Daldevel.Drawing;
+using Daldevel.RemoteDesktopManager.Business;
+using Daldevel.RemoteDesktopManager.Common;
+using Daldevel.RemoteDesktopManager.Managers;
+using Daldevel.RemoteDesktopManager.Services;
 
 namespace Daldevel.Resources
 {
-    // The product's images are not part of the sources: each one is a blank placeholder of the right size.
+}
+
+// Declared in Daldevel, where every part of the program sees it (some files import Daldevel.Resources, some don't).
+namespace Daldevel
+{
+    // The product's images are not part of the sources: each one is a blank placeholder of the right size, and each
+    // SVG image of a name is the same rounded square, drawn in the colour of its palette with an accent in its middle.
     public static class ImageResources
     {
         private const int LargeSize = 32;
         private const int SmallSize = 16;
+        private const string MainColor = "currentColor";
+        private const string AccentColor = "#FFFFFF";
+        private const string SvgTemplate = "<svg xmlns=\"http://www.w3.org/2000/svg\" width=\"32\" height=\"32\" viewBox=\"0 0 32 32\"><title>{0}</title><rect x=\"2\" y=\"2\" width=\"28\" height=\"28\" rx=\"6\" fill=\"{1}\"/><rect x=\"10\" y=\"10\" width=\"12\" height=\"12\" rx=\"2\" fill=\"{2}\"/></svg>";
+
+        private static readonly Dictionary<ImagePaletteType, string> PaletteColors = new Dictionary<ImagePaletteType, string>
+        {
+            [ImagePaletteType.Session] = "#1F6FB2",
+            [ImagePaletteType.Group] = "#E3A21A",
+            [ImagePaletteType.Credential] = "#B8860B",
+            [ImagePaletteType.Contact] = "#6A4C93",
+            [ImagePaletteType.DataEntry] = "#2E8B57",
+            [ImagePaletteType.Document] = "#C0392B",
+            [ImagePaletteType.Tool] = "#5D6D7E",
+            [ImagePaletteType.Sync] = "#16A085",
+            [ImagePaletteType.VPN] = "#8E44AD",
+            [ImagePaletteType.PowerShell] = "#012456"
+        };
+
+        public static ISvgConverterService SvgConverterService { get; } = new ImageManager.SvgConverterService();
+
+        public static Image GetSectionImage(string name) => Placeholder(name, LargeSize);
+
+        public static string GetSvgRaw(string name, Color color) => string.Format(SvgTemplate, name, color?.Hex ?? MainColor, AccentColor);
+
+        public static string ApplyPalette(string svg, ImagePaletteType paletteType) => svg.Replace(MainColor, PaletteColors[paletteType]);
+
+        /// <summary>
+        /// The SVG with the main colour of the accent SVG in place of its accent colour.
+        /// </summary>
+        public static string MergeAccent(string svg, string accentSvg)
+        {
+            Match accent = Regex.Match(accentSvg, "fill=\"([^\"]+)\"");
+            return accent.Success ? svg.Replace("fill=\"" + AccentColor + "\"", accent.Value) : svg;
+        }
+
+        // The same image for the same name, colours and size, as the image lists compare them by reference.
+        private static readonly Dictionary<string, Image> svgImages = new Dictionary<string, Image>();
+
+        private static Image Convert(string svg, string name, int size)
+        {
+            string key = svg + ":" + size;
+            lock (svgImages)
+            {
+                if (!svgImages.TryGetValue(key, out Image image))
+                {
+                    image = SvgConverterService.Convert(svg, name, size);
+                    svgImages[key] = image;
+                }
+                return image;
+            }
+        }
+
+        public static Image GetSvgImage(string name, ImagePaletteType paletteType, int size)
+        {
+            return Convert(ApplyPalette(GetSvgRaw(name, null), paletteType), name, size);
+        }
+
+        public static Image GetSvgLargeImage(string name, ImagePaletteType paletteType) => GetSvgImage(name, paletteType, LargeSize);
+
+        public static Image GetSvgSmallImage(string name, ImagePaletteType paletteType) => GetSvgImage(name, paletteType, SmallSize);
+
+        public static Image GetSvgLargeImage(string name, Color color) => Convert(GetSvgRaw(name, color), name, LargeSize);
+
+        public static Image GetSvgSmallImage(string name, Color color) => Convert(GetSvgRaw(name, color), name, SmallSize);
 
         private static Image Placeholder(string name, int size)
         {

@@ -85,3 +85,63 @@ namespace Daldevel.RemoteDesktopManager.Services
         bool MigrateDataSource(ConnectionEngine engine);
     }
 }
+
+// Issue 15 [Entry actions]
+namespace Daldevel.RemoteDesktopManager.Services
+{
+    using Daldevel.Drawing;
+    using Daldevel.RemoteDesktopManager.Business;
+    using Daldevel.RemoteDesktopManager.Common;
+
+    public interface ISvgConverterService
+    {
+        Image Convert(string svgText, string name, int size);
+
+        Image ApplyEffect(Image image, Color palette, ImageEffect effect);
+    }
+
+    public interface ICustomImageService : IService
+    {
+        string GetCustomImageColorHex(string imageName);
+
+        Image LoadCustomLargeImage(string imageName);
+
+        Image LoadCustomSmallImage(string imageName);
+
+        void SaveImage(ConnectionEngine engine, Connection connection, bool cacheOnly = false);
+    }
+
+    public interface IDataEntryConnectionTypeService : IBaseConnectionTypeService<DataEntryConnectionType, DataEntryConnectionTypeDescriptor>
+    {
+        Connection CreateConnection(ConnectionEngine engine, DataEntryConnectionType connectionType);
+
+        ConnectionDisplayMode GetDataEntryDisplayMode(ConnectionDisplayMode displayMode);
+
+        ConnectionCustomAction[] GetEnabledClipboardCustomAction(ConnectionEngine engine, Connection connection);
+
+        string GetTypeID(DataEntryConnectionType connectionType, string connectionSubType);
+
+        void TouchCopyPassword(ConnectionEngine engine, Connection connection, OpenSessionComment prompt, string description);
+
+        void TouchCopyUserName(ConnectionEngine engine, Connection connection, OpenSessionComment prompt, string description);
+
+        void TouchViewPassword(ConnectionEngine engine, Connection connection, OpenSessionComment prompt, string description = "");
+    }
+
+    public interface IOpenedConnectionService : IService
+    {
+        ConnectionWatcher[] ConnectionWatchers { get; }
+
+        OpenedConnection[] OpenedConnections { get; }
+
+        Connection LastOpenConnection { get; }
+
+        void AddOpenedConnection(ConnectionWatcher connectionWatcher);
+
+        ConnectionWatcher Find(Guid id);
+
+        bool IsOpened(ConnectionEngine engine, Connection connection, bool checkForConnectionType = false);
+
+        void Close(ConnectionEngine engine, Guid connectionId);
+    }
+}

@@ -23,7 +23,23 @@ namespace Daldevel.Utils
             return value.EndsWith('\\') ? value : value + "\\";
         }
 
-        public static string FromSecureString(System.Security.SecureString value)
+        public static System.Security.SecureString ToSecureString(this string value)
+        {
+            var secure = new System.Security.SecureString();
+            foreach (char c in value ?? string.Empty)
+            {
+                secure.AppendChar(c);
+            }
+            secure.MakeReadOnly();
+            return secure;
+        }
+
+        public static Guid ToGuid(this string value)
+        {
+            return Guid.TryParse(value, out Guid result) ? result : Guid.Empty;
+        }
+
+        public static string FromSecureString(this System.Security.SecureString value)
         {
             return value is null ? null : new System.Net.NetworkCredential(string.Empty, value).Password;
         }

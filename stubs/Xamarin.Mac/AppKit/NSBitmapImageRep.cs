@@ -1,9 +1,10 @@
-// Stand-in for Xamarin.Mac's AppKit.NSBitmapImageRep: decodes an uncompressed BMP or TIFF into 8-bit RGBA pixels
-// and writes them as BMP (32-bit) or uncompressed TIFF (RGBA).
+// Stand-in for Xamarin.Mac's AppKit.NSBitmapImageRep: decodes an uncompressed BMP or TIFF (other formats: PNG, JPEG,
+// ICO, GIF... through SkiaSharp) into 8-bit RGBA pixels and writes them as BMP (32-bit), uncompressed TIFF (RGBA) or PNG.
 using System;
 using System.Buffers.Binary;
 using System.Collections.Generic;
 using Foundation;
+using SkiaSharp;
 
 namespace AppKit
 {
@@ -11,9 +12,10 @@ namespace AppKit
     {
         Tiff = 0,
         Bmp = 1,
+        Png = 4,
     }
 
-    public class NSBitmapImageRep : NSObject
+    public class NSBitmapImageRep : NSImageRep
     {
         private readonly int width;
 
@@ -36,7 +38,59 @@ namespace AppKit
             }
             else
             {
-                throw new ArgumentException("not a BMP or TIFF image");
+                (width, height, pixels) = ReadOther(bytes);
+            }
+        }
+
+        internal NSBitmapImageRep(int width, int height, byte[] pixels)
+        {
+            this.width = width;
+            this.height = height;
+            this.pixels = pixels;
+        }
+
+        public override int PixelsWide => width;
+
+        public override int PixelsHigh => height;
+
+        internal byte[] Pixels => pixels;
+
+        public NSData RepresentationUsingTypeProperties(NSBitmapImageFileType storageType, NSDictionary properties)
+        {
+            return storageType == NSBitmapImageFileType.Png ? NSData.FromArray(WritePng()) : RepresentationUsingTypeProperties(storageType);
+        }
+
+        private static (int, int, byte[]) ReadOther(byte[] b)
+        {
+            using var bitmap = SKBitmap.Decode(b);
+            if (bitmap == null)
+            {
+                throw new ArgumentException("not an image");
+            }
+            using var rgba = new SKBitmap(new SKImageInfo(bitmap.Width, bitmap.Height, SKColorType.Rgba8888, SKAlphaType.Unpremul));
+            bitmap.CopyTo(rgba, SKColorType.Rgba8888);
+            using (var canvas = new SKCanvas(rgba))
+            {
+                canvas.Clear(SKColors.Transparent);
+                canvas.DrawBitmap(bitmap, 0, 0);
+            }
+            return (bitmap.Width, bitmap.Height, rgba.Bytes);
+        }
+
+        private byte[] WritePng()
+        {
+            var info = new SKImageInfo(width, height, SKColorType.Rgba8888, SKAlphaType.Unpremul);
+            using var bitmap = new SKBitmap();
+            var handle = System.Runtime.InteropServices.GCHandle.Alloc(pixels, System.Runtime.InteropServices.GCHandleType.Pinned);
+            try
+            {
+                bitmap.InstallPixels(info, handle.AddrOfPinnedObject(), width * 4);
+                using var data = bitmap.Encode(SKEncodedImageFormat.Png, 100);
+                return data.ToArray();
+            }
+            finally
+            {
+                handle.Free();
             }
         }
 

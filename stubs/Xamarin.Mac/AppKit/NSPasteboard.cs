@@ -17,7 +17,14 @@ namespace AppKit
 
         private readonly List<NSPasteboardItem> items = new List<NSPasteboardItem>();
 
+        // The legacy name of the string type reads and writes the same data as its uniform type identifier.
+        private const string LegacyStringType = "NSStringPboardType";
+
         public static NSPasteboard GeneralPasteboard { get; } = new NSPasteboard();
+
+        public static NSString NSPasteboardTypeString { get; } = new NSString("public.utf8-plain-text");
+
+        private static string Normalize(string type) => type == LegacyStringType ? NSPasteboardTypeString : type;
 
         public nint ChangeCount { get; private set; }
 
@@ -59,7 +66,7 @@ namespace AppKit
             lock (sync)
             {
                 ClearContents();
-                types.AddRange(newTypes);
+                types.AddRange(newTypes.Select(Normalize).Distinct());
                 items.Add(new NSPasteboardItem());
                 return ChangeCount;
             }
@@ -81,6 +88,7 @@ namespace AppKit
 
         public bool SetDataForType(NSData value, string type)
         {
+            type = Normalize(type);
             lock (sync)
             {
                 data[type] = value.ToArray();
@@ -107,6 +115,7 @@ namespace AppKit
 
         public NSData GetDataForType(string type)
         {
+            type = Normalize(type);
             NSPasteboardItem provided;
 
             lock (sync)

@@ -10,6 +10,14 @@ namespace AppKit
 
         internal NSPasteboardItemDataProvider Provider { get; private set; }
 
+        internal Dictionary<string, byte[]> Data { get; } = new Dictionary<string, byte[]>();
+
+        public bool SetStringForType(string value, string type)
+        {
+            Data[type] = System.Text.Encoding.UTF8.GetBytes(value ?? string.Empty);
+            return true;
+        }
+
         public bool SetDataProviderForTypes(NSPasteboardItemDataProvider dataProvider, string[] types)
         {
             Provider = dataProvider;

@@ -38,6 +38,10 @@ namespace Foundation
             return new NSData(copy, (nuint)bytes.Length, true);
         }
 
+        public static NSData FromString(string value) => FromArray(System.Text.Encoding.UTF8.GetBytes(value ?? string.Empty));
+
+        public System.IO.Stream AsStream() => new System.IO.MemoryStream(ToArray(), false);
+
         public byte[] ToArray()
         {
             var bytes = new byte[(int)Length];

@@ -36,6 +36,11 @@ namespace Foundation
             return dictionary;
         }
 
+        public NSObject ValueForKey(NSString key)
+        {
+            return Values.TryGetValue(key.ToString(), out NSObject value) ? value : null;
+        }
+
         public bool ContainsKey(NSObject key)
         {
             return Values.ContainsKey(key.ToString());

@@ -18,6 +18,13 @@ namespace Foundation
             return new NSNumber(value);
         }
 
+        public static NSNumber FromInt32(int value)
+        {
+            return new NSNumber(value);
+        }
+
+        public int Int32Value => Convert.ToInt32(value, CultureInfo.InvariantCulture);
+
         public bool BoolValue => Convert.ToBoolean(value, CultureInfo.InvariantCulture);
 
         public override string ToString()

@@ -10,6 +10,22 @@ namespace Foundation
             this.value = value ?? string.Empty;
         }
 
+        public static NSString FromData(NSData data, NSStringEncoding encoding)
+        {
+            if (data == null)
+            {
+                return null;
+            }
+            try
+            {
+                return new NSString(new System.Text.UTF8Encoding(false, true).GetString(data.ToArray()));
+            }
+            catch (System.Text.DecoderFallbackException)
+            {
+                return null;
+            }
+        }
+
         public override string ToString()
         {
             return value;
@@ -34,5 +50,10 @@ namespace Foundation
         {
             return value == null ? null : new NSString(value);
         }
+    }
+
+    public enum NSStringEncoding : ulong
+    {
+        UTF8 = 4,
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for Xamarin.Mac's Foundation.NSUrl: file URLs.
+// Stand-in for Xamarin.Mac's Foundation.NSUrl: file URLs, and other URLs by their text.
 using System;
 using System.IO;
 
@@ -6,11 +6,20 @@ namespace Foundation
 {
     public class NSUrl : NSObject
     {
+        private readonly string absoluteString;
+
         public string Path { get; }
 
-        private NSUrl(string path)
+        private NSUrl(string path, bool isFile)
         {
             Path = path;
+        }
+
+        public NSUrl(string urlString)
+        {
+            var uri = new Uri(urlString, UriKind.Absolute);
+            absoluteString = uri.AbsoluteUri;
+            Path = uri.IsFile ? uri.LocalPath : uri.AbsolutePath;
         }
 
         public static NSUrl CreateFileUrl(string path, bool isDir, NSUrl relativeToUrl)
@@ -20,10 +29,10 @@ namespace Foundation
             {
                 full += System.IO.Path.DirectorySeparatorChar;
             }
-            return new NSUrl(full);
+            return new NSUrl(full, true);
         }
 
-        public string AbsoluteString => new Uri(Path).AbsoluteUri;
+        public string AbsoluteString => absoluteString ?? new Uri(Path).AbsoluteUri;
 
         public override string ToString() => AbsoluteString;
     }

@@ -32,8 +32,8 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
         [DefaultValue(false)]
         public bool IsReadOnly { get; set; }
 
-        [DefaultValue(true)]
-        public bool AllowCustomImage { get; set; } = true;
+        [DefaultValue(DefaultBoolean.UseDefault)]
+        public DefaultBoolean AllowCustomImage { get; set; } = DefaultBoolean.UseDefault;
 
         [XmlIgnore]
         public string IDString => ID.ToString();

@@ -1,3 +1,5 @@
+using Daldevel.Drawing;
+
 namespace Daldevel.RemoteDesktopManager.Business
 {
     public interface IConnectionTypeDescriptor
@@ -7,6 +9,12 @@ namespace Daldevel.RemoteDesktopManager.Business
         bool IsDeprecated { get; }
 
         string TypeName(Connection connection);
+
+        Image GetLargeImage(string connectionSubType = null);
+
+        Image GetSmallImage(string connectionSubType = null);
+
+        string GetSvgName(string connectionSubType);
     }
 
     /// <summary>
@@ -29,6 +37,26 @@ namespace Daldevel.RemoteDesktopManager.Business
         {
             return Name;
         }
+
+        /// <summary>
+        /// The name of the type's SVG image: its name without spaces.
+        /// </summary>
+        public virtual string SvgName => Name.Replace(" ", string.Empty);
+
+        /// <summary>
+        /// The colours of the type's images.
+        /// </summary>
+        public virtual ImagePaletteType PaletteType => ImagePaletteType.Session;
+
+        public Image DefaultLargeImage => GetLargeImage();
+
+        public Image DefaultSmallImage => GetSmallImage();
+
+        public virtual string GetSvgName(string connectionSubType) => SvgName;
+
+        public virtual Image GetLargeImage(string connectionSubType = null) => ImageResources.GetSvgLargeImage(GetSvgName(connectionSubType), PaletteType);
+
+        public virtual Image GetSmallImage(string connectionSubType = null) => ImageResources.GetSvgSmallImage(GetSvgName(connectionSubType), PaletteType);
 
         public override string ToString()
         {

@@ -17,6 +17,21 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public TKind Kind { get; }
 
+        public TKind ConnectionType => Kind;
+
+        public override ImagePaletteType PaletteType => Kind switch
+        {
+            CredentialResolverConnectionType => ImagePaletteType.Credential,
+            DataEntryConnectionType => ImagePaletteType.DataEntry,
+            GroupConnectionType => ImagePaletteType.Group,
+            ContactConnectionType => ImagePaletteType.Contact,
+            DocumentConnectionType => ImagePaletteType.Document,
+            SessionToolConnectionType => ImagePaletteType.Tool,
+            SyncConnectionType => ImagePaletteType.Sync,
+            PamConnectionType => ImagePaletteType.Credential,
+            _ => ImagePaletteType.Session
+        };
+
         public bool IsOfType(TKind kind, string subType)
         {
             return kind.Equals(Kind) && (string.IsNullOrEmpty(ConnectionSubType)

@@ -65,11 +65,14 @@ namespace Daldevel.RemoteDesktopManager.Business.Options
     }
 
     /// <summary>
-    /// Options kept apart from the main file: the system messages that the user chose not to see again.
+    /// Options kept apart from the main file: the system messages that the user chose not to see again, the entries
+    /// whose events the user allowed to run.
     /// </summary>
     [Serializable]
     public class OptionExtension
     {
         public List<IgnoredSystemMessageInfo> IgnoredSystemMessageList { get; set; } = new List<IgnoredSystemMessageInfo>();
+
+        public Data.EventHash[] EventHash { get; set; } = Array.Empty<Data.EventHash>();
     }
 }

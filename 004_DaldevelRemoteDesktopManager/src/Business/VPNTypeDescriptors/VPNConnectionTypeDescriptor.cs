@@ -28,6 +28,10 @@ namespace Daldevel.RemoteDesktopManager.Business.VPNTypeDescriptors
 
         public VPNApplication Application { get; }
 
+        public string ApplicationSubType => ConnectionSubType;
+
+        public override ImagePaletteType PaletteType => ImagePaletteType.VPN;
+
         /// <summary>
         /// Reuses a VPN that the system already has rather than starting one.
         /// </summary>

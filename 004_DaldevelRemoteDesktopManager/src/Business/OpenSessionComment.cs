@@ -1,0 +1,12 @@
+namespace Daldevel.RemoteDesktopManager.Business
+{
+    /// <summary>
+    /// The comment that the user gives when opening a session, kept in the entry's logs.
+    /// </summary>
+    public class OpenSessionComment
+    {
+        public string Comment { get; set; }
+
+        public string TicketNumber { get; set; }
+    }
+}

@@ -1,0 +1,16 @@
+using Daldevel.RemoteDesktopManager.Managers;
+
+namespace Daldevel.RemoteDesktopManager.Kernel
+{
+    public static class ApplicationService
+    {
+        public static string ApplicationName => ApplicationManager.ApplicationName;
+
+        public static ApplicationDescriptor Descriptor => ApplicationManager.Descriptor;
+    }
+
+    public static class SystemService
+    {
+        public static string AssemblyVersion => ApplicationManager.Version.ToString();
+    }
+}

@@ -1,0 +1,8 @@
+namespace Daldevel.RemoteDesktopManager.UI.Shared.UI
+{
+    public enum ImageSizeType
+    {
+        Small,
+        Large
+    }
+}

@@ -1,0 +1,68 @@
+// Stand-in for Xamarin.Mac's AppKit.NSWindow: no window is drawn. The windows that are ordered on screen make the
+// window list of the session (front first), which the native helper's window list and the AppleScript stand-in read.
+using System.Collections.Generic;
+using System.Linq;
+using Foundation;
+
+namespace AppKit
+{
+    public class NSWindow : NSObject
+    {
+        private static readonly List<NSWindow> onScreen = new List<NSWindow>();
+
+        public string Title { get; set; } = string.Empty;
+
+        public bool IsVisible
+        {
+            get
+            {
+                lock (onScreen)
+                {
+                    return onScreen.Contains(this);
+                }
+            }
+        }
+
+        public bool IsKeyWindow
+        {
+            get
+            {
+                lock (onScreen)
+                {
+                    return onScreen.FirstOrDefault() == this;
+                }
+            }
+        }
+
+        internal static NSWindow[] OnScreen
+        {
+            get
+            {
+                lock (onScreen)
+                {
+                    return onScreen.ToArray();
+                }
+            }
+        }
+
+        public void MakeKeyAndOrderFront(NSObject sender)
+        {
+            lock (onScreen)
+            {
+                onScreen.Remove(this);
+                onScreen.Insert(0, this);
+            }
+            NSRunningApplication.CurrentApplication.Activate();
+        }
+
+        public void OrderOut(NSObject sender)
+        {
+            lock (onScreen)
+            {
+                onScreen.Remove(this);
+            }
+        }
+
+        public void Close() => OrderOut(null);
+    }
+}
