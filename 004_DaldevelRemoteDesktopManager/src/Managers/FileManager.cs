@@ -27,5 +27,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
         public static string ExtensionsDirectory => Directory.CreateDirectory(Path.Combine(SettingsDirectory, "Extensions")).FullName;
 
         public static string LogFileName => Path.Combine(SettingsDirectory, "Logs", "RemoteDesktopManager.log");
+
+        public static string TempDirectory => Path.GetTempPath();
     }
 }

@@ -1,16 +1,25 @@
-// Stand-in for Xamarin.Mac's AppKit.NSWindow: no window is drawn. The windows that are ordered on screen make the
-// window list of the session (front first), which the native helper's window list and the AppleScript stand-in read.
+// Stand-in for Xamarin.Mac's AppKit.NSWindow (no window is drawn): the responder that has the keyboard focus. The
+// windows that are ordered on screen make the window list of the session (front first), which the native helper's
+// window list and the AppleScript stand-in read.
 using System.Collections.Generic;
 using System.Linq;
 using Foundation;
 
 namespace AppKit
 {
-    public class NSWindow : NSObject
+    public class NSWindow : NSResponder
     {
         private static readonly List<NSWindow> onScreen = new List<NSWindow>();
 
+        public NSResponder FirstResponder { get; private set; }
+
         public string Title { get; set; } = string.Empty;
+
+        public bool MakeFirstResponder(NSResponder responder)
+        {
+            FirstResponder = responder;
+            return true;
+        }
 
         public bool IsVisible
         {

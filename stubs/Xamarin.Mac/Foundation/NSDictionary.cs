@@ -36,10 +36,12 @@ namespace Foundation
             return dictionary;
         }
 
-        public NSObject ValueForKey(NSString key)
+        public NSObject ObjectForKey(NSObject key)
         {
             return Values.TryGetValue(key.ToString(), out NSObject value) ? value : null;
         }
+
+        public NSObject ValueForKey(NSString key) => ObjectForKey(key);
 
         public bool ContainsKey(NSObject key)
         {

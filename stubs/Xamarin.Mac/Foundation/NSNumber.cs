@@ -25,6 +25,8 @@ namespace Foundation
 
         public int Int32Value => Convert.ToInt32(value, CultureInfo.InvariantCulture);
 
+        public long LongValue => Convert.ToInt64(value, CultureInfo.InvariantCulture);
+
         public bool BoolValue => Convert.ToBoolean(value, CultureInfo.InvariantCulture);
 
         public override string ToString()

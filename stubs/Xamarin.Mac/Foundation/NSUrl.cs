@@ -1,4 +1,4 @@
-// Stand-in for Xamarin.Mac's Foundation.NSUrl: file URLs, and other URLs by their text.
+// Stand-in for Xamarin.Mac's Foundation.NSUrl: file URLs, and URLs read from a string.
 using System;
 using System.IO;
 
@@ -6,8 +6,6 @@ namespace Foundation
 {
     public class NSUrl : NSObject
     {
-        private readonly string absoluteString;
-
         public string Path { get; }
 
         private NSUrl(string path, bool isFile)
@@ -18,7 +16,7 @@ namespace Foundation
         public NSUrl(string urlString)
         {
             var uri = new Uri(urlString, UriKind.Absolute);
-            absoluteString = uri.AbsoluteUri;
+            text = uri.AbsoluteUri;
             Path = uri.IsFile ? uri.LocalPath : uri.AbsolutePath;
         }
 
@@ -32,7 +30,21 @@ namespace Foundation
             return new NSUrl(full, true);
         }
 
-        public string AbsoluteString => absoluteString ?? new Uri(Path).AbsoluteUri;
+        private string text;
+
+        /// <summary>
+        /// Null for a string that is no URL (a space, a bad escape); a string without a scheme is a relative URL.
+        /// </summary>
+        public static NSUrl FromString(string url)
+        {
+            if (url == null || url.Contains(' ') || !Uri.TryCreate(url, UriKind.RelativeOrAbsolute, out Uri uri))
+                return null;
+            return new NSUrl(uri.IsAbsoluteUri ? uri.AbsolutePath : url, false) { text = url };
+        }
+
+        public string Scheme => text == null ? Uri.UriSchemeFile : Uri.TryCreate(text, UriKind.Absolute, out Uri uri) ? uri.Scheme : null;
+
+        public string AbsoluteString => text ?? new Uri(Path).AbsoluteUri;
 
         public override string ToString() => AbsoluteString;
     }
