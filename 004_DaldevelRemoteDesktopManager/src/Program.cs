@@ -71,6 +71,10 @@ namespace Daldevel.RemoteDesktopManager
             OpenDefaultDataSource(settingsDirectory);
 
             LogManager.LogInfo($"Check for updates at start: {options.CheckForUpdateAtStartup}, key agent at start: {options.StartKeyAgentOnApplicationStart}");
+            if (options.CheckForUpdateAtStartup && !EngineCurrencyManager.CurrentEngine.DataSourceSettings.DisableAutoUpdateMac)
+            {
+                ThreadManager.ExecuteInBackground(_ => UpdateManager.CheckForUpdateInBackground());
+            }
 
             Application.Tick += DataSourceManager.Tick;
             using (new Timer(_ => NSApplication.SharedApplication.BeginInvokeOnMainThread(Application.RaiseTick), null, 1000, 1000))

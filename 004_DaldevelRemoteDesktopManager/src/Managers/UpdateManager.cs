@@ -92,7 +92,10 @@ namespace Daldevel.RemoteDesktopManager.Managers
                             var reader = XmlReader.Create(responseStream);
                             while (reader.LocalName != "channel")
                             {
-                                reader.Read();
+                                if (!reader.Read())
+                                {
+                                    return null;
+                                }
                             }
 
                             UpdatePostChannel.XmlSerializerNamespaces = new System.Xml.Serialization.XmlSerializerNamespaces(new XmlQualifiedName[] {new XmlQualifiedName("sparkle", "http://www.andymatuschak.org/xml-namespaces/sparkle")});
@@ -136,7 +139,10 @@ namespace Daldevel.RemoteDesktopManager.Managers
                             var reader = XmlReader.Create(responseStream);
                             while (reader.LocalName != "channel")
                             {
-                                reader.Read();
+                                if (!reader.Read())
+                                {
+                                    return false;
+                                }
                             }
 
                             UpdatePostChannel.XmlSerializerNamespaces = new System.Xml.Serialization.XmlSerializerNamespaces(new XmlQualifiedName[] {new XmlQualifiedName("sparkle", "http://www.andymatuschak.org/xml-namespaces/sparkle")});
