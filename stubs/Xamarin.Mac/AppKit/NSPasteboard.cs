@@ -133,11 +133,18 @@ namespace AppKit
                 return null;
             }
 
-            provided.Provider.ProvideDataForType(this, provided, type);
+            if (!provided.Data.ContainsKey(type))
+            {
+                provided.Provider.ProvideDataForType(this, provided, type);
+            }
 
             lock (sync)
             {
-                return data.TryGetValue(type, out var bytes) ? NSData.FromArray(bytes) : null;
+                if (data.TryGetValue(type, out var bytes) || provided.Data.TryGetValue(type, out bytes))
+                {
+                    return NSData.FromArray(bytes);
+                }
+                return null;
             }
         }
 

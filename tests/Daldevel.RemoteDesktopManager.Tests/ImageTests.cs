@@ -1,0 +1,95 @@
+using System.Net;
+using System.Net.Sockets;
+using SkiaSharp;
+using Xunit;
+using Daldevel.RemoteDesktopManager.Business;
+using Daldevel.RemoteDesktopManager.Managers;
+using Image = Daldevel.Drawing.Image;
+
+namespace Daldevel.RemoteDesktopManager.Tests;
+
+public class ImageTests
+{
+    private static byte[] Png(int size, SKColor color)
+    {
+        using var bitmap = new SKBitmap(size, size);
+        bitmap.Erase(color);
+        using SKData data = bitmap.Encode(SKEncodedImageFormat.Png, 100);
+        return data.ToArray();
+    }
+
+    private static int FreePort()
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+        return port;
+    }
+
+    private static SKColor Pixel(Image image, int x, int y)
+    {
+        using SKBitmap bitmap = image.ToBitmap();
+        return bitmap.GetPixel(x, y);
+    }
+
+    [Fact]
+    public void EntryImagesComeFromTheirTypeTheirColourTheirBytesAndTheirSite()
+    {
+        using var settings = new Settings();
+        ConnectionEngine engine = EventTests.Open(settings);
+        var rdp = new Connection { Name = "dc1", ConnectionType = ConnectionType.RDP };
+        ConnectionManager.SaveConnection(engine, rdp);
+
+        ImageManager.LoadConnectionImages(engine);
+        int index = ImageManager.GetImageIndex(rdp);
+        Assert.True(index > ImageManager.SelectedGroupRootImageIndex);
+        Assert.Equal(16, ImageManager.SmallImageList.Images[index].Width);
+        Assert.Same(ImageManager.GetSmallImage(engine, rdp), ImageManager.GetSmallImage(engine, rdp));
+        Assert.Equal(32, ImageManager.GetLargeImage(engine, rdp).Width);
+        string svgName = ImageManager.GetSvgName(engine, rdp);
+        Assert.False(string.IsNullOrEmpty(svgName));
+
+        // The default image in the entry's own colour.
+        rdp.ImageName = "[Red]";
+        Image red = ImageManager.GetSmallImage(engine, rdp);
+        Assert.Equal(SKColors.Red, Pixel(red, 7, 2));
+        Assert.Equal(SKColors.White, Pixel(red, 8, 8));
+        Assert.Equal(svgName, ImageManager.GetSvgName(engine, rdp));
+
+        // Bytes of an image, made to fit the size asked.
+        Image fitted = ImageManager.GetImageFromImageBytes(Png(64, SKColors.Blue), 16);
+        Assert.Equal(16, fitted.Width);
+        Assert.Equal(SKColors.Blue, Pixel(fitted, 3, 3));
+        Assert.Equal(32, ImageManager.GetImage(System.Text.Encoding.UTF8.GetBytes("<svg xmlns=\"http://www.w3.org/2000/svg\" width=\"8\" height=\"8\"><rect width=\"8\" height=\"8\" fill=\"#00FF00\"/></svg>")).Width);
+
+        // The favicon of a site, asked for once.
+        int port = FreePort();
+        using var server = new HttpListener { Prefixes = { $"http://127.0.0.1:{port}/" } };
+        server.Start();
+        int requests = 0;
+        byte[] favicon = Png(48, SKColors.Green);
+        _ = Task.Run(async () =>
+        {
+            while (server.IsListening)
+            {
+                HttpListenerContext context = await server.GetContextAsync();
+                Interlocked.Increment(ref requests);
+                context.Response.StatusCode = context.Request.Url!.AbsolutePath == "/favicon.ico" ? 200 : 404;
+                if (context.Response.StatusCode == 200)
+                {
+                    await context.Response.OutputStream.WriteAsync(favicon);
+                }
+                context.Response.Close();
+            }
+        });
+        var fallback = new Image(16, 16);
+        Image icon = ImageManager.GetFavicon($"http://127.0.0.1:{port}/portal/login", fallback);
+        Assert.Equal(48, icon.Width);
+        Assert.Equal(SKColors.Green, Pixel(icon, 10, 10));
+        Assert.Same(icon, ImageManager.GetFavicon($"http://127.0.0.1:{port}/other", fallback));
+        Assert.Equal(1, requests);
+        Assert.Same(fallback, ImageManager.GetFavicon($"http://127.0.0.1:{FreePort()}/", fallback, 1000));
+        server.Stop();
+    }
+}
