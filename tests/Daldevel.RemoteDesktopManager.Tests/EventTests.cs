@@ -1,5 +1,7 @@
 using System.Net;
 using System.Net.Sockets;
+using CoreGraphics;
+using Foundation;
 using Xunit;
 using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Business.DataSources;
@@ -54,6 +56,8 @@ public class EventTests
         };
         entry.Events.BeforeConnectionPortKnockIntervalMilliseconds = 50;
         entry.Events.AfterConnection = new ConnectionEventInfo { EventType = ConnectionEventType.CopyToClipboard, CopyToClipboard = "copied" };
+        entry.Events.AfterConnectionTypingMacroEnabled = true;
+        entry.Events.AfterConnectionTypingMacro = "ls{ENTER}";
         entry.Events.AfterDisconnection = new ConnectionEventInfo { EventType = ConnectionEventType.Message, PromptMessage = "closed srv" };
         entry.Events.AfterDisconnectionPortKnocks = new[] { new PortKnock { Port = ((IPEndPoint)knock.LocalEndpoint).Port } };
         ConnectionManager.SaveConnection(engine, entry);
@@ -77,8 +81,35 @@ public class EventTests
         Assert.Empty(udpKnock.Receive(ref from));
         Assert.True(knock.AcceptTcpClientAsync().Wait(5000));
 
-        Assert.True(EventManager.ExecuteOnAfterConnect(engine, entry));
-        Assert.Equal("copied", ClipboardManager.GetText());
+        var typed = new List<string>();
+        void Record(CGEvent e)
+        {
+            lock (typed)
+            {
+                if (e.KeyDown)
+                {
+                    typed.Add(e.UnicodeString ?? $"[{e.VirtualKey:X2}]");
+                }
+            }
+        }
+        CGEvent.Posted += Record;
+        try
+        {
+            Assert.True(EventManager.ExecuteOnAfterConnect(engine, entry));
+            Assert.Equal("copied", ClipboardManager.GetText());
+            // The typing macro, half a second after the session opened.
+            var deadline = DateTime.UtcNow.AddSeconds(10);
+            while (DateTime.UtcNow < deadline && typed.Count < 3)
+            {
+                Thread.Sleep(50);
+            }
+        }
+        finally
+        {
+            CGEvent.Posted -= Record;
+        }
+        Assert.Equal("ls[24]", string.Concat(typed));
+        Assert.Contains("srv", NSUserNotificationCenter.DefaultUserNotificationCenter.DeliveredNotifications.Last().InformativeText);
 
         Assert.True(EventManager.ExecuteOnAfterDisconnect(engine, entry, null));
         Assert.Contains("[Message] closed srv", settings.Log);
@@ -95,5 +126,35 @@ public class EventTests
         Assert.False(File.Exists(marker));
         service.Stop();
         knock.Stop();
+    }
+
+    [Fact]
+    public void TheDataSourceOrItsRootDecidesWhichEventsRunAndAPassCodeNeedsTheUser()
+    {
+        using var settings = new Settings();
+        ConnectionEngine engine = Open(settings);
+        Assert.Equal(RiskyEvents.Allow, EventManager.RiskyEvents(engine));
+        engine.DataSourceSettings.RiskyEvents = RiskyEvents.Inherited;
+        engine.RootConnection.RiskyEvents = RiskyEvents.Prompt;
+        Assert.Equal(RiskyEvents.Prompt, EventManager.RiskyEvents(engine));
+
+        var entry = new Connection { Name = "srv", ConnectionType = ConnectionType.SSH };
+        entry.Events.AfterDisconnectionEvent = ConnectionEventType.Message;
+        Assert.False(EventManager.ContainsRiskyEvent(entry));
+        entry.Events.BeforeDisconnectionEvent = ConnectionEventType.EmbeddedPowershellScript;
+        Assert.True(EventManager.ContainsRiskyEvent(entry));
+
+        // The root ignores them: no event runs, not even a message.
+        engine.RootConnection.RiskyEvents = RiskyEvents.Ignore;
+        entry.Events.BeforeConnection = new ConnectionEventInfo { EventType = ConnectionEventType.Message, PromptMessage = "never shown" };
+        Assert.True(EventManager.ExecuteOnBeforeConnect(engine, entry, null));
+        Assert.DoesNotContain("never shown", settings.Log);
+
+        engine.DataSourceSettings.RiskyEvents = RiskyEvents.Allow;
+        entry.Events.BeforeConnectionPromptMessage = "maintenance tonight";
+        Assert.True(EventManager.ExecuteOnConnectionInit(engine, entry));
+        Assert.Contains("[Message] maintenance tonight", settings.Log);
+        entry.Events.BeforeConnectionPassCode = "1234";
+        Assert.False(EventManager.ExecuteOnConnectionInit(engine, entry));
     }
 }
