@@ -62,12 +62,16 @@ namespace Daldevel
             string key = svg + ":" + size;
             lock (svgImages)
             {
-                if (!svgImages.TryGetValue(key, out Image image))
+                if (svgImages.TryGetValue(key, out Image cached))
                 {
-                    image = SvgConverterService.Convert(svg, name, size);
-                    svgImages[key] = image;
+                    return cached;
                 }
-                return image;
+            }
+            // Drawn on the main thread: not while the cache is locked.
+            Image image = SvgConverterService.Convert(svg, name, size);
+            lock (svgImages)
+            {
+                return svgImages.TryAdd(key, image) ? image : svgImages[key];
             }
         }
 
