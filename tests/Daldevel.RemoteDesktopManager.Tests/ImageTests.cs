@@ -57,6 +57,14 @@ public class ImageTests
         Assert.Equal(SKColors.White, Pixel(red, 8, 8));
         Assert.Equal(svgName, ImageManager.GetSvgName(engine, rdp));
 
+        // A custom image of the library, saved from one entry and shown for another.
+        var logo = new Connection { Name = "web", ConnectionType = ConnectionType.RDP, ImageName = "logo", Image = Png(64, SKColors.Orange) };
+        new Services.CustomImageService().SaveImage(engine, logo);
+        var other = new Connection { Name = "web2", ConnectionType = ConnectionType.RDP, ImageName = "logo" };
+        Image custom = ImageManager.GetLargeImage(engine, other);
+        Assert.Equal(32, custom.Width);
+        Assert.Equal(SKColors.Orange, Pixel(custom, 5, 5));
+
         // Bytes of an image, made to fit the size asked.
         Image fitted = ImageManager.GetImageFromImageBytes(Png(64, SKColors.Blue), 16);
         Assert.Equal(16, fitted.Width);
