@@ -8,9 +8,4 @@ namespace Daldevel.RemoteDesktopManager.Kernel
 
         public static ApplicationDescriptor Descriptor => ApplicationManager.Descriptor;
     }
-
-    public static class SystemService
-    {
-        public static string AssemblyVersion => ApplicationManager.Version.ToString();
-    }
 }

@@ -23,11 +23,19 @@ namespace Daldevel.RemoteDesktopManager.Managers
             return !string.IsNullOrEmpty(value) && value.TrimStart().StartsWith("<", StringComparison.Ordinal);
         }
 
+        /// <summary>
+        /// The XML text declares UTF-8, the encoding that it is stored in (a string writer would declare UTF-16).
+        /// </summary>
         public static string SaveObjectToString(object value)
         {
-            using var writer = new StringWriter();
+            using var writer = new Utf8StringWriter();
             GetSerializer(value.GetType()).Serialize(writer, value);
             return writer.ToString();
+        }
+
+        private sealed class Utf8StringWriter : StringWriter
+        {
+            public override System.Text.Encoding Encoding => System.Text.Encoding.UTF8;
         }
 
         public static object LoadObjectFromString(string value, Type type, bool silent)
