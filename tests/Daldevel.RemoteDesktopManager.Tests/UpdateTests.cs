@@ -119,11 +119,12 @@ public class UpdateTests
                 using var process = Process.Start(info)!;
                 var output = process.StandardOutput.ReadToEndAsync();
                 var deadline = DateTime.UtcNow.AddSeconds(60);
-                while (!process.HasExited && DateTime.UtcNow < deadline && (run == 0 ? !File.Exists(options) : server.FeedRequests == 0))
+                string log = Path.Combine(folder, "Logs", "RemoteDesktopManager.log");
+                while (!process.HasExited && DateTime.UtcNow < deadline
+                    && (!File.Exists(log) || File.ReadAllText(log).Split("Run loop started").Length <= run + 1 || run == 1 && server.FeedRequests == 0))
                 {
                     Thread.Sleep(100);
                 }
-                Thread.Sleep(500);
                 kill(process.Id, SIGTERM);
                 Assert.True(process.WaitForExit(60_000));
                 Assert.Matches(@"\[Remote Desktop Manager\] .*30.* \[.+\]", output.Result);
