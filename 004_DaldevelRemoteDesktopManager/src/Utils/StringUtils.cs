@@ -23,25 +23,22 @@ namespace Daldevel.Utils
             return value.EndsWith('\\') ? value : value + "\\";
         }
 
-        public static System.Security.SecureString ToSecureString(this string value)
-        {
-            var secure = new System.Security.SecureString();
-            foreach (char c in value ?? string.Empty)
-            {
-                secure.AppendChar(c);
-            }
-            secure.MakeReadOnly();
-            return secure;
-        }
-
-        public static Guid ToGuid(this string value)
-        {
-            return Guid.TryParse(value, out Guid result) ? result : Guid.Empty;
-        }
-
         public static string FromSecureString(this System.Security.SecureString value)
         {
             return value is null ? null : new System.Net.NetworkCredential(string.Empty, value).Password;
+        }
+
+        public static string SecureStringToString(System.Security.SecureString value) => FromSecureString(value);
+
+        public static System.Security.SecureString ToSecureString(this string value)
+        {
+            var result = new System.Security.SecureString();
+            foreach (char c in value ?? string.Empty)
+            {
+                result.AppendChar(c);
+            }
+            result.MakeReadOnly();
+            return result;
         }
 
         public static string EncodeBase64(byte[] data)
@@ -57,6 +54,11 @@ namespace Daldevel.Utils
         public static string F(this string format, params object[] args)
         {
             return string.Format(format, args);
+        }
+
+        public static Guid ToGuid(this string value)
+        {
+            return Guid.TryParse(value, out Guid result) ? result : Guid.Empty;
         }
     }
 }
