@@ -6,14 +6,6 @@ namespace Daldevel.RemoteDesktopManager.Managers
 {
     public static class UnsafeEncryptionManager
     {
-        /// <summary>
-        /// A SHA-256 hash of the text, in hex: tells whether a text changed.
-        /// </summary>
-        public static string CreateHash(string value)
-        {
-            return System.Convert.ToHexString(System.Security.Cryptography.SHA256.HashData(System.Text.Encoding.UTF8.GetBytes(value ?? string.Empty)));
-        }
-
         public static string Obfuscate(string value, string key)
         {
             if (string.IsNullOrEmpty(value))
@@ -30,6 +22,14 @@ namespace Daldevel.RemoteDesktopManager.Managers
                 return value;
             }
             return Managed.DecryptWithKeyAsUtf8String(value, Encoding.UTF8.GetBytes(key));
+        }
+
+        /// <summary>
+        /// A SHA-256 hash of the text, in hex: tells whether a text changed.
+        /// </summary>
+        public static string CreateHash(string value)
+        {
+            return System.Convert.ToHexString(System.Security.Cryptography.SHA256.HashData(System.Text.Encoding.UTF8.GetBytes(value ?? string.Empty)));
         }
     }
 }
