@@ -30,6 +30,7 @@ namespace Daldevel.RemoteDesktopManager
             // The macOS stand-in keeps the user defaults in the same folder.
             Environment.SetEnvironmentVariable(FileManager.SettingsDirectoryVariable, settingsDirectory);
             NSApplication.Init();
+            ServiceContainer.Register<BaseKeyboardSimulator>(new MacKeyboardSimulator());
             DaldevelProtocols.SshKnownHostsPath = Path.Combine(settingsDirectory, "known_hosts");
             DaldevelProtocols.SslCertificateKnownHostsPath = Path.Combine(settingsDirectory, "known_certificates");
             DaldevelProtocols.Initialize();
@@ -60,6 +61,7 @@ namespace Daldevel.RemoteDesktopManager
                     return 3;
                 }
                 LogManager.LogInfo($"Trial: {remainingDays} days remaining");
+                TrayNotifierManager.Initialize();
             }
             else
             {
@@ -81,8 +83,12 @@ namespace Daldevel.RemoteDesktopManager
                 KeyAgentManager.StartAgent(EngineCurrencyManager.CurrentEngine);
                 LogManager.LogInfo(KeyAgentManager.IsRunning ? $"Key agent started: {KeyAgentManager.GetAllKeys().Length} keys" : "The key agent did not start");
             }
+            if (options.CheckForUpdateAtStartup && !EngineCurrencyManager.CurrentEngine.DataSourceSettings.DisableAutoUpdateMac)
+            {
+                ThreadManager.ExecuteInBackground(_ => UpdateManager.CheckForUpdateInBackground());
+            }
 
-            Application.Tick += (sender, e) => DataSourceManager.Tick();
+            Application.Tick += DataSourceManager.Tick;
             using (new Timer(_ => NSApplication.SharedApplication.BeginInvokeOnMainThread(Application.RaiseTick), null, 1000, 1000))
             {
                 LogManager.LogInfo("Run loop started");

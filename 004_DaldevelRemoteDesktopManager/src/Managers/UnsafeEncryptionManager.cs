@@ -65,5 +65,13 @@ namespace Daldevel.RemoteDesktopManager.Managers
             }
             return Managed.DecryptWithKeyAsUtf8String(value, Encoding.UTF8.GetBytes(key));
         }
+
+        /// <summary>
+        /// A SHA-256 hash of the text, in hex: tells whether a text changed.
+        /// </summary>
+        public static string CreateHash(string value)
+        {
+            return System.Convert.ToHexString(System.Security.Cryptography.SHA256.HashData(System.Text.Encoding.UTF8.GetBytes(value ?? string.Empty)));
+        }
     }
 }

@@ -23,7 +23,7 @@ namespace Daldevel.Utils
             return value.EndsWith('\\') ? value : value + "\\";
         }
 
-        public static string FromSecureString(System.Security.SecureString value)
+        public static string FromSecureString(this System.Security.SecureString value)
         {
             return value is null ? null : new System.Net.NetworkCredential(string.Empty, value).Password;
         }
@@ -54,6 +54,11 @@ namespace Daldevel.Utils
         public static string F(this string format, params object[] args)
         {
             return string.Format(format, args);
+        }
+
+        public static Guid ToGuid(this string value)
+        {
+            return Guid.TryParse(value, out Guid result) ? result : Guid.Empty;
         }
     }
 }

@@ -1,6 +1,8 @@
-// Stand-in for Xamarin.Mac's Foundation.NSArray: an ordered list of objects, each given out by its handle.
+// Stand-in for Xamarin.Mac's Foundation.NSArray: an ordered list of objects, each given out by its handle; the
+// array's own handle finds it again (ArrayFromHandle).
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace Foundation
 {
@@ -10,6 +12,8 @@ namespace Foundation
 
         public nuint Count => (nuint)Items.Count;
 
+        public override IntPtr Handle => ObjCRuntime.Runtime.GetHandle(this);
+
         public IntPtr ValueAt(nuint index) => ObjCRuntime.Runtime.GetHandle(Items[(int)index]);
 
         public static NSArray FromIntPtrs(ObjCRuntime.NativeHandle[] values)
@@ -18,6 +22,18 @@ namespace Foundation
             foreach (ObjCRuntime.NativeHandle value in values)
                 array.Items.Add(ObjCRuntime.Runtime.GetNSObject(value));
             return array;
+        }
+
+        public static NSArray FromNSObjects(params NSObject[] items)
+        {
+            var array = new NSArray();
+            array.Items.AddRange(items);
+            return array;
+        }
+
+        public static T[] ArrayFromHandle<T>(IntPtr handle) where T : NSObject
+        {
+            return (ObjCRuntime.Runtime.GetNSObject(handle) as NSArray)?.Items.OfType<T>().ToArray();
         }
     }
 }

@@ -38,7 +38,9 @@ namespace Foundation
             return new NSData(copy, (nuint)bytes.Length, true);
         }
 
-        public static NSData FromString(string value) => FromArray(System.Text.Encoding.UTF8.GetBytes(value));
+        public static NSData FromString(string value) => FromArray(System.Text.Encoding.UTF8.GetBytes(value ?? string.Empty));
+
+        public System.IO.Stream AsStream() => new System.IO.MemoryStream(ToArray(), false);
 
         public byte[] ToArray()
         {

@@ -8,9 +8,16 @@ namespace Foundation
     {
         public string Path { get; }
 
-        private NSUrl(string path)
+        private NSUrl(string path, bool isFile)
         {
             Path = path;
+        }
+
+        public NSUrl(string urlString)
+        {
+            var uri = new Uri(urlString, UriKind.Absolute);
+            text = uri.AbsoluteUri;
+            Path = uri.IsFile ? uri.LocalPath : uri.AbsolutePath;
         }
 
         public static NSUrl CreateFileUrl(string path, bool isDir, NSUrl relativeToUrl)
@@ -20,7 +27,7 @@ namespace Foundation
             {
                 full += System.IO.Path.DirectorySeparatorChar;
             }
-            return new NSUrl(full);
+            return new NSUrl(full, true);
         }
 
         private string text;
@@ -32,7 +39,7 @@ namespace Foundation
         {
             if (url == null || url.Contains(' ') || !Uri.TryCreate(url, UriKind.RelativeOrAbsolute, out Uri uri))
                 return null;
-            return new NSUrl(uri.IsAbsoluteUri ? uri.AbsolutePath : url) { text = url };
+            return new NSUrl(uri.IsAbsoluteUri ? uri.AbsolutePath : url, false) { text = url };
         }
 
         public string Scheme => text == null ? Uri.UriSchemeFile : Uri.TryCreate(text, UriKind.Absolute, out Uri uri) ? uri.Scheme : null;

@@ -71,7 +71,7 @@ namespace Daldevel.RemoteDesktopManager.Business.Options
 
     /// <summary>
     /// Options kept apart from the main file: the system messages that the user chose not to see again, the GoToAssist
-    /// refresh token of each entry.
+    /// refresh token of each entry, the entries whose events the user allowed to run.
     /// </summary>
     [Serializable]
     public class OptionExtension
@@ -90,6 +90,8 @@ namespace Daldevel.RemoteDesktopManager.Business.Options
         /// The devices that 1Password remembers, one entry an account (identifier|obfuscated value).
         /// </summary>
         public List<string> OnePasswordWebRememberMeList { get; set; } = new List<string>();
+
+        public Data.EventHash[] EventHash { get; set; } = Array.Empty<Data.EventHash>();
 
         public List<GoToAssistRefreshToken> GoToAssistRefreshTokens { get; set; } = new List<GoToAssistRefreshToken>();
 
