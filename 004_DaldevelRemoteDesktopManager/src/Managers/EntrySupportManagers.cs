@@ -33,17 +33,6 @@ namespace Daldevel.RemoteDesktopManager.Managers
             return Regex.Replace(text, @"\$([A-Za-z_][A-Za-z0-9_]*)", m => Environment.GetEnvironmentVariable(m.Groups[1].Value) ?? m.Value);
         }
 
-        /// <summary>
-        /// A copy of the entry with the variables of its host and user name replaced.
-        /// </summary>
-        public static Connection ApplyVariables(ConnectionEngine engine, bool silent, bool resolvePrivateKey, Connection connection)
-        {
-            Connection copy = connection.Clone(true, true);
-            copy.Url = ReplaceVariables(engine, copy.Url, connection);
-            copy.Name = ReplaceVariables(engine, copy.Name, connection);
-            return copy;
-        }
-
         public static string ReplaceVariables(ConnectionEngine engine, string text, Connection connection, int depth = 0, bool keepUnknown = true)
         {
             if (string.IsNullOrEmpty(text) || connection is null || !text.Contains('$') || depth > 5)
@@ -69,19 +58,13 @@ namespace Daldevel.RemoteDesktopManager.Managers
         }
 
         /// <summary>
-        /// The environment variables of a text (%NAME%).
-        /// </summary>
-        public static string ExpandVariables(ConnectionEngine engine, string text)
-        {
-            return string.IsNullOrEmpty(text) ? text : Environment.ExpandEnvironmentVariables(text);
-        }
-
-        /// <summary>
-        /// A copy of the entry whose private key settings have their variables replaced.
+        /// A copy of the entry with the variables of its host and name replaced, and those of its private key settings.
         /// </summary>
         public static Connection ApplyVariables(ConnectionEngine engine, bool resolveSensitive, bool keepUnknown, Connection connection, bool silent = false, bool resolvePrivateKey = false)
         {
             Connection copy = connection.Clone(true, true);
+            copy.Url = ReplaceVariables(engine, copy.Url, connection, 0, keepUnknown);
+            copy.Name = ReplaceVariables(engine, copy.Name, connection, 0, keepUnknown);
             if (resolvePrivateKey)
             {
                 if (copy.Credentials?.PrivateKey is DataPrivateKey privateKey)
