@@ -3,7 +3,7 @@ using System.Security.Cryptography;
 using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Business.DataSources;
 using Daldevel.RemoteDesktopManager.Managers;
-using TwoFactorServers;
+using IntegrationStandIns;
 
 namespace Daldevel.RemoteDesktopManager.Tests;
 
@@ -50,6 +50,8 @@ public class TwoFactorTests
         string yubicoKey = Convert.ToBase64String(RandomNumberGenerator.GetBytes(20));
         using var duo = new DuoAuthServer("api-test.duosecurity.example", "DIWJ8X6AEYOR5OMC6TQ1", "duo secret key");
         using var yubico = new YubicoValidationServer("4711", yubicoKey);
+        duo.Start();
+        yubico.Start();
         duo.SetUser("ann", true);
         duo.SetUser("bob", false);
         yubico.AddKey(PublicId, PrivateId, AesKey);

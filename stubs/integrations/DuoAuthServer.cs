@@ -8,9 +8,9 @@ using System.Text;
 using System.Text.Json;
 using System.Web;
 
-namespace TwoFactorServers;
+namespace IntegrationStandIns;
 
-public sealed class DuoAuthServer(string apiHostname, string integrationKey, string secretKey) : LoopbackServer
+public sealed class DuoAuthServer(string apiHostname, string integrationKey, string secretKey) : StandInServer(0)
 {
     private readonly Dictionary<string, bool> approvals = new();
 
@@ -21,15 +21,17 @@ public sealed class DuoAuthServer(string apiHostname, string integrationKey, str
             approvals[username] = approves;
     }
 
-    public int Requests { get; private set; }
-
-    protected override (int, string, string) Answer(HttpListenerRequest request)
+    protected override void Handle(HttpListenerRequest request, string body, HttpListenerResponse response)
     {
-        Requests++;
+        var (status, contentType, content) = Answer(request, body);
+        Send(response, status, contentType, content);
+    }
+
+    private (int, string, string) Answer(HttpListenerRequest request, string body)
+    {
         if (request.HttpMethod != "POST" || request.Url!.AbsolutePath != "/auth/v2/auth")
             return Fail(404, 40401, "Resource not found");
 
-        string body = new StreamReader(request.InputStream).ReadToEnd();
         var form = HttpUtility.ParseQueryString(body);
         string date = request.Headers["Date"] ?? "";
         if (!DateTime.TryParseExact(date.Replace(" -0000", " +0000"), "ddd, dd MMM yyyy HH:mm:ss zzz", CultureInfo.InvariantCulture,

@@ -7,9 +7,9 @@ using System.Security.Cryptography;
 using System.Text;
 using System.Web;
 
-namespace TwoFactorServers;
+namespace IntegrationStandIns;
 
-public sealed class YubicoValidationServer(string clientId, string apiKey) : LoopbackServer
+public sealed class YubicoValidationServer(string clientId, string apiKey) : StandInServer(0)
 {
     private const string ModHex = "cbdefghijklnrtuv";
 
@@ -31,7 +31,13 @@ public sealed class YubicoValidationServer(string clientId, string apiKey) : Loo
             keys[publicId] = new Key { PrivateId = Convert.FromHexString(privateIdHex), AesKey = Convert.FromHexString(aesKeyHex) };
     }
 
-    protected override (int, string, string) Answer(HttpListenerRequest request)
+    protected override void Handle(HttpListenerRequest request, string body, HttpListenerResponse response)
+    {
+        var (status, contentType, content) = Answer(request, body);
+        Send(response, status, contentType, content);
+    }
+
+    private (int, string, string) Answer(HttpListenerRequest request, string body)
     {
         if (request.Url!.AbsolutePath != "/wsapi/2.0/verify")
             return (404, "text/plain", "");
