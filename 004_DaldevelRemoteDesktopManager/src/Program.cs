@@ -96,9 +96,9 @@ namespace Daldevel.RemoteDesktopManager
             }
             LogManager.LogInfo("Run loop stopped");
 
-            // What was remembered while running (devices, key files) is in the sensitive and extension options.
+            OptionManager.SaveOptions(false);
+            // What was remembered while running (devices) is in the sensitive options.
             OptionManager.SaveOptionsSensitive();
-            OptionManager.SaveOptionExtension();
             LogManager.LogInfo("Stopped");
             return 0;
         }
