@@ -142,7 +142,7 @@ public sealed class ProxyServers : IDisposable
         return port;
     }
 
-    private static int Run(string file, string arguments)
+    public static int Run(string file, string arguments)
     {
         using var process = Process.Start(new ProcessStartInfo(file, arguments) { RedirectStandardOutput = true, RedirectStandardError = true })!;
         process.WaitForExit();
@@ -157,14 +157,22 @@ public sealed class ProxyServers : IDisposable
         process.BeginOutputReadLine();
         process.BeginErrorReadLine();
         processes.Add(process);
+        if (!Listens(port))
+        {
+            throw new InvalidOperationException($"{file} does not listen on {port}");
+        }
+    }
 
+    // Waits up to ten seconds for a server to listen on the port of 127.0.0.1.
+    public static bool Listens(int port)
+    {
         for (var i = 0; i < 100; i++)
         {
             try
             {
                 using var probe = new TcpClient();
                 probe.Connect(IPAddress.Loopback, port);
-                return;
+                return true;
             }
             catch (SocketException)
             {
@@ -172,7 +180,7 @@ public sealed class ProxyServers : IDisposable
             }
         }
 
-        throw new InvalidOperationException($"{file} does not listen on {port}");
+        return false;
     }
 
     public void Dispose()

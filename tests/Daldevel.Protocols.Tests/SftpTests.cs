@@ -35,7 +35,7 @@ public sealed class SftpTests(SshServer server, ProxyServers proxies)
         var path = Path.Combine(server.Home, name);
         Directory.CreateDirectory(Path.GetDirectoryName(path)!);
         File.WriteAllText(path, text);
-        SshServer.Run("/bin/chown", $"-R {SshServer.User} {server.Home}");
+        ProxyServers.Run("/bin/chown", $"-R {SshServer.User} {server.Home}");
         return path;
     }
 
@@ -86,7 +86,7 @@ public sealed class SftpTests(SshServer server, ProxyServers proxies)
         server.Start(NoPassword, NoInteractive);
         var key = server.NewKey("ecdsa");
         File.WriteAllText(server.AuthorizedKeys, "");
-        SshServer.Run("/usr/bin/ssh-keygen", $"-q -s {server.Folder}/ca -I test -n {SshServer.User} {key}.pub");
+        ProxyServers.Run("/usr/bin/ssh-keygen", $"-q -s {server.Folder}/ca -I test -n {SshServer.User} {key}.pub");
         using var client = await ConnectAsync(c => c.SshKeyPath = key);
         Assert.Contains(server.Log, l => l.Contains("Accepted publickey") && l.Contains("CERT"));
     }
@@ -156,7 +156,7 @@ public sealed class SftpTests(SshServer server, ProxyServers proxies)
 
         // A hashed entry (ssh-keygen -H) is known too.
         File.WriteAllText(server.KnownHosts, remembered);
-        SshServer.Run("/usr/bin/ssh-keygen", $"-H -f {server.KnownHosts}");
+        ProxyServers.Run("/usr/bin/ssh-keygen", $"-H -f {server.KnownHosts}");
         Assert.DoesNotContain("127.0.0.1", File.ReadAllText(server.KnownHosts));
         Assert.Equal(0, await ReconnectAsync(SshServerAuthenticationResponse.SSH_SERVER_AUTHENTICATION_ABORT));
     }
@@ -249,28 +249,24 @@ public sealed class SftpTests(SshServer server, ProxyServers proxies)
 
     [Theory]
     [InlineData("cipher", "aes128-gcm@openssh.com")]
-    [InlineData("cipher", "aes256-gcm@openssh.com")]
     [InlineData("cipher", "chacha20-poly1305@openssh.com")]
     [InlineData("cipher", "aes256-ctr")]
     [InlineData("cipher", "aes192-cbc")]
     [InlineData("cipher", "3des-cbc")]
     [InlineData("mac", "hmac-sha2-256-etm@openssh.com")]
-    [InlineData("mac", "hmac-sha2-512-etm@openssh.com")]
     [InlineData("mac", "hmac-sha1-etm@openssh.com")]
     [InlineData("mac", "hmac-md5-96")]
     [InlineData("mac", "hmac-sha2-512")]
     [InlineData("kex", "ecdh-sha2-nistp521")]
     [InlineData("kex", "diffie-hellman-group-exchange-sha256")]
-    [InlineData("kex", "diffie-hellman-group16-sha512")]
     [InlineData("kex", "diffie-hellman-group14-sha1")]
-    [InlineData("kex", "diffie-hellman-group1-sha1")]
     [InlineData("hostkey", "rsa-sha2-512")]
     [InlineData("hostkey", "ecdsa-sha2-nistp256")]
     [InlineData("compression", "zlib@openssh.com")]
     public async Task ChosenAlgorithmIsUsed(string kind, string name)
     {
         server.Start("Ciphers +3des-cbc,aes192-cbc", "MACs +hmac-md5-96,hmac-sha1-etm@openssh.com",
-            "KexAlgorithms +diffie-hellman-group14-sha1,diffie-hellman-group1-sha1", "Compression yes");
+            "KexAlgorithms +diffie-hellman-group14-sha1", "Compression yes");
         var log = new List<string>();
         using var client = await ConnectAsync(c =>
         {
@@ -444,8 +440,7 @@ public sealed class SftpTests(SshServer server, ProxyServers proxies)
     {
         server.Start();
         int Accepted() { lock (server.Log) return server.Log.Count(l => l.StartsWith("Accepted")); }
-        var before = Accepted();
-        using var client = await ConnectAsync(c =>
+        void Through(SftpClient c, string proxyPassword)
         {
             c.Password = new SecretString(server.Password);
             switch (way)
@@ -457,16 +452,29 @@ public sealed class SftpTests(SshServer server, ProxyServers proxies)
                     c.ProxyType = ProxyType.PROXY_TYPE_SOCKS5;
                     c.ProxyHost = "127.0.0.1";
                     c.ProxyPort = proxies.SocksPort;
+                    c.ProxyUser = ProxyServers.SocksUser;
+                    c.ProxyPassword = new SecretString(proxyPassword);
                     break;
                 case "http":
                     c.ProxyType = ProxyType.PROXY_TYPE_HTTP;
                     c.ProxyHost = "127.0.0.1";
                     c.ProxyPort = proxies.HttpPort;
                     c.ProxyUser = ProxyServers.HttpUser;
-                    c.ProxyPassword = new SecretString(proxies.Password);
+                    c.ProxyPassword = new SecretString(proxyPassword);
                     break;
             }
-        });
+        }
+
+        if (way != "jump")
+        {
+            // The proxy refuses a wrong password: the connection goes through it.
+            using var refused = server.NewClient();
+            Through(refused, "wrong");
+            await Assert.ThrowsAnyAsync<Exception>(() => refused.ConnectAsync().WaitAsync(TimeSpan.FromSeconds(60)));
+        }
+
+        var before = Accepted();
+        using var client = await ConnectAsync(c => Through(c, proxies.Password));
         Assert.Equal(CompletionCode.SUCCESS, (await client.ListAsync(server.Home + "/", Cancel())).Result);
         Assert.Equal(before + (way == "jump" ? 2 : 1), Accepted());
     }

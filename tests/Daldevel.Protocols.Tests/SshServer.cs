@@ -1,7 +1,6 @@
 using System.Diagnostics;
-using System.Net;
-using System.Net.Sockets;
 using Xunit;
+using static Daldevel.Protocols.Tests.ProxyServers;
 
 namespace Daldevel.Protocols.Tests;
 
@@ -17,7 +16,6 @@ public sealed class SshServer : IDisposable
     public string AuthorizedKeys => Path.Combine(Folder, "authorized_keys");
     public int Port { get; private set; }
 
-    private readonly List<Process> processes = new();
     private Process? sshd;
     private string? current;
 
@@ -57,7 +55,7 @@ public sealed class SshServer : IDisposable
 
         current = config;
         Stop();
-        Port = ProxyServers.FreePort();
+        Port = FreePort();
         File.WriteAllText(Path.Combine(Folder, "sshd_config"), string.Join("\n", lines) + $"""
 
             Port {Port}
@@ -82,21 +80,10 @@ public sealed class SshServer : IDisposable
         sshd.ErrorDataReceived += (_, e) => { if (e.Data != null) lock (Log) Log.Add(e.Data); };
         sshd.BeginOutputReadLine();
         sshd.BeginErrorReadLine();
-        for (var i = 0; i < 100; i++)
+        if (!Listens(Port))
         {
-            try
-            {
-                using var probe = new TcpClient();
-                probe.Connect(IPAddress.Loopback, Port);
-                return;
-            }
-            catch (SocketException)
-            {
-                Thread.Sleep(100);
-            }
+            throw new InvalidOperationException("sshd does not listen: " + string.Join("\n", Log));
         }
-
-        throw new InvalidOperationException("sshd does not listen: " + string.Join("\n", Log));
     }
 
     public readonly List<string> Log = new();
@@ -116,13 +103,6 @@ public sealed class SshServer : IDisposable
         var client = new SftpClient { Host = "127.0.0.1", Port = Port, User = User, Timeout = 20 };
         client.SshServerAuthentication += (_, _, _) => SshServerAuthenticationResponse.SSH_SERVER_AUTHENTICATION_REMEMBER;
         return client;
-    }
-
-    public static int Run(string file, string arguments)
-    {
-        using var process = Process.Start(new ProcessStartInfo(file, arguments) { RedirectStandardOutput = true, RedirectStandardError = true })!;
-        process.WaitForExit();
-        return process.ExitCode;
     }
 
     // Ends sshd and its sessions.
