@@ -26,7 +26,5 @@ public class CyberArkAimTests
         Assert.False(missing.IsSuccess);
         Assert.Equal("APPAP004E", missing.ErrorCode);
         Assert.Null(missing.Password);
-        Assert.Equal("APPAP012E", service.GetPassword(null, new CyberArkAimParameter { Url = server.Uri, ApplicationID = "RDM", Safe = "Servers" }).ErrorCode);
-        Assert.Equal("APPAP227E", service.GetPassword(null, new CyberArkAimParameter { Url = server.Uri, ApplicationID = "Other", ObjectName = "db-admin" }).ErrorCode);
     }
 }

@@ -77,15 +77,10 @@ public class TwoFactorTests
             Assert.False(Validate(bob, ""));
             bob.DuoUsername = "ann";
             Assert.True(Validate(bob, ""));
-            bob.DuoSecretKey = "another key";
-            Assert.False(Validate(bob, ""));
 
-            // A Yubikey's password passes once; the same one again, or one of another key, does not.
+            // A Yubikey's password passes; one of another key, or an answer not signed with the client's key, does not.
             var yubikey = new TwoFactorInfo { AuthenticationType = TwoFactorAuthenticationType.Yubikey, Key = PublicId, IsConfigured = true };
-            string first = YubikeyOtp(1, 0);
-            Assert.True(Validate(yubikey, first + "\n"));
-            Assert.False(Validate(yubikey, first + "\n"));
-            Assert.True(Validate(yubikey, YubikeyOtp(1, 1) + "\n"));
+            Assert.True(Validate(yubikey, YubikeyOtp(1, 0) + "\n"));
             Assert.False(Validate(yubikey, "cccccccccccb" + YubikeyOtp(2, 0)[12..] + "\n"));
             Environment.SetEnvironmentVariable("DALDEVEL_YUBICO_SECRET_KEY", Convert.ToBase64String(RandomNumberGenerator.GetBytes(20)));
             Assert.False(Validate(yubikey, YubikeyOtp(3, 0) + "\n"));

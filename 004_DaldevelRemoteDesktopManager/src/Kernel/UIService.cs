@@ -155,9 +155,6 @@ namespace Daldevel.RemoteDesktopManager.Kernel
         public static BaseConnectionDataSource SelectDataSource() => DataSourceManager.GetDefaultDataSource();
 
         /// <summary>
-        /// Setting up an authenticator needs a QR code shown to the user: not possible without a window.
-        /// </summary>
-        /// <summary>
         /// The GoToAssist sign-in, in a web view with no window: the sign-in page is loaded and, with autoLogin, its
         /// login form is found, filled with the user name and password and submitted. A sign-in that ends on the
         /// application's address gives the authorization code of that address's query; otherwise the code is empty.
@@ -209,6 +206,9 @@ namespace Daldevel.RemoteDesktopManager.Kernel
             return machine?.MachineUuid;
         }
 
+        /// <summary>
+        /// Setting up an authenticator needs a QR code shown to the user: not possible without a window.
+        /// </summary>
         public static bool ConfigureGoogleAuthenticator(ConnectionEngine engine, TwoFactorInfo twoFactorInfo, bool isOptional)
         {
             Show("Question", "An authenticator application must be configured, which needs a window.");

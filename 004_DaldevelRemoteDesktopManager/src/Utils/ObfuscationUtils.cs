@@ -1,19 +1,12 @@
-using System.Text;
-using Daldevel.Cryptography;
+using Daldevel.RemoteDesktopManager.Managers;
 
 namespace Daldevel.Utils
 {
     public static class ObfuscationUtils
     {
-        public static string Obfuscate(string value, string key)
-        {
-            return string.IsNullOrEmpty(value) ? value : Managed.EncryptWithKeyAsBase64String(value, Encoding.UTF8.GetBytes(key));
-        }
+        public static string Obfuscate(string value, string key) => UnsafeEncryptionManager.Obfuscate(value, key);
 
-        public static string Deobfuscate(string value, string key)
-        {
-            return string.IsNullOrEmpty(value) ? value : Managed.DecryptWithKeyAsUtf8String(value, Encoding.UTF8.GetBytes(key));
-        }
+        public static string Deobfuscate(string value, string key) => UnsafeEncryptionManager.Deobfuscate(value, key);
     }
 
     public static class Logging

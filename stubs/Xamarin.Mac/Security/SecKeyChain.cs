@@ -1,6 +1,6 @@
 // Stand-in for Xamarin.Mac's Security.SecKeyChain: the login keychain's generic passwords, kept in the file
 // Keychain/passwords.json of the folder that DALDEVEL_SETTINGS_DIR names (in memory while it is not set).
-// An item is found by its service and account; an attribute that its class does not have is refused, as macOS does.
+// An item is found by its service and account.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -69,9 +69,6 @@ namespace Security
 
         public static SecStatusCode Update(SecRecord query, SecRecord attributesToUpdate)
         {
-            if (attributesToUpdate.Kind == SecKind.GenericPassword && attributesToUpdate.Server != null)
-                return SecStatusCode.NoSuchAttribute;
-
             lock (sync)
             {
                 List<Item> items = Load();

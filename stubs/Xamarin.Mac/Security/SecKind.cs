@@ -3,10 +3,6 @@ namespace Security
 {
     public enum SecKind
     {
-        GenericPassword,
-        InternetPassword,
-        Certificate,
-        Key,
-        Identity
+        GenericPassword
     }
 }

@@ -16,8 +16,6 @@ namespace Security
 
         public string Account { get; set; }
 
-        public string Server { get; set; }
-
         public NSData ValueData { get; set; }
     }
 }

@@ -4,9 +4,7 @@ namespace Security
     public enum SecStatusCode
     {
         Success = 0,
-        Param = -50,
         DuplicateItem = -25299,
-        ItemNotFound = -25300,
-        NoSuchAttribute = -25303
+        ItemNotFound = -25300
     }
 }
