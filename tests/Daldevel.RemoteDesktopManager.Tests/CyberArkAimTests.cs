@@ -18,12 +18,12 @@ public class CyberArkAimTests
         var service = new CyberArkAimService();
 
         CyberArkAimPassword password = service.GetPassword(null, new CyberArkAimParameter { Url = server.Uri + "/", ApplicationID = "RDM", Safe = "Servers", ObjectName = "db-admin" });
-        Assert.True(password.IsSuccess);
+        Assert.Null(password.ErrorMessage);
         Assert.Equal(("p@ss word&1", "sa", "db.example.org"), (password.Password, password.UserName, password.Address));
         Assert.Equal("other", service.GetPassword(null, new CyberArkAimParameter { Url = server.Uri, ApplicationID = "RDM", UserName = "admin", Address = "web.example.org" }).Password);
 
         CyberArkAimPassword missing = service.GetPassword(null, new CyberArkAimParameter { Url = server.Uri, ApplicationID = "RDM", Safe = "Servers", ObjectName = "nothing" });
-        Assert.False(missing.IsSuccess);
+        Assert.NotNull(missing.ErrorMessage);
         Assert.Equal("APPAP004E", missing.ErrorCode);
         Assert.Null(missing.Password);
     }

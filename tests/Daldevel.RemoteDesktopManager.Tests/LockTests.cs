@@ -68,8 +68,6 @@ public class LockTests
             LockManager.ProtectWithFingerprint = false;
             Assert.True(Kernel.LockService.EnsureApplicationUnlocked(string.Empty));
             Assert.False(Kernel.LockService.IsLocked);
-            Kernel.LockService.Lock(false);
-            Assert.False(Kernel.LockService.IsLocked);
         }
         finally
         {

@@ -5,8 +5,6 @@ namespace Daldevel.RemoteDesktopManager.Business
     /// </summary>
     public class CyberArkAimPassword
     {
-        public bool IsSuccess => ErrorMessage == null;
-
         public string Password { get; set; }
 
         public string UserName { get; set; }

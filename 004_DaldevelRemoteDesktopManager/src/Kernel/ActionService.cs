@@ -119,8 +119,6 @@ namespace Daldevel.RemoteDesktopManager.Kernel
 
         public static bool EnsureApplicationUnlocked(string password) => service.EnsureApplicationUnlocked(password);
 
-        public static void Lock(bool minimize, bool isAutomatic = false) => service.Lock(minimize, isAutomatic);
-
         public static string GoogleAuthenticatorKey
         {
             get => LockManager.GoogleAuthenticatorKey;
