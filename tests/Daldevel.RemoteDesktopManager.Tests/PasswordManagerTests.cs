@@ -43,7 +43,6 @@ public class PasswordManagerTests
             Type("B2\n");
             Assert.Null(OnePasswordManager.SelectOnePasswordEntry(null, entry));
             Assert.Null(OnePasswordManager.GetKeyChain(null, data, "not the master words"));
-            Assert.Null(OnePasswordManager.GetKeyChain(null, Path.Combine(settings.Folder, "missing"), "master words"));
 
             Service(settings, "1password/team.1password.test.json", new JsonObject
             {

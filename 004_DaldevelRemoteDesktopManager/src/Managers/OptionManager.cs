@@ -205,16 +205,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
         public static void SaveOptionsEncryption()
         {
-            string fileName = FileManager.OptionEncryptionFileName;
-            lock (sync)
-            {
-                Directory.CreateDirectory(Path.GetDirectoryName(fileName));
-                using (var writer = XmlWriter.Create(fileName, new XmlWriterSettings { Indent = true }))
-                {
-                    new XmlSerializer(typeof(OptionEncryption)).Serialize(writer, OptionEncryption);
-                }
-                File.SetUnixFileMode(fileName, UnixFileMode.UserRead | UnixFileMode.UserWrite);
-            }
+            SaveFile(FileManager.OptionEncryptionFileName, OptionEncryption, UnixFileMode.UserRead | UnixFileMode.UserWrite);
         }
 
         /// <summary>
@@ -242,13 +233,21 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
         public static void SaveOptionExtension()
         {
-            string fileName = FileManager.OptionExtensionFileName;
+            SaveFile(FileManager.OptionExtensionFileName, OptionExtension);
+        }
+
+        private static void SaveFile<T>(string fileName, T value, UnixFileMode? mode = null)
+        {
             lock (sync)
             {
                 Directory.CreateDirectory(Path.GetDirectoryName(fileName));
                 using (var writer = XmlWriter.Create(fileName, new XmlWriterSettings { Indent = true }))
                 {
-                    new XmlSerializer(typeof(OptionExtension)).Serialize(writer, OptionExtension);
+                    new XmlSerializer(typeof(T)).Serialize(writer, value);
+                }
+                if (mode.HasValue)
+                {
+                    File.SetUnixFileMode(fileName, mode.Value);
                 }
             }
         }
