@@ -17,11 +17,6 @@ public sealed class CyberArkAimServer : StandInServer
 
     private readonly List<Account> accounts = new();
 
-    public CyberArkAimServer(int port = 0)
-        : base(port)
-    {
-    }
-
     /// <summary>Requests answered.</summary>
     public int Requests { get; private set; }
 

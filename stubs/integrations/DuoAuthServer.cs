@@ -10,7 +10,7 @@ using System.Web;
 
 namespace IntegrationStandIns;
 
-public sealed class DuoAuthServer(string apiHostname, string integrationKey, string secretKey) : StandInServer(0)
+public sealed class DuoAuthServer(string apiHostname, string integrationKey, string secretKey) : StandInServer
 {
     private readonly Dictionary<string, bool> approvals = new();
 

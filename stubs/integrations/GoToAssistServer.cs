@@ -30,8 +30,7 @@ public sealed class GoToAssistServer : StandInServer
     private readonly HashSet<string> accessTokens = new(), refreshTokens = new();
     private readonly List<Company> companies = new();
 
-    public GoToAssistServer(string consumerKey, string consumerSecret, string userName, string password, int port = 0)
-        : base(port)
+    public GoToAssistServer(string consumerKey, string consumerSecret, string userName, string password)
     {
         this.consumerKey = consumerKey;
         this.consumerSecret = consumerSecret;

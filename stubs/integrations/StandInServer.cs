@@ -1,6 +1,6 @@
 /*
- * Part of the integration stand-ins: an HTTP server on 127.0.0.1 (a free port unless one is
- * given) that hands each request to the stand-in's handler, one at a time.
+ * Part of the integration stand-ins: an HTTP server on a free port of 127.0.0.1 that hands each
+ * request to the stand-in's handler, one at a time.
  */
 using System.Net;
 using System.Net.Sockets;
@@ -14,15 +14,12 @@ public abstract class StandInServer : IDisposable
     private readonly HttpListener listener = new();
     protected readonly Lock Sync = new();
 
-    protected StandInServer(int port)
+    protected StandInServer()
     {
-        if (port == 0)
-        {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-        }
+        var probe = new TcpListener(IPAddress.Loopback, 0);
+        probe.Start();
+        int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+        probe.Stop();
         Uri = $"http://127.0.0.1:{port}";
         listener.Prefixes.Add(Uri + "/");
     }

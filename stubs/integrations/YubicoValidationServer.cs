@@ -9,7 +9,7 @@ using System.Web;
 
 namespace IntegrationStandIns;
 
-public sealed class YubicoValidationServer(string clientId, string apiKey) : StandInServer(0)
+public sealed class YubicoValidationServer(string clientId, string apiKey) : StandInServer
 {
     private const string ModHex = "cbdefghijklnrtuv";
 

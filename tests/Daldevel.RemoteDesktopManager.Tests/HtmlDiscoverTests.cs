@@ -15,7 +15,6 @@ public class HtmlDiscoverTests
         private readonly Dictionary<string, string> pages;
 
         public PageServer(Dictionary<string, string> pages)
-            : base(0)
         {
             this.pages = pages;
             Start();
