@@ -17,9 +17,6 @@ public sealed class CyberArkAimServer : StandInServer
 
     private readonly List<Account> accounts = new();
 
-    /// <summary>Requests answered.</summary>
-    public int Requests { get; private set; }
-
     public void AddAccount(string appId, string safe, string name, string userName, string address, string password, string folder = "Root")
     {
         lock (Sync)
@@ -28,7 +25,6 @@ public sealed class CyberArkAimServer : StandInServer
 
     protected override void Handle(HttpListenerRequest request, string body, HttpListenerResponse response)
     {
-        Requests++;
         if (request.Url!.AbsolutePath != "/AIMWebService/api/Accounts" || request.HttpMethod != "GET")
         {
             SendJson(response, 404, Error("APPAP001E", "Unknown request"));

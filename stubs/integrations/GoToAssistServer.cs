@@ -16,7 +16,7 @@ namespace IntegrationStandIns;
 
 public sealed class GoToAssistServer : StandInServer
 {
-    public const int PageSize = 50;
+    private const int PageSize = 50;
 
     private sealed class Company
     {
