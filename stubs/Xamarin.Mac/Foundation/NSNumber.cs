@@ -27,8 +27,6 @@ namespace Foundation
 
         public long LongValue => Convert.ToInt64(value, CultureInfo.InvariantCulture);
 
-        public bool BoolValue => Convert.ToBoolean(value, CultureInfo.InvariantCulture);
-
         public override string ToString()
         {
             return Convert.ToString(value, CultureInfo.InvariantCulture);

@@ -57,16 +57,6 @@ namespace Daldevel.RemoteDesktopManager.Business.Options
         {
             dataSources.Add(dataSource);
         }
-
-        public bool RemoveDataSource(BaseConnectionDataSource dataSource)
-        {
-            if (!dataSources.Remove(dataSource))
-            {
-                return false;
-            }
-            dataSource.IsRemoved = true;
-            return true;
-        }
     }
 
     /// <summary>
