@@ -4,12 +4,37 @@ using SkiaSharp;
 using Xunit;
 using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Managers;
+using IntegrationStandIns;
 using Image = Daldevel.Drawing.Image;
 
 namespace Daldevel.RemoteDesktopManager.Tests;
 
 public class ImageTests
 {
+    // A site on 127.0.0.1 with a favicon and no other page.
+    private sealed class Site : StandInServer
+    {
+        private readonly byte[] favicon;
+
+        public Site(byte[] favicon) : base(0)
+        {
+            this.favicon = favicon;
+            Start();
+        }
+
+        public int Requests { get; private set; }
+
+        protected override void Handle(HttpListenerRequest request, string body, HttpListenerResponse response)
+        {
+            Requests++;
+            response.StatusCode = request.Url!.AbsolutePath == "/favicon.ico" ? 200 : 404;
+            if (response.StatusCode == 200)
+            {
+                response.OutputStream.Write(favicon);
+            }
+        }
+    }
+
     private static byte[] Png(int size, SKColor color)
     {
         using var bitmap = new SKBitmap(size, size);
@@ -72,32 +97,13 @@ public class ImageTests
         Assert.Equal(32, ImageManager.GetImage(System.Text.Encoding.UTF8.GetBytes("<svg xmlns=\"http://www.w3.org/2000/svg\" width=\"8\" height=\"8\"><rect width=\"8\" height=\"8\" fill=\"#00FF00\"/></svg>")).Width);
 
         // The favicon of a site, asked for once.
-        int port = FreePort();
-        using var server = new HttpListener { Prefixes = { $"http://127.0.0.1:{port}/" } };
-        server.Start();
-        int requests = 0;
-        byte[] favicon = Png(48, SKColors.Green);
-        _ = Task.Run(async () =>
-        {
-            while (server.IsListening)
-            {
-                HttpListenerContext context = await server.GetContextAsync();
-                Interlocked.Increment(ref requests);
-                context.Response.StatusCode = context.Request.Url!.AbsolutePath == "/favicon.ico" ? 200 : 404;
-                if (context.Response.StatusCode == 200)
-                {
-                    await context.Response.OutputStream.WriteAsync(favicon);
-                }
-                context.Response.Close();
-            }
-        });
+        using var site = new Site(Png(48, SKColors.Green));
         var fallback = new Image(16, 16);
-        Image icon = ImageManager.GetFavicon($"http://127.0.0.1:{port}/portal/login", fallback);
+        Image icon = ImageManager.GetFavicon($"{site.Uri}/portal/login", fallback);
         Assert.Equal(48, icon.Width);
         Assert.Equal(SKColors.Green, Pixel(icon, 10, 10));
-        Assert.Same(icon, ImageManager.GetFavicon($"http://127.0.0.1:{port}/other", fallback));
-        Assert.Equal(1, requests);
+        Assert.Same(icon, ImageManager.GetFavicon($"{site.Uri}/other", fallback));
+        Assert.Equal(1, site.Requests);
         Assert.Same(fallback, ImageManager.GetFavicon($"http://127.0.0.1:{FreePort()}/", fallback, 1000));
-        server.Stop();
     }
 }

@@ -31,7 +31,7 @@ public class SendKeyTests
             }
         }
         CGEvent.Posted += Record;
-        bool notesRaised;
+        string front;
         try
         {
             SendKeyManager.Send(engine, "{WINDOW:Notes}$USERNAME${TAB}$PASSWORD${DELAY:20}{ENTER}{CTRL}a", 300, 0, entry, true);
@@ -40,7 +40,7 @@ public class SendKeyTests
             {
                 Thread.Sleep(50);
             }
-            notesRaised = notes.IsKeyWindow;
+            front = WindowTests.Front();
         }
         finally
         {
@@ -49,7 +49,7 @@ public class SendKeyTests
             other.Close();
         }
 
-        Assert.True(notesRaised);
+        Assert.Equal("Notes - srv", front);
         Assert.Equal("alice[30]s3cret[24][3B][00]", Typed(events));
         // Ctrl is held while A goes down and up.
         var last = events.TakeLast(4).Select(e => (e.VirtualKey, e.KeyDown)).ToArray();

@@ -1,69 +1,49 @@
 using System.Diagnostics;
 using System.Net;
-using System.Net.Sockets;
 using System.Runtime.InteropServices;
 using System.Text.RegularExpressions;
 using Xunit;
 using Daldevel.RemoteDesktopManager.Managers;
 using Daldevel.Sparkle;
+using IntegrationStandIns;
 
 namespace Daldevel.RemoteDesktopManager.Tests;
 
 // An appcast server on 127.0.0.1: /rdm/appcast.xml lists the versions given; /bad/appcast.xml has no channel.
-internal sealed class AppcastServer : IDisposable
+internal sealed class AppcastServer : StandInServer
 {
-    private readonly HttpListener listener = new HttpListener();
+    private readonly string feed;
     private int feedRequests;
 
-    public AppcastServer(params Version[] versions)
+    public AppcastServer(params Version[] versions) : base(0)
     {
-        var probe = new TcpListener(IPAddress.Loopback, 0);
-        probe.Start();
-        Port = ((IPEndPoint)probe.LocalEndpoint).Port;
-        probe.Stop();
         string items = string.Concat(versions.Select(v =>
-            $"<item><title>{v}</title><enclosure url=\"http://127.0.0.1:{Port}/rdm/{v}.dmg\" sparkle:version=\"{v}\" type=\"application/octet-stream\"/></item>"));
-        string feed = "<?xml version=\"1.0\" encoding=\"utf-8\"?><rss version=\"2.0\" xmlns:sparkle=\"http://www.andymatuschak.org/xml-namespaces/sparkle\">"
+            $"<item><title>{v}</title><enclosure url=\"{Uri}/rdm/{v}.dmg\" sparkle:version=\"{v}\" type=\"application/octet-stream\"/></item>"));
+        feed = "<?xml version=\"1.0\" encoding=\"utf-8\"?><rss version=\"2.0\" xmlns:sparkle=\"http://www.andymatuschak.org/xml-namespaces/sparkle\">"
             + $"<channel><title>Updates</title>{items}</channel></rss>";
-        listener.Prefixes.Add($"http://127.0.0.1:{Port}/");
-        listener.Start();
-        _ = Task.Run(async () =>
-        {
-            while (listener.IsListening)
-            {
-                HttpListenerContext context;
-                try
-                {
-                    context = await listener.GetContextAsync();
-                }
-                catch (Exception) when (!listener.IsListening)
-                {
-                    return;
-                }
-                string body = context.Request.Url!.AbsolutePath switch
-                {
-                    "/rdm/appcast.xml" => feed,
-                    "/bad/appcast.xml" => "<?xml version=\"1.0\"?><rss version=\"2.0\"><title>no channel</title></rss>",
-                    _ => null
-                };
-                if (context.Request.Url.AbsolutePath == "/rdm/appcast.xml")
-                {
-                    Interlocked.Increment(ref feedRequests);
-                }
-                context.Response.StatusCode = body == null ? 404 : 200;
-                await context.Response.OutputStream.WriteAsync(System.Text.Encoding.UTF8.GetBytes(body ?? ""));
-                context.Response.Close();
-            }
-        });
+        Start();
     }
-
-    public int Port { get; }
 
     public int FeedRequests => feedRequests;
 
-    public string Repository(string folder) => $"http://127.0.0.1:{Port}/{folder}/products.htm";
+    public string Repository(string folder) => $"{Uri}/{folder}/products.htm";
 
-    public void Dispose() => listener.Close();
+    protected override void Handle(HttpListenerRequest request, string body, HttpListenerResponse response)
+    {
+        switch (request.Url!.AbsolutePath)
+        {
+            case "/rdm/appcast.xml":
+                Interlocked.Increment(ref feedRequests);
+                Send(response, 200, "application/rss+xml", feed);
+                break;
+            case "/bad/appcast.xml":
+                Send(response, 200, "application/rss+xml", "<?xml version=\"1.0\"?><rss version=\"2.0\"><title>no channel</title></rss>");
+                break;
+            default:
+                Send(response, 404, "text/plain", "");
+                break;
+        }
+    }
 }
 
 public class UpdateTests

@@ -6,6 +6,13 @@ namespace Daldevel.RemoteDesktopManager.Tests;
 
 public class WindowTests
 {
+    // The title of the front window of the session's window list.
+    internal static string Front()
+    {
+        WindowManager.Refresh();
+        return WindowManager.List.First.Value.Title;
+    }
+
     [Fact]
     public void WindowsAreListedFoundByNameOrPatternAndRaised()
     {
@@ -26,12 +33,12 @@ public class WindowTests
             Assert.False(WindowManager.IsWindowPresent("LOG", regex: "^NOTES"));
 
             Assert.True(WindowManager.ForceForegroundWindow(WindowManager.List.Last.Value));
-            Assert.True(log.IsKeyWindow);
+            Assert.Equal("server.log - Console", Front());
             Assert.False(WindowManager.ForceForegroundWindow(new WindowManager.WindowInfo("Gone", IntPtr.Zero, NSRunningApplication.CurrentApplication.LocalizedName, true, WindowManager.WindowInfo.WinTypeEnum.Normal)));
 
             // The window before the front one, the last one for the first.
             WindowManager.SendFocusPreviousWindow();
-            Assert.True(editor.IsKeyWindow);
+            Assert.Equal("Notes", Front());
         }
         finally
         {

@@ -32,8 +32,6 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public bool IsClosed { get; private set; }
 
-        public IBaseEmbeddedView EmbeddedView { get; set; }
-
         /// <summary>
         /// The built-in terminal of the session, for the sessions that have one.
         /// </summary>

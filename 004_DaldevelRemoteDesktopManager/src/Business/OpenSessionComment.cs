@@ -6,7 +6,5 @@ namespace Daldevel.RemoteDesktopManager.Business
     public class OpenSessionComment
     {
         public string Comment { get; set; }
-
-        public string TicketNumber { get; set; }
     }
 }

@@ -18,7 +18,7 @@ namespace Daldevel.RemoteDesktopManager.Common
 
         public string Hex => $"#{Value.Red:X2}{Value.Green:X2}{Value.Blue:X2}";
 
-        public static Color FromHex(string hex) => SKColor.TryParse(hex, out SKColor value) ? new Color(value) : null;
+        private static Color FromHex(string hex) => SKColor.TryParse(hex, out SKColor value) ? new Color(value) : null;
 
         /// <summary>
         /// The colour of a name such as "Red" or "#FF0000", or null.
@@ -37,12 +37,6 @@ namespace Daldevel.RemoteDesktopManager.Common
             var field = typeof(SKColors).GetField(name, System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.IgnoreCase);
             return field?.GetValue(null) is SKColor color ? new Color(color) : null;
         }
-
-        public override bool Equals(object obj) => obj is Color other && other.Value == Value;
-
-        public override int GetHashCode() => Value.GetHashCode();
-
-        public override string ToString() => Hex;
     }
 
     public enum ImageEffect

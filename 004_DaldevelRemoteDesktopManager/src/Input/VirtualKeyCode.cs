@@ -12,15 +12,12 @@ namespace Daldevel.RemoteDesktopManager
         ESCAPE = 0x35,
         COMMAND = 0x37,
         LWIN = 0x37,
-        RWIN = 0x36,
-        SHIFT = 0x38,
         LSHIFT = 0x38,
         MENU = 0x3A,
         LMENU = 0x3A,
         CONTROL = 0x3B,
         LCONTROL = 0x3B,
         RSHIFT = 0x3C,
-        RMENU = 0x3D,
         RCONTROL = 0x3E,
         DELETE = 0x75
     }

@@ -80,7 +80,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
         }
 
         /// <summary>
-        /// An SVG drawn in its palette colour, the accent colour in place of the palette colour's complement.
+        /// An SVG drawn in its palette colour, the colour of the accent SVG in place of its accent colour.
         /// </summary>
         public static Image GetThemedSvgImage(string imageName, string svgRaw, string accentSvgRaw, int size)
         {

@@ -53,8 +53,6 @@ namespace AppKit
 
         public override int PixelsHigh => height;
 
-        internal byte[] Pixels => pixels;
-
         public NSData RepresentationUsingTypeProperties(NSBitmapImageFileType storageType, NSDictionary properties)
         {
             return storageType == NSBitmapImageFileType.Png ? NSData.FromArray(WritePng()) : RepresentationUsingTypeProperties(storageType);

@@ -1,5 +1,5 @@
-// Stand-in for Xamarin.Mac's AppKit.NSFont: a font by name and size. The names are those of the fonts that fontconfig
-// knows on this machine (fc-list); the system font is the one that fontconfig picks for "sans-serif".
+// Stand-in for Xamarin.Mac's AppKit.NSFont: a font by name, found among the fonts that fontconfig knows on this
+// machine (fc-list); the system font is always there. Nothing is drawn with it.
 using System;
 using System.Diagnostics;
 using System.Linq;
@@ -9,15 +9,9 @@ namespace AppKit
 {
     public class NSFont : NSObject
     {
-        private NSFont(string fontName, double pointSize)
+        private NSFont()
         {
-            FontName = fontName;
-            PointSize = pointSize;
         }
-
-        public string FontName { get; }
-
-        public double PointSize { get; }
 
         public static NSFont FromFontName(string fontName, double fontSize)
         {
@@ -27,14 +21,10 @@ namespace AppKit
             }
             string family = FontConfig("fc-list", ":", "family").Split('\n', ',')
                 .Select(x => x.Trim()).FirstOrDefault(x => string.Equals(x, fontName, StringComparison.OrdinalIgnoreCase));
-            return family == null ? null : new NSFont(family, fontSize);
+            return family == null ? null : new NSFont();
         }
 
-        public static NSFont SystemFontOfSize(double fontSize)
-        {
-            string family = FontConfig("fc-match", "sans-serif", "--format=%{family}").Split(',')[0].Trim();
-            return new NSFont(family.Length > 0 ? family : "System", fontSize);
-        }
+        public static NSFont SystemFontOfSize(double fontSize) => new NSFont();
 
         private static string FontConfig(string command, params string[] arguments)
         {

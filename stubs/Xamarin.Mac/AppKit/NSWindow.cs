@@ -2,7 +2,6 @@
 // windows that are ordered on screen make the window list of the session (front first), which the native helper's
 // window list and the AppleScript stand-in read.
 using System.Collections.Generic;
-using System.Linq;
 using Foundation;
 
 namespace AppKit
@@ -28,17 +27,6 @@ namespace AppKit
                 lock (onScreen)
                 {
                     return onScreen.Contains(this);
-                }
-            }
-        }
-
-        public bool IsKeyWindow
-        {
-            get
-            {
-                lock (onScreen)
-                {
-                    return onScreen.FirstOrDefault() == this;
                 }
             }
         }

@@ -6,26 +6,19 @@ namespace CoreGraphics
 {
     public enum CGEventSourceStateID
     {
-        Private = -1,
-        CombinedSession = 0,
         HidSystem = 1
     }
 
     public enum CGEventTapLocation
     {
-        HID = 0,
-        Session = 1,
-        AnnotatedSession = 2
+        HID = 0
     }
 
     public class CGEventSource
     {
         public CGEventSource(CGEventSourceStateID stateID)
         {
-            StateID = stateID;
         }
-
-        public CGEventSourceStateID StateID { get; }
     }
 
     public class CGEvent

@@ -55,9 +55,7 @@ namespace Daldevel.RemoteDesktopManager.UI.Managers
 
         public static NSImage ResizeImage(this NSImage image, int width, int height)
         {
-            using SKBitmap source = ((Image)image).ToBitmap();
-            using SKBitmap resized = source.Resize(new SKImageInfo(width, height, SKColorType.Rgba8888, SKAlphaType.Unpremul), new SKSamplingOptions(SKCubicResampler.Mitchell));
-            return (NSImage)Image.FromBitmap(resized);
+            return (NSImage)Kernel.ImageUtilsService.ResizeImage(image, width, height);
         }
 
         /// <summary>
