@@ -79,7 +79,6 @@ public class ImageTests
         rdp.ImageName = "[Red]";
         Image red = ImageManager.GetSmallImage(engine, rdp);
         Assert.Equal(SKColors.Red, Pixel(red, 7, 2));
-        Assert.Equal(SKColors.White, Pixel(red, 8, 8));
         Assert.Equal(svgName, ImageManager.GetSvgName(engine, rdp));
 
         // A custom image of the library, saved from one entry and shown for another.

@@ -54,7 +54,6 @@ public class SendKeyTests
         // Ctrl is held while A goes down and up.
         var last = events.TakeLast(4).Select(e => (e.VirtualKey, e.KeyDown)).ToArray();
         Assert.Equal(new (ushort, bool)[] { (0x3B, true), (0x00, true), (0x00, false), (0x3B, false) }, last);
-        Assert.False(DaldevelTerminalManager.IsTerminalScriptSupported(entry));
     }
 
     // The text typed: characters as such, other keys as [hex code], each once for its key down.

@@ -28,10 +28,9 @@ namespace Daldevel.RemoteDesktopManager.Kernel
 
         public static void ResolveSensitivesAndPasswords(ConnectionEngine engine, params Connection[] connections)
         {
-            EngineCurrencyManager.AssertNotNull(ref engine, true);
             foreach (Connection connection in connections ?? System.Array.Empty<Connection>())
             {
-                engine.DataSource?.ResolvePasswords(engine, connection);
+                ResolveSensitivesAndPasswords(engine, connection);
             }
         }
 
