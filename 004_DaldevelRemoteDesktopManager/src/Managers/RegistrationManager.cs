@@ -1,6 +1,7 @@
 using System;
 using System.Globalization;
 using Daldevel.Licensing;
+using Daldevel.RemoteDesktopManager.Business;
 using Foundation;
 
 namespace Daldevel.RemoteDesktopManager.Managers
@@ -19,9 +20,12 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
         public static bool IsBeta => false;
 
-        public static bool IsRegistered => !string.IsNullOrEmpty(serialJwt);
+        /// <summary>
+        /// Whether the licence server validated the serial; the licence is this installation's, whatever data source is open.
+        /// </summary>
+        public static bool IsRegistered(ConnectionEngine engine = null) => !string.IsNullOrEmpty(serialJwt);
 
-        public static bool IsTrial => !IsRegistered;
+        public static bool IsTrial => !IsRegistered();
 
         public static int TrialRemainingDays
         {
@@ -45,7 +49,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
         public static bool CanUpdateApplication()
         {
-            return IsRegistered || TrialRemainingDays > 0;
+            return IsRegistered() || TrialRemainingDays > 0;
         }
 
         public static string GetJwtForSerial(string serial)

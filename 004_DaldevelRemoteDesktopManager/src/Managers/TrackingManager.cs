@@ -89,7 +89,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
                 anchor = "#" + parts[1];
             }
 
-            string trackingCode = RegistrationManager.IsRegistered ? ApplicationManager.Descriptor.TrackingCode : ApplicationManager.Descriptor.TrackingCodeFree;
+            string trackingCode = RegistrationManager.IsRegistered(engine) ? ApplicationManager.Descriptor.TrackingCode : ApplicationManager.Descriptor.TrackingCodeFree;
 
             if (strippedUrl.Contains(Convert.ToChar("?")))
             {
