@@ -7,12 +7,12 @@ namespace Daldevel.RemoteDesktopManager.Tests;
 
 public class ProgramStartTests
 {
-    private const int SIGTERM = 15;
+    internal const int SIGTERM = 15;
 
     [DllImport("libc", SetLastError = true)]
-    private static extern int kill(int pid, int sig);
+    internal static extern int kill(int pid, int sig);
 
-    private static Process Start(string folder)
+    internal static Process Start(string folder)
     {
         var info = new ProcessStartInfo("dotnet") { RedirectStandardError = true, RedirectStandardOutput = true };
         info.ArgumentList.Add(typeof(Program).Assembly.Location);
@@ -22,7 +22,7 @@ public class ProgramStartTests
         return Process.Start(info)!;
     }
 
-    private static string Log(string folder)
+    internal static string Log(string folder)
     {
         string file = Path.Combine(folder, "Logs", "RemoteDesktopManager.log");
         return File.Exists(file) ? File.ReadAllText(file) : "";

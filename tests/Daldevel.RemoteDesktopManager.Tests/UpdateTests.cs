@@ -1,6 +1,5 @@
 using System.Diagnostics;
 using System.Net;
-using System.Runtime.InteropServices;
 using System.Text.RegularExpressions;
 using Xunit;
 using Daldevel.RemoteDesktopManager.Managers;
@@ -76,11 +75,6 @@ public class UpdateTests
         Assert.Equal(current, Assert.Single(UpdateManager.GetUpdateHistory().Items).Version);
     }
 
-    private const int SIGTERM = 15;
-
-    [DllImport("libc", SetLastError = true)]
-    private static extern int kill(int pid, int sig);
-
     [Fact]
     public void TheStartChecksTheFeedOfTheOptionsAndShowsTheTrialNotice()
     {
@@ -91,21 +85,15 @@ public class UpdateTests
             string options = Path.Combine(folder, "RemoteDesktopManager.cfg");
             for (int run = 0; run < 2; run++)
             {
-                var info = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardError = true };
-                info.ArgumentList.Add(typeof(Program).Assembly.Location);
-                info.ArgumentList.Add("--settings");
-                info.ArgumentList.Add(folder);
-                info.Environment.Remove("DALDEVEL_SETTINGS_DIR");
-                using var process = Process.Start(info)!;
+                using Process process = ProgramStartTests.Start(folder);
                 var output = process.StandardOutput.ReadToEndAsync();
                 var deadline = DateTime.UtcNow.AddSeconds(60);
-                string log = Path.Combine(folder, "Logs", "RemoteDesktopManager.log");
                 while (!process.HasExited && DateTime.UtcNow < deadline
-                    && (!File.Exists(log) || File.ReadAllText(log).Split("Run loop started").Length <= run + 1 || run == 1 && server.FeedRequests == 0))
+                    && (ProgramStartTests.Log(folder).Split("Run loop started").Length <= run + 1 || run == 1 && server.FeedRequests == 0))
                 {
                     Thread.Sleep(100);
                 }
-                kill(process.Id, SIGTERM);
+                ProgramStartTests.kill(process.Id, ProgramStartTests.SIGTERM);
                 Assert.True(process.WaitForExit(60_000));
                 Assert.Matches(@"\[Remote Desktop Manager\] .*30.* \[.+\]", output.Result);
                 if (run == 0)
