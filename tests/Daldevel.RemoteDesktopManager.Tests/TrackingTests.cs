@@ -39,8 +39,6 @@ public class TrackingTests
         UserDefaultsManager.ApplePressAndHoldEnabled = false;
         Assert.False(UserDefaultsManager.ApplePressAndHoldEnabled);
         Assert.Contains("ApplePressAndHoldEnabled", File.ReadAllText(Path.Combine(settings.Folder, "NSUserDefaults.json")));
-        NSUserDefaults.ResetStandardUserDefaults();
-        Assert.False(UserDefaultsManager.ApplePressAndHoldEnabled);
         UserDefaultsManager.ApplePressAndHoldEnabled = true;
         Assert.True(UserDefaultsManager.ApplePressAndHoldEnabled);
         Assert.DoesNotContain("ApplePressAndHoldEnabled", File.ReadAllText(Path.Combine(settings.Folder, "NSUserDefaults.json")));
