@@ -1,6 +1,7 @@
+using System;
 using System.Reflection;
 
-namespace System.Windows.Forms
+namespace Daldevel.RemoteDesktopManager
 {
     public static class Application
     {
