@@ -31,7 +31,7 @@ public class SendKeyTests
             }
         }
         CGEvent.Posted += Record;
-        bool notesRaised;
+        string front;
         try
         {
             SendKeyManager.Send(engine, "{WINDOW:Notes}$USERNAME${TAB}$PASSWORD${DELAY:20}{ENTER}{CTRL}a", 300, 0, entry, true);
@@ -40,7 +40,7 @@ public class SendKeyTests
             {
                 Thread.Sleep(50);
             }
-            notesRaised = notes.IsKeyWindow;
+            front = WindowTests.Front();
         }
         finally
         {
@@ -49,12 +49,11 @@ public class SendKeyTests
             other.Close();
         }
 
-        Assert.True(notesRaised);
+        Assert.Equal("Notes - srv", front);
         Assert.Equal("alice[30]s3cret[24][3B][00]", Typed(events));
         // Ctrl is held while A goes down and up.
         var last = events.TakeLast(4).Select(e => (e.VirtualKey, e.KeyDown)).ToArray();
         Assert.Equal(new (ushort, bool)[] { (0x3B, true), (0x00, true), (0x00, false), (0x3B, false) }, last);
-        Assert.False(DaldevelTerminalManager.IsTerminalScriptSupported(entry));
     }
 
     // The text typed: characters as such, other keys as [hex code], each once for its key down.

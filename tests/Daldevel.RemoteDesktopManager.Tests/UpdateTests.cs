@@ -1,69 +1,48 @@
 using System.Diagnostics;
 using System.Net;
-using System.Net.Sockets;
-using System.Runtime.InteropServices;
 using System.Text.RegularExpressions;
 using Xunit;
 using Daldevel.RemoteDesktopManager.Managers;
 using Daldevel.Sparkle;
+using IntegrationStandIns;
 
 namespace Daldevel.RemoteDesktopManager.Tests;
 
 // An appcast server on 127.0.0.1: /rdm/appcast.xml lists the versions given; /bad/appcast.xml has no channel.
-internal sealed class AppcastServer : IDisposable
+internal sealed class AppcastServer : StandInServer
 {
-    private readonly HttpListener listener = new HttpListener();
+    private readonly string feed;
     private int feedRequests;
 
-    public AppcastServer(params Version[] versions)
+    public AppcastServer(params Version[] versions) : base(0)
     {
-        var probe = new TcpListener(IPAddress.Loopback, 0);
-        probe.Start();
-        Port = ((IPEndPoint)probe.LocalEndpoint).Port;
-        probe.Stop();
         string items = string.Concat(versions.Select(v =>
-            $"<item><title>{v}</title><enclosure url=\"http://127.0.0.1:{Port}/rdm/{v}.dmg\" sparkle:version=\"{v}\" type=\"application/octet-stream\"/></item>"));
-        string feed = "<?xml version=\"1.0\" encoding=\"utf-8\"?><rss version=\"2.0\" xmlns:sparkle=\"http://www.andymatuschak.org/xml-namespaces/sparkle\">"
+            $"<item><title>{v}</title><enclosure url=\"{Uri}/rdm/{v}.dmg\" sparkle:version=\"{v}\" type=\"application/octet-stream\"/></item>"));
+        feed = "<?xml version=\"1.0\" encoding=\"utf-8\"?><rss version=\"2.0\" xmlns:sparkle=\"http://www.andymatuschak.org/xml-namespaces/sparkle\">"
             + $"<channel><title>Updates</title>{items}</channel></rss>";
-        listener.Prefixes.Add($"http://127.0.0.1:{Port}/");
-        listener.Start();
-        _ = Task.Run(async () =>
-        {
-            while (listener.IsListening)
-            {
-                HttpListenerContext context;
-                try
-                {
-                    context = await listener.GetContextAsync();
-                }
-                catch (Exception) when (!listener.IsListening)
-                {
-                    return;
-                }
-                string body = context.Request.Url!.AbsolutePath switch
-                {
-                    "/rdm/appcast.xml" => feed,
-                    "/bad/appcast.xml" => "<?xml version=\"1.0\"?><rss version=\"2.0\"><title>no channel</title></rss>",
-                    _ => null
-                };
-                if (context.Request.Url.AbsolutePath == "/rdm/appcast.xml")
-                {
-                    Interlocked.Increment(ref feedRequests);
-                }
-                context.Response.StatusCode = body == null ? 404 : 200;
-                await context.Response.OutputStream.WriteAsync(System.Text.Encoding.UTF8.GetBytes(body ?? ""));
-                context.Response.Close();
-            }
-        });
+        Start();
     }
-
-    public int Port { get; }
 
     public int FeedRequests => feedRequests;
 
-    public string Repository(string folder) => $"http://127.0.0.1:{Port}/{folder}/products.htm";
+    public string Repository(string folder) => $"{Uri}/{folder}/products.htm";
 
-    public void Dispose() => listener.Close();
+    protected override void Handle(HttpListenerRequest request, string body, HttpListenerResponse response)
+    {
+        switch (request.Url!.AbsolutePath)
+        {
+            case "/rdm/appcast.xml":
+                Interlocked.Increment(ref feedRequests);
+                Send(response, 200, "application/rss+xml", feed);
+                break;
+            case "/bad/appcast.xml":
+                Send(response, 200, "application/rss+xml", "<?xml version=\"1.0\"?><rss version=\"2.0\"><title>no channel</title></rss>");
+                break;
+            default:
+                Send(response, 404, "text/plain", "");
+                break;
+        }
+    }
 }
 
 public class UpdateTests
@@ -96,11 +75,6 @@ public class UpdateTests
         Assert.Equal(current, Assert.Single(UpdateManager.GetUpdateHistory().Items).Version);
     }
 
-    private const int SIGTERM = 15;
-
-    [DllImport("libc", SetLastError = true)]
-    private static extern int kill(int pid, int sig);
-
     [Fact]
     public void TheStartChecksTheFeedOfTheOptionsAndShowsTheTrialNotice()
     {
@@ -111,21 +85,15 @@ public class UpdateTests
             string options = Path.Combine(folder, "RemoteDesktopManager.cfg");
             for (int run = 0; run < 2; run++)
             {
-                var info = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardError = true };
-                info.ArgumentList.Add(typeof(Program).Assembly.Location);
-                info.ArgumentList.Add("--settings");
-                info.ArgumentList.Add(folder);
-                info.Environment.Remove("DALDEVEL_SETTINGS_DIR");
-                using var process = Process.Start(info)!;
+                using Process process = ProgramStartTests.Start(folder);
                 var output = process.StandardOutput.ReadToEndAsync();
                 var deadline = DateTime.UtcNow.AddSeconds(60);
-                string log = Path.Combine(folder, "Logs", "RemoteDesktopManager.log");
                 while (!process.HasExited && DateTime.UtcNow < deadline
-                    && (!File.Exists(log) || File.ReadAllText(log).Split("Run loop started").Length <= run + 1 || run == 1 && server.FeedRequests == 0))
+                    && (ProgramStartTests.Log(folder).Split("Run loop started").Length <= run + 1 || run == 1 && server.FeedRequests == 0))
                 {
                     Thread.Sleep(100);
                 }
-                kill(process.Id, SIGTERM);
+                ProgramStartTests.kill(process.Id, ProgramStartTests.SIGTERM);
                 Assert.True(process.WaitForExit(60_000));
                 Assert.Matches(@"\[Remote Desktop Manager\] .*30.* \[.+\]", output.Result);
                 if (run == 0)
