@@ -16,7 +16,7 @@ public class ImageTests
     {
         private readonly byte[] favicon;
 
-        public Site(byte[] favicon) : base(0)
+        public Site(byte[] favicon)
         {
             this.favicon = favicon;
             Start();

@@ -14,7 +14,7 @@ internal sealed class AppcastServer : StandInServer
     private readonly string feed;
     private int feedRequests;
 
-    public AppcastServer(params Version[] versions) : base(0)
+    public AppcastServer(params Version[] versions)
     {
         string items = string.Concat(versions.Select(v =>
             $"<item><title>{v}</title><enclosure url=\"{Uri}/rdm/{v}.dmg\" sparkle:version=\"{v}\" type=\"application/octet-stream\"/></item>"));

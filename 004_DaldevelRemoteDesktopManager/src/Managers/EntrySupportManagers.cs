@@ -17,7 +17,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
         public static string ReplaceVariables(ConnectionEngine engine, string text, Connection connection, int depth, bool includePassword, bool escape)
         {
-            return ReplaceVariables(engine, text, connection, depth);
+            return ReplaceVariables(engine, text, connection, depth, includePassword);
         }
 
         /// <summary>
@@ -33,7 +33,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
             return Regex.Replace(text, @"\$([A-Za-z_][A-Za-z0-9_]*)", m => Environment.GetEnvironmentVariable(m.Groups[1].Value) ?? m.Value);
         }
 
-        public static string ReplaceVariables(ConnectionEngine engine, string text, Connection connection, int depth = 0, bool keepUnknown = true)
+        public static string ReplaceVariables(ConnectionEngine engine, string text, Connection connection, int depth = 0, bool includePassword = false)
         {
             if (string.IsNullOrEmpty(text) || connection is null || !text.Contains('$') || depth > 5)
             {
@@ -42,6 +42,10 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
             return variablePattern.Replace(text, match =>
             {
+                if (includePassword && match.Groups[1].Value == "PASSWORD")
+                {
+                    return Kernel.ActionService.ResolveSensitiveOrPassword(engine, ConnectionManager.ExtractPassword(engine, connection, CredentialResolveMode.UseDefaultRule));
+                }
                 string value = match.Groups[1].Value switch
                 {
                     "NAME" => connection.Name,
@@ -53,27 +57,27 @@ namespace Daldevel.RemoteDesktopManager.Managers
                     "DATASOURCE_NAME" => engine?.DataSource?.Name,
                     _ => null
                 };
-                return value is null ? (keepUnknown ? match.Value : string.Empty) : ReplaceVariables(engine, value, connection, depth + 1, keepUnknown);
+                return value is null ? match.Value : ReplaceVariables(engine, value, connection, depth + 1, includePassword);
             });
         }
 
         /// <summary>
         /// A copy of the entry with the variables of its host and name replaced, and those of its private key settings.
         /// </summary>
-        public static Connection ApplyVariables(ConnectionEngine engine, bool resolveSensitive, bool keepUnknown, Connection connection, bool silent = false, bool resolvePrivateKey = false)
+        public static Connection ApplyVariables(ConnectionEngine engine, bool resolveSensitive, bool includePassword, Connection connection, bool silent = false, bool resolvePrivateKey = false)
         {
             Connection copy = connection.Clone(true, true);
-            copy.Url = ReplaceVariables(engine, copy.Url, connection, 0, keepUnknown);
-            copy.Name = ReplaceVariables(engine, copy.Name, connection, 0, keepUnknown);
+            copy.Url = ReplaceVariables(engine, copy.Url, connection, 0, includePassword);
+            copy.Name = ReplaceVariables(engine, copy.Name, connection, 0, includePassword);
             if (resolvePrivateKey)
             {
                 if (copy.Credentials?.PrivateKey is DataPrivateKey privateKey)
                 {
-                    privateKey.PrivateKeyFileName = ExpandVariables(engine, ReplaceVariables(engine, privateKey.PrivateKeyFileName, copy, 0, keepUnknown));
+                    privateKey.PrivateKeyFileName = ExpandVariables(engine, ReplaceVariables(engine, privateKey.PrivateKeyFileName, copy, 0, includePassword));
                 }
                 if (copy.Terminal != null)
                 {
-                    copy.Terminal.PrivateKeyPath = ExpandVariables(engine, ReplaceVariables(engine, copy.Terminal.PrivateKeyPath, copy, 0, keepUnknown));
+                    copy.Terminal.PrivateKeyPath = ExpandVariables(engine, ReplaceVariables(engine, copy.Terminal.PrivateKeyPath, copy, 0, includePassword));
                 }
             }
             return copy;
