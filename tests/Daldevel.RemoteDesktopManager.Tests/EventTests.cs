@@ -12,13 +12,7 @@ namespace Daldevel.RemoteDesktopManager.Tests;
 public class EventTests
 {
     // An XML data source in the settings folder, the current one.
-    internal static ConnectionEngine Open(Settings settings)
-    {
-        var dataSource = new XmlConnectionDataSource { Name = "Actions", FileName = Path.Combine(settings.Folder, "entries.xml") };
-        OptionManager.OptionSensitive.AddDataSource(dataSource);
-        ConnectionManager.SetDataSource(dataSource);
-        return dataSource.Engine;
-    }
+    internal static ConnectionEngine Open(Settings settings) => settings.OpenDataSource("Actions").Engine;
 
     private static int Questions(Settings settings) => settings.Log.Split("[Question]").Length - 1;
 

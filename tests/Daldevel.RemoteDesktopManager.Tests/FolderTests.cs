@@ -10,9 +10,7 @@ public class FolderTests
     // An XML data source in the settings folder holding Servers, Servers\Linux (web1), Servers\Windows (dc1) and Archive.
     private static XmlConnectionDataSource Open(Settings settings)
     {
-        var dataSource = new XmlConnectionDataSource { Name = "Folders", FileName = Path.Combine(settings.Folder, "entries.xml") };
-        OptionManager.OptionSensitive.AddDataSource(dataSource);
-        ConnectionManager.SetDataSource(dataSource);
+        XmlConnectionDataSource dataSource = settings.OpenDataSource("Folders");
         ConnectionEngine engine = dataSource.Engine;
         foreach (string folder in new[] { "Servers", @"Servers\Linux", @"Servers\Windows", "Archive" })
         {

@@ -1,4 +1,5 @@
 using Xunit;
+using Daldevel.RemoteDesktopManager.Business.DataSources;
 using Daldevel.RemoteDesktopManager.Managers;
 using Foundation;
 
@@ -16,6 +17,15 @@ public sealed class Settings : IDisposable
         Environment.SetEnvironmentVariable(FileManager.SettingsDirectoryVariable, Folder);
         NSUserDefaults.ResetStandardUserDefaults();
         OptionManager.LoadOptions();
+    }
+
+    /// <summary>An XML data source in this folder, made the current one.</summary>
+    internal XmlConnectionDataSource OpenDataSource(string name)
+    {
+        var dataSource = new XmlConnectionDataSource { Name = name, FileName = Path.Combine(Folder, "entries.xml") };
+        OptionManager.OptionSensitive.AddDataSource(dataSource);
+        ConnectionManager.SetDataSource(dataSource);
+        return dataSource;
     }
 
     public string Folder { get; } = Path.Combine(Path.GetTempPath(), "rdm-tests-" + Guid.NewGuid().ToString("N"));
