@@ -1,5 +1,6 @@
 /*
- * Part of the integration stand-ins: an HTTP server on a free port of 127.0.0.1 that hands each
+ * Part of the integration stand-ins: an HTTP server on 127.0.0.1 (a free port unless one is
+ * given) that hands each
  * request to the stand-in's handler, one at a time.
  */
 using System.Net;
@@ -14,12 +15,16 @@ public abstract class StandInServer : IDisposable
     private readonly HttpListener listener = new();
     protected readonly Lock Sync = new();
 
-    protected StandInServer()
+    /// <param name="port">Port on 127.0.0.1; 0 takes a free one.</param>
+    protected StandInServer(int port = 0)
     {
-        var probe = new TcpListener(IPAddress.Loopback, 0);
-        probe.Start();
-        int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-        probe.Stop();
+        if (port == 0)
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+        }
         Uri = $"http://127.0.0.1:{port}";
         listener.Prefixes.Add(Uri + "/");
     }

@@ -6,13 +6,13 @@
  * 401, an unknown id 404 and a bad payload 400, each with {"err": ...}.
  */
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
+using IntegrationStandIns;
 using Newtonsoft.Json.Linq;
 
 namespace TeamPassStandIn;
 
-public sealed class TeamPassServer : IDisposable
+public sealed class TeamPassServer : StandInServer
 {
     private sealed class Folder
     {
@@ -42,72 +42,31 @@ public sealed class TeamPassServer : IDisposable
 
     private const string Entry = "/api/index.php/";
     private readonly string apiKey;
-    private readonly HttpListener listener = new();
-    private readonly Lock sync = new();
     private readonly Dictionary<int, Folder> folders = new();
     private readonly Dictionary<int, Item> items = new();
     private readonly Dictionary<string, User> users = new();
     private int nextId = 1;
 
     /// <param name="port">Port on 127.0.0.1; 0 takes a free one.</param>
-    public TeamPassServer(string apiKey, int port = 0)
+    public TeamPassServer(string apiKey, int port = 0) : base(port)
     {
         this.apiKey = apiKey;
-        if (port == 0)
-        {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-        }
-        Uri = $"http://127.0.0.1:{port}";
-        listener.Prefixes.Add(Uri + "/");
     }
 
-    /// <summary>Base address to give TeamPassHelper.Uri.</summary>
-    public string Uri { get; }
-
-    public void Start()
-    {
-        listener.Start();
-        _ = Task.Run(async () =>
-        {
-            while (listener.IsListening)
-            {
-                HttpListenerContext context;
-                try
-                {
-                    context = await listener.GetContextAsync();
-                }
-                catch (Exception) when (!listener.IsListening)
-                {
-                    return;
-                }
-                Handle(context);
-            }
-        });
-    }
-
-    public void Dispose() => listener.Close();
-
-    private void Handle(HttpListenerContext context)
+    protected override void Handle(HttpListenerRequest request, string body, HttpListenerResponse response)
     {
         int status = 200;
         JToken reply;
         try
         {
-            reply = Answer(context.Request);
+            reply = Answer(request);
         }
         catch (ApiError e)
         {
             status = e.Status;
             reply = new JObject { ["err"] = e.Message };
         }
-        var body = Encoding.UTF8.GetBytes(reply.ToString(Newtonsoft.Json.Formatting.None));
-        context.Response.StatusCode = status;
-        context.Response.ContentType = "application/json";
-        context.Response.OutputStream.Write(body);
-        context.Response.Close();
+        SendJson(response, status, reply);
     }
 
     private JToken Answer(HttpListenerRequest request)
@@ -120,7 +79,7 @@ public sealed class TeamPassServer : IDisposable
             throw new ApiError(401, "AUTH_NOT_GRANTED");
         var segments = path[Entry.Length..].Split('/').Select(System.Uri.UnescapeDataString).ToArray();
         var route = segments.Length >= 3 ? $"{segments[0]}/{segments[1]}/{segments.Length}" : "";
-        lock (sync)
+        lock (Sync)
         {
             return route switch
             {
