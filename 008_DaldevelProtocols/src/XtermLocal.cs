@@ -219,7 +219,7 @@ namespace Daldevel.Protocols
 				case Callback.Method.TERMINAL_REMOTE_RESIZE:
 				{
 					if( args is CallbackTerminalRemoteResize param ) {
-						OnRemoteResize( new Xterm.CellCount( param.Width, param.Height ) );
+						OnRemoteResize( new CellCount( param.Width, param.Height ) );
 					}
 					break;
 				}

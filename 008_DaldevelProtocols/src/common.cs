@@ -13,6 +13,12 @@ namespace Daldevel.Protocols
     /// </summary>
     public struct CellCount
     {
+        public CellCount(int w, int h)
+        {
+            W = w;
+            H = h;
+        }
+
         public int W;
 
         public int H;

@@ -1,0 +1,63 @@
+namespace Daldevel.Protocols;
+
+// The keys of the terminal's keyboard. TERMINAL_KEY_NORMAL is a key that types a character; the others are the
+// keys that send their own sequence (see KeyTranslation). TRANSLATION_END closes a translation table.
+public enum TerminalKeys
+{
+    TERMINAL_KEY_NORMAL = 0,
+    TERMINAL_KEY_UP,
+    TERMINAL_KEY_DOWN,
+    TERMINAL_KEY_RIGHT,
+    TERMINAL_KEY_LEFT,
+    TERMINAL_KEY_HOME,
+    TERMINAL_KEY_END,
+    TERMINAL_KEY_INSERT,
+    TERMINAL_KEY_DELETE,
+    TERMINAL_KEY_PAGE_UP,
+    TERMINAL_KEY_PAGE_DOWN,
+    TERMINAL_KEY_BACKSPACE,
+    TERMINAL_KEY_TAB,
+    TERMINAL_KEY_RETURN,
+    TERMINAL_KEY_ESCAPE,
+    TERMINAL_KEY_F1,
+    TERMINAL_KEY_F2,
+    TERMINAL_KEY_F3,
+    TERMINAL_KEY_F4,
+    TERMINAL_KEY_F5,
+    TERMINAL_KEY_F6,
+    TERMINAL_KEY_F7,
+    TERMINAL_KEY_F8,
+    TERMINAL_KEY_F9,
+    TERMINAL_KEY_F10,
+    TERMINAL_KEY_F11,
+    TERMINAL_KEY_F12,
+    TERMINAL_KEY_KEYPAD_0,
+    TERMINAL_KEY_KEYPAD_1,
+    TERMINAL_KEY_KEYPAD_2,
+    TERMINAL_KEY_KEYPAD_3,
+    TERMINAL_KEY_KEYPAD_4,
+    TERMINAL_KEY_KEYPAD_5,
+    TERMINAL_KEY_KEYPAD_6,
+    TERMINAL_KEY_KEYPAD_7,
+    TERMINAL_KEY_KEYPAD_8,
+    TERMINAL_KEY_KEYPAD_9,
+    TERMINAL_KEY_KEYPAD_DECIMAL,
+    TERMINAL_KEY_KEYPAD_PLUS,
+    TERMINAL_KEY_KEYPAD_MINUS,
+    TERMINAL_KEY_KEYPAD_MULTIPLY,
+    TERMINAL_KEY_KEYPAD_DIVIDE,
+    TERMINAL_KEY_KEYPAD_ENTER,
+    TRANSLATION_END
+}
+
+// The modifiers of a key, as flags. APP and CURSOR are the terminal's application keypad and cursor key modes.
+[Flags]
+public enum TerminalModifier
+{
+    NONE = 0,
+    CTRL = 1,
+    ALT = 2,
+    SHIFT = 4,
+    APP = 16,
+    CURSOR = 32
+}
