@@ -18,12 +18,24 @@ internal partial class Terminal : ITerminalLink
     {
         Buffer = buffer;
         this.upper = upper;
+        serverSize = buffer.CellCount;
         Reset();
     }
 
     public TerminalBuffer Buffer { get; }
 
-    public CellCount InitialSize => Buffer.CellCount;
+    // The size the session opens with; SetServer sends the size again when the screen has changed since.
+    public CellCount InitialSize
+    {
+        get
+        {
+            lock (sendLock)
+            {
+                serverSize = Buffer.CellCount;
+                return serverSize;
+            }
+        }
+    }
 
     public bool IsParser => true;
 
@@ -79,16 +91,24 @@ internal partial class Terminal : ITerminalLink
 
     public void SetServer(Stream? server, Action<int, int>? resize)
     {
+        CellCount size = Buffer.CellCount;
+        bool isResized;
+
         lock (sendLock)
         {
             this.server = server;
             this.resize = resize;
-            serverSize = Buffer.CellCount;
+            isResized = size.W != serverSize.W || size.H != serverSize.H;
+            serverSize = size;
         }
 
         if (server == null)
         {
             EndPrompt(null);
+        }
+        else if (isResized)
+        {
+            resize?.Invoke(size.W, size.H);
         }
     }
 
@@ -107,7 +127,11 @@ internal partial class Terminal : ITerminalLink
         lock (sendLock)
         {
             resize = size.W != serverSize.W || size.H != serverSize.H ? this.resize : null;
-            serverSize = size;
+
+            if (resize != null)
+            {
+                serverSize = size;
+            }
         }
 
         resize?.Invoke(size.W, size.H);

@@ -16,8 +16,10 @@ internal class TerminalBuffer
         public int ti;
     }
 
-    // Line starts as written, before the lines removed from the front (deletedA, deletedT) are taken off.
+    // Line starts as written, before the lines removed from the front (deletedA, deletedT) are taken off; the
+    // first `removedLines` entries are gone already.
     private readonly List<Index> lines = new List<Index>();
+    private int removedLines;
     private int deletedA;
     private int deletedT;
     private Attribute[] blankAttributes = Array.Empty<Attribute>();
@@ -29,7 +31,7 @@ internal class TerminalBuffer
 
         for (int i = 0; i < CellCount.H; ++i)
         {
-            InsertBlankLine(lines.Count, CellCount.W, default);
+            InsertBlankLine(LineCount, CellCount.W, default);
         }
     }
 
@@ -47,15 +49,19 @@ internal class TerminalBuffer
 
     public int LineCountMax { get; set; } = 10000;
 
-    public int LineCount => lines.Count;
+    public int LineCount => lines.Count - removedLines;
 
-    public int ScreenTop => lines.Count - CellCount.H;
+    public int ScreenTop => LineCount - CellCount.H;
 
     public Attribute GetAttribute(int ai) => Attributes.At(ai)[0];
 
-    public Index LineStart(int line) => new Index { ai = lines[line].ai - deletedA, ti = lines[line].ti - deletedT };
+    public Index LineStart(int line)
+    {
+        Index start = lines[line + removedLines];
+        return new Index { ai = start.ai - deletedA, ti = start.ti - deletedT };
+    }
 
-    public Index LineEnd(int line) => line + 1 < lines.Count
+    public Index LineEnd(int line) => line + 1 < LineCount
         ? LineStart(line + 1)
         : new Index { ai = Attributes.Count, ti = Text.Count };
 
@@ -102,7 +108,7 @@ internal class TerminalBuffer
 
         if (width != CellCount.W)
         {
-            for (int line = ScreenTop; line < lines.Count; ++line)
+            for (int line = ScreenTop; line < LineCount; ++line)
             {
                 var (text, attributes) = GetCells(line);
                 SetCells(line, text, attributes, width);
@@ -115,16 +121,16 @@ internal class TerminalBuffer
         {
             for (int i = oldHeight; i < height; ++i)
             {
-                InsertBlankLine(lines.Count, width, default);
+                InsertBlankLine(LineCount, width, default);
             }
         }
         else
         {
             int remove = oldHeight - height;
 
-            while (remove > 0 && lines.Count - 1 > ScreenTop + cursor.Y && IsBlank(lines.Count - 1))
+            while (remove > 0 && LineCount - 1 > ScreenTop + cursor.Y && IsBlank(LineCount - 1))
             {
-                RemoveLine(lines.Count - 1);
+                RemoveLine(LineCount - 1);
                 --remove;
             }
 
@@ -246,7 +252,7 @@ internal class TerminalBuffer
         {
             if (isWholeScreen)
             {
-                InsertBlankLine(lines.Count, CellCount.W, attribute);
+                InsertBlankLine(LineCount, CellCount.W, attribute);
             }
             else
             {
@@ -284,7 +290,7 @@ internal class TerminalBuffer
     {
         var screen = new List<(List<string>, List<Attribute>)>();
 
-        for (int line = ScreenTop; line < lines.Count; ++line)
+        for (int line = ScreenTop; line < LineCount; ++line)
         {
             screen.Add(GetCells(line));
         }
@@ -435,7 +441,7 @@ internal class TerminalBuffer
             return;
         }
 
-        for (int line = firstLine; line < lines.Count; ++line)
+        for (int line = firstLine + removedLines; line < lines.Count; ++line)
         {
             lines[line] = new Index { ai = lines[line].ai + deltaA, ti = lines[line].ti + deltaT };
         }
@@ -443,7 +449,7 @@ internal class TerminalBuffer
 
     private void InsertBlankLine(int line, int width, Attribute attribute)
     {
-        Index at = line < lines.Count ? LineStart(line) : new Index { ai = Attributes.Count, ti = Text.Count };
+        Index at = line < LineCount ? LineStart(line) : new Index { ai = Attributes.Count, ti = Text.Count };
 
         if (blankText.Length != width)
         {
@@ -461,7 +467,7 @@ internal class TerminalBuffer
         }
 
         Text.Insert(at.ti, blankText);
-        lines.Insert(line, new Index { ai = at.ai + deletedA, ti = at.ti + deletedT });
+        lines.Insert(line + removedLines, new Index { ai = at.ai + deletedA, ti = at.ti + deletedT });
         ShiftLines(line + 1, width, width);
     }
 
@@ -474,15 +480,21 @@ internal class TerminalBuffer
 
         Attributes.Delete(start.ai, countA);
         Text.Delete(start.ti, countT);
-        lines.RemoveAt(line);
 
         if (line == 0)
         {
             deletedA += countA;
             deletedT += countT;
+
+            if (++removedLines >= 4096)
+            {
+                lines.RemoveRange(0, removedLines);
+                removedLines = 0;
+            }
         }
         else
         {
+            lines.RemoveAt(line + removedLines);
             ShiftLines(line, -countA, -countT);
         }
     }
