@@ -136,6 +136,8 @@ internal abstract class PublicKey
             "ecdsa-sha2-nistp256-cert-v01@openssh.com" or "ecdsa-sha2-nistp384-cert-v01@openssh.com"
                 or "ecdsa-sha2-nistp521-cert-v01@openssh.com" => EcdsaCert.FromBlob(data, ref i, upper),
             "ssh-ed25519-cert-v01@openssh.com" => Ed25519Cert.FromBlob(data, ref i, upper),
+            "sk-ecdsa-sha2-nistp256@openssh.com" => SkEcdsaKey.FromBlob(data, ref i),
+            "sk-ssh-ed25519@openssh.com" => SkEd25519Key.FromBlob(data, ref i),
             _ => null!
         };
 
@@ -244,7 +246,7 @@ internal abstract class PublicKey
         var type = text.Split([' ', '\t', '\r', '\n'], 2)[0];
         if (type.EndsWith("-cert-v01@openssh.com"))
             return SshKeyFormat.CERTIFICATE;
-        if (type.StartsWith("ssh-") || type.StartsWith("ecdsa-"))
+        if (type.StartsWith("ssh-") || type.StartsWith("ecdsa-") || type.StartsWith("sk-"))
             return SshKeyFormat.PUBLIC_OPEN_SSH;
 
         return SshKeyFormat.UNKNOWN;
@@ -392,6 +394,8 @@ internal abstract class PublicKey
             "ssh-dss" => DsaKey.FromOpenSshFile(privateBlob, ref j),
             "ecdsa-sha2-nistp256" or "ecdsa-sha2-nistp384" or "ecdsa-sha2-nistp521" => EcdsaKey.FromOpenSshFile(privateBlob, ref j),
             "ssh-ed25519" => Ed25519Key.FromOpenSshFile(privateBlob, ref j),
+            "sk-ecdsa-sha2-nistp256@openssh.com" => SkEcdsaKey.FromOpenSshFile(privateBlob, ref j),
+            "sk-ssh-ed25519@openssh.com" => SkEd25519Key.FromOpenSshFile(privateBlob, ref j),
             _ => null!
         };
 

@@ -88,6 +88,24 @@ internal class SkEcdsaKey : PublicKey
         buffer.CompleteString(lengthLocation);
     }
 
+    public static SkEcdsaKey FromBlob(Span<byte> blob, ref int index)
+    {
+        var key = new SkEcdsaKey();
+
+        key.nistName = blob.ReadSshUtf8String(ref index);
+        key.curveType = EcdsaKey.GetCurveType(key.nistName);
+        key.hash = EcdsaKey.GetHash(key.curveType);
+
+        var ecParams = EcdsaKey.GetEcParams(key.curveType);
+        var q = blob.ReadSshEcpoint(ecParams.Curve, ref index);
+        key.application = blob.ReadSshUtf8String(ref index);
+
+        var domainParams = new ECDomainParameters(ecParams.Curve, ecParams.G, ecParams.N, ecParams.H, ecParams.GetSeed());
+        key.pub = new ECPublicKeyParameters(q, domainParams);
+
+        return key;
+    }
+
     public static SkEcdsaKey FromOpenSshFile(Span<byte> blob, ref int index)
     {
         var key = new SkEcdsaKey();
@@ -101,6 +119,7 @@ internal class SkEcdsaKey : PublicKey
         key.application = blob.ReadSshUtf8String(ref index);
         key.flags = blob.ReadSshInt8(ref index);
         key.keyHandle = blob.ReadSshString(ref index).ToArray();
+        blob.ReadSshString(ref index);
 
         var domainParams = new ECDomainParameters(ecParams.Curve, ecParams.G, ecParams.N, ecParams.H, ecParams.GetSeed());
         key.pub = new ECPublicKeyParameters(q, domainParams);

@@ -89,6 +89,7 @@ internal class SkEd25519Key : PublicKey
         var application = blob.ReadSshUtf8String(ref index);
         var flags = blob.ReadSshInt8(ref index);
         var keyHandle = blob.ReadSshString(ref index).ToArray();
+        blob.ReadSshString(ref index);
 
         key.pub = new Ed25519PublicKeyParameters(publicBytes);
         key.application = application;

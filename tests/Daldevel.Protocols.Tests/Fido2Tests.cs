@@ -1,0 +1,96 @@
+using Daldevel.Protocols.Core.Fido2;
+using Xunit;
+
+namespace Daldevel.Protocols.Tests;
+
+// Security-key (sk-*) keys made by ssh-keygen through stubs/SecurityKeyProvider log in to Debian's sshd, the
+// signature coming from the tests' software authenticator over CTAPHID and CTAP2 (no device nor uhid here).
+[Collection("ssh")]
+public sealed class Fido2Tests : IDisposable
+{
+    private const string KeysOnly = "PasswordAuthentication no\nKbdInteractiveAuthentication no";
+    private readonly SshServer server;
+
+    public Fido2Tests(SshServer server)
+    {
+        this.server = server;
+        var repo = AppContext.BaseDirectory;
+        while (!File.Exists(Path.Combine(repo, "Daldevel.sln")))
+        {
+            repo = Path.GetDirectoryName(repo)!;
+        }
+
+        var provider = Path.Combine(server.Folder, "sk-provider.so");
+        if (!File.Exists(provider))
+        {
+            ProxyServers.Run("/usr/bin/cc", $"-shared -fPIC -o {provider} {repo}/stubs/SecurityKeyProvider/sk-provider.c -lcrypto");
+        }
+
+        Environment.SetEnvironmentVariable("SSH_SK_PROVIDER", provider);
+    }
+
+    public void Dispose() => Ctap2Client.Devices = null;
+
+    private async Task<SftpClient> ConnectAsync(SoftAuthenticator authenticator, string key, Action<SftpClient>? setup = null)
+    {
+        Ctap2Client.Devices = new SoftDeviceList(authenticator);
+        server.Start(KeysOnly);
+        var client = server.NewClient();
+        client.SshKeyPath = key;
+        setup?.Invoke(client);
+        await client.ConnectAsync().WaitAsync(TimeSpan.FromSeconds(60));
+        return client;
+    }
+
+    [Theory]
+    [InlineData("ecdsa-sk")]
+    [InlineData("ed25519-sk")]
+    public async Task SkKeyLogsInWithTheAuthenticatorsSignature(string type)
+    {
+        var key = server.NewKey(type);
+        var authenticator = new SoftAuthenticator();
+        using (var client = await ConnectAsync(authenticator, key))
+        {
+            Assert.Equal(ConnectionState.Connected, client.State);
+        }
+
+        Assert.Contains(server.Log, line => line.Contains("Accepted publickey") && line.Contains(type.ToUpperInvariant()));
+        var (command, request) = Assert.Single(authenticator.Requests);
+        Assert.Equal(0x02, command);
+        Assert.Equal("ssh:", request[1L]);
+        Assert.Equal(true, ((Dictionary<object, object?>)request[5L]!)["up"]);
+        Assert.Contains(authenticator.Reports, r => (r[5] & 0x80) == 0);
+
+        DaldevelProtocolsHelper.StringFromPublicKeyFile(key + ".pub", out var blob, out _);
+        Assert.Equal(File.ReadAllText(key + ".pub").Split(' ')[1], blob);
+    }
+
+    [Fact]
+    public async Task VerifyRequiredKeyTakesThePinAndAWrongPinFails()
+    {
+        var key = Path.Combine(server.Folder, $"id_uv_{Guid.NewGuid():N}");
+        ProxyServers.Run("/usr/bin/ssh-keygen", $"-q -t ed25519-sk -O verify-required -N \"\" -f {key}");
+        File.AppendAllText(server.AuthorizedKeys, File.ReadAllText(key + ".pub"));
+        var authenticator = new SoftAuthenticator { Pin = "4321", IsUvRequired = true };
+
+        using (var client = await ConnectAsync(authenticator, key, c => c.Pin = new SecretString("4321")))
+        {
+            Assert.Equal(ConnectionState.Connected, client.State);
+        }
+
+        Assert.Equal([0x06, 0x06, 0x02], authenticator.Requests.Select(r => r.Command));
+        Assert.Equal(2L, authenticator.Requests[0].Parameters[2L]);
+        Assert.Equal("ssh:", authenticator.Requests[1].Parameters[10L]);
+        Assert.Equal(2L, authenticator.Requests[2].Parameters[7L]);
+
+        var prompts = 0;
+        var failure = await Assert.ThrowsAsync<FailException>(() => ConnectAsync(authenticator, key, c => c.Interactive += (_, question) =>
+        {
+            prompts++;
+            question.Response = new SecretString("0000");
+        }));
+        Assert.Equal((int)CompletionCode.FAIL, failure.HResult);
+        Assert.Equal(3, prompts);
+        Assert.Equal(5, authenticator.PinRetries);
+    }
+}
