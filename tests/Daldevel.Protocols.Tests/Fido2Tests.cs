@@ -31,9 +31,10 @@ public sealed class Fido2Tests : IDisposable
 
     public void Dispose() => Ctap2Client.Devices = null;
 
-    private async Task<SftpClient> ConnectAsync(SoftAuthenticator authenticator, string key, Action<SftpClient>? setup = null)
+    private async Task<SftpClient> ConnectAsync(SoftAuthenticator authenticator, string key, Action<SftpClient>? setup = null,
+        SoftAuthenticator? foreign = null)
     {
-        Ctap2Client.Devices = new SoftDeviceList(authenticator);
+        Ctap2Client.Devices = foreign == null ? new SoftDeviceList(authenticator) : new SoftDeviceList(foreign, authenticator);
         server.Start(KeysOnly);
         var client = server.NewClient();
         client.SshKeyPath = key;
@@ -42,23 +43,25 @@ public sealed class Fido2Tests : IDisposable
         return client;
     }
 
+    // With two devices, each is asked without a touch whether it knows the credential; the one that does signs.
     [Theory]
-    [InlineData("ecdsa-sk")]
-    [InlineData("ed25519-sk")]
-    public async Task SkKeyLogsInWithTheAuthenticatorsSignature(string type)
+    [InlineData("ecdsa-sk", false)]
+    [InlineData("ed25519-sk", true)]
+    public async Task SkKeyLogsInWithTheAuthenticatorsSignature(string type, bool isOtherDevice)
     {
         var key = server.NewKey(type);
         var authenticator = new SoftAuthenticator();
-        using (var client = await ConnectAsync(authenticator, key))
+        var foreign = isOtherDevice ? new SoftAuthenticator { IsForeign = true } : null;
+        using (var client = await ConnectAsync(authenticator, key, null, foreign))
         {
             Assert.Equal(ConnectionState.Connected, client.State);
         }
 
         Assert.Contains(server.Log, line => line.Contains("Accepted publickey") && line.Contains(type.ToUpperInvariant()));
-        var (command, request) = Assert.Single(authenticator.Requests);
-        Assert.Equal(0x02, command);
-        Assert.Equal("ssh:", request[1L]);
-        Assert.Equal(true, ((Dictionary<object, object?>)request[5L]!)["up"]);
+        var requests = (foreign?.Requests ?? []).Concat(authenticator.Requests).ToList();
+        Assert.All(requests, r => Assert.Equal(((byte)0x02, (object?)"ssh:"), (r.Command, r.Parameters[1L])));
+        Assert.Equal(isOtherDevice ? [false, false, true] : [true],
+            requests.Select(r => ((Dictionary<object, object?>)r.Parameters[5L]!)["up"]));
         Assert.Contains(authenticator.Reports, r => (r[5] & 0x80) == 0);
 
         DaldevelProtocolsHelper.StringFromPublicKeyFile(key + ".pub", out var blob, out _);

@@ -17,6 +17,8 @@ public sealed class SoftAuthenticator : HidDevice
 {
     public string? Pin { get; init; }
     public bool IsUvRequired { get; init; }
+    // A security key that made none of the credentials.
+    public bool IsForeign { get; init; }
     public int PinRetries { get; private set; } = 8;
     public readonly List<(byte Command, Dictionary<object, object?> Parameters)> Requests = new();
     public readonly List<byte[]> Reports = new();
@@ -75,6 +77,15 @@ public sealed class SoftAuthenticator : HidDevice
 
         var packet = new byte[65];
         BinaryPrimitives.WriteUInt32BigEndian(packet.AsSpan(1), channel);
+        if (command == 0x90 && data[0] == 0x02)
+        {
+            // KEEPALIVE while waiting for the touch
+            packet[5] = 0xBB;
+            packet[7] = 1;
+            packet[8] = 2;
+            yield return packet.ToArray();
+        }
+
         packet[5] = replyCommand;
         BinaryPrimitives.WriteUInt16BigEndian(packet.AsSpan(6), (ushort)reply.Length);
         var sent = Math.Min(57, reply.Length);
@@ -182,7 +193,7 @@ public sealed class SoftAuthenticator : HidDevice
 
         var credential = request.GetValueOrDefault(3L) is object[] { Length: > 0 } list ? (Dictionary<object, object?>)list[0]! : null;
         var keyHandle = credential?["id"] as byte[];
-        if (keyHandle is not { Length: 33 } || keyHandle[0] > 1 || IsUvRequired && (flags & 0x04) == 0)
+        if (keyHandle is not { Length: 33 } || keyHandle[0] > 1 || IsForeign || IsUvRequired && (flags & 0x04) == 0)
         {
             return (0x2E, null);
         }
