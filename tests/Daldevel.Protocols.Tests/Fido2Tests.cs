@@ -23,7 +23,7 @@ public sealed class Fido2Tests : IDisposable
         var provider = Path.Combine(server.Folder, "sk-provider.so");
         if (!File.Exists(provider))
         {
-            ProxyServers.Run("/usr/bin/cc", $"-shared -fPIC -o {provider} {repo}/stubs/SecurityKeyProvider/sk-provider.c -lcrypto");
+            KeyTests.Run("cc", "-shared", "-fPIC", "-o", provider, $"{repo}/stubs/SecurityKeyProvider/sk-provider.c", "-lcrypto");
         }
 
         Environment.SetEnvironmentVariable("SSH_SK_PROVIDER", provider);
@@ -72,7 +72,7 @@ public sealed class Fido2Tests : IDisposable
     public async Task VerifyRequiredKeyTakesThePinAndAWrongPinFails()
     {
         var key = Path.Combine(server.Folder, $"id_uv_{Guid.NewGuid():N}");
-        ProxyServers.Run("/usr/bin/ssh-keygen", $"-q -t ed25519-sk -O verify-required -N \"\" -f {key}");
+        KeyTests.Run("ssh-keygen", "-q", "-t", "ed25519-sk", "-O", "verify-required", "-N", "", "-f", key);
         File.AppendAllText(server.AuthorizedKeys, File.ReadAllText(key + ".pub"));
         var authenticator = new SoftAuthenticator { Pin = "4321", IsUvRequired = true };
 
