@@ -1,3 +1,5 @@
+using System.Security.Cryptography;
+using System.Text;
 using Daldevel.Protocols.Core.Fido2;
 using Xunit;
 
@@ -66,6 +68,9 @@ public sealed class Fido2Tests : IDisposable
 
         DaldevelProtocolsHelper.StringFromPublicKeyFile(key + ".pub", out var blob, out _);
         Assert.Equal(File.ReadAllText(key + ".pub").Split(' ')[1], blob);
+        using var converter = new KeyConverter();
+        Assert.Equal(CompletionCode.SUCCESS, converter.Set(File.ReadAllText(key), new SecretString("")));
+        Assert.Equal("test", converter.GetCommentText());
     }
 
     [Fact]
@@ -95,5 +100,43 @@ public sealed class Fido2Tests : IDisposable
         Assert.Equal((int)CompletionCode.FAIL, failure.HResult);
         Assert.Equal(3, prompts);
         Assert.Equal(5, authenticator.PinRetries);
+    }
+}
+
+public sealed class PinUvAuthProtocolTests
+{
+    // The shared secret is the whole 32-byte x-coordinate, also when it begins with zero bytes (1 in 256 agreements):
+    // the authenticator derives the same AES key and reads what the client encrypts.
+    [Fact]
+    public void SharedSecretKeepsLeadingZeros()
+    {
+        using var authenticator = ECDiffieHellman.Create(ECCurve.NamedCurves.nistP256);
+        var point = authenticator.ExportParameters(false).Q;
+        for (var tries = 0; tries < 20000; tries++)
+        {
+            var protocol = new PinUvAuthProtocol2();
+            var cose = protocol.GetPublicKeyCose();
+            using var platform = ECDiffieHellman.Create(new ECParameters
+            {
+                Curve = ECCurve.NamedCurves.nistP256,
+                Q = new ECPoint { X = (byte[])cose[-2], Y = (byte[])cose[-3] }
+            });
+            var z = authenticator.DeriveRawSecretAgreement(platform.PublicKey);
+            if (z[0] != 0)
+            {
+                continue;
+            }
+
+            protocol.EstablishSharedSecret(new Dictionary<int, object> { [1] = 2, [3] = -25, [-1] = 1, [-2] = point.X!, [-3] = point.Y! });
+            var key = HKDF.DeriveKey(HashAlgorithmName.SHA256, z, 32, new byte[32], Encoding.ASCII.GetBytes("CTAP2 AES key"));
+            var pinHash = PinUvAuthProtocol2.HashPin("1234");
+            var encrypted = protocol.Encrypt(pinHash);
+            using var aes = Aes.Create();
+            aes.Key = key;
+            Assert.Equal(pinHash, aes.DecryptCbc(encrypted[16..], encrypted[..16], PaddingMode.None));
+            return;
+        }
+
+        Assert.Fail("no agreement with a leading zero byte");
     }
 }

@@ -115,9 +115,9 @@ public class PinUvAuthProtocol2
 
         var agreement = new ECDHBasicAgreement();
         agreement.Init(_privateKey);
-        // The agreement yields the x-coordinate of the shared point, taken as unsigned big-endian
-        // bytes to serve as the HKDF key material.
-        var sharedSecret = agreement.CalculateAgreement(publicKey).ToByteArrayUnsigned();
+        // The agreement yields the x-coordinate of the shared point, taken as 32 unsigned big-endian
+        // bytes (leading zeros kept) to serve as the HKDF key material.
+        var sharedSecret = Org.BouncyCastle.Utilities.BigIntegers.AsUnsignedByteArray(32, agreement.CalculateAgreement(publicKey));
 
         var hkdf = new HkdfBytesGenerator(new Org.BouncyCastle.Crypto.Digests.Sha256Digest());
         // The salt is 32 zero bytes and the info string fixes the key's purpose; the authenticator
