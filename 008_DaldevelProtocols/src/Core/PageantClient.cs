@@ -2,7 +2,7 @@ using System.Runtime.InteropServices;
 using System.Runtime.Versioning;
 using System.Text;
 
-using Daldevel.Protocols.Core.Ssh;
+using static Daldevel.Protocols.Core.Ssh;
 
 namespace Daldevel.Protocols.Core
 {

@@ -166,7 +166,7 @@ internal class Pkcs11Unix : Pkcs11
 		out ulong signatureLen);
 	
 	[UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-	public delegate ulong C_SignInitDelegate(ulong session, CK_MECHANISM mechanism, ulong keyHandle);
+	public delegate ulong C_SignInitDelegate(ulong session, ref CK_MECHANISM mechanism, ulong keyHandle);
 
 	private const byte CK_TRUE = 1;
 	private const ulong CKA_CLASS = 0;
@@ -192,6 +192,7 @@ internal class Pkcs11Unix : Pkcs11
 
 	private CK_FUNCTION_LIST call;
 	private nint libHandle;
+	private static readonly Dictionary<nint, int> openCounts = new Dictionary<nint, int>();
 	private readonly object mutex = new object();
 	private readonly Upper upper;
 
@@ -204,7 +205,15 @@ internal class Pkcs11Unix : Pkcs11
 	{
 		if (libHandle != nint.Zero)
 		{
-			_ = call.C_Finalize?.Invoke(nint.Zero);
+			// The library is initialized once a process: the last provider open on it finalizes it.
+			lock (openCounts)
+			{
+				if (Path != null && --openCounts[libHandle] == 0)
+				{
+					_ = call.C_Finalize?.Invoke(nint.Zero);
+					openCounts.Remove(libHandle);
+				}
+			}
 			NativeLibrary.Free(libHandle);
 			libHandle = nint.Zero;
 		}
@@ -409,7 +418,7 @@ internal class Pkcs11Unix : Pkcs11
 	{
 		ulong result = call.C_OpenSession(slotId, CKF_RW_SESSION | CKF_SERIAL_SESSION, nint.Zero, nint.Zero, out ulong session);
 		if (result != CKR_OK)
-			throw new FailException(CompletionCode.FAIL);
+			return;
 		try
 		{
 			ulong objectClass = CKO_CERTIFICATE;
@@ -499,6 +508,7 @@ internal class Pkcs11Unix : Pkcs11
 						upper.LogMessage("Failed PKCS11 session login for signing");
 						return CompletionCode.FAIL_PERMISSION_DENIED;
 					}
+					upper.ResetString(55);
 				}
 			}
 			return CompletionCode.SUCCESS;
@@ -527,13 +537,21 @@ internal class Pkcs11Unix : Pkcs11
 			throw new FailException(CompletionCode.FAIL);
 		}
 		call = Marshal.PtrToStructure<CK_FUNCTION_LIST>(functionList);
-		result = call.C_Initialize(nint.Zero);
-		if (result != 0)
+		lock (openCounts)
 		{
-			upper.LogMessage($"Error initializing PKCS11 module: {result}");
-			throw new FailException(CompletionCode.FAIL);
+			openCounts.TryGetValue(libHandle, out int count);
+			if (count == 0)
+			{
+				result = call.C_Initialize(nint.Zero);
+				if (result != 0)
+				{
+					upper.LogMessage($"Error initializing PKCS11 module: {result}");
+					throw new FailException(CompletionCode.FAIL);
+				}
+			}
+			openCounts[libHandle] = count + 1;
+			Path = providerPath;
 		}
-		Path = providerPath;
 		if (upper.VerboseLevel > 1)
 		{
 			result = call.C_GetInfo(out CK_INFO info);
@@ -584,7 +602,7 @@ internal class Pkcs11Unix : Pkcs11
 					mechanism = keyType == SshKeyType.RSA ? CKM_RSA_PKCS : CKM_ECDSA,
 					parameterLen = 0,
 				};
-				result = call.C_SignInit(session, mechanism, keyHandle);
+				result = call.C_SignInit(session, ref mechanism, keyHandle);
 				if (result != CKR_OK)
 				{
 					upper.LogMessage($"Failed to initiate PKCS11 ECDSA signing");

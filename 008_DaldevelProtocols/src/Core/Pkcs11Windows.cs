@@ -221,7 +221,7 @@ class Pkcs11Windows : Pkcs11
     [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
     public delegate uint C_SignInitDelegate(
         uint session,                /* the session's handle */
-        CK_MECHANISM mechanism,  /* the signing mechanism */
+        ref CK_MECHANISM mechanism,  /* the signing mechanism */
         uint keyHandle);     /* handle of signature key */
 
     private CK_FUNCTION_LIST call;
@@ -513,6 +513,7 @@ class Pkcs11Windows : Pkcs11
                         upper.LogMessage("Failed PKCS11 session login for signing");
                         return CompletionCode.FAIL_PERMISSION_DENIED;
                     }
+                    upper.ResetString(55);
                 }
             }
             return CompletionCode.SUCCESS;
@@ -605,7 +606,7 @@ class Pkcs11Windows : Pkcs11
                     mechanism = keyType == SshKeyType.RSA ? CKM_RSA_PKCS : CKM_ECDSA,
                     parameterLen = 0
                 };
-                rc = call.C_SignInit!.Invoke(session, mechanism, keyHandle);
+                rc = call.C_SignInit!.Invoke(session, ref mechanism, keyHandle);
                 if (rc != CKR_OK)
                 {
                     upper.LogMessage("Failed to initiate PKCS11 ECDSA signing");

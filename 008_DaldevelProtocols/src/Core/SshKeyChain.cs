@@ -15,7 +15,8 @@ internal class SshKeyChain
 
     public async Task<int> AddAgentAsync()
     {
-        var agent = new OpenSshAgentClient(upper);
+        AgentClient agent = DaldevelProtocols.SshAgentType == SshAgentType.PAGEANT && OperatingSystem.IsWindows()
+            ? new PageantClient(upper) : new OpenSshAgentClient(upper);
         var agentKeys = await agent.GetKeysAsync().ConfigureAwait(false);
         foreach (var key in agentKeys)
             Add(key);
