@@ -21,12 +21,15 @@ if (args.Length < 1)
           key fingerprint <file> <md5|sha1|sha256>
           agent <list | add <file>... | add-text <file> <info> | remove <md5-fingerprint> | clear>
                  the key agent on $SSH_AUTH_SOCK (the keys stay in it after the run)
+          smartcard <PKCS11:module>...     the keys and certificates of the tokens (the PIN is not needed)
           sftp [options] <user@host[:port]> <operation> [arguments]
                  ls <path>[/] | get <remote>... <local-dir> | put <local>... <remote-dir> | cat <remote> <bytes>
                  | write <remote> <text> | rename <path> <new-name> | rm <remote>... | mkdir <remote>
                  | cp <remote>... <remote-dir> | mv <remote>... <remote-dir> | exec <command>
                  options: --password <p> --key <file> --key-data <file> --key-password <p> --cert <file> --agent
                  --sudo <password>
+                 --pkcs11 <module> --pin <pin>   the token's keys (the PIN is asked when not given or wrong)
+                 --gssapi --delegate --gssapi-server <name>   Kerberos (the ticket of kinit), delegated to the server
                  --jump <user@host[:port]> --jump-password <p> --proxy <socks4|socks5|http>:<host>:<port>[:<user>:<password>]
                  --ciphers <list> --macs <list> --kex <list> --compress --preserve-time --overwrite --known-hosts <file>
                  --verbose <level>   (a missing password and an unknown host key are asked on the console)
@@ -271,7 +274,7 @@ switch (args[0])
         var i = 0;
         for (; a[i].StartsWith("--"); i++)
         {
-            options[a[i][2..]] = a[i][2..] is "agent" or "compress" or "preserve-time" or "overwrite" ? "" : a[++i];
+            options[a[i][2..]] = a[i][2..] is "agent" or "compress" or "preserve-time" or "overwrite" or "gssapi" or "delegate" ? "" : a[++i];
         }
 
         string? Option(string name) => options.TryGetValue(name, out var value) ? value : null;
@@ -295,8 +298,18 @@ switch (args[0])
             SshKeyPassword = Secret("key-password"), SshCertificateData = Option("cert") is { } cert ? File.ReadAllText(cert) : null,
             UseAgent = options.ContainsKey("agent"), Compression = options.ContainsKey("compress"),
             PreserveTime = options.ContainsKey("preserve-time"), VerboseLevel = short.Parse(Option("verbose") ?? "0"),
-            SelectedAlgorithms = new SshAlgorithms { Ciphers = List("ciphers"), Macs = List("macs"), KeyExchanges = List("kex") }
+            SelectedAlgorithms = new SshAlgorithms { Ciphers = List("ciphers"), Macs = List("macs"), KeyExchanges = List("kex") },
+            GssapiAuthentication = options.ContainsKey("gssapi"), GssapiDelegation = options.ContainsKey("delegate"),
+            GssapiServerName = Option("gssapi-server")
         };
+        if (Option("pkcs11") is { } module)
+        {
+            DaldevelProtocols.Pkcs11ProviderPaths = [module];
+            client.TrySmartCardCertificateAuthentication = true;
+            client.SmartcardMethod = SetSmartCardCertificateMethod.PKCS;
+            client.Pin = Secret("pin");
+        }
+
         if (Option("jump") is { } jump)
         {
             var (jumpUser, jumpHost, jumpPort) = Destination(jump);
@@ -388,6 +401,27 @@ switch (args[0])
         {
             Console.Error.WriteLine($"failed: {DaldevelProtocolsHelper.StringFromError(result.Result)}");
             return 1;
+        }
+
+        break;
+    }
+    case "smartcard":
+    {
+        var smartcard = new Smartcard(new Upper(_ => { }));
+        foreach (var provider in a)
+        {
+            smartcard.AddProvider(provider);
+        }
+
+        foreach (var key in smartcard.GetKeys())
+        {
+            key.GetAlgo(out var algo, out var bits, out _);
+            Console.WriteLine($"key {algo} {bits} {key.AlgoName} {PublicKey.Base64Blob(key, false)}");
+        }
+
+        foreach (var certificate in smartcard.GetCertificates())
+        {
+            Console.WriteLine($"certificate {certificate.Subject} {certificate.NotAfter:u} {certificate.Thumbprint}");
         }
 
         break;
