@@ -57,11 +57,11 @@ public sealed class SmartcardTests(SshServer server) : IClassFixture<SmartcardTe
         return folder;
     }
 
-    private async Task<SftpClient> ConnectAsync(string pin)
+    private async Task<SftpClient> ConnectAsync(string pin, SetSmartCardCertificateMethod method = SetSmartCardCertificateMethod.PKCS)
     {
         var client = server.NewClient();
         client.TrySmartCardCertificateAuthentication = true;
-        client.SmartcardMethod = SetSmartCardCertificateMethod.PKCS;
+        client.SmartcardMethod = method;
         client.Pin = new SecretString(pin);
         try
         {
@@ -107,6 +107,30 @@ public sealed class SmartcardTests(SshServer server) : IClassFixture<SmartcardTe
         using var client = await ConnectAsync(Pin);
         Assert.Equal(ConnectionState.Connected, client.State);
         Assert.Contains(server.Log, l => l.Contains("Accepted publickey") && l.Contains($"ssh2: {logged} "));
+    }
+
+    // CAPI, Pageant and the Windows PKCS#11 binding are chosen only on Windows: here the CAPI method and the Pageant
+    // agent type go through PKCS#11 on Unix (and the OpenSSH agent).
+    [Fact]
+    public async Task WindowsSettingsTakeTheUnixPaths()
+    {
+        server.Start("PasswordAuthentication no", "KbdInteractiveAuthentication no");
+        File.WriteAllText(server.AuthorizedKeys, Output("ssh-keygen", "-D", Module));
+        DaldevelProtocols.Pkcs11ProviderPaths = [Module];
+        DaldevelProtocols.SshAgentType = SshAgentType.PAGEANT;
+        try
+        {
+            Assert.Equal(SshAgentType.OPENSSH, DaldevelProtocols.SshAgentType);
+            var smartcard = new Smartcard(new Upper(_ => { }));
+            smartcard.AddProvider("CAPI");
+            Assert.Empty(smartcard.GetKeys());
+            using var client = await ConnectAsync(Pin, SetSmartCardCertificateMethod.CAPI);
+            Assert.Equal(ConnectionState.Connected, client.State);
+        }
+        finally
+        {
+            DaldevelProtocols.SshAgentType = SshAgentType.OPENSSH;
+        }
     }
 
     [Fact]
