@@ -30,6 +30,15 @@ if (args.Length < 1)
                  --jump <user@host[:port]> --jump-password <p> --proxy <socks4|socks5|http>:<host>:<port>[:<user>:<password>]
                  --ciphers <list> --macs <list> --kex <list> --compress --preserve-time --overwrite --known-hosts <file>
                  --verbose <level>   (a missing password and an unknown host key are asked on the console)
+          ftp [options] <user@host[:port]> <operation> [arguments]
+                 ls <path> | get <remote>... <local-dir> | put <local>... <remote-dir> | cat <remote> <bytes>
+                 | write <remote> <text> | rename <path> <new-name> | rm <remote>... | mkdir <remote> | mv <remote>... <remote-dir>
+                 options: --password <p> --tls | --implicit-tls --known-certificates <file> --active
+                 --proxy <socks4|socks5|http>:<host>:<port>[:<user>:<password>] --overwrite --verbose <level>
+          tftp <host[:port]> <get <remote>... <local-dir> | put <local>... <remote-dir> | cat <remote> <bytes> | write <remote> <text>>
+          webdav [options] <user@host[:port]> <operation> [arguments]
+                 the operations of ftp, and cp <remote>... <remote-dir>; options: --password <p> --overwrite --verbose <level>
+                 (a missing password, an unknown certificate and a file that exists are asked on the console)
         """);
     return 2;
 }
@@ -391,6 +400,162 @@ switch (args[0])
         }
 
         break;
+    }
+    case "ftp":
+    case "tftp":
+    case "webdav":
+    {
+        var options = new Dictionary<string, string>();
+        var i = 0;
+        for (; a[i].StartsWith("--"); i++)
+        {
+            options[a[i][2..]] = a[i][2..] is "tls" or "implicit-tls" or "active" or "overwrite" ? "" : a[++i];
+        }
+
+        string? Option(string name) => options.TryGetValue(name, out var value) ? value : null;
+        var at = a[i].Split('@', 2);
+        var hostPort = at[^1].Split(':');
+        var operation = a[i + 1];
+        var rest = a[(i + 2)..];
+        SecretString? password = Option("password") is { } p ? new SecretString(p) : null;
+        short verbose = short.Parse(Option("verbose") ?? "0");
+        var mode = options.ContainsKey("overwrite") ? TransferMode.TRANSFER_MODE_OVERWRITE : TransferMode.TRANSFER_MODE_DETECT_CONFLICTS;
+        var memory = operation == "cat" ? new byte[int.Parse(rest[1])] : [];
+        DaldevelProtocols.SslCertificateKnownHostsPath = Option("known-certificates");
+
+        async Task<int> RunAsync<T>(TransferClient<T> client, Func<nint> start) where T : TransferResult
+        {
+            if (hostPort.Length > 1)
+            {
+                client.Port = int.Parse(hostPort[1]);
+            }
+
+            client.Host = hostPort[0];
+            client.VerboseLevel = verbose;
+            client.Log += (_, type, text) => Console.Error.Write($"{type}: {text}");
+            client.Interactive += (_, question) =>
+            {
+                Console.Error.Write($"{question.Prompt} ");
+                question.Response = Console.ReadLine();
+            };
+            client.SslCertificateVerify += (_, code, certificate) =>
+            {
+                Console.Error.Write($"{code}: {certificate.Subject} ({certificate.GetCertHashString()}); remember (r), this time (o) or refuse (n)? ");
+                return Console.ReadLine() switch
+                {
+                    "r" => SslCertificateVerifyResponse.SSL_CERTIFICATE_REMEMBER,
+                    "o" => SslCertificateVerifyResponse.SSL_CERTIFICATE_ONE_TIME,
+                    _ => SslCertificateVerifyResponse.SSL_CERTIFICATE_ABORT
+                };
+            };
+            try
+            {
+                await client.ConnectAsync();
+            }
+            catch (FailException e)
+            {
+                Console.Error.WriteLine($"failed: {DaldevelProtocolsHelper.StringFromError((CompletionCode)e.HResult)}");
+                return 1;
+            }
+
+            var id = start();
+            var result = await client.WaitTransferAsync(id);
+            if (result.IsResumable)
+            {
+                foreach (var item in result.Details.Where(d => d.Result == CompletionCode.FAIL_FILE_DOES_EXIST))
+                {
+                    Console.Error.WriteLine($"{item.Name} exists (--overwrite to replace)");
+                }
+
+                result = await client.WaitTransferAsync(client.ResumeSkipAll(id));
+            }
+
+            foreach (var item in result.List ?? [])
+            {
+                Console.WriteLine($"{(item.IsDirectory ? "d" : "-")} {item.Size,12} {item.LastModified:u} {item.Name}");
+            }
+
+            foreach (var item in result.Details ?? [])
+            {
+                Console.WriteLine($"{item.Name}: {DaldevelProtocolsHelper.StringFromError(item.Result)}");
+            }
+
+            Console.Write(operation == "cat" ? Encoding.UTF8.GetString(memory) : "");
+            client.Disconnect();
+            if (result.Result != CompletionCode.SUCCESS)
+            {
+                Console.Error.WriteLine($"failed: {DaldevelProtocolsHelper.StringFromError(result.Result)}");
+                return 1;
+            }
+
+            return 0;
+        }
+
+        if (args[0] == "tftp")
+        {
+            using var tftp = new TftpClient();
+            return await RunAsync(tftp, () => operation switch
+            {
+                "get" => tftp.Download(rest[..^1], rest[^1], mode),
+                "put" => tftp.Upload(rest[..^1], rest[^1], mode),
+                "cat" => tftp.Download(rest[0], memory),
+                "write" => tftp.Upload(Encoding.UTF8.GetBytes(rest[1]), rest[0]),
+                _ => throw new ArgumentException($"unknown operation {operation}")
+            });
+        }
+
+        if (args[0] == "webdav")
+        {
+            using var webDav = new WebDavClient { User = at.Length > 1 ? at[0] : null, Password = password };
+            return await RunAsync(webDav, () => operation switch
+            {
+                "ls" => webDav.List(rest[0]),
+                "get" => webDav.Download(rest[..^1], rest[^1], mode),
+                "put" => webDav.Upload(rest[..^1], rest[^1], mode),
+                "cat" => webDav.Download(rest[0], memory),
+                "write" => webDav.Upload(Encoding.UTF8.GetBytes(rest[1]), rest[0]),
+                "rename" => webDav.Rename(rest[0], rest[1], mode),
+                "rm" => webDav.Delete(rest),
+                "mkdir" => webDav.NewDir(rest[0]),
+                "cp" => webDav.Copy(rest[..^1], rest[^1], mode),
+                "mv" => webDav.Move(rest[..^1], rest[^1], mode),
+                _ => throw new ArgumentException($"unknown operation {operation}")
+            });
+        }
+
+        using var ftp = new FtpClient(!options.ContainsKey("active"))
+        {
+            User = at.Length > 1 ? at[0] : null, Password = password,
+            UseSsl = options.ContainsKey("tls") || options.ContainsKey("implicit-tls"), ImplicitSsl = options.ContainsKey("implicit-tls")
+        };
+        if (Option("proxy")?.Split(':') is { } proxy)
+        {
+            ftp.ProxyType = proxy[0] switch
+            {
+                "socks4" => ProxyType.PROXY_TYPE_SOCKS4,
+                "socks5" => ProxyType.PROXY_TYPE_SOCKS5,
+                "http" => ProxyType.PROXY_TYPE_HTTP,
+                _ => throw new ArgumentException($"unknown proxy type {proxy[0]}")
+            };
+            ftp.ProxyHost = proxy[1];
+            ftp.ProxyPort = int.Parse(proxy[2]);
+            ftp.ProxyUser = proxy.Length > 3 ? proxy[3] : null;
+            ftp.ProxyPassword = proxy.Length > 4 ? new SecretString(proxy[4]) : null;
+        }
+
+        return await RunAsync(ftp, () => operation switch
+        {
+            "ls" => ftp.List(rest[0]),
+            "get" => ftp.Download(rest[..^1], rest[^1], mode),
+            "put" => ftp.Upload(rest[..^1], rest[^1], mode),
+            "cat" => ftp.Download(rest[0], memory),
+            "write" => ftp.Upload(Encoding.UTF8.GetBytes(rest[1]), rest[0]),
+            "rename" => ftp.Rename(rest[0], rest[1], mode),
+            "rm" => ftp.Delete(rest),
+            "mkdir" => ftp.NewDir(rest[0]),
+            "mv" => ftp.Move(rest[..^1], rest[^1], mode),
+            _ => throw new ArgumentException($"unknown operation {operation}")
+        });
     }
     default:
         Console.Error.WriteLine($"unknown command {args[0]}");

@@ -8,6 +8,7 @@ internal static partial class CommonProperty
     public const int USER = 1;
     public const int HOST_NAME = 2;
     public const int PASSWORD = 3;
+    public const int FTP_ACCOUNT = 4;
     public const int PROXY_HOST = 5;
     public const int PROXY_USER = 6;
     public const int PROXY_PASSWORD = 7;
@@ -42,6 +43,11 @@ internal static partial class CommonProperty
     public const int PROXY_PORT = 2;
     public const int PROXY_TYPE = 3;
     public const int PROXY_RESOLVE_HINT = 4;
+    public const int FTP_USE_SSL = 5;
+    public const int FTP_IMPLICIT_SSL = 6;
+    public const int FTP_SECURE_CONTROL = 7;
+    public const int FTP_SECURE_DATA = 8;
+    public const int NO_COMMAND_REPLY_LOG = 12;
     public const int USE_AGENT = 13;
     public const int TIMEOUT = 14;
     public const int LOCAL_PORT = 15;

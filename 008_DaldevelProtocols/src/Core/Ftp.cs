@@ -87,7 +87,7 @@ namespace Daldevel.Protocols.Core
 
         async Task DoOperationAsync(FtpChannel channel)
         {
-            var control = channel.GetConnection();
+            var control = channel.GetConnection(false);
 
             while (true)
             {

@@ -98,13 +98,13 @@ internal class FtpChannel
                     }
                 }
 
-                var username = await this.upper.InteractiveStringAsync(1, "User:", Interactive.Type.ECHO_ON, "TODO: HOST");
+                var username = await this.upper.InteractiveStringAsync(1, "User:", Interactive.Type.ECHO_ON, this.owner.host);
                 await SendRequestAsync("USER", username ?? string.Empty, connection);
                 continue;
             }
 
             if (replyCode == 331) {
-                var password = await this.upper.InteractiveStringAsync(3, "Password:", Interactive.Type.ECHO_OFF, "TODO: HOST");
+                var password = await this.upper.InteractiveStringAsync(3, "Password:", Interactive.Type.ECHO_OFF, this.owner.host);
                 await SendRequestAsync("PASS", password ?? string.Empty, connection);
                 continue;
             }
@@ -115,11 +115,8 @@ internal class FtpChannel
                 continue;
             }
 
-            if (!owner.logCommandReply) {
-                if (replyLength > 4) {
-                    break;
-                }
-            }
+            // Any other reply refuses the log-in
+            break;
         }
 
         this.upper.LogMessage(reply ?? string.Empty);
@@ -700,6 +697,7 @@ internal class FtpChannel
 
         var isRestart = false;
         var mem = new MemoryStream(transfer.buffer);
+        destinationPath = transfer.destPath;
 
         while (true) {
             if (!await UploadFileAsync(transfer, transfer.sourceItems[0], mem, isRestart, connection)) {
@@ -944,7 +942,7 @@ internal class FtpChannel
             while (true) {
                 var readBytes = await connection.Stream.ReadAsync(replyBuffer.AvailableMemory());
                 if (readBytes <= 0) {
-                    continue;
+                    throw new FailException(CompletionCode.FAIL_CONNECTION_RESET, "The server closed the connection");
                 }
 
                 replyBuffer.AvailableCommit(readBytes);

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading.Tasks;
@@ -25,6 +26,8 @@ internal class Tftp
 
     private long lastTransferProgress;
     private int timeout;
+    private IPEndPoint server = new(IPAddress.Loopback, 0);
+    private IPEndPoint peer = new(IPAddress.Loopback, 0);
 
     readonly Upper upper;
     readonly AsyncFifo<Transfer> operationQueue = new();
@@ -126,8 +129,10 @@ internal class Tftp
 
             int port = (int) upper.Value(PX.SERVER_PORT);
 
-            UdpClient connection = new ();
-            connection.Connect(host, port);
+            // The server answers from a new port (its transfer id), so the socket stays unconnected.
+            IPAddress address = await host.GetIPAddressAsync(NetworkFamilyHint.IPV_ANY) ?? throw new FailException(CompletionCode.FAIL_HOST_NOT_FOUND);
+            server = new IPEndPoint(address, port);
+            UdpClient connection = new (address.AddressFamily);
 
             //do actual TFTP operations in separate task
             var task = DoOperationAsync(connection);
@@ -224,17 +229,18 @@ internal class Tftp
         request.AppendByte(0);
         request.AppendUtf8("0");
         request.AppendByte(0);
-        await connection.SendAsync(request.Memory, upper.Cancel.Token);
+        peer = server;
+        await connection.SendAsync(request.Memory, server, upper.Cancel.Token);
 
         int blockSize = 1468;   //MTU - header size of IP+UDP+TFTP
         int expectedBlockNumber = 1;
 
         while (true)
         {
-            var received = await connection.ReceiveAsync(upper.Cancel.Token);
+            var received = await ReceiveAsync(connection);
             var data = received.Buffer.AsSpan();
 
-            int opCode = data.Unpack16();
+            int opCode = data.Unpack16(0);
             if (opCode == OACK)
             {
                 var ack = ParseOptionsAck(data[2..]);
@@ -248,7 +254,7 @@ internal class Tftp
                             int.Parse(ack[i + 1]);
                             break;
                        case "tsize":
-                            item.size = int.Parse(ack[i + 1]) * 1000;       //*1000 for milliseconds
+                            item.size = long.Parse(ack[i + 1]);
                             transfer.size += item.size;                     //do not adjust for sparse files
                             break;
                     }
@@ -273,6 +279,8 @@ internal class Tftp
                         break;
                 }
             }
+            else if (opCode == ERROR)
+                throw ErrorFromPacket(data);
         }
     }
 
@@ -400,18 +408,20 @@ internal class Tftp
         request.AppendUtf8(item.size.ToString());
         request.AppendByte(0);
 
-        await connection.SendAsync(request.Memory, upper.Cancel.Token);
+        peer = server;
+        await connection.SendAsync(request.Memory, server, upper.Cancel.Token);
 
         int blockSize = 1468;   //MTU - header size of IP+UDP+TFTP
         short blockNumber = 0;
         var buffer = new byte[blockSize + 4];  //and leave place for opCode and block number
+        bool isLastSent = false;
 
         while (true)
         {
-            var received = await connection.ReceiveAsync(upper.Cancel.Token);
+            var received = await ReceiveAsync(connection);
             var data = received.Buffer.AsSpan();
 
-            int opCode = data.Unpack16();
+            int opCode = data.Unpack16(0);
             if (opCode == OACK)
             {
                 var ack = ParseOptionsAck(data[2..]);
@@ -434,22 +444,26 @@ internal class Tftp
             {
                 if (data.Unpack16(2) != blockNumber)
                     continue;
+                if (isLastSent)
+                    break;
                 blockNumber++;
             }
+            else if (opCode == ERROR)
+                throw ErrorFromPacket(data);
 
             var bufSpan = buffer.AsSpan();
             bufSpan.Pack16(0, DATA);                            //opCode
             bufSpan.Pack16(2, blockNumber);
 
-            int readCount = await stream.ReadAsync(buffer.AsMemory()[4..]);
-            await connection.SendAsync(buffer.AsMemory(0, 4 + readCount));
+            int readCount = await stream.ReadAtLeastAsync(buffer.AsMemory(4, blockSize), blockSize, false);
+            await connection.SendAsync(buffer.AsMemory(0, 4 + readCount), peer);
 
             transfer.progress += readCount;
             item.progress += readCount;
             SignalProgress(transfer, false);
 
-            if (item.progress >= item.size)
-                break;
+            // A block shorter than the block size, empty when the size is a multiple of it, ends the file
+            isLastSent = readCount < blockSize;
         }
     }
 
@@ -459,7 +473,39 @@ internal class Tftp
         var ack = new WorkBuffer(100);
         ack.WriteSshInt16(ACK);
         ack.WriteSshInt16((short) blockNumber);
-        await connection.SendAsync(ack.Memory, upper.Cancel.Token);
+        await connection.SendAsync(ack.Memory, peer, upper.Cancel.Token);
+    }
+
+    // The server's ERROR packet: error code, then a message.
+    private static FailException ErrorFromPacket(Span<byte> data)
+    {
+        string message = Encoding.UTF8.GetString(data[4..]).TrimEnd('\0');
+        CompletionCode code = data.Unpack16(2) switch
+        {
+            1 => CompletionCode.FAIL_PATH_DOES_NOT_EXIST,
+            2 => CompletionCode.FAIL_PERMISSION_DENIED,
+            3 => CompletionCode.FAIL_OUT_OF_STORAGE_SPACE,
+            6 => CompletionCode.FAIL_FILE_DOES_EXIST,
+            _ => CompletionCode.FAIL_PROTOCOL_ERROR,
+        };
+        return new FailException(code, message.Length > 0 ? message : null);
+    }
+
+    // The next packet, from the peer of the transfer; the server has the negotiated timeout to answer.
+    private async Task<UdpReceiveResult> ReceiveAsync(UdpClient connection)
+    {
+        using var wait = CancellationTokenSource.CreateLinkedTokenSource(upper.Cancel.Token);
+        wait.CancelAfter(TimeSpan.FromSeconds(timeout));
+        try
+        {
+            var received = await connection.ReceiveAsync(wait.Token);
+            peer = received.RemoteEndPoint;
+            return received;
+        }
+        catch (OperationCanceledException) when (!upper.Cancel.IsCancellationRequested)
+        {
+            throw new FailException(CompletionCode.FAIL_TIMEOUT);
+        }
     }
 
     private void SignalProgress(TransferResumable transfer, bool isLast)

@@ -479,6 +479,8 @@ internal class TlsConnection : Connection
     {
         if (this.sslStream != null)
         {
+            // The TLS end of data (close_notify), which servers such as vsftpd wait for before the TCP end.
+            await this.sslStream.ShutdownAsync();
             await this.sslStream.DisposeAsync();
             this.sslStream = null;
         }

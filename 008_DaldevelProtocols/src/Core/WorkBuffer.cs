@@ -138,6 +138,8 @@ internal class WorkBuffer : Stream
 
     public void WriteSshInt8(byte value) => AppendByte(value);
 
+    public void WriteSshInt16(short value) => AppendShortNetworkOrder(value);
+
     public void WriteSshInt32(int value) => BinaryPrimitives.WriteInt32BigEndian(AllocSpan(Size, 4), value);
 
     public void WriteSshInt64(long value) => BinaryPrimitives.WriteInt64BigEndian(AllocSpan(Size, 8), value);
