@@ -251,7 +251,11 @@ internal class TransferResumable : Transfer
             else if (!item.isCompleted)
             {
                 item.result = CompletionCode.FAIL_ABORTED;
-                result = CompletionCode.FAIL_ABORTED;
+
+                if (result == CompletionCode.SUCCESS)
+                {
+                    result = CompletionCode.FAIL_ABORTED;
+                }
             }
         }
         else

@@ -263,7 +263,7 @@ internal class WebDavChannel
         foreach (XmlNode node in document.SelectNodes("/D:multistatus/D:response", names)!)
         {
             string href = node.SelectSingleNode("D:href", names)?.InnerText ?? string.Empty;
-            string hrefPath = Uri.UnescapeDataString(Uri.TryCreate(href, UriKind.Absolute, out Uri? uri) ? uri.AbsolutePath : href);
+            string hrefPath = Uri.UnescapeDataString(href.StartsWith('/') ? href : new Uri(href).AbsolutePath);
 
             if (selfPath != null && hrefPath.TrimEnd('/') == selfPath.TrimEnd('/'))
             {
