@@ -419,7 +419,7 @@ switch (args[0])
         var rest = a[(i + 2)..];
         SecretString? password = Option("password") is { } p ? new SecretString(p) : null;
         short verbose = short.Parse(Option("verbose") ?? "0");
-        var mode = options.ContainsKey("overwrite") ? TransferMode.TRANSFER_MODE_OVERWRITE : TransferMode.TRANSFER_MODE_DETECT_CONFLICTS;
+        var mode = options.ContainsKey("overwrite") || args[0] == "tftp" ? TransferMode.TRANSFER_MODE_OVERWRITE : TransferMode.TRANSFER_MODE_DETECT_CONFLICTS;
         var memory = operation == "cat" ? new byte[int.Parse(rest[1])] : [];
         DaldevelProtocols.SslCertificateKnownHostsPath = Option("known-certificates");
 
@@ -452,9 +452,9 @@ switch (args[0])
             {
                 await client.ConnectAsync();
             }
-            catch (FailException e)
+            catch (Exception e)
             {
-                Console.Error.WriteLine($"failed: {DaldevelProtocolsHelper.StringFromError((CompletionCode)e.HResult)}");
+                Console.Error.WriteLine($"failed: {(e is FailException ? DaldevelProtocolsHelper.StringFromError((CompletionCode)e.HResult) : e.Message)}");
                 return 1;
             }
 
@@ -467,7 +467,10 @@ switch (args[0])
                     Console.Error.WriteLine($"{item.Name} exists (--overwrite to replace)");
                 }
 
-                result = await client.WaitTransferAsync(client.ResumeSkipAll(id));
+                if (client.ResumeSkipAll(id) != 0)
+                {
+                    result = await client.WaitTransferAsync(id);
+                }
             }
 
             foreach (var item in result.List ?? [])
