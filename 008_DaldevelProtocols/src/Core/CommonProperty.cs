@@ -94,8 +94,9 @@ internal static partial class Argument
 {
     public const int HOST = CommonProperty.HOST_NAME;
     public const int PORT = CommonProperty.PORT;
-    public const int PROXY_HOST = CommonProperty.PROXY_HOST;
+    public const int PROXY_HOST = CommonProperty.HOST_ADDRESS;
     public const int NETWORK_FAMILY_HINT = CommonProperty.INTERNET_PROTOCOL;
+    public const int REMOTE_CLIENT_SHELL = CommonProperty.SFTP_SHELL;
 }
 
 internal static class PropertyId

@@ -1,6 +1,5 @@
 using System.Text;
 using System.Text.RegularExpressions;
-using Daldevel.Pdk;
 using Daldevel.Protocols.Core;
 namespace Daldevel.Protocols.Core;
 
@@ -428,23 +427,23 @@ internal partial class Scp
                 upper.LogVerbose($"Starting SCP, verbose level: {upper.VerboseLevel}");
             }
 
-            shell = upper.String((uint)Argument.REMOTE_CLIENT_SHELL);
+            shell = upper.String(Argument.REMOTE_CLIENT_SHELL);
             var connection = Ssh.GetConnection(upper);
 
-            var host = upper.String((uint)Argument.HOST);
+            var host = upper.String(Argument.HOST);
             if (host == null)
             {
                 upper.LogMessage("No host provided");
                 throw new FailException(CompletionCode.FAIL_ABORTED);
             }
-            var port = (int)upper.Value((uint)Argument.PORT);
-            var available = (NetworkFamilyHint)(int) upper.Value((uint)Argument.NETWORK_FAMILY_HINT);
+            var port = (int)upper.Value(Argument.PORT);
+            var available = (NetworkFamilyHint)(int) upper.Value(Argument.NETWORK_FAMILY_HINT);
             if (upper.VerboseLevel > 0)
             {
                 upper.LogVerbose($"Connecting to: {host}:{port} ({available})");
             }
 
-            var proxyHost = upper.String((uint)Argument.PROXY_HOST);
+            var proxyHost = upper.String(Argument.PROXY_HOST);
             if (proxyHost == null)
             {
                 upper.LogMessage("No host provided");
@@ -906,7 +905,7 @@ internal partial class Scp
 
         AppendPathToRequest(request, transfer.destPath);
         var reply = await channel.ExecuteCommandAsync(request);
-        _ = ListParser.GetListItems(reply.Span, transfer.listItems);
+        ListParser.GetListItems(reply.Span, transfer.listItems);
     }
 
     private async Task LocalDetectAsync(TransferGet transfer, SshExecute channel)
