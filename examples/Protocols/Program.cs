@@ -30,6 +30,8 @@ if (args.Length < 1)
                  --jump <user@host[:port]> --jump-password <p> --proxy <socks4|socks5|http>:<host>:<port>[:<user>:<password>]
                  --ciphers <list> --macs <list> --kex <list> --compress --preserve-time --overwrite --known-hosts <file>
                  --verbose <level>   (a missing password and an unknown host key are asked on the console)
+          scp [--password <p>] [--key <file>] [--known-hosts <file>] <user@host[:port]> <operation> [arguments]
+                 ls <dir> | get <remote>... <local-dir> | put <local>... <remote-dir>   (the SCP engine: scp -f/-t, ls -l)
         """);
     return 2;
 }
@@ -387,6 +389,95 @@ switch (args[0])
         if (result.Result != CompletionCode.SUCCESS)
         {
             Console.Error.WriteLine($"failed: {DaldevelProtocolsHelper.StringFromError(result.Result)}");
+            return 1;
+        }
+
+        break;
+    }
+    case "scp":
+    {
+        var options = new Dictionary<string, string>();
+        var i = 0;
+        for (; a[i].StartsWith("--"); i++)
+        {
+            options[a[i][2..]] = a[++i];
+        }
+
+        var at = a[i].Split('@', 2);
+        var hostPort = at[1].Split(':');
+        var operation = a[i + 1];
+        var rest = a[(i + 2)..];
+        DaldevelProtocols.SshKnownHostsPath = options.GetValueOrDefault("known-hosts");
+        var connected = new TaskCompletionSource<bool>();
+        var completed = new TaskCompletionSource<Transfer>();
+        var upper = new Upper(callback =>
+        {
+            switch (callback)
+            {
+                case CallbackLog log:
+                    Console.Error.WriteLine($"{log.Type}: {log.Text}");
+                    break;
+                case CallbackInteractive question:
+                    Console.Error.Write($"{question.Interactive.Prompt} ");
+                    question.Interactive.Response = Console.ReadLine();
+                    break;
+                case CallbackSshServerAuthentication authentication:
+                    Console.Error.Write($"{authentication.Code} host key SHA256:{authentication.FingerPrint}; remember (r), this time (o) or refuse (n)? ");
+                    authentication.Response = Console.ReadLine() switch
+                    {
+                        "r" => SshServerAuthenticationResponse.SSH_SERVER_AUTHENTICATION_REMEMBER,
+                        "o" => SshServerAuthenticationResponse.SSH_SERVER_AUTHENTICATION_ONE_TIME,
+                        _ => SshServerAuthenticationResponse.SSH_SERVER_AUTHENTICATION_ABORT
+                    };
+                    break;
+                case CallbackResult result:
+                    Console.Error.WriteLine($"failed: {DaldevelProtocolsHelper.StringFromError(result.Result)}");
+                    break;
+                case CallbackCompleted transfer:
+                    completed.TrySetResult(transfer.Transfer);
+                    break;
+                case { MethodId: Callback.Method.CONNECTED or Callback.Method.DISCONNECTED }:
+                    connected.TrySetResult(callback.MethodId == Callback.Method.CONNECTED);
+                    break;
+            }
+        });
+        upper.SetSshAlgorithms(new SshAlgorithms());
+        upper.SetString(CommonProperty.USER, at[0]);
+        upper.SetString(CommonProperty.HOST_NAME, hostPort[0]);
+        upper.SetString(CommonProperty.HOST_ADDRESS, hostPort[0]);
+        upper.SetValue(CommonProperty.PORT, hostPort.Length > 1 ? int.Parse(hostPort[1]) : 22);
+        upper.SetValue(CommonProperty.TIMEOUT, 30);
+        upper.SetString(CommonProperty.PASSWORD, options.GetValueOrDefault("password"));
+        upper.SetString(CommonProperty.SSH_KEY_FILE_PATH, options.GetValueOrDefault("key"));
+        var scp = new Scp(upper);
+        scp.Connect(null);
+        if (!await connected.Task)
+        {
+            return 1;
+        }
+
+        Transfer transfer = operation switch
+        {
+            "ls" => scp.QueryList(rest[0]),
+            "get" => scp.Get(rest[..^1], rest[^1], TransferMode.TRANSFER_MODE_OVERWRITE),
+            "put" => scp.Put(rest[..^1], rest[^1], TransferMode.TRANSFER_MODE_OVERWRITE),
+            _ => throw new ArgumentException($"unknown operation {operation}")
+        };
+        var done = new ScpResult(await completed.Task);
+        foreach (var item in done.List ?? [])
+        {
+            Console.WriteLine($"{(item.IsDirectory ? "d" : "-")} {item.Size,12} {item.LastModified:u} {item.Name}");
+        }
+
+        foreach (var item in done.Details ?? [])
+        {
+            Console.WriteLine($"{item.Name}: {DaldevelProtocolsHelper.StringFromError(item.Result)}");
+        }
+
+        scp.Disconnect();
+        if (done.Result != CompletionCode.SUCCESS)
+        {
+            Console.Error.WriteLine($"failed: {DaldevelProtocolsHelper.StringFromError(done.Result)}");
             return 1;
         }
 

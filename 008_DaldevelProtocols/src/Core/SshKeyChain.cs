@@ -1,6 +1,7 @@
 namespace Daldevel.Protocols.Core;
 
-// The keys tried for public-key authentication: local keys, the keys of the agent and of smartcards.
+// The keys tried for public-key authentication: local keys, the keys of the agent and of smartcards. It also answers
+// the requests of a forwarded agent channel with these keys.
 internal class SshKeyChain
 {
     private readonly List<PublicKey> keys = new List<PublicKey>();
@@ -36,6 +37,57 @@ internal class SshKeyChain
     }
 
     public PublicKey GetKey(int index) => keys[index];
+
+    // The reply to one agent request (without its length), with its length; null for a request that ends the channel.
+    public async Task<WorkBuffer?> ReplyFromRequestAsync(ReadOnlyMemory<byte> request)
+    {
+        if (request.Length == 0)
+            return null;
+        var reply = new WorkBuffer(100);
+        int mark = reply.StartString();
+        int index = 1;
+        Span<byte> span = request.ToArray();
+        switch (span[0])
+        {
+            case Ssh.SSH_AGENTC_REQUEST_IDENTITIES:
+                reply.WriteSshInt8(Ssh.SSH_AGENT_IDENTITIES_ANSWER);
+                reply.WriteSshInt32(keys.Count);
+                foreach (var key in keys)
+                {
+                    var blob = new WorkBuffer(100);
+                    key.AppendPublicBlob(blob);
+                    reply.WriteSshString(blob.Span);
+                    reply.WriteSshString(key.Comment ?? string.Empty);
+                }
+                break;
+            case Ssh.SSH_AGENTC_SIGN_REQUEST:
+                byte[] keyBlob = span.ReadSshString(ref index).ToArray();
+                byte[] data = span.ReadSshString(ref index).ToArray();
+                PublicKey? signer = null;
+                foreach (var key in keys)
+                {
+                    var blob = new WorkBuffer(100);
+                    key.AppendPublicBlob(blob);
+                    if (blob.Span.SequenceEqual(keyBlob))
+                        signer = key;
+                }
+                if (signer == null)
+                {
+                    reply.WriteSshInt8(Ssh.SSH_AGENT_FAILURE);
+                    break;
+                }
+                reply.WriteSshInt8(Ssh.SSH_AGENT_SIGN_RESPONSE);
+                var signature = new WorkBuffer(100);
+                await signer.SignAsync(signature, data, upper).ConfigureAwait(false);
+                reply.Append(signature.Span);
+                break;
+            default:
+                reply.WriteSshInt8(Ssh.SSH_AGENT_FAILURE);
+                break;
+        }
+        reply.CompleteString(mark);
+        return reply;
+    }
 
     private void Add(PublicKey key) => keys.Add(key);
 }
