@@ -48,7 +48,7 @@ namespace Daldevel.Protocols.Core
         const byte SOCKS5_SUCCESS = 0;
         const byte SOCKS5_FAIL = 1;
 
-        readonly Tunnel[] remoteTunnels = Array.Empty<Tunnel>();
+        Tunnel[] remoteTunnels = Array.Empty<Tunnel>();
         readonly ITerminalLink terminal;
         readonly Upper upper;
 
@@ -66,6 +66,7 @@ namespace Daldevel.Protocols.Core
         int x11ScreenNumber;
 
         Ssh ssh;
+        Ssh.SessionChannel sessionChannel;
 
         public SshClient(ITerminalLink terminal, Upper upper)
         {
@@ -1075,6 +1076,7 @@ namespace Daldevel.Protocols.Core
                 if (reverseTunnels.Count > 0)
                 {
                     // The tunnel remote requests are done sequentially, no parallelism here
+                    var listening = new System.Collections.Generic.List<Tunnel>();
                     foreach (var tunnel in reverseTunnels)
                     {
                         await ssh.RequestRemoteForwardingAsync(false, tunnel.RemoteHost, tunnel.RemotePort).ConfigureAwait(false);
@@ -1084,7 +1086,10 @@ namespace Daldevel.Protocols.Core
                             continue;
                         }
                         upper.LogMessage($"Listening remotely on: {tunnel.RemoteHost}:{tunnel.RemotePort}");
+                        listening.Add(tunnel);
                     }
+
+                    remoteTunnels = listening.ToArray();
 
                     _ = DoRemoteTunnelListenAsync(ssh, reverseTunnels.ToArray(), upper);
                 }
@@ -1181,6 +1186,7 @@ namespace Daldevel.Protocols.Core
                     throw new FailException(CompletionCode.FAIL);
                 }
 
+                sessionChannel = channel;
                 var resizeQueue = new AsyncFifo<(int, int)>();
                 terminal.SetServer(channel, (w, h) => resizeQueue.Enqueue((w, h)));
                 ssh.StartPingLoop(channel);
@@ -1429,10 +1435,12 @@ namespace Daldevel.Protocols.Core
 
         public void SendBreak()
         {
+            _ = sessionChannel?.RequestBreakAsync(1000);
         }
 
         public void SendSignal(int signal)
         {
+            _ = sessionChannel?.RequestSignalAsync((Signal)signal);
         }
 
         internal static ushort ReadUInt16(Span<byte> data, byte endian)
