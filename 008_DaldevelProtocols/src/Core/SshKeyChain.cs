@@ -54,9 +54,7 @@ internal class SshKeyChain
                 reply.WriteSshInt32(keys.Count);
                 foreach (var key in keys)
                 {
-                    var blob = new WorkBuffer(100);
-                    key.AppendPublicBlob(blob);
-                    reply.WriteSshString(blob.Span);
+                    key.AppendPublicBlob(reply);
                     reply.WriteSshString(key.Comment ?? string.Empty);
                 }
                 break;
@@ -68,7 +66,7 @@ internal class SshKeyChain
                 {
                     var blob = new WorkBuffer(100);
                     key.AppendPublicBlob(blob);
-                    if (blob.Span.SequenceEqual(keyBlob))
+                    if (blob.Span[4..].SequenceEqual(keyBlob))
                         signer = key;
                 }
                 if (signer == null)

@@ -1,0 +1,204 @@
+using System.Diagnostics;
+using System.Net.Sockets;
+using System.Text;
+using Daldevel.Protocols.Core;
+using Xunit;
+
+namespace Daldevel.Protocols.Tests;
+
+// SSH terminal sessions through the XtermSsh view (SshClient) against Debian's sshd: the shell, a command with its
+// environment, port forwards, agent and X11 forwarding, monitoring.
+[Collection("ssh")]
+public sealed class SshSessionTests(SshServer server, ProxyServers proxies)
+{
+    private static readonly TimeSpan Wait = TimeSpan.FromSeconds(30);
+
+    private sealed class Session : IDisposable
+    {
+        public readonly XtermSsh View;
+        private readonly TaskCompletionSource connected = new(TaskCreationOptions.RunContinuationsAsynchronously);
+        private readonly TaskCompletionSource disconnected = new(TaskCreationOptions.RunContinuationsAsynchronously);
+
+        public Session(SshServer server, Action<XtermSsh>? setup = null)
+        {
+            File.Delete(server.KnownHosts);
+            View = new XtermSsh
+            {
+                Host = "127.0.0.1", Port = server.Port, User = SshServer.User, Password = new SecretString(server.Password),
+                Timeout = 20, FixedCellCount = new CellCount(80, 24)
+            };
+            View.Connected += (_, _) => connected.TrySetResult();
+            View.Disconnected += (_, _) => disconnected.TrySetResult();
+            setup?.Invoke(View);
+            Assert.True(View.Connect());
+        }
+
+        public Task Connected => Task.WhenAny(connected.Task, disconnected.Task).Unwrap().WaitAsync(Wait)
+            .ContinueWith(t => Assert.True(connected.Task.IsCompleted, $"not connected: {View.DisconnectionReason}"));
+
+        public Task Disconnected => disconnected.Task.WaitAsync(Wait);
+
+        // Waits until the screen shows the text.
+        public async Task<string> ShowsAsync(string text)
+        {
+            var watch = Stopwatch.StartNew();
+            string screen;
+            while (!(screen = View.GetScreenText()).Contains(text))
+            {
+                Assert.True(watch.Elapsed < Wait, $"no \"{text}\" on the screen:\n{screen}");
+                await Task.Delay(50);
+            }
+
+            return screen;
+        }
+
+        public void Dispose() => View.Disconnect();
+    }
+
+    [Fact]
+    public async Task ShellShowsPromptRunsCommandResizesAndExits()
+    {
+        server.Start();
+        using var session = new Session(server);
+        await session.Connected;
+        await session.ShowsAsync("\n$");
+
+        session.View.SendText("echo out''put\r");
+        await session.ShowsAsync("output");
+
+        session.View.FixedCellCount = new CellCount(100, 30);
+        session.View.SendText("stty size\r");
+        await session.ShowsAsync("30 100");
+
+        session.View.SendText("exit\r");
+        await session.Disconnected;
+        Assert.Equal(ConnectionState.Disconnected, session.View.State);
+    }
+
+    [Fact]
+    public async Task CommandRunsWithoutShellWithEnvironmentAndLang()
+    {
+        server.Start("AcceptEnv LANG DLD_*");
+        Environment.SetEnvironmentVariable("DLD_LOCAL", "from here");
+        using var session = new Session(server, v =>
+        {
+            v.Command = "printf '[%s|%s|%s]\\n' \"$DLD_ONE\" \"$DLD_LOCAL\" \"$LANG\"";
+            v.Env = new Dictionary<string, string> { ["DLD_ONE"] = "first value", ["DLD_LOCAL"] = "" };
+            v.Language = "fr-FR";
+        });
+        await session.Disconnected;
+        var screen = session.View.GetScreenText();
+        Assert.True(screen.Replace("\n", "").Contains("[first value|from here|fr_FR.UTF-8]"), screen);
+    }
+
+    // A loopback echo server (it greets first) reached through the forward.
+    private static async Task EchoesAsync(Stream stream)
+    {
+        var reader = new StreamReader(stream);
+        Assert.Equal(BannerServer.Banner, await reader.ReadLineAsync().WaitAsync(Wait));
+        await stream.WriteAsync("ping\n"u8.ToArray());
+        Assert.Equal("ping", await reader.ReadLineAsync().WaitAsync(Wait));
+    }
+
+    private static async Task<byte[]> ReadAsync(Stream stream, int count)
+    {
+        var reply = new byte[count];
+        await stream.ReadExactlyAsync(reply).AsTask().WaitAsync(Wait);
+        return reply;
+    }
+
+    private static async Task<NetworkStream> Socks4Async(int port, int target)
+    {
+        var stream = new TcpClient("127.0.0.1", port).GetStream();
+        await stream.WriteAsync(new byte[] { 4, 1, (byte)(target >> 8), (byte)target, 127, 0, 0, 1, (byte)'u', 0 });
+        return stream;
+    }
+
+    private static async Task<NetworkStream> Socks5Async(int port, int target)
+    {
+        var stream = new TcpClient("127.0.0.1", port).GetStream();
+        await stream.WriteAsync(new byte[] { 5, 1, 0 });
+        Assert.Equal(new byte[] { 5, 0 }, await ReadAsync(stream, 2));
+        await stream.WriteAsync(new byte[] { 5, 1, 0, 1, 127, 0, 0, 1, (byte)(target >> 8), (byte)target });
+        return stream;
+    }
+
+    [Fact]
+    public async Task ForwardsLocalDynamicAndRemotePorts()
+    {
+        server.Start();
+        int local = ProxyServers.FreePort(), dynamic = ProxyServers.FreePort(), remote = ProxyServers.FreePort();
+        var target = $"127.0.0.1:{proxies.Target.Port}";
+        using var session = new Session(server, v =>
+        {
+            v.LocalForwards.Add(($"127.0.0.1:{local}", target));
+            v.DynamicForwards.Add($"127.0.0.1:{dynamic}");
+            v.RemoteForwards.Add(($"127.0.0.1:{remote}", target));
+        });
+        await session.Connected;
+
+        await EchoesAsync(new TcpClient("127.0.0.1", local).GetStream());
+
+        var socks4 = await Socks4Async(dynamic, proxies.Target.Port);
+        Assert.Equal(90, (await ReadAsync(socks4, 8))[1]);
+        await EchoesAsync(socks4);
+
+        var socks5 = await Socks5Async(dynamic, proxies.Target.Port);
+        var reply = await ReadAsync(socks5, 5);
+        Assert.Equal(0, reply[1]);
+        await ReadAsync(socks5, reply[4] + 2);
+        await EchoesAsync(socks5);
+
+        await EchoesAsync(new TcpClient("127.0.0.1", remote).GetStream());
+    }
+
+    [Fact]
+    public async Task ForwardsAgentAndX11()
+    {
+        server.Start("X11Forwarding yes");
+        var key = server.NewKey("ed25519");
+        var display = Enumerable.Range(60 + Random.Shared.Next(100), 100).First(n => !File.Exists($"/tmp/.X{n}-lock"));
+        var authority = Path.Combine(server.Folder, "xauthority");
+        ProxyServers.Run("/usr/bin/xauth", $"-f {authority} add :{display} . {Convert.ToHexString(Guid.NewGuid().ToByteArray())}");
+        using var xvfb = Process.Start(new ProcessStartInfo("Xvfb", $":{display} -screen 0 640x480x24 -nolisten tcp -auth {authority}")
+            { RedirectStandardError = true })!;
+        try
+        {
+            for (var i = 0; i < 100 && !File.Exists($"/tmp/.X11-unix/X{display}"); i++)
+                await Task.Delay(50);
+            using var session = new Session(server, v =>
+            {
+                v.Password = null;
+                v.SshKeyPath = key;
+                v.AgentForwarding = true;
+                v.X11Forwarding = true;
+                v.X11Display = $":{display}";
+                v.XAuthorityPath = authority;
+                v.Command = "ssh-add -l; xdpyinfo | grep dimensions; ssh -o BatchMode=yes -o StrictHostKeyChecking=no " +
+                    $"-o UserKnownHostsFile=/dev/null -p {server.Port} {SshServer.User}@127.0.0.1 echo signed-''in";
+            });
+            await session.Disconnected;
+            var screen = session.View.GetScreenText();
+            Assert.True(screen.Contains("test (ED25519)") && screen.Contains("640x480 pixels") && screen.Contains("signed-in"), screen);
+        }
+        finally
+        {
+            xvfb.Kill();
+        }
+    }
+
+    [Fact]
+    public async Task MonitoringReportsCpuAndMemory()
+    {
+        server.Start();
+        var updated = new TaskCompletionSource(TaskCreationOptions.RunContinuationsAsynchronously);
+        using var session = new Session(server, v =>
+        {
+            v.IsMonitoring = true;
+            v.MonitoringUpdated += (_, _) => updated.TrySetResult();
+        });
+        await updated.Task.WaitAsync(Wait);
+        Assert.InRange(session.View.MemLoad, 0.001f, 1f);
+        Assert.InRange(session.View.CpuLoad, 0f, 1f);
+    }
+}
