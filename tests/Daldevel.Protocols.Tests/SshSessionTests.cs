@@ -201,4 +201,55 @@ public sealed class SshSessionTests(SshServer server, ProxyServers proxies)
         Assert.InRange(session.View.MemLoad, 0.001f, 1f);
         Assert.InRange(session.View.CpuLoad, 0f, 1f);
     }
+
+    private bool Logged(string text)
+    {
+        lock (server.Log)
+            return server.Log.Any(l => l.Contains(text));
+    }
+
+    [Fact]
+    public async Task RemoteForwardIsCancelledAndBreakAndSignalReachTheServer()
+    {
+        server.Start("LogLevel DEBUG1");
+        var remote = ProxyServers.FreePort();
+        using var session = new Session(server, v =>
+        {
+            v.RemoteForwards.Add(($"127.0.0.1:{remote}", $"127.0.0.1:{proxies.Target.Port}"));
+            v.Command = "trap 'echo got-TERM; exit 3' TERM; echo ready; while :; do sleep 0.1; done";
+        });
+        await session.ShowsAsync("ready");
+        session.View.SendBreak();
+        session.View.SendSignal((int)Signal.SIGTERM);
+        await session.ShowsAsync("got-TERM");
+        await session.Disconnected;
+        Assert.True(Logged("req break"));
+        Assert.True(Logged("cancel-tcpip-forward"));
+    }
+
+    [Fact]
+    public async Task RefusedForwardsAndWrongPasswordEndInErrors()
+    {
+        server.Start("AllowTcpForwarding no");
+        int local = ProxyServers.FreePort(), dynamic = ProxyServers.FreePort(), remote = ProxyServers.FreePort();
+        using (var session = new Session(server, v =>
+        {
+            v.LocalForwards.Add(($"127.0.0.1:{local}", $"127.0.0.1:{proxies.Target.Port}"));
+            v.DynamicForwards.Add($"127.0.0.1:{dynamic}");
+            v.RemoteForwards.Add(($"127.0.0.1:{remote}", $"127.0.0.1:{proxies.Target.Port}"));
+        }))
+        {
+            await session.Connected;
+            Assert.Equal(0, await new TcpClient("127.0.0.1", local).GetStream().ReadAsync(new byte[1]).AsTask().WaitAsync(Wait));
+            Assert.Equal(91, (await ReadAsync(await Socks4Async(dynamic, proxies.Target.Port), 8))[1]);
+            Assert.Equal(1, (await ReadAsync(await Socks5Async(dynamic, proxies.Target.Port), 2))[1]);
+            Assert.Throws<SocketException>(() => new TcpClient("127.0.0.1", remote));
+        }
+
+        using (var session = new Session(server, v => v.Password = new SecretString("wrong")))
+        {
+            await session.Disconnected;
+            Assert.Equal(CompletionCode.ErrorInvalidPassword, session.View.DisconnectionReason);
+        }
+    }
 }

@@ -674,7 +674,6 @@ namespace Daldevel.Protocols.Core
             if (await channel.GetResult(upper.Cancel.Token).ConfigureAwait(false) == 0)
             {
                 upper.LogMessage($"Unable to create tunnel {tunnel.Host}:{tunnel.Port}|{tunnel.RemoteHost}:{tunnel.RemotePort}");
-                connection.Close();
                 return null;
             }
 
@@ -736,6 +735,11 @@ namespace Daldevel.Protocols.Core
                             if (forwardChannel != null)
                             {
                                 _ = DoTunnelAsync(tunnel, connection, forwardChannel, upper);
+                            }
+                            else
+                            {
+                                // After the SOCKS failure reply, if any
+                                connection.Close();
                             }
                         }
                         catch (Exception e)
