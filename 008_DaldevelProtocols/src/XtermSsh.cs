@@ -10,7 +10,6 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Text;
-using System.Threading.Tasks;
 
 using CoreGraphics;
 using Foundation;
@@ -168,14 +167,6 @@ namespace Daldevel.Protocols
 			}
 
 			base.Dispose( disposing );
-		}
-
-		/// <summary>
-		/// Runs a command on its own channel of the session, beside the terminal, and returns its output.
-		/// </summary>
-		public Task<string> ExecuteAsync( string command )
-		{
-			return ssh?.ExecuteAsync( command, null, false ) ?? Task.FromResult( string.Empty );
 		}
 
 		public void SendBreak()

@@ -30,6 +30,11 @@ if (args.Length < 1)
                  --jump <user@host[:port]> --jump-password <p> --proxy <socks4|socks5|http>:<host>:<port>[:<user>:<password>]
                  --ciphers <list> --macs <list> --kex <list> --compress --preserve-time --overwrite --known-hosts <file>
                  --verbose <level>   (a missing password and an unknown host key are asked on the console)
+          ssh [options] <user@host[:port]> [command]   a terminal session (XtermSsh): the shell, or the command on a pty
+                 options: --password <p> --key <file> --key-password <p> --agent --forward-agent --x11 <display>
+                 --xauthority <file> -L <host:port=host:port> -D <host:port> -R <host:port=host:port> (remote listens)
+                 --env <NAME=value> --lang <culture> --size <columns>x<rows> --monitor --known-hosts <file> --verbose <level>
+                 lines on standard input are typed into the session, then exit; the screen is printed at the end
           scp [--password <p>] [--key <file>] [--known-hosts <file>] <user@host[:port]> <operation> [arguments]
                  ls <dir> | get <remote>... <local-dir> | put <local>... <remote-dir>   (the SCP engine: scp -f/-t, ls -l)
         """);
@@ -389,6 +394,82 @@ switch (args[0])
         if (result.Result != CompletionCode.SUCCESS)
         {
             Console.Error.WriteLine($"failed: {DaldevelProtocolsHelper.StringFromError(result.Result)}");
+            return 1;
+        }
+
+        break;
+    }
+    case "ssh":
+    {
+        var view = new XtermSsh { LogToTerminal = false, Env = new Dictionary<string, string>() };
+        var i = 0;
+        for (; i < a.Length && a[i].StartsWith('-'); i++)
+        {
+            switch (a[i])
+            {
+                case "--agent": view.UseAgent = true; break;
+                case "--forward-agent": view.AgentForwarding = true; break;
+                case "--monitor": view.IsMonitoring = true; break;
+                case "--password": view.Password = new SecretString(a[++i]); break;
+                case "--key": view.SshKeyPath = a[++i]; break;
+                case "--key-password": view.SshKeyPassword = new SecretString(a[++i]); break;
+                case "--x11": view.X11Forwarding = true; view.X11Display = a[++i]; break;
+                case "--xauthority": view.XAuthorityPath = a[++i]; break;
+                case "-L": view.LocalForwards.Add((a[++i].Split('=')[0], a[i].Split('=')[1])); break;
+                case "-D": view.DynamicForwards.Add(a[++i]); break;
+                case "-R": view.RemoteForwards.Add((a[++i].Split('=')[0], a[i].Split('=')[1])); break;
+                case "--env": view.Env[a[++i].Split('=', 2)[0]] = a[i].Split('=', 2)[1]; break;
+                case "--lang": view.Language = a[++i]; break;
+                case "--size": view.FixedCellCount = new CellCount(int.Parse(a[++i].Split('x')[0]), int.Parse(a[i].Split('x')[1])); break;
+                case "--known-hosts": DaldevelProtocols.SshKnownHostsPath = a[++i]; break;
+                case "--verbose": view.VerboseLevel = int.Parse(a[++i]); break;
+                default: throw new ArgumentException($"unknown option {a[i]}");
+            }
+        }
+
+        var at = a[i].Split('@', 2);
+        var hostPort = at[1].Split(':');
+        view.User = at[0];
+        view.Host = hostPort[0];
+        view.Port = hostPort.Length > 1 ? int.Parse(hostPort[1]) : 22;
+        view.Command = a.Length > i + 1 ? string.Join(' ', a[(i + 1)..]) : null;
+        var connected = new TaskCompletionSource<bool>();
+        var disconnected = new TaskCompletionSource();
+        view.Connected += (_, _) => connected.TrySetResult(true);
+        view.Disconnected += (_, _) => { connected.TrySetResult(false); disconnected.TrySetResult(); };
+        view.Log += (_, type, text) => Console.Error.WriteLine($"{type}: {text}");
+        view.MonitoringUpdated += (_, _) => Console.Error.WriteLine($"cpu {view.CpuLoad:P0}, memory {view.MemLoad:P0}, swap {view.SwapLoad:P0}");
+        view.Interactive += (_, question) =>
+        {
+            Console.Error.Write($"{question.Prompt} ");
+            question.Response = Console.ReadLine();
+        };
+        view.SshServerAuthentication += (_, code, fingerprint) =>
+        {
+            Console.Error.Write($"{code} host key SHA256:{fingerprint}; remember (r), this time (o) or refuse (n)? ");
+            return Console.ReadLine() switch
+            {
+                "r" => SshServerAuthenticationResponse.SSH_SERVER_AUTHENTICATION_REMEMBER,
+                "o" => SshServerAuthenticationResponse.SSH_SERVER_AUTHENTICATION_ONE_TIME,
+                _ => SshServerAuthenticationResponse.SSH_SERVER_AUTHENTICATION_ABORT
+            };
+        };
+        view.Connect();
+        if (await connected.Task && view.Command == null)
+        {
+            while (!disconnected.Task.IsCompleted && await Task.Run(Console.In.ReadLineAsync) is { } line)
+            {
+                view.SendText(line + "\r");
+            }
+
+            view.SendText("exit\r");
+        }
+
+        await disconnected.Task;
+        Console.Write(view.GetScreenText());
+        if (view.DisconnectionReason != CompletionCode.SUCCESS)
+        {
+            Console.Error.WriteLine($"failed: {DaldevelProtocolsHelper.StringFromError(view.DisconnectionReason)}");
             return 1;
         }
 
