@@ -67,7 +67,7 @@ public sealed class SshSessionTests(SshServer server, ProxyServers proxies)
         await session.ShowsAsync("output");
 
         session.View.FixedCellCount = new CellCount(100, 30);
-        session.View.SendText("stty size\r");
+        session.View.SendText("sleep 1; stty size\r");
         await session.ShowsAsync("30 100");
 
         session.View.SendText("exit\r");
