@@ -28,6 +28,10 @@ public sealed class SshServer : IDisposable
         {
             Run("/usr/sbin/useradd", $"-M -d {Home} -s /bin/sh {User}");
         }
+        else
+        {
+            Run("/usr/sbin/usermod", $"-d {Home} {User}");
+        }
 
         Run("/bin/sh", $"-c \"echo '{User}:{Password}' | /usr/sbin/chpasswd\"");
         File.WriteAllText($"/etc/sudoers.d/{User}", $"{User} ALL=(ALL) ALL\n");
