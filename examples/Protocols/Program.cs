@@ -42,6 +42,13 @@ if (args.Length < 1)
           webdav [options] <user@host[:port]> <operation> [arguments]
                  the operations of ftp, and cp <remote>... <remote-dir>; options: --password <p> --overwrite --verbose <level>
                  (a missing password, an unknown certificate and a file that exists are asked on the console)
+          ssh [options] <user@host[:port]> [command]   a terminal session (XtermSsh): the shell, or the command on a pty
+                 options: --password <p> --key <file> --key-password <p> --agent --forward-agent --x11 <display>
+                 --xauthority <file> -L <host:port=host:port> -D <host:port> -R <host:port=host:port> (remote listens)
+                 --env <NAME=value> --lang <culture> --size <columns>x<rows> --monitor --known-hosts <file> --verbose <level>
+                 lines on standard input are typed into the session, then exit; the screen is printed at the end
+          scp [--password <p>] [--key <file>] [--known-hosts <file>] <user@host[:port]> <operation> [arguments]
+                 ls <dir> | get <remote>... <local-dir> | put <local>... <remote-dir>   (the SCP engine: scp -f/-t, ls -l)
         """);
     return 2;
 }
@@ -593,6 +600,171 @@ switch (args[0])
             "mv" => ftp.Move(rest[..^1], rest[^1], mode),
             _ => throw new ArgumentException($"unknown operation {operation}")
         });
+    }
+    case "ssh":
+    {
+        var view = new XtermSsh { LogToTerminal = false, Env = new Dictionary<string, string>() };
+        var i = 0;
+        for (; i < a.Length && a[i].StartsWith('-'); i++)
+        {
+            switch (a[i])
+            {
+                case "--agent": view.UseAgent = true; break;
+                case "--forward-agent": view.AgentForwarding = true; break;
+                case "--monitor": view.IsMonitoring = true; break;
+                case "--password": view.Password = new SecretString(a[++i]); break;
+                case "--key": view.SshKeyPath = a[++i]; break;
+                case "--key-password": view.SshKeyPassword = new SecretString(a[++i]); break;
+                case "--x11": view.X11Forwarding = true; view.X11Display = a[++i]; break;
+                case "--xauthority": view.XAuthorityPath = a[++i]; break;
+                case "-L": view.LocalForwards.Add((a[++i].Split('=')[0], a[i].Split('=')[1])); break;
+                case "-D": view.DynamicForwards.Add(a[++i]); break;
+                case "-R": view.RemoteForwards.Add((a[++i].Split('=')[0], a[i].Split('=')[1])); break;
+                case "--env": view.Env[a[++i].Split('=', 2)[0]] = a[i].Split('=', 2)[1]; break;
+                case "--lang": view.Language = a[++i]; break;
+                case "--size": view.FixedCellCount = new CellCount(int.Parse(a[++i].Split('x')[0]), int.Parse(a[i].Split('x')[1])); break;
+                case "--known-hosts": DaldevelProtocols.SshKnownHostsPath = a[++i]; break;
+                case "--verbose": view.VerboseLevel = int.Parse(a[++i]); break;
+                default: throw new ArgumentException($"unknown option {a[i]}");
+            }
+        }
+
+        var at = a[i].Split('@', 2);
+        var hostPort = at[1].Split(':');
+        view.User = at[0];
+        view.Host = hostPort[0];
+        view.Port = hostPort.Length > 1 ? int.Parse(hostPort[1]) : 22;
+        view.Command = a.Length > i + 1 ? string.Join(' ', a[(i + 1)..]) : null;
+        var connected = new TaskCompletionSource<bool>();
+        var disconnected = new TaskCompletionSource();
+        view.Connected += (_, _) => connected.TrySetResult(true);
+        view.Disconnected += (_, _) => { connected.TrySetResult(false); disconnected.TrySetResult(); };
+        view.Log += (_, type, text) => Console.Error.WriteLine($"{type}: {text}");
+        view.MonitoringUpdated += (_, _) => Console.Error.WriteLine($"cpu {view.CpuLoad:P0}, memory {view.MemLoad:P0}, swap {view.SwapLoad:P0}");
+        view.Interactive += (_, question) =>
+        {
+            Console.Error.Write($"{question.Prompt} ");
+            question.Response = Console.ReadLine();
+        };
+        view.SshServerAuthentication += (_, code, fingerprint) =>
+        {
+            Console.Error.Write($"{code} host key SHA256:{fingerprint}; remember (r), this time (o) or refuse (n)? ");
+            return Console.ReadLine() switch
+            {
+                "r" => SshServerAuthenticationResponse.SSH_SERVER_AUTHENTICATION_REMEMBER,
+                "o" => SshServerAuthenticationResponse.SSH_SERVER_AUTHENTICATION_ONE_TIME,
+                _ => SshServerAuthenticationResponse.SSH_SERVER_AUTHENTICATION_ABORT
+            };
+        };
+        view.Connect();
+        if (await connected.Task && view.Command == null)
+        {
+            while (!disconnected.Task.IsCompleted && await Task.Run(Console.In.ReadLineAsync) is { } line)
+            {
+                view.SendText(line + "\r");
+            }
+
+            view.SendText("exit\r");
+        }
+
+        await disconnected.Task;
+        Console.Write(view.GetScreenText());
+        if (view.DisconnectionReason != CompletionCode.SUCCESS)
+        {
+            Console.Error.WriteLine($"failed: {DaldevelProtocolsHelper.StringFromError(view.DisconnectionReason)}");
+            return 1;
+        }
+
+        break;
+    }
+    case "scp":
+    {
+        var options = new Dictionary<string, string>();
+        var i = 0;
+        for (; a[i].StartsWith("--"); i++)
+        {
+            options[a[i][2..]] = a[++i];
+        }
+
+        var at = a[i].Split('@', 2);
+        var hostPort = at[1].Split(':');
+        var operation = a[i + 1];
+        var rest = a[(i + 2)..];
+        DaldevelProtocols.SshKnownHostsPath = options.GetValueOrDefault("known-hosts");
+        var connected = new TaskCompletionSource<bool>();
+        var completed = new TaskCompletionSource<Transfer>();
+        var upper = new Upper(callback =>
+        {
+            switch (callback)
+            {
+                case CallbackLog log:
+                    Console.Error.WriteLine($"{log.Type}: {log.Text}");
+                    break;
+                case CallbackInteractive question:
+                    Console.Error.Write($"{question.Interactive.Prompt} ");
+                    question.Interactive.Response = Console.ReadLine();
+                    break;
+                case CallbackSshServerAuthentication authentication:
+                    Console.Error.Write($"{authentication.Code} host key SHA256:{authentication.FingerPrint}; remember (r), this time (o) or refuse (n)? ");
+                    authentication.Response = Console.ReadLine() switch
+                    {
+                        "r" => SshServerAuthenticationResponse.SSH_SERVER_AUTHENTICATION_REMEMBER,
+                        "o" => SshServerAuthenticationResponse.SSH_SERVER_AUTHENTICATION_ONE_TIME,
+                        _ => SshServerAuthenticationResponse.SSH_SERVER_AUTHENTICATION_ABORT
+                    };
+                    break;
+                case CallbackResult result:
+                    Console.Error.WriteLine($"failed: {DaldevelProtocolsHelper.StringFromError(result.Result)}");
+                    break;
+                case CallbackCompleted transfer:
+                    completed.TrySetResult(transfer.Transfer);
+                    break;
+                case { MethodId: Callback.Method.CONNECTED or Callback.Method.DISCONNECTED }:
+                    connected.TrySetResult(callback.MethodId == Callback.Method.CONNECTED);
+                    break;
+            }
+        });
+        upper.SetSshAlgorithms(new SshAlgorithms());
+        upper.SetString(CommonProperty.USER, at[0]);
+        upper.SetString(CommonProperty.HOST_NAME, hostPort[0]);
+        upper.SetString(CommonProperty.HOST_ADDRESS, hostPort[0]);
+        upper.SetValue(CommonProperty.PORT, hostPort.Length > 1 ? int.Parse(hostPort[1]) : 22);
+        upper.SetValue(CommonProperty.TIMEOUT, 30);
+        upper.SetString(CommonProperty.PASSWORD, options.GetValueOrDefault("password"));
+        upper.SetString(CommonProperty.SSH_KEY_FILE_PATH, options.GetValueOrDefault("key"));
+        var scp = new Scp(upper);
+        scp.Connect(null);
+        if (!await connected.Task)
+        {
+            return 1;
+        }
+
+        Transfer transfer = operation switch
+        {
+            "ls" => scp.QueryList(rest[0]),
+            "get" => scp.Get(rest[..^1], rest[^1], TransferMode.TRANSFER_MODE_OVERWRITE),
+            "put" => scp.Put(rest[..^1], rest[^1], TransferMode.TRANSFER_MODE_OVERWRITE),
+            _ => throw new ArgumentException($"unknown operation {operation}")
+        };
+        var done = new ScpResult(await completed.Task);
+        foreach (var item in done.List ?? [])
+        {
+            Console.WriteLine($"{(item.IsDirectory ? "d" : "-")} {item.Size,12} {item.LastModified:u} {item.Name}");
+        }
+
+        foreach (var item in done.Details ?? [])
+        {
+            Console.WriteLine($"{item.Name}: {DaldevelProtocolsHelper.StringFromError(item.Result)}");
+        }
+
+        scp.Disconnect();
+        if (done.Result != CompletionCode.SUCCESS)
+        {
+            Console.Error.WriteLine($"failed: {DaldevelProtocolsHelper.StringFromError(done.Result)}");
+            return 1;
+        }
+
+        break;
     }
     default:
         Console.Error.WriteLine($"unknown command {args[0]}");
