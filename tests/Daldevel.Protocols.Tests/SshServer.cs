@@ -8,7 +8,7 @@ namespace Daldevel.Protocols.Tests;
 // temporary folder, and a user made for the tests (password, sudo, home in the folder).
 public sealed class SshServer : IDisposable
 {
-    public const string User = "dldssh";
+    public static readonly string User = $"dldssh{Environment.ProcessId}";
     public readonly string Password = "pw" + Guid.NewGuid().ToString("N")[..12];
     public readonly string Folder = Directory.CreateTempSubdirectory("dldssh").FullName;
     public string Home => Path.Combine(Folder, "home");

@@ -1,6 +1,8 @@
 using AppKit;
 using CoreGraphics;
 using Xunit;
+using Daldevel.Protocols;
+using Daldevel.Protocols.Tests;
 using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Managers;
 
@@ -54,6 +56,51 @@ public class SendKeyTests
         // Ctrl is held while A goes down and up.
         var last = events.TakeLast(4).Select(e => (e.VirtualKey, e.KeyDown)).ToArray();
         Assert.Equal(new (ushort, bool)[] { (0x3B, true), (0x00, true), (0x00, false), (0x3B, false) }, last);
+    }
+
+    [Fact]
+    public async Task MacrosAreTypedIntoTheSessionsTerminal()
+    {
+        using var server = new SshServer();
+        using var settings = new Settings();
+        ConnectionEngine engine = EventTests.Open(settings);
+        var entry = new Connection { Name = "shell", ConnectionType = ConnectionType.SSH, Url = "127.0.0.1", AllowPasswordVariable = true };
+        entry.Credentials.UserName = SshServer.User;
+        entry.Credentials.Password = server.Password;
+        ConnectionManager.SaveConnection(engine, entry);
+
+        var view = new XtermSsh
+        {
+            Host = "127.0.0.1", Port = server.Port, User = SshServer.User, Password = new SecretString(server.Password),
+            Timeout = 20, FixedCellCount = new CellCount(80, 24)
+        };
+        var connected = new TaskCompletionSource(TaskCreationOptions.RunContinuationsAsynchronously);
+        view.Connected += (_, _) => connected.TrySetResult();
+        Assert.True(view.Connect());
+        var watcher = new ConnectionWatcher(engine, entry) { Terminal = view };
+        try
+        {
+            await connected.Task.WaitAsync(TimeSpan.FromSeconds(20));
+            OpenedConnectionManager.AddOpenedConnection(watcher);
+
+            SendKeyManager.Send(engine, "echo typed-$USERNAME$", 50, 0, entry, true);
+            SendKeyManager.SendToTerminal(engine, new[] { new TerminalMacro { Macro = "echo $PASSWORD$ | tr a-z A-Z" } }, 500, entry, true);
+
+            var deadline = DateTime.UtcNow.AddSeconds(20);
+            string screen;
+            while (!(screen = view.GetScreenText()).Contains("\n" + server.Password.ToUpperInvariant()) && DateTime.UtcNow < deadline)
+            {
+                await Task.Delay(50);
+            }
+            Assert.Contains("\ntyped-" + SshServer.User, screen);
+            Assert.Contains("\n" + server.Password.ToUpperInvariant(), screen);
+        }
+        finally
+        {
+            watcher.Close();
+            view.Disconnect();
+        }
+        Assert.False(DaldevelTerminalManager.IsTerminalScriptSupported(entry));
     }
 
     // The text typed: characters as such, other keys as [hex code], each once for its key down.

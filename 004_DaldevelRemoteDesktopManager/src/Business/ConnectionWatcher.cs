@@ -1,5 +1,4 @@
 using System;
-using Daldevel.RemoteDesktopManager.Managers;
 
 namespace Daldevel.RemoteDesktopManager.Business
 {
@@ -35,7 +34,7 @@ namespace Daldevel.RemoteDesktopManager.Business
         /// <summary>
         /// The built-in terminal of the session, for the sessions that have one.
         /// </summary>
-        public ITerminalScriptTarget Terminal { get; set; }
+        public Daldevel.Protocols.Xterm Terminal { get; set; }
 
         public void UpdateConnection(Connection connection)
         {

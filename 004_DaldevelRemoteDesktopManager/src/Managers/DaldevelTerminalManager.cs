@@ -1,18 +1,9 @@
+using System.Threading;
+using Daldevel.Protocols;
 using Daldevel.RemoteDesktopManager.Business;
 
 namespace Daldevel.RemoteDesktopManager.Managers
 {
-    /// <summary>
-    /// A session's built-in terminal, as far as scripts typed into it go.
-    /// </summary>
-    public interface ITerminalScriptTarget
-    {
-        /// <summary>
-        /// Sends each command followed by Enter, waiting the delay (milliseconds) between two of them.
-        /// </summary>
-        void ExecuteScript(string[] commands, int delay);
-    }
-
     public static class DaldevelTerminalManager
     {
         /// <summary>
@@ -23,15 +14,25 @@ namespace Daldevel.RemoteDesktopManager.Managers
             return connection != null && OpenedConnectionManager.Find(connection.ID)?.Terminal != null;
         }
 
+        /// <summary>
+        /// Types each command followed by Enter into the session's terminal, waiting the delay (milliseconds) before each.
+        /// </summary>
         public static void ExecuteTerminalScript(ConnectionEngine engine, Connection connection, string[] commands, int delay)
         {
-            ITerminalScriptTarget terminal = connection == null ? null : OpenedConnectionManager.Find(connection.ID)?.Terminal;
+            Xterm terminal = connection == null ? null : OpenedConnectionManager.Find(connection.ID)?.Terminal;
             if (terminal == null)
             {
                 LogManager.LogError($"No terminal is open for {connection?.Name}");
                 return;
             }
-            terminal.ExecuteScript(commands, delay);
+            ThreadManager.ExecuteInBackground(dummyObject =>
+            {
+                foreach (var command in commands)
+                {
+                    Thread.Sleep(delay);
+                    terminal.SendText(command + "\r");
+                }
+            });
         }
     }
 }
