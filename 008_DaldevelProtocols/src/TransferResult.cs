@@ -63,11 +63,6 @@ namespace Daldevel.Protocols
                         }
                         break;
                     }
-                    case TransferCommand transferCommand:
-                    {
-                        Reply = transferCommand.reply;
-                        break;
-                    }
                     default:
                     {
                         CommandType = ResultType.Empty;
@@ -92,9 +87,6 @@ namespace Daldevel.Protocols
         public CompletionCode Result { get; }
 
         public string Reply { get; }
-
-        internal IntPtr Buffer { get; }
-
 
         public IDaldevelProtocolsResultListItem[] GetList()
         {
