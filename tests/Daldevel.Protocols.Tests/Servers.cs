@@ -119,7 +119,7 @@ public sealed class ProxyServers : IDisposable
               from: 127.0.0.1/32 to: 0.0.0.0/0
             }
             """);
-        Start("/usr/sbin/danted", $"-f {folder}/danted.conf -p {folder}/danted.pid", SocksPort);
+        Start(processes, "/usr/sbin/danted", $"-f {folder}/danted.conf -p {folder}/danted.pid", SocksPort);
 
         HttpPort = FreePort();
         File.WriteAllText(Path.Combine(folder, "tinyproxy.conf"), $"""
@@ -130,7 +130,7 @@ public sealed class ProxyServers : IDisposable
             Timeout 30
             BasicAuth {HttpUser} {Password}
             """);
-        Start("/usr/bin/tinyproxy", $"-d -c {folder}/tinyproxy.conf", HttpPort);
+        Start(processes, "/usr/bin/tinyproxy", $"-d -c {folder}/tinyproxy.conf", HttpPort);
     }
 
     public static int FreePort()
@@ -149,7 +149,8 @@ public sealed class ProxyServers : IDisposable
         return process.ExitCode;
     }
 
-    private void Start(string file, string arguments, int port)
+    // Starts a server process kept in the list and waits for it to listen on the TCP port (0: none).
+    public static void Start(List<Process> processes, string file, string arguments, int port)
     {
         var process = Process.Start(new ProcessStartInfo(file, arguments) { RedirectStandardOutput = true, RedirectStandardError = true })!;
         process.OutputDataReceived += (_, _) => { };
@@ -157,7 +158,7 @@ public sealed class ProxyServers : IDisposable
         process.BeginOutputReadLine();
         process.BeginErrorReadLine();
         processes.Add(process);
-        if (!Listens(port))
+        if (port != 0 && !Listens(port))
         {
             throw new InvalidOperationException($"{file} does not listen on {port}");
         }

@@ -14,19 +14,7 @@ public abstract class TestServer : IDisposable
     // The servers run as other users, who need to reach the folders below.
     protected TestServer() => File.SetUnixFileMode(Folder, (UnixFileMode)0b111_101_101);
 
-    protected void Start(string file, string arguments, int tcpPort)
-    {
-        var process = Process.Start(new ProcessStartInfo(file, arguments) { RedirectStandardOutput = true, RedirectStandardError = true })!;
-        process.OutputDataReceived += (_, _) => { };
-        process.ErrorDataReceived += (_, _) => { };
-        process.BeginOutputReadLine();
-        process.BeginErrorReadLine();
-        processes.Add(process);
-        if (tcpPort != 0 && !ProxyServers.Listens(tcpPort))
-        {
-            throw new InvalidOperationException($"{file} does not listen on {tcpPort}");
-        }
-    }
+    protected void Start(string file, string arguments, int tcpPort) => ProxyServers.Start(processes, file, arguments, tcpPort);
 
     public string Write(string relativePath, string text)
     {
