@@ -122,7 +122,6 @@ public sealed class FtpTests(FtpServer server, ProxyServers proxies) : IClassFix
         // A paused download goes on where it stopped (REST) once unpaused.
         var big = new string('x', 3_000_000) + "end";
         server.Write("conflict/big.txt", big);
-        client.TransferBufferSize = 65536;
         var memory = new byte[big.Length];
         var paused = client.Download($"{server.Root}/conflict/big.txt", memory);
         client.PauseTransfer(paused);
