@@ -83,8 +83,6 @@ namespace Daldevel.Protocols
             }
         }
 
-        public CellCount TerminalSize => buffer.CellCount;
-
         public IDictionary<string, string> Env { get; set; }
 
         public string HomeDirectory { get; set; }

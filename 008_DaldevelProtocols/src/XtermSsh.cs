@@ -52,7 +52,6 @@ namespace Daldevel.Protocols
 		/// Run instead of a shell.
 		/// </summary>
 		public string Command { get; set; }
-		public string TerminalType { get; set; }
 
 		/// <summary>
 		/// Sent as LANG (e.g. "fr-FR" gives fr_FR.UTF-8), unless Env holds LANG.
@@ -73,15 +72,9 @@ namespace Daldevel.Protocols
 		public List<(string Remote, string Local)> RemoteForwards { get; } = new List<(string, string)>();
 
 		public bool IsMonitoring { get; set; }
-		public int MonitoringInterval { get; set; } = 1;
 		public float CpuLoad { get; private set; }
 		public float MemLoad { get; private set; }
 		public float SwapLoad { get; private set; }
-
-		/// <summary>
-		/// Set before Connect to share the session's connection with an SftpClient (SftpClient.SetLink).
-		/// </summary>
-		public SftpLink SftpLink { get; set; }
 
 		#region Construct/Destruct
 		public XtermSsh( IntPtr handle ) : base( handle )
@@ -121,7 +114,7 @@ namespace Daldevel.Protocols
 
 			try {
 				ssh = new SshClient( terminal, upper );
-				ssh.Connect( SftpLink );
+				ssh.Connect( null );
 			} catch( Exception ex ) {
 				DisconnectionReason = (CompletionCode) ex.HResult;
 				ssh = null;
@@ -349,12 +342,10 @@ namespace Daldevel.Protocols
 			upper.SetValue( 27, X11Forwarding );
 			upper.SetString( 36, X11Display );
 			upper.SetString( 35, XAuthorityPath );
-			upper.SetString( 39, TerminalType );
 			upper.SetString( 41, Command );
 			upper.SetString( 62, MakeEnvString() );
 			upper.SetString( 67, string.IsNullOrEmpty( Language ) ? null : Language );
 			upper.SetValue( 58, IsMonitoring );
-			upper.SetValue( 59, MonitoringInterval );
 			upper.IsAuthOnTerminal = InteractiveAuthOnTerminal;
 			upper.IsLogToTerminal = LogToTerminal;
 			upper.VerboseLevel = VerboseLevel;

@@ -12,8 +12,6 @@ internal partial class Terminal
     private bool isPromptEcho;
     private KeyTranslation.KeyTranslator[] keyMap = Array.Empty<KeyTranslation.KeyTranslator>();
 
-    public bool IsBracketedPaste => isBracketedPaste;
-
     public void SetKeyMap(IEnumerable<TerminalKeyMap>? maps)
     {
         keyMap = maps == null

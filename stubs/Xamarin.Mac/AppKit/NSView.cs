@@ -32,8 +32,6 @@ namespace AppKit
             }
         }
 
-        public virtual CGRect Bounds => new CGRect(0, 0, frame.Width, frame.Height);
-
         public virtual bool NeedsDisplay { get; set; }
 
         public virtual void SetFrameSize(CGSize newSize)

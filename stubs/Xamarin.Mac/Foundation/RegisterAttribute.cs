@@ -7,10 +7,6 @@ namespace Foundation
     [AttributeUsage(AttributeTargets.Class)]
     public class RegisterAttribute : Attribute
     {
-        public RegisterAttribute()
-        {
-        }
-
         public RegisterAttribute(string name)
         {
             Name = name;
