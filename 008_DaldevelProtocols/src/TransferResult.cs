@@ -5,7 +5,7 @@ using Daldevel.Protocols.Core;
 
 namespace Daldevel.Protocols
 {
-    // What FtpResult, TftpResult and WebDavResult share: a transfer's outcome, its items and its listing.
+    // What SftpResult, FtpResult, TftpResult and WebDavResult share: a transfer's outcome, its items and its listing.
     public abstract class TransferResult : IDaldevelProtocolsResult
     {
         internal TransferResult(Transfer transfer, Func<BaseTransferItem> newItem)
@@ -61,6 +61,11 @@ namespace Daldevel.Protocols
                             Details[i].Result = item.result;
                             Details[i].IsDirectory = item.isDirectory;
                         }
+                        break;
+                    }
+                    case TransferCommand transferCommand:
+                    {
+                        Reply = transferCommand.reply;
                         break;
                     }
                     default:
