@@ -277,6 +277,9 @@ namespace Daldevel.Protocols
 
     public delegate string GetLocalizedStringDelegate(string stringId);
 
+    public delegate void SessionTimeEventHandler(object sender, long time);
+    public delegate void PlaySizeChangeHandler(object sender, int width, int height);
+
     public enum BoldText
     {
         /// <summary>

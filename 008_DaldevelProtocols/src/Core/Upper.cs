@@ -725,6 +725,10 @@ internal partial class Upper
         return values.GetValueOrDefault(Helper.IndexedId(valueId, index));
     }
 
+    // SerialClient reads its ids as uint (PropertyId.SERIAL_*).
+    public string? String(uint stringId, int index = 0) => String((int)stringId, index);
+    public long Value(uint valueId, int index = 0) => Value((int)valueId, index);
+
     // Wait until the session is cancelled.
     public async Task WaitCancelAsync()
     {
