@@ -47,6 +47,11 @@ if (args.Length < 1)
                  --xauthority <file> -L <host:port=host:port> -D <host:port> -R <host:port=host:port> (remote listens)
                  --env <NAME=value> --lang <culture> --size <columns>x<rows> --monitor --known-hosts <file> --verbose <level>
                  lines on standard input are typed into the session, then exit; the screen is printed at the end
+          telnet [options] <[user@]host[:port]>   a terminal session (XtermTelnet); the user name and password are typed
+                 at the server's prompts: --password <p> --user-prompt <text> (default "login: ")
+                 --password-prompt <text> (default "Password: ") --term <type> --size <columns>x<rows>
+                 --proxy <socks4|socks5|http|telnet>:<host>:<port>[:<user>:<password>] --proxy-command <text> --verbose <level>
+                 lines on standard input are typed into the session; the screen is printed at the end
           scp [--password <p>] [--key <file>] [--known-hosts <file>] <user@host[:port]> <operation> [arguments]
                  ls <dir> | get <remote>... <local-dir> | put <local>... <remote-dir>   (the SCP engine: scp -f/-t, ls -l)
         """);
@@ -665,6 +670,79 @@ switch (args[0])
             }
 
             view.SendText("exit\r");
+        }
+
+        await disconnected.Task;
+        Console.Write(view.GetScreenText());
+        if (view.DisconnectionReason != CompletionCode.SUCCESS)
+        {
+            Console.Error.WriteLine($"failed: {DaldevelProtocolsHelper.StringFromError(view.DisconnectionReason)}");
+            return 1;
+        }
+
+        break;
+    }
+    case "telnet":
+    {
+        var view = new XtermTelnet { LogToTerminal = false, UserPrompt = "login: ", PasswordPrompt = "Password: " };
+        var i = 0;
+        for (; i < a.Length && a[i].StartsWith('-'); i++)
+        {
+            switch (a[i])
+            {
+                case "--password": view.Password = new SecretString(a[++i]); break;
+                case "--user-prompt": view.UserPrompt = a[++i]; break;
+                case "--password-prompt": view.PasswordPrompt = a[++i]; break;
+                case "--term": view.TerminalType = a[++i]; break;
+                case "--size": view.FixedCellCount = new CellCount(int.Parse(a[++i].Split('x')[0]), int.Parse(a[i].Split('x')[1])); break;
+                case "--proxy":
+                {
+                    var proxy = a[++i].Split(':');
+                    view.ProxyType = proxy[0] switch
+                    {
+                        "socks4" => ProxyType.PROXY_TYPE_SOCKS4,
+                        "socks5" => ProxyType.PROXY_TYPE_SOCKS5,
+                        "http" => ProxyType.PROXY_TYPE_HTTP,
+                        "telnet" => ProxyType.PROXY_TYPE_TELNET,
+                        _ => throw new ArgumentException($"unknown proxy type {proxy[0]}")
+                    };
+                    view.ProxyHost = proxy[1];
+                    view.ProxyPort = int.Parse(proxy[2]);
+                    view.ProxyUser = proxy.Length > 3 ? proxy[3] : null;
+                    view.ProxyPassword = proxy.Length > 4 ? new SecretString(proxy[4]) : null;
+                    break;
+                }
+                case "--proxy-command": view.ProxyConnectCommand = a[++i]; break;
+                case "--verbose": view.VerboseLevel = int.Parse(a[++i]); break;
+                default: throw new ArgumentException($"unknown option {a[i]}");
+            }
+        }
+
+        var at = a[i].Split('@', 2);
+        var hostPort = at[^1].Split(':');
+        view.User = at.Length > 1 ? at[0] : null;
+        view.Host = hostPort[0];
+        view.Port = hostPort.Length > 1 ? int.Parse(hostPort[1]) : 23;
+        var connected = new TaskCompletionSource<bool>();
+        var disconnected = new TaskCompletionSource();
+        view.Connected += (_, _) => connected.TrySetResult(true);
+        view.Disconnected += (_, _) => { connected.TrySetResult(false); disconnected.TrySetResult(); };
+        view.Log += (_, type, text) => Console.Error.WriteLine($"{type}: {text}");
+        view.Interactive += (_, question) =>
+        {
+            Console.Error.Write($"{question.Prompt} ");
+            question.Response = Console.ReadLine();
+        };
+        view.Connect();
+        if (await connected.Task)
+        {
+            while (!disconnected.Task.IsCompleted && await Task.Run(Console.In.ReadLineAsync) is { } line)
+            {
+                view.SendText(line + "\r");
+            }
+
+            await Task.WhenAny(disconnected.Task, Task.Delay(2000));
+            view.Disconnect();
         }
 
         await disconnected.Task;

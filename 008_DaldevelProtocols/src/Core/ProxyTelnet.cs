@@ -90,7 +90,7 @@ internal class ProxyTelnet : Connection
         string host = this.host ?? this.ipAddress.ToString();
         var contentCommand = new WorkBuffer(100);
 
-        string preconnectRequest = this.upper.String(26, 0);
+        string preconnectRequest = this.upper.NeedCommand(26);
 
         if (string.IsNullOrEmpty(preconnectRequest))
         {
