@@ -145,6 +145,14 @@ internal class SerialClient
     {
         private System.IO.Ports.SerialPort port = new System.IO.Ports.SerialPort();
 
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+                port.Dispose();
+
+            base.Dispose(disposing);
+        }
+
         public override void Flush()
         {
             port.BaseStream.Flush();
