@@ -58,6 +58,9 @@ namespace Daldevel.Protocols
         [DllImport("/usr/lib/system/libsystem_kernel.dylib", EntryPoint = "__ioctl", SetLastError = true)]
         static extern int ioctl(int fd, nuint request, ref Winsize winsize);
 
+        [DllImport("libc", EntryPoint = "ioctl", SetLastError = true)]
+        static extern int ioctlLinux(int fd, nuint request, ref Winsize winsize);
+
         public LocalTerminal(Terminal pTerminal, Upper pUpper)
         {
             _upper = pUpper;
@@ -86,6 +89,8 @@ namespace Daldevel.Protocols
 
         private const nuint TIOCSWINSZ = 0x80087467; // Window size
 
+        private const nuint TIOCSWINSZ_LINUX = 0x5414;
+
         private const ulong TIOCSCTTY = 0x20007484; // Make controlling terminal
 
         void SizeCallback(uint width, uint heigth)
@@ -97,7 +102,7 @@ namespace Daldevel.Protocols
                 ws_row = (ushort) heigth,
                 ws_col = (ushort) width
             };
-            int res = ioctl(_MasterPty, TIOCSWINSZ, ref win);
+            int res = OperatingSystem.IsLinux() ? ioctlLinux(_MasterPty, TIOCSWINSZ_LINUX, ref win) : ioctl(_MasterPty, TIOCSWINSZ, ref win);
             if (res != 0)
             {
                 int err = Marshal.GetLastWin32Error();
@@ -182,7 +187,7 @@ namespace Daldevel.Protocols
 
                 _terminal.SetServer(new FileStream(_MasterPty, FileAccess.Write),
                                     (width, height) => { SizeCallback((uint)width, (uint)height); });
-
+                _upper.Connected();
 
                 await Task.Delay(100);
                 await StreamerTaskAsync(new FileStream(_MasterPty, FileAccess.Read));

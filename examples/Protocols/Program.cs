@@ -47,6 +47,12 @@ if (args.Length < 1)
                  --xauthority <file> -L <host:port=host:port> -D <host:port> -R <host:port=host:port> (remote listens)
                  --env <NAME=value> --lang <culture> --size <columns>x<rows> --monitor --known-hosts <file> --verbose <level>
                  lines on standard input are typed into the session, then exit; the screen is printed at the end
+          local [--shell <path>] [--home <dir>] [--env <NAME=value>] [--size <columns>x<rows>]
+                 a local shell on a pty (XtermLocal); lines on standard input are typed into it, then exit
+          serial [options] <line>   a serial terminal session (XtermSerial) on the device, e.g. /dev/ttyUSB0
+                 options: --baud <rate> --data-bits <5-8> --stop-bits <2: one, 3: one and a half, 4: two>
+                 --parity <none|odd|even|mark|space> --flow <none|xonxoff|rtscts|dsrdtr> --size <columns>x<rows>
+                 lines on standard input are sent with a carriage return; at their end the screen is printed
           scp [--password <p>] [--key <file>] [--known-hosts <file>] <user@host[:port]> <operation> [arguments]
                  ls <dir> | get <remote>... <local-dir> | put <local>... <remote-dir>   (the SCP engine: scp -f/-t, ls -l)
         """);
@@ -665,6 +671,79 @@ switch (args[0])
             }
 
             view.SendText("exit\r");
+        }
+
+        await disconnected.Task;
+        Console.Write(view.GetScreenText());
+        if (view.DisconnectionReason != CompletionCode.SUCCESS)
+        {
+            Console.Error.WriteLine($"failed: {DaldevelProtocolsHelper.StringFromError(view.DisconnectionReason)}");
+            return 1;
+        }
+
+        break;
+    }
+    case "local":
+    case "serial":
+    {
+        Xterm view = args[0] == "local" ? new XtermLocal { Env = new Dictionary<string, string>() } : new XtermSerial();
+        var local = view as XtermLocal;
+        var serial = view as XtermSerial;
+        view.LogToTerminal = false;
+        var i = 0;
+        for (; i < a.Length && a[i].StartsWith('-'); i++)
+        {
+            switch (a[i])
+            {
+                case "--shell": view.Shell = a[++i]; break;
+                case "--home": view.HomeDirectory = a[++i]; break;
+                case "--env": view.Env[a[++i].Split('=', 2)[0]] = a[i].Split('=', 2)[1]; break;
+                case "--baud": view.BaudRate = int.Parse(a[++i]); break;
+                case "--data-bits": view.DataBitCount = int.Parse(a[++i]); break;
+                case "--stop-bits": view.StopBitCount = int.Parse(a[++i]); break;
+                case "--parity": view.Parity = Enum.Parse<SerialParity>(a[++i], true); break;
+                case "--flow": view.FlowControl = Enum.Parse<SerialFlowControl>(a[++i], true); break;
+                case "--size": view.FixedCellCount = new CellCount(int.Parse(a[++i].Split('x')[0]), int.Parse(a[i].Split('x')[1])); break;
+                case "--verbose": view.VerboseLevel = int.Parse(a[++i]); break;
+                default: throw new ArgumentException($"unknown option {a[i]}");
+            }
+        }
+
+        view.SerialLine = serial != null ? a[i] : null;
+        var connected = new TaskCompletionSource<bool>();
+        var disconnected = new TaskCompletionSource();
+        EventHandler onConnected = (_, _) => connected.TrySetResult(true);
+        EventHandler onDisconnected = (_, _) => { connected.TrySetResult(false); disconnected.TrySetResult(); };
+        view.Log += (_, type, text) => Console.Error.WriteLine($"{type}: {text}");
+        if (local != null)
+        {
+            local.Connected += onConnected;
+            local.Disconnected += onDisconnected;
+            local.Connect();
+        }
+        else
+        {
+            serial!.Connected += onConnected;
+            serial.Disconnected += onDisconnected;
+            serial.Connect();
+        }
+
+        if (await connected.Task)
+        {
+            while (!disconnected.Task.IsCompleted && await Task.Run(Console.In.ReadLineAsync) is { } line)
+            {
+                view.SendText(line + "\r");
+            }
+
+            if (local != null)
+            {
+                local.SendText("exit\r");
+            }
+            else
+            {
+                await Task.Delay(500);
+                serial!.Disconnect();
+            }
         }
 
         await disconnected.Task;
