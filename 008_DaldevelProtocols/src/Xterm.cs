@@ -58,6 +58,11 @@ namespace Daldevel.Protocols
 
         public event EventHandler TitleChanged;
 
+        /// <summary>
+        /// A session recorded into memory has new data for GetRecordData.
+        /// </summary>
+        public event EventHandler NewRecordData;
+
         public CompletionCode DisconnectionReason { get; protected set; }
 
         public SyntaxColoring SyntaxColoring { get; } = new SyntaxColoring();
@@ -103,6 +108,13 @@ namespace Daldevel.Protocols
 
         public long PlayerTotalTime { get; protected set; }
 
+        /// <summary>
+        /// The next session is recorded in this format, into RecordPath, or into memory when RecordPath is empty.
+        /// </summary>
+        public RecordFormat RecordFormat { get; set; }
+
+        public string RecordPath { get; set; }
+
         public string SerialLine { get; set; }
 
         public int BaudRate { get; set; }
@@ -131,6 +143,14 @@ namespace Daldevel.Protocols
         public void SendText(string text, bool isPaste = false)
         {
             terminal.SendText(text, isPaste);
+        }
+
+        /// <summary>
+        /// What the session recorded into memory since the last call.
+        /// </summary>
+        public byte[] GetRecordData()
+        {
+            return terminal.Recorder?.GetData() ?? Array.Empty<byte>();
         }
 
         /// <summary>
@@ -209,6 +229,8 @@ namespace Daldevel.Protocols
         {
             upper.Terminal = terminal;
             upper.SetValue(23, (long)InternetProtocol);
+            upper.SetString(CommonProperty.RECORD_PATH, RecordPath);
+            upper.SetValue(CommonProperty.RECORD_FORMAT, (long)RecordFormat);
         }
 
         protected void ShowCursor(bool isOn)
@@ -240,6 +262,7 @@ namespace Daldevel.Protocols
 
         protected virtual void OnNewRecordData()
         {
+            NewRecordData?.Invoke(this, EventArgs.Empty);
         }
 
         protected virtual void OnSequenceComplete(CompletionCode result)

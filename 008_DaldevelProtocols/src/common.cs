@@ -280,6 +280,17 @@ namespace Daldevel.Protocols
     public delegate void SessionTimeEventHandler(object sender, long time);
     public delegate void PlaySizeChangeHandler(object sender, int width, int height);
 
+    /// <summary>
+    /// How a terminal view records its session (Xterm.RecordFormat): not at all, in the binary chunk format that
+    /// the player reads, or as an asciicast (v2).
+    /// </summary>
+    public enum RecordFormat
+    {
+        NONE,
+        STANDARD,
+        ASCIINEMA
+    }
+
     public enum BoldText
     {
         /// <summary>

@@ -26,6 +26,7 @@ internal static partial class CommonProperty
     public const int JUMP_0_HOST_PASSWORD = 33;
     public const int SERVER_COMMAND = 41;
     public const int GSSAPI_SERVER_NAME = 43;
+    public const int RECORD_PATH = 48;
     public const int SERIAL_PORT_NAME = 50;
     public const int TERMINAL_SHELL = 53;
     public const int SMARTCARD_METHOD = 54;
@@ -55,6 +56,7 @@ internal static partial class CommonProperty
     public const int JUMP_0_PORT = 24;
     public const int PING_INTERVAL = 26;
     public const int SERIAL_FLOW_CONTROL = 29;
+    public const int RECORD_FORMAT = 31;
     public const int SERIAL_PARITY = 43;
     public const int GSSAPI_AUTH = 44;
     public const int GSSAPI_DELEGATE_CREDS = 45;

@@ -13,6 +13,7 @@ internal partial class Terminal : ITerminalLink
     private Task sendTask = Task.CompletedTask;
     private CellCount serverSize;
     private int pauseCount;
+    private TerminalRecorder? recorder;
 
     public Terminal(TerminalBuffer buffer, Upper? upper)
     {
@@ -39,6 +40,9 @@ internal partial class Terminal : ITerminalLink
 
     public bool IsParser => true;
 
+    // The recording of the latest session, kept after it ends for the data recorded in memory.
+    public TerminalRecorder? Recorder { get; private set; }
+
     public int LineCountMax
     {
         get => Buffer.LineCountMax;
@@ -61,12 +65,24 @@ internal partial class Terminal : ITerminalLink
 
     public bool IsAutoWrap { get; set; } = true;
 
-    // Prepares for a new session: the modes and the parser start over, the screen stays.
+    // Prepares for a new session: the modes and the parser start over, the screen stays. A record format in the
+    // settings records the session, into the file that they name, else into memory.
     public void Init()
     {
         lock (Buffer)
         {
             Reset();
+
+            recorder?.Stop();
+            string? path = upper?.String(CommonProperty.RECORD_PATH);
+            recorder = (RecordFormat)(upper?.Value(CommonProperty.RECORD_FORMAT) ?? 0) switch
+            {
+                RecordFormat.STANDARD => new TerminalRecorderStandard(path!, upper!),
+                RecordFormat.ASCIINEMA => new TerminalRecorderAsciinema(path!, upper!),
+                _ => null
+            };
+            Recorder = recorder;
+            recorder?.RecordSetup(this);
         }
     }
 
@@ -79,6 +95,7 @@ internal partial class Terminal : ITerminalLink
         lock (Buffer)
         {
             used = Parse(data);
+            recorder?.RecordChunk(Record.ChunkType.TERMINAL_OUTPUT, data.Slice(0, used));
         }
 
         if (used > 0 && pauseCount == 0)
@@ -105,6 +122,12 @@ internal partial class Terminal : ITerminalLink
         if (server == null)
         {
             EndPrompt(null);
+
+            lock (Buffer)
+            {
+                recorder?.Stop();
+                recorder = null;
+            }
         }
         else if (isResized)
         {
@@ -119,6 +142,7 @@ internal partial class Terminal : ITerminalLink
         {
             Buffer.SetSize(width, height);
             Resized();
+            recorder?.RecordSizeChange(width, height);
         }
 
         Action<int, int>? resize;
