@@ -179,6 +179,12 @@ internal class Player
 							}
 						}
 
+						// At the end the time reported is the total, the last event's time may be behind the play time.
+						if (!isPlaying)
+						{
+							continue;
+						}
+
 						ulong dt = data.Time - playTime;
 
 						if (dt < PROGRESS_INTERVAL)
@@ -204,6 +210,7 @@ internal class Player
 		catch (Exception e)
 		{
 			u.LogMessage($"Playback error: {e.Message}");
+			u.SendResult(e);
 		}
 
 		u.Disconnected();
