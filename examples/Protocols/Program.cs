@@ -46,7 +46,10 @@ if (args.Length < 1)
                  options: --password <p> --key <file> --key-password <p> --agent --forward-agent --x11 <display>
                  --xauthority <file> -L <host:port=host:port> -D <host:port> -R <host:port=host:port> (remote listens)
                  --env <NAME=value> --lang <culture> --size <columns>x<rows> --monitor --known-hosts <file> --verbose <level>
+                 --record <file> --record-format <asciicast|standard>   the session recorded into the file
                  lines on standard input are typed into the session, then exit; the screen is printed at the end
+          play [--info] [--seek <ms>] [--max-idle <ms>] <file>   a recording (asciicast or the binary format): its length
+                 and sizes, or played (or shown at a time) in the player view (XtermPlayer); the screen is printed at the end
           scp [--password <p>] [--key <file>] [--known-hosts <file>] <user@host[:port]> <operation> [arguments]
                  ls <dir> | get <remote>... <local-dir> | put <local>... <remote-dir>   (the SCP engine: scp -f/-t, ls -l)
         """);
@@ -625,6 +628,11 @@ switch (args[0])
                 case "--size": view.FixedCellCount = new CellCount(int.Parse(a[++i].Split('x')[0]), int.Parse(a[i].Split('x')[1])); break;
                 case "--known-hosts": DaldevelProtocols.SshKnownHostsPath = a[++i]; break;
                 case "--verbose": view.VerboseLevel = int.Parse(a[++i]); break;
+                case "--record":
+                    view.RecordPath = a[++i];
+                    view.RecordFormat = view.RecordFormat == RecordFormat.NONE ? RecordFormat.ASCIINEMA : view.RecordFormat;
+                    break;
+                case "--record-format": view.RecordFormat = a[++i] == "standard" ? RecordFormat.STANDARD : RecordFormat.ASCIINEMA; break;
                 default: throw new ArgumentException($"unknown option {a[i]}");
             }
         }
@@ -761,6 +769,62 @@ switch (args[0])
         if (done.Result != CompletionCode.SUCCESS)
         {
             Console.Error.WriteLine($"failed: {DaldevelProtocolsHelper.StringFromError(done.Result)}");
+            return 1;
+        }
+
+        break;
+    }
+    case "play":
+    {
+        var view = new XtermPlayer();
+        var seek = -1L;
+        var i = 0;
+        for (; a[i].StartsWith("--"); i++)
+        {
+            switch (a[i])
+            {
+                case "--info":
+                    var info = XtermPlayer.GetSessionInfo(a[^1]);
+                    Console.WriteLine($"{info.TotalTime} ms, {info.InitialSize.W}x{info.InitialSize.H} " +
+                        $"(from {info.MinWidth}x{info.MinHeight} to {info.MaxWidth}x{info.MaxHeight})");
+                    return 0;
+                case "--seek": seek = long.Parse(a[++i]); break;
+                case "--max-idle": view.PlayerMaxIdle = int.Parse(a[++i]); break;
+                default: throw new ArgumentException($"unknown option {a[i]}");
+            }
+        }
+
+        view.PlaybackPath = a[i];
+        var connected = new TaskCompletionSource<bool>();
+        var stopped = new TaskCompletionSource();
+        var disconnected = new TaskCompletionSource();
+        view.Connected += (_, _) => connected.TrySetResult(true);
+        view.Disconnected += (_, _) => { connected.TrySetResult(false); stopped.TrySetResult(); disconnected.TrySetResult(); };
+        view.PlayStopped += (_, _) => stopped.TrySetResult();
+        view.PlaySizeChanged += (_, width, height) => Console.Error.WriteLine($"size {width}x{height}");
+        view.Log += (_, type, text) => Console.Error.WriteLine($"{type}: {text}");
+        view.Connect();
+        if (await connected.Task)
+        {
+            if (seek >= 0)
+            {
+                view.MoveTo(seek);
+                await Task.Delay(500);
+            }
+            else
+            {
+                view.Start();
+                await stopped.Task;
+            }
+
+            view.Disconnect();
+        }
+
+        await disconnected.Task;
+        Console.Write(view.GetScreenText());
+        if (view.DisconnectionReason != CompletionCode.SUCCESS)
+        {
+            Console.Error.WriteLine($"failed: {DaldevelProtocolsHelper.StringFromError(view.DisconnectionReason)}");
             return 1;
         }
 
