@@ -586,7 +586,7 @@ internal class Pkcs11Unix : Pkcs11
 				CompletionCode res = FindKey(session, keyId, out ulong keyHandle);
 				if (res < CompletionCode.SUCCESS)
 				{
-					res = await Login(session);
+					res = await Login(session).ConfigureAwait(false);      // on the thread that took the mutex back
 					if (res < CompletionCode.SUCCESS)
 						throw new FailException(res);
 					loggedIn = true;
