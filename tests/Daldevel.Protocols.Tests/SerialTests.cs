@@ -40,7 +40,7 @@ public sealed class SerialTests : IDisposable
 
     private async Task ConnectsAsync(XtermSerial view)
     {
-        Assert.True(view.Connect());
+        Assert.True(PumpContext.Invoke(view.Connect));
         await Task.WhenAny(connected.Task, disconnected.Task).WaitAsync(Wait);
         Assert.True(connected.Task.IsCompleted, $"not connected: {DaldevelProtocolsHelper.StringFromError(view.DisconnectionReason)}");
         Assert.Equal(ConnectionState.Connected, view.State);
@@ -112,7 +112,7 @@ public sealed class SerialTests : IDisposable
     public async Task MissingLineEndsInError()
     {
         var view = NewView(Path.Combine(folder, "none"));
-        Assert.True(view.Connect());
+        Assert.True(PumpContext.Invoke(view.Connect));
         await disconnected.Task.WaitAsync(Wait);
         Assert.False(connected.Task.IsCompleted);
         Assert.Contains("none", DaldevelProtocolsHelper.StringFromError(view.DisconnectionReason));

@@ -12,6 +12,7 @@ public sealed class PumpContext : SynchronizationContext
 {
     private static readonly object initLock = new();
     private static bool initialized;
+    private static PumpContext? instance;
     private readonly BlockingCollection<(SendOrPostCallback, object?)> queue = new();
 
     private PumpContext()
@@ -38,11 +39,20 @@ public sealed class PumpContext : SynchronizationContext
             }
 
             var previous = Current;
-            SetSynchronizationContext(new PumpContext());
+            SetSynchronizationContext(instance = new PumpContext());
             DaldevelProtocols.Initialize();
             SetSynchronizationContext(previous);
             initialized = true;
         }
+    }
+
+    // Runs the call on the pump thread, as the program calls a view from its UI thread, so a view's own state is
+    // set before its callbacks run.
+    public static T Invoke<T>(Func<T> call)
+    {
+        var result = new TaskCompletionSource<T>();
+        instance!.Post(_ => result.SetResult(call()), null);
+        return result.Task.Result;
     }
 }
 
