@@ -28,7 +28,7 @@ public sealed class LocalShellTests
         var view = new XtermLocal { Shell = "/bin/sh", HomeDirectory = Path.GetTempPath(), FixedCellCount = new CellCount(80, 24) };
         view.Connected += (_, _) => connected.TrySetResult();
         view.Disconnected += (_, _) => disconnected.TrySetResult();
-        Assert.True(PumpContext.Invoke(view.Connect));
+        Assert.True(view.Connect());
         await Task.WhenAny(connected.Task, disconnected.Task).WaitAsync(Wait);
         Assert.True(connected.Task.IsCompleted, $"not connected: {view.DisconnectionReason}");
         Assert.Equal(ConnectionState.Connected, view.State);
