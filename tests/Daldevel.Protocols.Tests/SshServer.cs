@@ -115,7 +115,8 @@ public sealed class SshServer : IDisposable
         if (sshd != null)
         {
             sshd.Kill(true);
-            sshd.WaitForExit();
+            // Bounded: once in a full run the wait never returned although sshd was gone.
+            sshd.WaitForExit(TimeSpan.FromSeconds(10));
             sshd = null;
         }
     }
