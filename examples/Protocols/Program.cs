@@ -41,7 +41,7 @@ if (args.Length < 1)
           tftp <host[:port]> <get <remote>... <local-dir> | put <local>... <remote-dir> | cat <remote> <bytes> | write <remote> <text>>
           webdav [options] <user@host[:port]> <operation> [arguments]
                  the operations of ftp, and cp <remote>... <remote-dir>; options: --password <p> --overwrite --verbose <level>
-                 (a missing password, an unknown certificate and a file that exists are asked on the console)
+                 (a missing password and an unknown certificate are asked on the console; a file that exists is skipped)
           ssh [options] <user@host[:port]> [command]   a terminal session (XtermSsh): the shell, or the command on a pty
                  options: --password <p> --key <file> --key-password <p> --agent --forward-agent --x11 <display>
                  --xauthority <file> -L <host:port=host:port> -D <host:port> -R <host:port=host:port> (remote listens)
@@ -379,6 +379,11 @@ switch (args[0])
         };
         client.FileExist += (_, name) =>
         {
+            if (options.ContainsKey("overwrite"))
+            {
+                return FileExistsResponse.FILE_EXISTS_OVERWRITE_ALL;
+            }
+
             Console.Error.Write($"{name} exists; overwrite (o), skip (s) or abort (a)? ");
             return Console.ReadLine() switch
             {
@@ -398,7 +403,7 @@ switch (args[0])
         }
 
         var cancel = new CancellationTokenSource();
-        var mode = options.ContainsKey("overwrite") ? TransferMode.TRANSFER_MODE_OVERWRITE : TransferMode.TRANSFER_MODE_DETECT_CONFLICTS;
+        var mode = options.ContainsKey("overwrite") ? TransferMode.TRANSFER_MODE_OVERWRITE : TransferMode.TRANSFER_MODE_NORMAL;
         var memory = operation == "cat" ? new byte[int.Parse(rest[1])] : [];
         var result = operation switch
         {

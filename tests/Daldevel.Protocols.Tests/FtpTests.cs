@@ -135,6 +135,34 @@ public sealed class FtpTests(FtpServer server, ProxyServers proxies) : IClassFix
         Directory.Delete(local, true);
     }
 
+    [Fact]
+    public async Task SkippedFilesAreLeftAlone()
+    {
+        server.Write("skip/a.txt", "server");
+        server.Write("skip/m/a.txt", "moved");
+        server.Write("skip/m/c.txt", "moved too");
+        var local = Directory.CreateTempSubdirectory("dldftp").FullName;
+        File.WriteAllText(Path.Combine(local, "a.txt"), "local");
+        using var client = await Connected(server.NewClient());
+        var detect = TransferMode.TRANSFER_MODE_DETECT_CONFLICTS;
+        foreach (var start in new Func<nint>[] { () => client.Download([$"{server.Root}/skip/a.txt"], local, detect),
+            () => client.Upload([Path.Combine(local, "a.txt")], $"{server.Root}/skip", detect),
+            () => client.Move([$"{server.Root}/skip/m/a.txt", $"{server.Root}/skip/m/c.txt"], $"{server.Root}/skip", detect) })
+        {
+            var id = start();
+            Assert.True((await Done(client, id)).IsResumable);
+            Assert.Equal(id, client.ResumeSkipAll(id));
+            Assert.Equal(CompletionCode.FAIL_FILE_DOES_EXIST, (await Done(client, id)).Details[0].Result);
+        }
+
+        Assert.Equal("local", File.ReadAllText(Path.Combine(local, "a.txt")));
+        Assert.Equal("server", File.ReadAllText(Remote("skip/a.txt")));
+        Assert.Equal("moved", File.ReadAllText(Remote("skip/m/a.txt")));
+        Assert.Equal("moved too", File.ReadAllText(Remote("skip/c.txt")));
+        client.Disconnect();
+        Directory.Delete(local, true);
+    }
+
     [Theory]
     [InlineData(ProxyType.PROXY_TYPE_SOCKS5)]
     [InlineData(ProxyType.PROXY_TYPE_HTTP)]
@@ -179,6 +207,7 @@ public sealed class FtpTests(FtpServer server, ProxyServers proxies) : IClassFix
             Assert.Equal(CompletionCode.FTP_FAIL_FILE_UNAVAILABLE, missing.Result);
             var rename = await Done(client, client.Rename($"{server.Root}/missing.txt", "other.txt"));
             Assert.Equal(CompletionCode.FTP_FAIL_FILE_UNAVAILABLE, rename.Result);
+            Assert.Equal(CompletionCode.FTP_FAIL_FILE_UNAVAILABLE, (await Done(client, client.NewDir($"{server.Root}/missing/new"))).Result);
             client.Disconnect();
         }
 

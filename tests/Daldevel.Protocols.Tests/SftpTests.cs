@@ -169,6 +169,7 @@ public sealed class SftpTests(SshServer server, ProxyServers proxies)
         HomeFile("tree/a.txt", "a");
         HomeFile("tree/sub/b.txt", "bb");
         File.SetLastWriteTimeUtc(Path.Combine(server.Home, "hello.txt"), new DateTime(2020, 1, 2, 3, 4, 5, DateTimeKind.Utc));
+        File.SetLastWriteTimeUtc(Path.Combine(server.Home, "tree/sub/b.txt"), new DateTime(2020, 1, 2, 3, 4, 5, DateTimeKind.Utc));
         using var client = await ConnectAsync();
         client.PreserveTime = true;
 
@@ -185,6 +186,7 @@ public sealed class SftpTests(SshServer server, ProxyServers proxies)
             Assert.Equal("hello", File.ReadAllText(Path.Combine(local, "hello.txt")));
             Assert.Equal(new DateTime(2020, 1, 2, 3, 4, 5, DateTimeKind.Utc), File.GetLastWriteTimeUtc(Path.Combine(local, "hello.txt")));
             Assert.Equal("bb", File.ReadAllText(Path.Combine(local, "tree/sub/b.txt")));
+            Assert.Equal(new DateTime(2020, 1, 2, 3, 4, 5, DateTimeKind.Utc), File.GetLastWriteTimeUtc(Path.Combine(local, "tree/sub/b.txt")));
 
             var memory = new byte[5];
             Assert.Equal(CompletionCode.SUCCESS, (await client.DownloadAsync(server.Home + "/hello.txt", memory, null, Cancel(), null)).Result);
@@ -360,6 +362,12 @@ public sealed class SftpTests(SshServer server, ProxyServers proxies)
             await CompletedAsync(client, client.Upload(local + "/a.txt", remote, TransferMode.TRANSFER_MODE_OVERWRITE));
             Assert.Equal("newer", File.ReadAllText(remote + "/a.txt"));
             Assert.Equal(3, asked.Count);
+
+            // A download without a mode asks too (the example's get without --overwrite).
+            File.WriteAllText(local + "/a.txt", "local");
+            Assert.Equal(CompletionCode.SUCCESS, (await client.DownloadAsync([remote + "/a.txt"], local, null, Cancel(), null)).Result);
+            Assert.Equal(4, asked.Count);
+            Assert.Equal("newer", File.ReadAllText(local + "/a.txt"));
         }
         finally
         {

@@ -97,6 +97,40 @@ public sealed class WebDavTests(WebDavServer server) : IClassFixture<WebDavServe
     }
 
     [Fact]
+    public async Task SkippedFilesAreLeftAloneAndFoldersGoWhole()
+    {
+        server.Write("skip/a.txt", "server");
+        server.Write("skip/dir/b.txt", "beta");
+        server.Write("skip/dir/sub/c.txt", "gamma");
+        server.Write("skip/copy/dir/b.txt", "old");
+        server.Write("skip/moved/dir/b.txt", "old");
+        var local = Directory.CreateTempSubdirectory("dlddav").FullName;
+        File.WriteAllText(Path.Combine(local, "a.txt"), "local");
+        using var client = await Connected(server.NewClient());
+        var detect = TransferMode.TRANSFER_MODE_DETECT_CONFLICTS;
+        foreach (var start in new Func<nint>[] { () => client.Download(["/skip/a.txt"], local, detect),
+            () => client.Upload([Path.Combine(local, "a.txt")], "/skip", detect),
+            () => client.Copy(["/skip/dir/"], "/skip/copy", detect), () => client.Move(["/skip/dir/"], "/skip/moved", detect) })
+        {
+            var id = start();
+            Assert.True((await Done(client, id)).IsResumable);
+            Assert.Equal(id, client.ResumeSkipAll(id));
+            Assert.Contains((await Done(client, id)).Details, d => d.Result == CompletionCode.FAIL_FILE_DOES_EXIST);
+        }
+
+        Assert.Equal("local", File.ReadAllText(Path.Combine(local, "a.txt")));
+        Assert.Equal("server", File.ReadAllText(Remote("skip/a.txt")));
+        Assert.Equal("old", File.ReadAllText(Remote("skip/copy/dir/b.txt")));
+        Assert.Equal("gamma", File.ReadAllText(Remote("skip/copy/dir/sub/c.txt")));
+        Assert.Equal("old", File.ReadAllText(Remote("skip/moved/dir/b.txt")));
+        Assert.Equal("gamma", File.ReadAllText(Remote("skip/moved/dir/sub/c.txt")));
+        Assert.Equal("beta", File.ReadAllText(Remote("skip/dir/b.txt")));
+        Assert.False(Directory.Exists(Remote("skip/dir/sub")));
+        client.Disconnect();
+        Directory.Delete(local, true);
+    }
+
+    [Fact]
     public async Task ErrorsEndInResults()
     {
         using (var wrong = await Connected(server.NewClient("wrong")))

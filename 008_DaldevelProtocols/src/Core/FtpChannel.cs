@@ -243,6 +243,8 @@ internal class FtpChannel
 
     private async Task DetectPutConflictAsync(Transfer.Item item, Connection connection)
     {
+        item.isCompleted = true;
+
         if (item.isDirectory) {
             return;
         }
@@ -528,10 +530,10 @@ internal class FtpChannel
             return;
         }
         
-        FileStream? file = Helper.FileNew(destinationPath, transfer.isOverwrite);
+        FileStream? file = Helper.FileNew(destinationPath, transfer.isOverwrite && item.result == CompletionCode.SUCCESS);
 
         if (file == null) {
-            if (transfer.isSkip) {
+            if (transfer.isSkip || (transfer.isResuming && item.result != CompletionCode.SUCCESS)) {
                 item.result = CompletionCode.FAIL_FILE_DOES_EXIST;
                 return;
             }
@@ -725,7 +727,7 @@ internal class FtpChannel
         await SendRequestAsync("MKD", path, connection);
         await ReceiveReplyAsync(connection);
 
-        return CompletionCode.SUCCESS;
+        return FailCodeFromReply();
     }
 
     public async Task MoveAsync(TransferMove transfer, Connection connection)
@@ -744,7 +746,7 @@ internal class FtpChannel
             else if (item.isDirectory) {
                 item.result = await MkdAsync(destinationPath, connection);
             }
-            else {
+            else if (!transfer.isResuming || item.result == CompletionCode.SUCCESS) {
                 await SendRequestAsync("RNFR", item.path, connection);
                 await ReceiveReplyAsync(connection);
                 if (replyDigit == ReplyStatus.CONTINUE) {
@@ -849,10 +851,14 @@ internal class FtpChannel
     private async Task PutFileAsync(TransferPut transfer, Transfer.Item item, Connection connection)
     {
         if (item.isDirectory) {
-            item.result = await MkdAsync(destinationPath, connection);
+            await MkdAsync(destinationPath, connection); // a folder that exists is used
             return;
         }
         
+        if (transfer.isResuming && item.result != CompletionCode.SUCCESS) {
+            return; // skipped when the transfer was resumed
+        }
+
         if (!transfer.isResuming && !transfer.isOverwrite) {
             if (await RemoteItemExistsAsync(destinationPath, connection)) {
                 if (transfer.isSkip) {

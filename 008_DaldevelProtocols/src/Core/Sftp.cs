@@ -672,6 +672,7 @@ namespace Daldevel.Protocols.Core
                             if (!listItem.IsDirectory)
                             {
                                 newItem.size = listItem.Size;
+                                newItem.modify = listItem.Modify;
                             }
 
                             transfer.sourceItems.Add(newItem);

@@ -98,7 +98,7 @@ class WebDav
                     // if resource exists. DetectConflicts must be reported by the RequestCopyMove command
                     // using the HTTP return code 412.
 
-                    string replyCode = await channel.RequestCopyMoveAsync(transfer is TransferCopy, item.path, destPath, transfer.isOverwrite);
+                    string replyCode = await channel.RequestCopyMoveAsync(transfer is TransferCopy, item.path, destPath, transfer.isOverwrite && item.result == CompletionCode.SUCCESS);
 
                     if (replyCode == "412") // precondition failed
                     {
@@ -123,13 +123,13 @@ class WebDav
         }
 
         // For a folder move src and dest are empty leaving the source folders
-        // behind in nc (neon) code. We remove them manually afterwards.
+        // behind in nc (neon) code. We remove them manually afterwards, but not one that holds an item not moved.
         if (transfer is TransferMove)
         {
             for (int itemIndex = transfer.sourceItems.Count - 1; itemIndex >= 0; itemIndex--)
             {
                 Transfer.Item item = transfer.sourceItems[itemIndex];
-                if (item.isDirectory)
+                if (item.isDirectory && !transfer.sourceItems.Any(i => i.result != CompletionCode.SUCCESS && i.path.StartsWith(item.path + "/")))
                 {
                     try
                     {
@@ -539,7 +539,7 @@ class WebDav
                 }
                 else
                 {
-                    FileStream? file = FileNew(destPath, transfer.isOverwrite);
+                    FileStream? file = FileNew(destPath, transfer.isOverwrite && item.result == CompletionCode.SUCCESS);
                     if (file is null)
                     {
                         if (await transfer.LocalFileExist(item, destPath, upper))
@@ -742,7 +742,7 @@ class WebDav
                 }
                 else
                 {
-                    string replyCode = await channel.RequestPutAsync(destPath, item.size, transfer.isOverwrite);
+                    string replyCode = await channel.RequestPutAsync(destPath, item.size, transfer.isOverwrite && item.result == CompletionCode.SUCCESS);
 
                     if (replyCode == "412") // precondition failed
                     {
@@ -862,7 +862,14 @@ class WebDav
 
     private async Task RemoteDetectAsync(TransferResumable transfer, WebDavChannel channel)
     {
-        transfer.Evaluate();
+        if (transfer is TransferPut)
+        {
+            transfer.Evaluate();
+        }
+        else
+        {
+            await EvaluateRemoteTransferSizeAsync(transfer, channel); // copy and move: the sources are remote
+        }
 
         for (int itemIndex = 0; itemIndex < transfer.sourceItems.Count; itemIndex++)
         {
@@ -892,9 +899,9 @@ class WebDav
 
     private async Task<bool> RemoteFileExist(TransferResumable transfer, Transfer.Item item, string destPath)
     {
-        if (transfer.isSkip)
+        if (transfer.isSkip || (transfer.isResuming && item.result != CompletionCode.SUCCESS))
         {
-            // Skip all files that exists on the server.
+            // Skip all files that exists on the server, and those skipped when the transfer was resumed.
             return true;
         }
         switch (await upper.FileExistsAsync(destPath))
