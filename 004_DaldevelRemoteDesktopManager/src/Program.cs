@@ -7,6 +7,7 @@ using Daldevel.RemoteDesktopManager.Business.DataSources;
 using Daldevel.RemoteDesktopManager.Business.Options;
 using Daldevel.RemoteDesktopManager.Managers;
 using Daldevel.Protocols;
+using Daldevel.Sparkle;
 
 namespace Daldevel.RemoteDesktopManager
 {
@@ -82,6 +83,9 @@ namespace Daldevel.RemoteDesktopManager
                 KeyAgentManager.StartAgent(EngineCurrencyManager.CurrentEngine);
                 LogManager.LogInfo(KeyAgentManager.IsRunning ? $"Key agent started: {KeyAgentManager.GetAllKeys().Length} keys" : "The key agent did not start");
             }
+            // On macOS the application's bundle gives the updater its feed.
+            bool useBetaFeed = RegistrationManager.IsBeta || PolicyManager.Policy.ForceUpdatingAllUpdateAndBeta || options.CheckForUpdateType == AutoUpdateType.Beta;
+            SUUpdater.SharedUpdater.FeedURL = new Foundation.NSUrl(useBetaFeed ? ApplicationManager.Descriptor.UpdateFeedBetaUrl : ApplicationManager.Descriptor.UpdateFeedUrl);
             if (options.CheckForUpdateAtStartup && !EngineCurrencyManager.CurrentEngine.DataSourceSettings.DisableAutoUpdateMac)
             {
                 ThreadManager.ExecuteInBackground(_ => UpdateManager.CheckForUpdateInBackground());

@@ -1,3 +1,4 @@
+using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.Net;
 using System.Text.RegularExpressions;
@@ -12,7 +13,6 @@ namespace Daldevel.RemoteDesktopManager.Tests;
 internal sealed class AppcastServer : StandInServer
 {
     private readonly string feed;
-    private int feedRequests;
 
     public AppcastServer(params Version[] versions)
     {
@@ -23,8 +23,6 @@ internal sealed class AppcastServer : StandInServer
         Start();
     }
 
-    public int FeedRequests => feedRequests;
-
     public string Repository(string folder) => $"{Uri}/{folder}/products.htm";
 
     protected override void Handle(HttpListenerRequest request, string body, HttpListenerResponse response)
@@ -32,7 +30,6 @@ internal sealed class AppcastServer : StandInServer
         switch (request.Url!.AbsolutePath)
         {
             case "/rdm/appcast.xml":
-                Interlocked.Increment(ref feedRequests);
                 Send(response, 200, "application/rss+xml", feed);
                 break;
             case "/bad/appcast.xml":
@@ -79,30 +76,38 @@ public class UpdateTests
     public void TheStartChecksTheFeedOfTheOptionsAndShowsTheTrialNotice()
     {
         string folder = Path.Combine(Path.GetTempPath(), "rdm-update-" + Guid.NewGuid().ToString("N"));
-        using var server = new AppcastServer(new Version(1, 0, 0, 0));
+        Version current = typeof(Program).Assembly.GetName().Version!, next = new(current.Major, current.Minor + 1, 0, 0);
+        using var server = new AppcastServer(current);
+        using var newer = new AppcastServer(next);
+        // The updater reads the feed of the options: the console tells that none is newer, then the newer version.
+        string[] repositories = { server.Repository("rdm"), newer.Repository("rdm") };
+        string[] expected = { "", $"Sparkle: {current} is the newest version", $"Sparkle: version {next} is available" };
         try
         {
             string options = Path.Combine(folder, "RemoteDesktopManager.cfg");
-            for (int run = 0; run < 2; run++)
+            for (int run = 0; run < 3; run++)
             {
                 using Process process = ProgramStartTests.Start(folder);
-                var output = process.StandardOutput.ReadToEndAsync();
+                var output = new ConcurrentQueue<string?>();
+                process.OutputDataReceived += (_, e) => output.Enqueue(e.Data);
+                process.BeginOutputReadLine();
                 var deadline = DateTime.UtcNow.AddSeconds(60);
                 while (!process.HasExited && DateTime.UtcNow < deadline
-                    && (ProgramStartTests.Log(folder).Split("Run loop started").Length <= run + 1 || run == 1 && server.FeedRequests == 0))
+                    && (ProgramStartTests.Log(folder).Split("Run loop started").Length <= run + 1 || !string.Join('\n', output).Contains(expected[run])))
                 {
                     Thread.Sleep(100);
                 }
                 ProgramStartTests.kill(process.Id, ProgramStartTests.SIGTERM);
                 Assert.True(process.WaitForExit(60_000));
-                Assert.Matches(@"\[Remote Desktop Manager\] .*30.* \[.+\]", output.Result);
-                if (run == 0)
+                process.WaitForExit();
+                Assert.Matches(@"\[Remote Desktop Manager\] .*30.* \[.+\]", string.Join('\n', output));
+                Assert.Contains(expected[run], string.Join('\n', output));
+                if (run < 2)
                 {
                     File.WriteAllText(options, Regex.Replace(File.ReadAllText(options), "<UpdateRepositoryUri>[^<]*</UpdateRepositoryUri>",
-                        $"<UpdateRepositoryUri>{server.Repository("rdm")}</UpdateRepositoryUri>"));
+                        $"<UpdateRepositoryUri>{repositories[run]}</UpdateRepositoryUri>"));
                 }
             }
-            Assert.True(server.FeedRequests > 0);
         }
         finally
         {

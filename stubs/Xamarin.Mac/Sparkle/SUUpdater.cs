@@ -1,6 +1,6 @@
 // Stand-in for the Sparkle updater (Daldevel.Sparkle.SUUpdater): the appcast at FeedURL is read (RSS items with
 // sparkle:version or sparkle:shortVersionString and an enclosure) and its newest version above the program's own is
-// kept in LastFoundVersion and reported on the console. Nothing is downloaded or installed.
+// kept in LastFoundVersion and reported on the console, or that there is none. Nothing is downloaded or installed.
 using System;
 using System.Linq;
 using System.Net.Http;
@@ -25,15 +25,15 @@ namespace Daldevel.Sparkle
 
         public void CheckForUpdates(NSObject sender)
         {
-            Check(true);
+            Check();
         }
 
         public void CheckForUpdatesInBackground()
         {
-            Check(false);
+            Check();
         }
 
-        private void Check(bool reportNoUpdate)
+        private void Check()
         {
             LastFoundVersion = null;
             LastFoundUrl = null;
@@ -61,7 +61,7 @@ namespace Daldevel.Sparkle
                     LastFoundUrl = (string)newest.Enclosure?.Attribute("url");
                     Console.WriteLine($"Sparkle: version {LastFoundVersion} is available ({LastFoundUrl})");
                 }
-                else if (reportNoUpdate)
+                else
                 {
                     Console.WriteLine($"Sparkle: {current} is the newest version");
                 }
