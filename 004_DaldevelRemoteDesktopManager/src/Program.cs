@@ -41,16 +41,6 @@ namespace Daldevel.RemoteDesktopManager
 
             bool firstStart = !OptionManager.OptionsFileExists;
             Option options = OptionManager.LoadOptions();
-            if (firstStart)
-            {
-                OptionManager.SaveOptions(false);
-                LogManager.LogInfo("First start: options created in " + FileManager.OptionsFileName);
-            }
-            else
-            {
-                LogManager.LogInfo("Options read from " + FileManager.OptionsFileName);
-            }
-
             RegistrationManager.GetJwtForSerial(RegistrationManager.Serial);
             if (RegistrationManager.IsTrial)
             {
@@ -66,6 +56,16 @@ namespace Daldevel.RemoteDesktopManager
             else
             {
                 LogManager.LogInfo("Registered");
+            }
+
+            if (firstStart)
+            {
+                OptionManager.SaveOptions(false);
+                LogManager.LogInfo("First start: options created in " + FileManager.OptionsFileName);
+            }
+            else
+            {
+                LogManager.LogInfo("Options read from " + FileManager.OptionsFileName);
             }
 
             LogManager.LogInfo($"{ConnectionTypeManager.Descriptors.Length} entry types registered");

@@ -111,6 +111,8 @@ public class KeyAgentTests
         using var agent = new SshAgent(settings.Folder);
         string key = Path.Combine(settings.Folder, "remembered");
         Run("ssh-keygen", "-q", "-t", "rsa", "-b", "2048", "-N", "", "-C", "remembered-key", "-f", key);
+        // The trial begins before the options exist, as on a first start.
+        Assert.Equal(RegistrationManager.TrialDays, RegistrationManager.TrialRemainingDays);
         OptionManager.Options.StartKeyAgentOnApplicationStart = true;
         OptionManager.SaveOptions(false);
         OptionManager.OptionExtension.KeyAgentLoadedPrivateKeyFiles.Add(key);

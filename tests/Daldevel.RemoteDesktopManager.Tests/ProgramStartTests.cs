@@ -102,6 +102,11 @@ public class ProgramStartTests
                 JsonSerializer.Serialize(new Dictionary<string, string> { ["DaldevelTrialStart"] = DateTime.UtcNow.AddDays(365).ToString("o") }));
             Assert.Equal(3, RunOnce(folder));
 
+            // Once the options exist, a trial start that is missing ends the trial rather than beginning a new one.
+            File.WriteAllText(Path.Combine(folder, "RemoteDesktopManager.cfg"), "<Option />");
+            File.WriteAllText(Path.Combine(folder, "NSUserDefaults.json"), "{}");
+            Assert.Equal(3, RunOnce(folder));
+
             var info = new ProcessStartInfo("dotnet") { RedirectStandardError = true };
             info.ArgumentList.Add(typeof(Program).Assembly.Location);
             info.Environment.Remove("DALDEVEL_SETTINGS_DIR");

@@ -33,13 +33,14 @@ namespace Daldevel.RemoteDesktopManager.Managers
             {
                 string value = NSUserDefaults.StandardUserDefaults.StringForKey(DALDEVEL_TRIAL_START_KEY);
                 DateTime start = DateTime.UtcNow;
-                if (value == null)
+                if (value == null && !OptionManager.OptionsFileExists)
                 {
                     NSUserDefaults.StandardUserDefaults.SetString(start.ToString("o", CultureInfo.InvariantCulture), DALDEVEL_TRIAL_START_KEY);
                 }
                 else if (!DateTime.TryParse(value, CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind, out start) || start > DateTime.UtcNow)
                 {
-                    // A start that can't be read or lies in the future ends the trial rather than extending it.
+                    // A start missing once the options exist, one that can't be read or one that lies in the future ends the
+                    // trial rather than restarting or extending it: only a first start begins one.
                     return 0;
                 }
 
