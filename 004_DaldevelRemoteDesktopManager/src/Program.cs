@@ -7,6 +7,7 @@ using Daldevel.RemoteDesktopManager.Business.DataSources;
 using Daldevel.RemoteDesktopManager.Business.Options;
 using Daldevel.RemoteDesktopManager.Managers;
 using Daldevel.Protocols;
+using Daldevel.Sparkle;
 
 namespace Daldevel.RemoteDesktopManager
 {
@@ -40,16 +41,6 @@ namespace Daldevel.RemoteDesktopManager
 
             bool firstStart = !OptionManager.OptionsFileExists;
             Option options = OptionManager.LoadOptions();
-            if (firstStart)
-            {
-                OptionManager.SaveOptions(false);
-                LogManager.LogInfo("First start: options created in " + FileManager.OptionsFileName);
-            }
-            else
-            {
-                LogManager.LogInfo("Options read from " + FileManager.OptionsFileName);
-            }
-
             RegistrationManager.GetJwtForSerial(RegistrationManager.Serial);
             if (RegistrationManager.IsTrial)
             {
@@ -67,6 +58,16 @@ namespace Daldevel.RemoteDesktopManager
                 LogManager.LogInfo("Registered");
             }
 
+            if (firstStart)
+            {
+                OptionManager.SaveOptions(false);
+                LogManager.LogInfo("First start: options created in " + FileManager.OptionsFileName);
+            }
+            else
+            {
+                LogManager.LogInfo("Options read from " + FileManager.OptionsFileName);
+            }
+
             LogManager.LogInfo($"{ConnectionTypeManager.Descriptors.Length} entry types registered");
             if (!UnlockApplication())
             {
@@ -82,6 +83,9 @@ namespace Daldevel.RemoteDesktopManager
                 KeyAgentManager.StartAgent(EngineCurrencyManager.CurrentEngine);
                 LogManager.LogInfo(KeyAgentManager.IsRunning ? $"Key agent started: {KeyAgentManager.GetAllKeys().Length} keys" : "The key agent did not start");
             }
+            // On macOS the application's bundle gives the updater its feed.
+            bool useBetaFeed = RegistrationManager.IsBeta || PolicyManager.Policy.ForceUpdatingAllUpdateAndBeta || options.CheckForUpdateType == AutoUpdateType.Beta;
+            SUUpdater.SharedUpdater.FeedURL = new Foundation.NSUrl(useBetaFeed ? ApplicationManager.Descriptor.UpdateFeedBetaUrl : ApplicationManager.Descriptor.UpdateFeedUrl);
             if (options.CheckForUpdateAtStartup && !EngineCurrencyManager.CurrentEngine.DataSourceSettings.DisableAutoUpdateMac)
             {
                 ThreadManager.ExecuteInBackground(_ => UpdateManager.CheckForUpdateInBackground());
