@@ -278,7 +278,14 @@ switch (args[0])
         };
         if (a[0] == "remove")
         {
-            DAgent.RemoveKey(DAgent.GetKeyList().Single(k => k.Fingerprint.Equals(a[1].Replace(":", ""), StringComparison.OrdinalIgnoreCase)));
+            var key = DAgent.GetKeyList().SingleOrDefault(k => k.Fingerprint.Equals(a[1].Replace(":", ""), StringComparison.OrdinalIgnoreCase));
+            if (key is null)
+            {
+                Console.Error.WriteLine($"failed: no key has the fingerprint {a[1]}");
+                return 1;
+            }
+
+            DAgent.RemoveKey(key);
         }
         else if (a[0] == "clear")
         {
@@ -941,9 +948,18 @@ switch (args[0])
             switch (a[i])
             {
                 case "--info":
-                    var info = XtermPlayer.GetSessionInfo(a[^1]);
-                    Console.WriteLine($"{info.TotalTime} ms, {info.InitialSize.W}x{info.InitialSize.H} " +
-                        $"(from {info.MinWidth}x{info.MinHeight} to {info.MaxWidth}x{info.MaxHeight})");
+                    try
+                    {
+                        var info = XtermPlayer.GetSessionInfo(a[^1]);
+                        Console.WriteLine($"{info.TotalTime} ms, {info.InitialSize.W}x{info.InitialSize.H} " +
+                            $"(from {info.MinWidth}x{info.MinHeight} to {info.MaxWidth}x{info.MaxHeight})");
+                    }
+                    catch (Exception e)
+                    {
+                        Console.Error.WriteLine($"failed: {e.Message}");
+                        return 1;
+                    }
+
                     return 0;
                 case "--seek": seek = long.Parse(a[++i]); break;
                 case "--max-idle": view.PlayerMaxIdle = int.Parse(a[++i]); break;

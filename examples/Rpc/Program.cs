@@ -66,7 +66,17 @@ if (tlsIndex >= 0)
 }
 
 ClientSettings clientSettings = Take() == "pipe" ? new PipeClientSettings(Take()) : new TcpClientSettings(tlsHost, Take(), int.Parse(Take()));
-var client = new Client(clientSettings);
+Client client;
+try
+{
+    client = new Client(clientSettings);
+}
+catch (Exception e)
+{
+    Console.Error.WriteLine($"failed: {e.GetBaseException().Message}");
+    return 1;
+}
+
 client.OnError += (_, message) => Console.WriteLine($"error: {message}");
 var calculator = client.InstanciateProxy<ICalculator>();
 var a = rest.Skip(1).ToArray();

@@ -106,6 +106,8 @@ public sealed class AgentTests : IDisposable
 
             DAgent.RemoveKey(keys.Single(k => k.Comment == "text"));
             Assert.Equal(2, Listed().Length);
+            // The example's remove of a fingerprint that no key has: an error and exit 1.
+            Assert.Equal(1, PlayerTests.Example("agent", "remove", "00:11").Item1);
             Assert.Single(Fingerprints());
             Assert.Subset(Listed().ToHashSet(), Fingerprints());
 

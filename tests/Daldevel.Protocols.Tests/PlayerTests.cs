@@ -71,7 +71,7 @@ public sealed class PlayerTests : IDisposable
 
         playback.View.Start();
         await playback.Stopped.Task.WaitAsync(Wait);
-        await playback.ShowsAsync("second");
+        Assert.Contains("second", playback.View.GetScreenText());
         Assert.Equal(info.TotalTime, playback.Times[^1]);
 
         // Back to before "second", then played for a moment and stopped short of it.
@@ -140,6 +140,17 @@ public sealed class PlayerTests : IDisposable
         await playback.Disconnected.Task.WaitAsync(Wait);
     }
 
+    // The protocols example (examples/Protocols) run on the arguments: its exit code and its error output.
+    internal static (int, string) Example(params string[] args)
+    {
+        using var process = Process.Start(new ProcessStartInfo(Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet",
+            [Path.Combine(AppContext.BaseDirectory, "Protocols.Example.dll"), .. args]) { RedirectStandardOutput = true, RedirectStandardError = true })!;
+        var output = process.StandardOutput.ReadToEndAsync();
+        var error = process.StandardError.ReadToEnd();
+        process.WaitForExit();
+        return (process.ExitCode, error);
+    }
+
     [Fact]
     public async Task CorruptRecordingsEndInFileCorrupted()
     {
@@ -151,6 +162,7 @@ public sealed class PlayerTests : IDisposable
         var e = Assert.Throws<FailException>(() => XtermPlayer.GetSessionInfo(binary));
         Assert.Equal((int)CompletionCode.FAIL_FILE_CORRUPTED, e.HResult);
         Assert.Throws<FailException>(() => XtermPlayer.GetSessionInfo(cast));
+        Assert.Equal((1, "failed: " + e.Message + "\n"), Example("play", "--info", binary));
 
         foreach (var path in new[] { binary, cast })
         {

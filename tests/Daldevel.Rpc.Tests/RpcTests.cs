@@ -1,5 +1,6 @@
 using System.Diagnostics;
 using System.Net;
+using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using Daldevel.Rpc.Enums;
@@ -97,6 +98,15 @@ namespace Daldevel.Rpc.Tests
                 await client.WaitForExitAsync().WaitAsync(TimeSpan.FromMinutes(1));
                 Assert.True(client.ExitCode == 0, await errors);
                 Assert.Equal("9", (await output).Trim());
+
+                // Where nothing listens: the library's error and exit 1.
+                var listener = new TcpListener(IPAddress.Loopback, 0);
+                listener.Start();
+                start.ArgumentList[4] = ((IPEndPoint)listener.LocalEndpoint).Port.ToString();
+                listener.Stop();
+                using var refused = Process.Start(start);
+                await refused.WaitForExitAsync().WaitAsync(TimeSpan.FromMinutes(1));
+                Assert.Equal((1, "failed: Connection refused"), (refused.ExitCode, refused.StandardError.ReadToEnd().Trim()));
             }
             finally
             {

@@ -194,7 +194,11 @@ internal class Player
 
 						playTime += delayMilliseconds;
 
-						SignalCurrentTime(playTime);
+						// The total is signalled at the end, once the last events are parsed: it stops the playback.
+						if (playTime < totalTime)
+						{
+							SignalCurrentTime(playTime);
+						}
 					}
 
 					virtualTick += (long)delayMilliseconds;
