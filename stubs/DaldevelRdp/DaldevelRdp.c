@@ -88,6 +88,8 @@ typedef struct
 	DispClientContext* disp;
 	CliprdrClientContext* cliprdr;
 	WCHAR* clipboardText;
+	pcCliprdrServerFormatDataRequest dataRequest;
+	pcCliprdrClientFormatList formatList;
 	char* virtualChannelNames;
 	csVirtualChannel* vcs[MAX_VCS];
 	size_t vcCount;
@@ -1120,11 +1122,15 @@ EXPORT UINT32 csharp_freerdp_channel_write(freerdp* instance, const char* name, 
 	return rc;
 }
 
-/* the native clipboard path, for when no managed Cliprdr serves the channel: text offered as CF_UNICODETEXT */
+/* the native clipboard path: text offered as CF_UNICODETEXT, answered here until the managed Cliprdr (whose
+ * handlers these two stand before) sends a format list of its own */
 static UINT cs_cliprdr_format_data_request(CliprdrClientContext* cliprdr, const CLIPRDR_FORMAT_DATA_REQUEST* request)
 {
 	csContext* cs = (csContext*)cliprdr->custom;
 	CLIPRDR_FORMAT_DATA_RESPONSE response = { 0 };
+
+	if (!cs->clipboardText && cs->dataRequest)
+		return cs->dataRequest(cliprdr, request);
 
 	response.common.msgType = CB_FORMAT_DATA_RESPONSE;
 	response.common.msgFlags = CB_RESPONSE_FAIL;
@@ -1139,6 +1145,15 @@ static UINT cs_cliprdr_format_data_request(CliprdrClientContext* cliprdr, const 
 	return cliprdr->ClientFormatDataResponse(cliprdr, &response);
 }
 
+static UINT cs_cliprdr_format_list(CliprdrClientContext* cliprdr, const CLIPRDR_FORMAT_LIST* list)
+{
+	csContext* cs = (csContext*)cliprdr->custom;
+
+	free(cs->clipboardText);
+	cs->clipboardText = NULL;
+	return cs->formatList(cliprdr, list);
+}
+
 EXPORT void csharp_freerdp_send_clipboard_data(freerdp* instance, const char* text, int length)
 {
 	csContext* cs = CS(instance);
@@ -1151,16 +1166,19 @@ EXPORT void csharp_freerdp_send_clipboard_data(freerdp* instance, const char* te
 	if (!cs->cliprdr || !cs->cliprdr->ClientFormatList)
 		return;
 
-	if (!cs->cliprdr->ServerFormatDataRequest)
+	if (cs->cliprdr->ServerFormatDataRequest != cs_cliprdr_format_data_request)
 	{
 		cs->cliprdr->custom = cs;
+		cs->dataRequest = cs->cliprdr->ServerFormatDataRequest;
+		cs->formatList = cs->cliprdr->ClientFormatList;
 		cs->cliprdr->ServerFormatDataRequest = cs_cliprdr_format_data_request;
+		cs->cliprdr->ClientFormatList = cs_cliprdr_format_list;
 	}
 
 	list.common.msgType = CB_FORMAT_LIST;
 	list.numFormats = 1;
 	list.formats = &format;
-	cs->cliprdr->ClientFormatList(cs->cliprdr, &list);
+	cs->formatList(cs->cliprdr, &list);
 }
 
 EXPORT void csharp_freerdp_send_clipboard_text(freerdp* instance, const char* text)

@@ -1,3 +1,4 @@
+using System.Diagnostics;
 using System.Runtime.InteropServices;
 using System.Text;
 using AppKit;
@@ -166,6 +167,67 @@ public class ClipboardTests : IDisposable
 
         Server(CliprdrFunctions.ServerFormatDataRequest, new CLIPRDR_FORMAT_DATA_REQUEST { requestedFormatId = NativeRdp.Ffi.CF_UNICODETEXT });
         Assert.Equal("from the client", Encoding.Unicode.GetString(sent.Last(x => x.Item1 == CliprdrFunctions.ClientFormatDataResponse).Item2).TrimEnd('\0'));
+    }
+
+    private static Process Start(string file, params string[] args)
+    {
+        var info = new ProcessStartInfo(file, args) { RedirectStandardOutput = true };
+        info.Environment["XAUTHORITY"] = "/home/daldevelclip/.Xauthority";
+        return Process.Start(info);
+    }
+
+    /// <summary>
+    /// Debian's xrdp on 127.0.0.1, with an Xorg session of a user of its own, whose clipboard xclip reads: the server
+    /// pastes the text of SendClipboardText (the native path), also after SendClipboard (CliprdrImpl) sent other text.
+    /// </summary>
+    [Fact]
+    public void ServerPastesTheTextOfSendClipboardText()
+    {
+        var folder = Directory.CreateTempSubdirectory("xrdp").FullName;
+        var port = RdpServers.FreePort();
+        Start("sh", "-c", "id daldevelclip || useradd -m daldevelclip; echo daldevelclip:Clip-pass1 | chpasswd; cd ~daldevelclip; rm -f display; " +
+            "printf '#!/bin/sh\\necho $DISPLAY $$ > ~/display\\nexec sleep 600\\n' > startwm.sh; chmod 755 startwm.sh; " +
+            $"sed -e 's|^port=3389|port=tcp://127.0.0.1:{port}|' -e 's|^autorun=$|autorun=Xorg|' /etc/xrdp/xrdp.ini > {folder}/xrdp.ini").WaitForExit();
+        var servers = new[] { Start("sh", "-c", "exec xrdp-sesman -n > /dev/null"), Start("sh", "-c", $"exec xrdp -n -c {folder}/xrdp.ini > /dev/null") };
+        Assert.True(NativeRdp.TryCreate(out var rdp));
+        var session = new Session(rdp, 1024, 768);
+        string[] display = null;
+        string Paste(Action send)
+        {
+            send();
+            session.Pump(() => false, 500);
+            using var xclip = Start("timeout", "5", "xclip", "-o", "-selection", "clipboard", "-display", display[0]);
+            session.Pump(() => xclip.HasExited, 5000);
+            return xclip.HasExited ? xclip.StandardOutput.ReadToEnd() : null;
+        }
+        try
+        {
+            rdp.HomePath = folder;
+            rdp.SetConnectionInfo("127.0.0.1", "daldevelclip", "Clip-pass1", string.Empty, 32, (uint)port, 0);
+            rdp.RdpSecurity = rdp.NlaSecurity = false;
+            session.AcceptCertificate();
+            Assert.True(SpinWait.SpinUntil(() => RdpServers.Listening(port), 30000) && rdp.Connect(), "xrdp: no connection");
+            Assert.True(session.Pump(() => File.Exists("/home/daldevelclip/display"), 30000), "xrdp: no session");
+            display = File.ReadAllText("/home/daldevelclip/display").Split();
+            // once the session's clipboard (xrdp-chansrv) is there
+            Assert.Contains(Enumerable.Range(0, 20), _ => Paste(() => rdp.SendClipboard("stale text")) == "stale text");
+            Assert.Equal("fresh text", Paste(() => rdp.SendClipboardText("fresh text")));
+            Assert.Equal("later text", Paste(() => rdp.SendClipboard("later text")));
+        }
+        finally
+        {
+            session.Dispose();
+            if (display != null)
+            {
+                Start("kill", display[1]).WaitForExit();
+            }
+            // SIGTERM, so that xrdp and xrdp-sesman remove their pid files
+            foreach (var server in servers)
+            {
+                Start("kill", server.Id.ToString()).WaitForExit();
+            }
+            Directory.Delete(folder, true);
+        }
     }
 
     [Fact]

@@ -90,7 +90,7 @@ public sealed class RdpServers : IDisposable
         return port;
     }
 
-    private static bool Listening(int port)
+    internal static bool Listening(int port)
     {
         try
         {
