@@ -199,7 +199,7 @@ public sealed class ProxyServers : IDisposable
         foreach (var process in processes)
         {
             process.Kill(true);
-            process.WaitForExit();
+            process.WaitForExit(TimeSpan.FromSeconds(10)); // bounded, as the sshd fixture's
         }
 
         Target.Dispose();

@@ -35,7 +35,7 @@ public abstract class TestServer : IDisposable
         foreach (var process in processes)
         {
             process.Kill(true);
-            process.WaitForExit();
+            process.WaitForExit(TimeSpan.FromSeconds(10)); // bounded, as the sshd fixture's
         }
 
         Directory.Delete(Folder, true);

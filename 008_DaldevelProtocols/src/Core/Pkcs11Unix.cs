@@ -494,7 +494,7 @@ internal class Pkcs11Unix : Pkcs11
 		{
 			while (true)
 			{
-				string? pin = await upper.InteractiveStringAsync(55, "PIN:", Interactive.Type.ECHO_OFF, "Smartcard");
+				string? pin = await upper.InteractiveStringAsync(55, "PIN:", Interactive.Type.ECHO_OFF, "Smartcard").ConfigureAwait(false);
 				if (pin == null)
 					return CompletionCode.FAIL_ABORTED;
 				byte[] pinBytes = Encoding.UTF8.GetBytes(pin);
@@ -586,7 +586,7 @@ internal class Pkcs11Unix : Pkcs11
 				CompletionCode res = FindKey(session, keyId, out ulong keyHandle);
 				if (res < CompletionCode.SUCCESS)
 				{
-					res = await Login(session).ConfigureAwait(false);      // on the thread that took the mutex back
+					res = await Login(session).ConfigureAwait(false);      // on the thread that took the mutex back, not posted to a context
 					if (res < CompletionCode.SUCCESS)
 						throw new FailException(res);
 					loggedIn = true;
