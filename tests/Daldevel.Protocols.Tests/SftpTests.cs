@@ -368,6 +368,11 @@ public sealed class SftpTests(SshServer server, ProxyServers proxies)
             Assert.Equal(CompletionCode.SUCCESS, (await client.DownloadAsync([remote + "/a.txt"], local, null, Cancel(), null)).Result);
             Assert.Equal(4, asked.Count);
             Assert.Equal("newer", File.ReadAllText(local + "/a.txt"));
+            // The example's get without --overwrite downloads what does not conflict.
+            File.Delete(local + "/b.txt");
+            Assert.Equal(0, PlayerTests.Example("sftp", "--password", server.Password, "--known-hosts", server.KnownHosts,
+                $"{SshServer.User}@127.0.0.1:{server.Port}", "get", remote + "/b.txt", local).Item1);
+            Assert.Equal("b", File.ReadAllText(local + "/b.txt"));
         }
         finally
         {
