@@ -7,6 +7,7 @@ using System.Runtime.InteropServices;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
+using Microsoft.Win32.SafeHandles;
 using Daldevel.Protocols.Core;
 
 namespace Daldevel.Protocols
@@ -23,6 +24,15 @@ namespace Daldevel.Protocols
         
         [DllImport("libc", SetLastError = true)]
         static extern int setenv(string name, string? value, int overwrite);
+
+        [DllImport("libc")]
+        static extern int setenv(nint name, nint value, int overwrite);
+
+        [DllImport("libc")]
+        static extern int chdir(nint path);
+
+        [DllImport("libc")]
+        static extern void _exit(int status);
         
 
         [DllImport("libc")]
@@ -158,7 +168,23 @@ namespace Daldevel.Protocols
                     ws_row = (UInt16) _terminal.InitialSize.H,
                     ws_col = (UInt16) _terminal.InitialSize.W
                 };
+                // The forked child has this thread alone: it runs no managed code that allocates, compiles or binds,
+                // so its strings are in native memory and its calls are bound before the fork.
+                nint path = Marshal.StringToCoTaskMemUTF8(currentPath);
+                nint[] env = envVars.SelectMany(pair => new[] { Marshal.StringToCoTaskMemUTF8(pair.Key), Marshal.StringToCoTaskMemUTF8(pair.Value) }).ToArray();
+                nint[] argv = argumentsOriginal.Select(Marshal.StringToCoTaskMemUTF8).ToArray();
+                nint argvArray = Marshal.AllocCoTaskMem(argv.Length * nint.Size);
+                Marshal.Copy(argv, 0, argvArray, argv.Length);
+                byte[] failure = Encoding.Latin1.GetBytes("FAIL, CAN'T LAUNCH SHELL!\r\n*** exec error.\r\n");
+                foreach (Delegate call in new Delegate[] { new Func<nint, int>(chdir), new Func<nint, nint, int, int>(setenv), new Func<nint, nint, int>(execvp), new Func<int, byte[], int, int>(write), new Action<int>(_exit) })
+                    Marshal.Prelink(call.Method);
+
                 int pid = forkpty(out _MasterPty, 0, 0, ref win);
+                if (pid != 0)
+                {
+                    foreach (nint pointer in env.Concat(argv).Append(path).Append(argvArray))
+                        Marshal.FreeCoTaskMem(pointer);
+                }
                 if (pid == -1)
                 {
                     Span<byte> data = Encoding.Latin1.GetBytes("FAIL, CAN'T OPEN PTY!\r\n*** forkpty error.\r\n");
@@ -168,29 +194,30 @@ namespace Daldevel.Protocols
 
                 if (pid == 0)
                 {
-                    Environment.CurrentDirectory = currentPath;
-
-                    foreach (var pair in envVars)
+                    // Its standard output is the pty: the failure shows on the session's screen, then the child ends.
+                    if (chdir(path) == 0)
                     {
-                        setenv(pair.Key, pair.Value, 1);
+                        for (int i = 0; i < env.Length; i += 2)
+                        {
+                            setenv(env[i], env[i + 1], 1);
+                        }
+
+                        execvp(argv[0], argvArray);
                     }
-                        
 
-                    Thread.Sleep(10);
-                    execvp(argumentsOriginal[0], argumentsOriginal.ToArray());
-
-                    Span<byte> data = Encoding.Latin1.GetBytes("FAIL, CAN'T LAUNCH SHELL!\r\n*** exec error.\r\n");
-                    _terminal?.ParseData(data);
-                    throw new FailException(CompletionCode.FAIL);
+                    write(1, failure, failure.Length);
+                    _exit(1);
                 }
 
 
-                _terminal.SetServer(new FileStream(_MasterPty, FileAccess.Write),
+                // One stream owns the pty: it is closed once, at the end of the session.
+                FileStream pty = new FileStream(new SafeFileHandle(_MasterPty, true), FileAccess.ReadWrite, 0);
+                _terminal.SetServer(pty,
                                     (width, height) => { SizeCallback((uint)width, (uint)height); });
                 _upper.Connected();
 
                 await Task.Delay(100);
-                await StreamerTaskAsync(new FileStream(_MasterPty, FileAccess.Read));
+                await StreamerTaskAsync(pty);
             }
             catch
             {

@@ -41,6 +41,8 @@ static class Sessions
             Height = 768,
             IsJumpHost = args.Any(x => x.StartsWith("jump:")),
         });
+        // the clipboard channel without the pasteboard: the server's text goes to OnServerClipboard
+        session.SetValue("TRUE", FreeRDPSettings.RedirectClipboard);
         session.OnVerifyX509Certificate = (data, host, port, flags) =>
         {
             Console.WriteLine($"certificate of {host}:{port}, accepted");

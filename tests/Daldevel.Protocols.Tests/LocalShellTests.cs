@@ -44,5 +44,32 @@ public sealed class LocalShellTests
         view.SendText("exit\r");
         await disconnected.Task.WaitAsync(Wait);
         Assert.Equal(ConnectionState.Disconnected, view.State);
+
+        // The pty's descriptor was closed once: a file opened since keeps its own through a collection.
+        var path = Path.GetTempFileName();
+        using (var file = new FileStream(path, FileMode.Open, FileAccess.Write, FileShare.None, 1))
+        {
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
+            file.WriteByte(1);
+        }
+
+        Assert.Equal(1, new FileInfo(path).Length);
+        File.Delete(path);
+    }
+
+    // A shell that can't start, or a home folder that isn't there: the child's message on the screen, then the end.
+    [Theory]
+    [InlineData("/nonexistent/sh", null)]
+    [InlineData("/bin/sh", "/nonexistent")]
+    public async Task ShellThatCantStartShowsTheFailureAndDisconnects(string shell, string? home)
+    {
+        var disconnected = new TaskCompletionSource(TaskCreationOptions.RunContinuationsAsynchronously);
+        var view = new XtermLocal { Shell = shell, HomeDirectory = home ?? Path.GetTempPath(), FixedCellCount = new CellCount(80, 24) };
+        view.Disconnected += (_, _) => disconnected.TrySetResult();
+        Assert.True(view.Connect());
+        await ShowsAsync(view, "FAIL, CAN'T LAUNCH SHELL!");
+        await disconnected.Task.WaitAsync(Wait);
+        Assert.Equal(ConnectionState.Disconnected, view.State);
     }
 }

@@ -1,4 +1,5 @@
 using System.Diagnostics;
+using System.Globalization;
 using Daldevel.Protocols.Core;
 using Xunit;
 
@@ -57,15 +58,18 @@ public sealed class PlayerTests : IDisposable
             Assert.Equal(0, rec.ExitCode);
         }
 
+        // The events' times in the cast: "first", then "second" 0.8 s later (as asciinema read them)
+        var times = File.ReadLines(path).Skip(1).Select(x => (long)(decimal.Parse(x[1..x.IndexOf(',')], CultureInfo.InvariantCulture) * 1000)).ToArray();
+        var between = (times[0] + times[^1]) / 2;
         var info = XtermPlayer.GetSessionInfo(path);
-        Assert.InRange(info.TotalTime, 800, 3000);
+        Assert.Equal(times[^1], info.TotalTime);
         Assert.Equal((80, 24, 80, 24), (info.InitialSize.W, info.InitialSize.H, info.MaxWidth, info.MaxHeight));
 
         var playback = new Playback(path);
         await playback.Connected.Task.WaitAsync(Wait);
         Assert.Equal(info.TotalTime, playback.View.PlayerTotalTime);
 
-        playback.View.MoveTo(400);
+        playback.View.MoveTo(between);
         await playback.ShowsAsync("first é😀");
         Assert.DoesNotContain("second", playback.View.GetScreenText());
 
@@ -75,7 +79,7 @@ public sealed class PlayerTests : IDisposable
         Assert.Equal(info.TotalTime, playback.Times[^1]);
 
         // Back to before "second", then played for a moment and stopped short of it.
-        playback.View.MoveTo(100);
+        playback.View.MoveTo(between);
         await playback.ShowsAsync("second", false);
         Assert.Contains("first", playback.View.GetScreenText());
         playback.View.Start();
@@ -95,6 +99,26 @@ public sealed class PlayerTests : IDisposable
         playback.View.Disconnect();
         await playback.Disconnected.Task.WaitAsync(Wait);
         Assert.Equal(ConnectionState.Disconnected, playback.View.State);
+
+        // Before the first event the screen is empty (the seek has parsed the header once its size is reported)
+        var cast = Path.Combine(folder, "ab.cast");
+        File.WriteAllText(cast, "{\"version\": 2, \"width\": 40, \"height\": 5, \"timestamp\": 1}\n[1.0, \"o\", \"a\\r\\n\"]\n[2.0, \"o\", \"b\\r\\n\"]\n");
+        var ab = new Playback(cast);
+        await ab.Connected.Task.WaitAsync(Wait);
+        ab.View.MoveTo(500);
+        var watch = Stopwatch.StartNew();
+        while (ab.Sizes.Count == 0)
+        {
+            Assert.True(watch.Elapsed < Wait, "no size reported");
+            await Task.Delay(20);
+        }
+
+        Assert.DoesNotContain("a", ab.View.GetScreenText());
+        ab.View.MoveTo(1500);
+        await ab.ShowsAsync("a");
+        Assert.DoesNotContain("b", ab.View.GetScreenText());
+        ab.View.Disconnect();
+        await ab.Disconnected.Task.WaitAsync(Wait);
     }
 
     // The recorder (job 4) fed as a session feeds it: output, a pause of 1.5 s, a new size, output.

@@ -489,7 +489,6 @@ internal class Pkcs11Unix : Pkcs11
 	
 	private async Task<CompletionCode> Login(ulong session)
 	{
-		Monitor.Exit(mutex);
 		try
 		{
 			while (true)
@@ -517,10 +516,6 @@ internal class Pkcs11Unix : Pkcs11
 		{
 			upper.LogMessage("Failed to get required PIN for PKCS11 session login for signing");
 			throw;
-		}
-		finally
-		{
-			Monitor.Enter(mutex);
 		}
 	}
 
@@ -586,7 +581,15 @@ internal class Pkcs11Unix : Pkcs11
 				CompletionCode res = FindKey(session, keyId, out ulong keyHandle);
 				if (res < CompletionCode.SUCCESS)
 				{
-					res = await Login(session).ConfigureAwait(false);      // on the thread that took the mutex back, not posted to a context
+					Monitor.Exit(mutex);
+					try
+					{
+						res = await Login(session);
+					}
+					finally
+					{
+						Monitor.Enter(mutex);
+					}
 					if (res < CompletionCode.SUCCESS)
 						throw new FailException(res);
 					loggedIn = true;

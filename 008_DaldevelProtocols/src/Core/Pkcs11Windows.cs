@@ -490,7 +490,6 @@ class Pkcs11Windows : Pkcs11
 
     private async Task<CompletionCode> Login(uint session)
     {
-        System.Threading.Monitor.Exit(mutex);
         try
         {
             while (true)
@@ -522,10 +521,6 @@ class Pkcs11Windows : Pkcs11
         {
             upper.LogMessage("Failed to get required PIN for PKCS11 session login for signing");
             throw;
-        }
-        finally
-        {
-            System.Threading.Monitor.Enter(mutex);
         }
     }
 
@@ -588,7 +583,16 @@ class Pkcs11Windows : Pkcs11
                 var findResult = FindKey(session, keyId, out var keyHandle);
                 if (findResult < 0)
                 {
-                    var loginResult = await Login(session);
+                    CompletionCode loginResult;
+                    System.Threading.Monitor.Exit(mutex);
+                    try
+                    {
+                        loginResult = await Login(session);
+                    }
+                    finally
+                    {
+                        System.Threading.Monitor.Enter(mutex);
+                    }
                     if (loginResult < 0)
                     {
                         throw new FailException(loginResult, null);

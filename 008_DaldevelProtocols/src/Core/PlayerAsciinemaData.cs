@@ -306,8 +306,6 @@ internal class PlayerAsciinemaData : PlayerData
 			// Additional setup
 
 			terminal.AsciinemaSetup();
-
-			return;
 		}
 		else
 		{
