@@ -81,6 +81,65 @@ public sealed class RdpServers : IDisposable
 
     public string X(string tool, string arguments) => Run(tool, arguments, ("DISPLAY", Display));
 
+    /// <summary>
+    /// Fills the screen with opaque pixels of the color (0xRRGGBB). Xvfb keeps the unused top byte of a pixel as drawn
+    /// (0 after xsetroot), and freerdp-shadow-cli3 compares each capture with its opaque copy of the last one: with 0
+    /// there, every capture differs and it sends the whole unchanged screen again, some 3,000 tiles a second, more than
+    /// a sandboxed session hands on, so that a pointer update waits behind them longer and longer. Opaque pixels it sends once.
+    /// </summary>
+    public void Fill(uint color)
+    {
+        var pixels = Enumerable.Repeat(0xFF000000 | color, 1024 * 768).ToArray();
+        var pinned = GCHandle.Alloc(pixels, GCHandleType.Pinned);
+        var display = XOpenDisplay(Display);
+        try
+        {
+            var screen = XDefaultScreen(display);
+            var image = XCreateImage(display, XDefaultVisual(display, screen), (uint)XDefaultDepth(display, screen), 2, 0, pinned.AddrOfPinnedObject(), 1024, 768, 32, 0);
+            XPutImage(display, XRootWindow(display, screen), XDefaultGC(display, screen), image, 0, 0, 0, 0, 1024, 768);
+            XSync(display, false);
+            XFree(image);
+        }
+        finally
+        {
+            XCloseDisplay(display);
+            pinned.Free();
+        }
+    }
+
+    [DllImport("libX11.so.6")]
+    private static extern IntPtr XOpenDisplay(string name);
+
+    [DllImport("libX11.so.6")]
+    private static extern int XDefaultScreen(IntPtr display);
+
+    [DllImport("libX11.so.6")]
+    private static extern IntPtr XDefaultVisual(IntPtr display, int screen);
+
+    [DllImport("libX11.so.6")]
+    private static extern int XDefaultDepth(IntPtr display, int screen);
+
+    [DllImport("libX11.so.6")]
+    private static extern IntPtr XRootWindow(IntPtr display, int screen);
+
+    [DllImport("libX11.so.6")]
+    private static extern IntPtr XDefaultGC(IntPtr display, int screen);
+
+    [DllImport("libX11.so.6")]
+    private static extern IntPtr XCreateImage(IntPtr display, IntPtr visual, uint depth, int format, int offset, IntPtr data, uint width, uint height, int pad, int bytesPerLine);
+
+    [DllImport("libX11.so.6")]
+    private static extern int XPutImage(IntPtr display, IntPtr drawable, IntPtr gc, IntPtr image, int srcX, int srcY, int destX, int destY, uint width, uint height);
+
+    [DllImport("libX11.so.6")]
+    private static extern int XSync(IntPtr display, bool discard);
+
+    [DllImport("libX11.so.6")]
+    private static extern int XFree(IntPtr data);
+
+    [DllImport("libX11.so.6")]
+    private static extern int XCloseDisplay(IntPtr display);
+
     public static int FreePort()
     {
         var listener = new TcpListener(IPAddress.Loopback, 0);

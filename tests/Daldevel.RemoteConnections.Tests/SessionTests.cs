@@ -52,7 +52,7 @@ public class SessionTests
     [Fact]
     public void InProcessSessionShowsTheDesktopTakesInputAndDisconnects()
     {
-        servers.X("xsetroot", "-solid #2a6f3c");
+        servers.Fill(0x2A6F3C);
         var regions = 0;
         (int, int) size = default;
         (uint, uint) cursor = default;
@@ -98,7 +98,7 @@ public class SessionTests
     [Fact]
     public void SandboxedSessionRunsInTheHelperAndReportsItsDeath()
     {
-        servers.X("xsetroot", "-solid #c04020");
+        servers.Fill(0xC04020);
         var regions = 0;
         var asked = new List<string>();
         string certificate = null;
@@ -209,7 +209,7 @@ public class SessionTests
     [Fact]
     public void UnifiedMemorySurfaceOfTheHelperIsLookedUpByItsId()
     {
-        servers.X("xsetroot", "-solid #3050a0");
+        servers.Fill(0x3050A0);
         var surfaces = new List<uint>();
         var terminated = false;
 
