@@ -107,8 +107,40 @@ public sealed class RdpServers : IDisposable
         }
     }
 
+    public const uint Hand2 = 60, LeftPtr = 68;
+
+    private IntPtr cursorDisplay;
+
+    /// <summary>
+    /// Sets the root window's cursor to a shape of the cursor font (not an animated one: each frame of those is a cursor change).
+    /// The cursor is made on a connection that stays open until the servers stop: the X server's SECURITY extension refuses
+    /// the image of a cursor whose client has gone (BadAccess), so freerdp-shadow-cli3 could not send one set by xsetroot,
+    /// which exits at once. The shadow server also reads a cursor change only when the next event comes to its connection,
+    /// so a change reaches the clients when the one after it is made.
+    /// </summary>
+    public void Cursor(uint shape)
+    {
+        if (cursorDisplay == IntPtr.Zero)
+        {
+            cursorDisplay = XOpenDisplay(Display);
+        }
+        var cursor = XCreateFontCursor(cursorDisplay, shape);
+        XDefineCursor(cursorDisplay, XRootWindow(cursorDisplay, XDefaultScreen(cursorDisplay)), cursor);
+        XFreeCursor(cursorDisplay, cursor);
+        XSync(cursorDisplay, false);
+    }
+
     [DllImport("libX11.so.6")]
     private static extern IntPtr XOpenDisplay(string name);
+
+    [DllImport("libX11.so.6")]
+    private static extern IntPtr XCreateFontCursor(IntPtr display, uint shape);
+
+    [DllImport("libX11.so.6")]
+    private static extern int XDefineCursor(IntPtr display, IntPtr window, IntPtr cursor);
+
+    [DllImport("libX11.so.6")]
+    private static extern int XFreeCursor(IntPtr display, IntPtr cursor);
 
     [DllImport("libX11.so.6")]
     private static extern int XDefaultScreen(IntPtr display);
@@ -231,6 +263,10 @@ public sealed class RdpServers : IDisposable
 
     public void Dispose()
     {
+        if (cursorDisplay != IntPtr.Zero)
+        {
+            XCloseDisplay(cursorDisplay);
+        }
         foreach (var process in processes)
         {
             try

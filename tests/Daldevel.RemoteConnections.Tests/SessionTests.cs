@@ -85,7 +85,7 @@ public class SessionTests
         var change = 0;
         Assert.True(Wait(() =>
         {
-            servers.X("xsetroot", change++ % 2 == 0 ? "-cursor_name watch" : "-cursor_name left_ptr");
+            servers.Cursor(change++ % 2 == 0 ? RdpServers.Hand2 : RdpServers.LeftPtr);
             Thread.Sleep(300);
             return cursorsSet > 0 && cursor != default;
         }));
@@ -151,7 +151,7 @@ public class SessionTests
         var change = 0;
         Assert.True(Wait(() =>
         {
-            servers.X("xsetroot", change++ % 2 == 0 ? "-cursor_name watch" : "-cursor_name left_ptr");
+            servers.Cursor(change++ % 2 == 0 ? RdpServers.Hand2 : RdpServers.LeftPtr);
             Thread.Sleep(300);
             return cursor != null;
         }));
