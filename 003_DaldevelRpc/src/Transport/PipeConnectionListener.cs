@@ -33,10 +33,19 @@ namespace Daldevel.Rpc.Transport
             {
                 NamedPipeServerStream channel = new NamedPipeServerStream(this.pipeName, PipeDirection.InOut, -1, PipeTransmissionMode.Byte, PipeOptions.Asynchronous);
 
-                await channel.WaitForConnectionAsync(shutdownToken.Token);
+                try
+                {
+                    await channel.WaitForConnectionAsync(shutdownToken.Token);
+                }
+                catch (OperationCanceledException)
+                {
+                    channel.Dispose();
+                    return;
+                }
 
                 if (this.shutdownToken.IsCancellationRequested)
                 {
+                    channel.Dispose();
                     return;
                 }
 
