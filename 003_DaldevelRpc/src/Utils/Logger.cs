@@ -131,13 +131,13 @@ namespace Daldevel.Rpc.Utils
         /// <param name="recursive"> Recursive call flip switch </param>
         public static void Exception(Exception ex, bool recursive = true)
         {
-            Log(ex.Message, LogType.All);
-            Log(ex.StackTrace, LogType.All);
+            Log(ex.Message, LogType.Exception);
+            Log(ex.StackTrace, LogType.Exception);
             if (recursive)
             {
                 if (ex is AggregateException e)
                 {
-                    Log("InnerExceptions :", LogType.All);
+                    Log("InnerExceptions :", LogType.Exception);
                     foreach (var innerException in e.InnerExceptions)
                     {
                         Exception(innerException);
@@ -145,7 +145,7 @@ namespace Daldevel.Rpc.Utils
                 }
                 else if (ex.InnerException != null)
                 {
-                    Log("InnerException :", LogType.All);
+                    Log("InnerException :", LogType.Exception);
                     Exception(ex.InnerException);
                 }
             }
