@@ -199,7 +199,7 @@ namespace Daldevel.RemoteDesktopManager.Business
                     {
                         try
                         {
-                            htmlDiscoverResult = Discover(childFrame, connection, batchActionResult);
+                            htmlDiscoverResult = Discover(childFrame, connection, batchActionResult, checkUserNameAsEmail);
                             if (htmlDiscoverResult.Discovered)
                             {
                                 return htmlDiscoverResult;
