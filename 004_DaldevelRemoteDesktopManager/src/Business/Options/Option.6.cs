@@ -180,6 +180,7 @@ namespace Daldevel.RemoteDesktopManager.Business.Options
             }
             set
             {
+                this.savedSearchItemParameters.Clear();
                 if (value == null)
                 {
                     return;
