@@ -579,8 +579,9 @@ namespace Daldevel.RemoteDesktopManager.Business.Options
                         catch (Exception e)
 #pragma warning restore CS0168
                         {
-                            // So there is no pass, no need to warn the user
+                            // The password could not be stored, so the caller must know
                             LogManager.LogDebug(e);
+                            throw;
                         }
                     }
                     else
