@@ -165,7 +165,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
             if (properties != null && properties.Length == 1)
             {
                 var p = properties[0];
-                return Copy(engine, p.Value, p.IsSensitive, showEmptyMessage);
+                return Copy(engine, p.Value, p.IsSensitive, showEmptyMessage, isConcealed: isConcealed);
             }
 
             return CopySecure(engine, properties, isConcealed: isConcealed);
