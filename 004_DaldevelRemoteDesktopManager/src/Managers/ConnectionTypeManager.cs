@@ -327,7 +327,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
         {
             EngineCurrencyManager.AssertNotNull(ref engine, true);
 
-            return !ConnectionManager.IsExcludedType(engine, new WebBrowserConnectionTypeDescriptor()) && UsageProfileManager.CurrentUsageProfile(engine).SessionTypeEnabled && !engine.IsGlobal && VaultContentTypeManager.Find(VaultContentTypeManager.GetVaultContentType(engine)).IsSupportedType(ConnectionType.SSH);
+            return !ConnectionManager.IsExcludedType(engine, new WebBrowserConnectionTypeDescriptor()) && UsageProfileManager.CurrentUsageProfile(engine).SessionTypeEnabled && !engine.IsGlobal && VaultContentTypeManager.Find(VaultContentTypeManager.GetVaultContentType(engine)).IsSupportedType(ConnectionType.WebBrowser);
         }
 
         public static bool CanCloseWithKillProcess(ConnectionEngine engine, Connection connection)
