@@ -303,7 +303,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
         public static string FindDataSourceIDByDBID(string dbid)
         {
-            if (string.Equals(ConnectionManager.DataSource.DBID, dbid, StringComparison.OrdinalIgnoreCase))
+            if (ConnectionManager.DataSource != null && string.Equals(ConnectionManager.DataSource.DBID, dbid, StringComparison.OrdinalIgnoreCase))
             {
                 return ConnectionManager.DataSourceID;
             }
@@ -694,9 +694,15 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
             LogManager.LogInfo("Data source guid duplicate, modifying the id");
 
+            dataSourcesIds.Clear();
             foreach (var source in dataSources)
             {
-                source.ID = Guid.NewGuid();
+                if (dataSourcesIds.Contains(source.IDString))
+                {
+                    source.ID = Guid.NewGuid();
+                }
+
+                dataSourcesIds.Add(source.IDString);
             }
         }
 
