@@ -307,7 +307,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
                     return true;
                 case ConnectionEventType.EmbeddedPowershellScript:
 
-                    string script = info.EmbeddedPowerShellScript.Replace("\"", "\\\"").Replace("\n", ";");
+                    string script = info.EmbeddedPowerShellScript.Replace("\n", ";");
 
                     if (script.Contains("$RDM") || script.Contains("$connection", StringComparison.OrdinalIgnoreCase))
                     {
@@ -315,7 +315,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
                     }
                     else
                     {
-                        BusinessHelper.RunCommandLine(engine, "pwsh -c '" + script + "'", info.UseDefaultWorkingDirectory, null, info.WaitForExit, info.Timeout, info.RunAsAdmin, true, info.Pause, info.WaitBeforeStart);
+                        BusinessHelper.RunCommandLine(engine, "pwsh -c '" + script.Replace("'", "'\\''") + "'", info.UseDefaultWorkingDirectory, null, info.WaitForExit, info.Timeout, info.RunAsAdmin, true, info.Pause, info.WaitBeforeStart);
                     }
 
                     return true;
