@@ -82,7 +82,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
             foreach (Business.Connection connection in connections)
             {
-                if (!string.IsNullOrEmpty(connection.GroupMain) && !attachedItems.ContainsKey(connection.GroupMain))
+                if (!string.IsNullOrEmpty(connection?.GroupMain) && !attachedItems.ContainsKey(connection.GroupMain))
                 {
                     if (connection.IsSessionType(true) || connection.IsGroupType(true) || connection.IsDataEntryType(true) || (showCredentialGroupOnly | loadCredentialsInSessions && connection.IsCredentialType(true)))
                     {
@@ -118,7 +118,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
             Hashtable attachedItems = new Hashtable();
             foreach (var connection in connections)
             {
-                if (!string.IsNullOrEmpty(connection.GroupMain) && connection.ConnectionType == ConnectionType.Credential || connection.GroupDetails.IsCredendialOnly)
+                if (connection != null && (!string.IsNullOrEmpty(connection.GroupMain) && connection.ConnectionType == ConnectionType.Credential || connection.GroupDetails.IsCredendialOnly))
                 {
                     if (connection.GroupMain != null && !attachedItems.ContainsKey(connection.GroupMain))
                     {
@@ -773,7 +773,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
         {
             if (!(node?.ParentNode?.ParentNode?.Tag is int))
             {
-                return node?.ParentNode?.Tag;
+                return node?.ParentNode?.ParentNode?.Tag;
             }
 
             return string.Empty;
