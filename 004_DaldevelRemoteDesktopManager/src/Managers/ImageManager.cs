@@ -1610,14 +1610,14 @@ namespace Daldevel.RemoteDesktopManager.Managers
             if (!ShellSmallImageList.Images.ContainsKey(extension))
             {
                 var smallIcon = GetIconFromExtension(extension, true, true);
-                smallIcon.ImageName = extension;
 
                 var largeIcon = GetIconFromExtension(extension, false, true);
-                largeIcon.ImageName = extension;
 
 
                 if (smallIcon != null && largeIcon != null)
                 {
+                    smallIcon.ImageName = extension;
+                    largeIcon.ImageName = extension;
                     ShellSmallImageList.Images.Add(smallIcon);
                     ShellLargeImageList.Images.Add(largeIcon);
                 }
@@ -1690,6 +1690,8 @@ namespace Daldevel.RemoteDesktopManager.Managers
                 return null;
             }
 
+            if (image == null) return null;
+
             if (image.Size.Width <= size && image.Size.Height <= size) return image;
 
             var newImage = new NSImage(new CGSize(size, size));
@@ -1718,7 +1720,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
             {
                 try
                 {
-                    return ConvertSvgToImage(System.Text.Encoding.UTF8.GetString(imageBytes), size);
+                    return ConvertSvgToImage(System.Text.Encoding.UTF8.GetString(imageBytes), scaledSize);
                 }
                 catch (Exception ex)
                 {
