@@ -138,13 +138,12 @@ namespace Daldevel.RemoteDesktopManager.Managers
                     return null;
                 }
 
-                // The passphrase is cached before the Keychain is built, so it stays cached even
+                // The passphrase is cached only after the Keychain is built, so it is not cached
                 // when construction throws and null is returned.
-                AddDatabasePassword(databaseName, StringUtils.ToSecureString(sharePasswordResult.Passphrase));
-
                 try
                 {
                     keychain = new Keychain(databaseName, sharePasswordResult.Passphrase);
+                    AddDatabasePassword(databaseName, StringUtils.ToSecureString(sharePasswordResult.Passphrase));
                 }
                 catch (ArgumentException ex)
                 {
@@ -166,11 +165,11 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
             // The password saved on the connection is used only when prompting is not forced and
             // the password is non-empty. Otherwise the call goes to the prompting overload with
-            // the unexpanded database name, which tries the in-memory cache before asking.
+            // the expanded database name, which tries the in-memory cache before asking.
             if (credentialsConnection.OnePasswordAlwaysPromptForPassword
                 || string.IsNullOrEmpty(credentialsConnection.OnePasswordDatabasePassword))
             {
-                return GetKeyChain(engine, credentialsConnection.OnePasswordDatabase);
+                return GetKeyChain(engine, VariableManager.ExpandVariables(engine, credentialsConnection.OnePasswordDatabase));
             }
 
             try
@@ -438,7 +437,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
             public string ProvideDuoPasscode(DuoDevice dvice)
             {
-                return ProvideTwoFactor(engine, false, PasswordManagerAccessTwoFactorMode.Duo).Code;
+                return ProvideTwoFactor(engine, false, PasswordManagerAccessTwoFactorMode.Duo)?.Code;
             }
 
             /// <summary>
@@ -508,9 +507,13 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
             string uuid = string.Empty;
 
-            // When the picker is canceled, uuid stays empty and the lookup below still runs with
-            // it.
+            // When the picker is canceled, null is returned without a lookup.
             Core.ISelectOnePasswordEntryResult result = UIService.ShowSelectOnePasswordEntry(engine, credentialConnection);
+
+            if (result.Canceled)
+            {
+                return null;
+            }
 
             if (!result.Canceled)
             {
