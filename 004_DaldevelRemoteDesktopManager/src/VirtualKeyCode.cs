@@ -10,6 +10,7 @@ namespace Daldevel.RemoteDesktopManager
         SPACE = 0x31,
         BACK = 0x33,
         ESCAPE = 0x35,
+        RWIN = 0x36,
         COMMAND = 0x37,
         LWIN = 0x37,
         LSHIFT = 0x38,

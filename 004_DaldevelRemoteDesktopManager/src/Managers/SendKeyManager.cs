@@ -32,14 +32,14 @@ namespace Daldevel.RemoteDesktopManager.Managers
             {
                 var password = ConnectionManager.ExtractPassword(engine, connection, CredentialResolveMode.UseDefaultRule);
                 password = Kernel.ActionService.ResolveSensitiveOrPassword(engine, password);
-                sequence = sequence.Replace("$PASSWORD$", password);
+                sequence = sequence.Replace("$PASSWORD$", isTerminal ? password : ReplacePasswordChars(password));
             }
 
             if (sequence.Contains("$MACRO_PASSWORD$") && connection != null)
             {
                 var password = connection.Events.AfterConnectionTypingMacroPassword;
                 password = Kernel.ActionService.ResolveSensitiveOrPassword(engine, password);
-                sequence = sequence.Replace("$MACRO_PASSWORD$", password);
+                sequence = sequence.Replace("$MACRO_PASSWORD$", isTerminal ? password : ReplacePasswordChars(password));
             }
 
             sequence = VariableManager.ReplaceVariables(engine, sequence, connection, 0, includePassword, !SerializationManager.IsXml(sequence));
@@ -86,12 +86,14 @@ namespace Daldevel.RemoteDesktopManager.Managers
                 if (includePassword && terminalMacro.Macro.Contains("$PASSWORD$"))
                 {
                     var password = ConnectionManager.ExtractPassword(engine, connection, CredentialResolveMode.UseDefaultRule);
+                    password = Kernel.ActionService.ResolveSensitiveOrPassword(engine, password);
                     terminalMacro.Macro = terminalMacro.Macro.Replace("$PASSWORD$", password);
                 }
 
                 if (terminalMacro.Macro.Contains("$MACRO_PASSWORD$") && connection != null)
                 {
                     var password = connection.Events.AfterConnectionTypingMacroPassword;
+                    password = Kernel.ActionService.ResolveSensitiveOrPassword(engine, password);
                     terminalMacro.Macro = terminalMacro.Macro.Replace("$MACRO_PASSWORD$", password);
                 }
 
@@ -105,6 +107,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
         private static void ProcessCommand(int delay, int commandDelay, IEnumerable<string> commands)
         {
+            var currentModifierKeyCodes = new List<VirtualKeyCode>();
             try
             {
                 foreach (var command in commands)
@@ -180,7 +183,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
                                             currentModifierKeyCodes.Add(VirtualKeyCode.LWIN);
                                             break;
                                         case "{RWIN}":
-                                            currentModifierKeyCodes.Add(VirtualKeyCode.LWIN);
+                                            currentModifierKeyCodes.Add(VirtualKeyCode.RWIN);
                                             break;
                                     }
 
@@ -250,7 +253,6 @@ namespace Daldevel.RemoteDesktopManager.Managers
                 });
             }
         }
-        private static readonly List<VirtualKeyCode> currentModifierKeyCodes = new List<VirtualKeyCode>();
 
         private static readonly string[] ModifierKeyStrings = new string[]
         {
