@@ -105,7 +105,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
             //launch http with user's default browser
             try
             {
-                ProcessManager.Start(urlInput, "", true, false);
+                ProcessManager.Start(urlInput, "", true, false)?.Dispose();
             }
             catch
             {
@@ -126,7 +126,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
             //launch http with user's default browser
             try
             {
-                Process.Start("open", new[] { url });
+                Process.Start("open", new[] { url })?.Dispose();
             }
             catch (Exception ex)
             {
