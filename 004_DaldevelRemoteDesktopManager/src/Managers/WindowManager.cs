@@ -115,7 +115,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 					windowInfo = current.Previous.Value;
                 }
 
-				ForceForegroundWindow(windowInfo);
+				return ForceForegroundWindow(windowInfo);
 			}
 			return false;
 		}
