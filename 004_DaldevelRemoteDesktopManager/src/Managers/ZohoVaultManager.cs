@@ -32,11 +32,12 @@ namespace Daldevel.RemoteDesktopManager.Managers
 			{
 				session = Client.LogIn(new Credentials(username, password, passphrase), new ZohoVaultTwoFactor(engine), new ZohoVaultSecureStorage(UnsafeEncryptionUtils.CreateSHAHash(username)));
 				var result = Client.GetItem(accountId, session);
-				result.Switch(retrievedItem => { account = retrievedItem; }, null);
+				result.Switch(retrievedItem => { account = retrievedItem; }, noItem => { account = null; });
 			}
 			catch (Exception ex)
 			{
 				LogManager.LogDebug(ex);
+				UIService.ShowErrorMessage(ex.Message);
 			}
 			finally
 			{
