@@ -19,7 +19,7 @@ namespace Daldevel.RemoteDesktopManager.Services
 
         public Image LoadCustomSmallImage(string imageName)
         {
-            return CustomImageManager.LoadCustomLargeImage(imageName);
+            return CustomImageManager.LoadCustomSmallImage(imageName);
         }
 
         public void SaveImage(ConnectionEngine engine, Connection connection, bool cacheOnly = false)
