@@ -246,9 +246,9 @@ namespace TeamPassManagement
             // Booleans are written as "1" or "0", and the string ends with a semicolon so that the
             // roles field starts next.
             string formattedString = $"{login};{name};{lastname};{password};{email};{administratedBy};{(readOnly == true ? "1" : "0")};";
-            // Roles are comma-joined, e.g. ["2", "5"] adds "2,5,"; null adds a second semicolon
+            // Roles are comma-joined, e.g. ["2", "5"] adds "2,5,"; null or empty adds a second semicolon
             // instead, so the trim below always has a character to remove.
-            if (roles != null)
+            if (roles != null && roles.Length > 0)
             {
                 foreach (string role in roles)
                 {
@@ -344,15 +344,14 @@ namespace TeamPassManagement
         /// Delete an item in TeamPass.
         /// </summary>
         /// <param name="itemId">ID of item to delete</param>
-        public static async void DeleteItem(string itemId)
+        public static async Task DeleteItem(string itemId)
         {
             const string UNIVERSAL = "item";
 
             try
             {
-                // Because the method is async void, it returns to the caller at the first await
-                // and cannot be awaited; the reply body is discarded, so the caller sees no
-                // difference between success and failure apart from the console log.
+                // The reply body is discarded, so the caller sees no difference between
+                // success and failure apart from the console log.
                 await Client.GetStringAsync($"{Uri}/{APIKEY}/{DELETE}/{UNIVERSAL}/{itemId}{ApiKey}");
             }
             catch (Exception ex)
@@ -385,10 +384,9 @@ namespace TeamPassManagement
             {
                 formattedString += id + ";";
             }
-            // Strips the final semicolon; with an empty array the string is empty, so Substring(0,
-            // -1) throws ArgumentOutOfRangeException outside the try and the exception reaches the
-            // caller.
-            formattedString = formattedString.Substring(0, formattedString.Length - 1);
+            // Strips the final semicolon; with an empty array the string is empty and is left
+            // as it is.
+            formattedString = formattedString.Length > 0 ? formattedString.Substring(0, formattedString.Length - 1) : formattedString;
             try
             {
                 // The whole list goes to the server in a single call, and the first reply property
@@ -701,9 +699,8 @@ namespace TeamPassManagement
             {
                 formattedString += id + ";";
             }
-            // As in DeleteTeamPassFolder, an empty array makes this Substring throw before the
-            // try.
-            formattedString = formattedString.Substring(0, formattedString.Length - 1);
+            // As in DeleteTeamPassFolder, an empty array leaves the string empty.
+            formattedString = formattedString.Length > 0 ? formattedString.Substring(0, formattedString.Length - 1) : formattedString;
 
             // Call: https://url_teampass/api/index.php/read/items/ITEM_ID1;ITEM_ID2;ITEM_ID3?apikey=XXXXXXXXXX
             try

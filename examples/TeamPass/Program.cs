@@ -36,12 +36,7 @@ switch (args[2])
     case "user-folders": (await TeamPassHelper.GetFolders(a[0])).ForEach(Print); break;
     case "add-item": Console.WriteLine(await TeamPassHelper.AddItem(a[0], a[1], a[2], a[3], a[4], a[5], a[6], List(a[7]), Flag(a[8]))); break;
     case "edit-item": Console.WriteLine(await TeamPassHelper.EditItem(a[0], a[1], a[2], a[3], a[4], a[5], a[6], a[7], List(a[8]), Flag(a[9]))); break;
-    case "delete-item":
-        // DeleteItem can't be awaited: wait until the item is gone.
-        TeamPassHelper.DeleteItem(a[0]);
-        for (var i = 0; i < 50 && (await TeamPassHelper.GetItemInformation(a[0])).Count > 0; i++)
-            await Task.Delay(100);
-        break;
+    case "delete-item": await TeamPassHelper.DeleteItem(a[0]); break;
     case "item": (await TeamPassHelper.GetItemInformation(a[0])).ForEach(Print); break;
     case "items": (await TeamPassHelper.GetItemsInformation(List(a[0]))).ForEach(Print); break;
     case "folder-items": (await TeamPassHelper.GetItemsInFolder(a[0])).ForEach(Print); break;

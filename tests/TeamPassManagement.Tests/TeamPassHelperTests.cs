@@ -64,9 +64,7 @@ public class TeamPassHelperTests : IClassFixture<StandInFixture>
         Assert.Equal(first, await TeamPassHelper.EditItem(first, "Site", "new", "d", folder, "admin", "e", "u", [], false));
         Assert.Equal("new", (await TeamPassHelper.GetItemInformation(first)).Single().Password);
 
-        TeamPassHelper.DeleteItem(second);
-        for (var i = 0; i < 50 && (await TeamPassHelper.GetItemsInFolder(folder)).Count > 1; i++)
-            await Task.Delay(100);
+        await TeamPassHelper.DeleteItem(second);
         Assert.Equal([first], (await TeamPassHelper.GetItemsInFolder(folder)).Select(i => i.ID));
 
         Assert.Equal("user added", await TeamPassHelper.AddUser("bob", "Bob", "B", "pw", "b@example.org", "myself", false, ["1", "2"], false, true, true));
