@@ -206,7 +206,7 @@ namespace Daldevel.RemoteConnections
 
         public void Dispose()
         {
-            if (unifiedMemory)
+            if (MemoryBuffer != null)
             {
                 MemoryBuffer?.Dispose();
                 MemoryBuffer = null;
@@ -314,10 +314,10 @@ namespace Daldevel.RemoteConnections
 
         void OnInternalDesktopSizeChanged(int width, int height)
         {
-            LocalDesktopSizeChangedCallback?.Invoke(width, height);
-
             MemoryBuffer?.Dispose();
             MemoryBuffer = SharedMemoryBuffer.NewInstanceRead(Width * Height * 4);
+
+            LocalDesktopSizeChangedCallback?.Invoke(width, height);
         }
     }
 }
