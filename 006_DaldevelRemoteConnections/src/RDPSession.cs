@@ -401,12 +401,13 @@ namespace Daldevel.RemoteConnections
 
         public void SetValue(string value, string name)
         {
-            rdpPropertyValues.Add(name, value);
+            rdpPropertyValues[name] = value;
         }
 
         public void StartUpdateProcess()
         {
             running = true;
+            updateProcessActive = true;
             var thread = new Thread(UpdateProcess);
             thread.Priority = ThreadPriority.Highest;
             thread.Start();
