@@ -185,7 +185,7 @@ namespace Daldevel.RemoteConnections
 
         public void Dispose()
         {
-            if (unifiedMemory)
+            if (MemoryBuffer != null)
             {
                 MemoryBuffer?.Dispose();
                 MemoryBuffer = null;
