@@ -197,7 +197,9 @@ namespace Daldevel.Rdp.Native
             SetOnDesktopSizeChanged(Handle, null);
             SetOnError(Handle, null);
             SetOnGatewayAuthenticate(Handle, null);
+            SetOnGatewayMessage(Handle, null);
             SetOnLogonErrorInfo(Handle, null);
+            SetOnPreConnect(Handle, null);
             SetOnRegionUpdated(Handle, null);
             SetOnVerifyCertificate(Handle, null);
             SetOnVerifyX509Certificate(Handle, null);
@@ -429,6 +431,7 @@ namespace Daldevel.Rdp.Native
                 ok = clipboardChannel != null;
 
                 clipboardChannel?.Dispose();
+                clipboardChannel = null;
             }
 
             return (uint)(ok ? 1 : 0);
