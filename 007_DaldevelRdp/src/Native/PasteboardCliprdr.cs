@@ -619,7 +619,7 @@ namespace Daldevel.Rdp.Native
 					return false;
 				}
 
-				if (SupportLargeFiles)
+				if (!SupportLargeFiles)
 				{
 					if (Utilities.HighDWORD(fileLength) > 0 || Utilities.LowDWORD(fileLength) >= MAX_FILE_SIZE)
 					{
@@ -651,9 +651,9 @@ namespace Daldevel.Rdp.Native
 		{
 			List<(string name, CLIPRDR_FILEDESCRIPTOR descriptor)> validfiles = new List<(string name, CLIPRDR_FILEDESCRIPTOR descriptor)>();
 
-			try
+			foreach (var fileDrop in fileDropList)
 			{
-				foreach (var fileDrop in fileDropList)
+				try
 				{
 					if (File.GetAttributes(fileDrop).HasFlag(System.IO.FileAttributes.Directory))
 					{
@@ -670,10 +670,10 @@ namespace Daldevel.Rdp.Native
 							validfiles.Add((fileDrop, descriptor));
 					}
 				}
-			}
-			catch (Exception ex)
-			{
-				NativeRdp.WLog_DBG(Tag, $"failed to process file drop list: {ex}");
+				catch (Exception ex)
+				{
+					NativeRdp.WLog_DBG(Tag, $"failed to process file drop list: {ex}");
+				}
 			}
 
 			return validfiles;
@@ -1061,7 +1061,7 @@ namespace Daldevel.Rdp.Native
 						if (error != null)
 						{
 							NativeRdp.WLog_WARN(Tag, $"Failed to seek handle ({error})");
-							return (ChannelError)SendFileContentsResponse(fileContentsResponse);
+							return (ChannelError)SendFileContentsResponseError(fileContentsRequest.streamId);
 						}
 
 						using (NSData data = handle.Read(fileContentsRequest.cbRequested, ref error))
@@ -1069,7 +1069,7 @@ namespace Daldevel.Rdp.Native
 							if (error != null)
 							{
 								NativeRdp.WLog_WARN(Tag, $"Failed to read from handle ({error})");
-								return (ChannelError)SendFileContentsResponse(fileContentsResponse);
+								return (ChannelError)SendFileContentsResponseError(fileContentsRequest.streamId);
 							}
 
 							fileContentsResponse.cbRequested = (uint)data.Length;
@@ -1085,7 +1085,7 @@ namespace Daldevel.Rdp.Native
 
 		protected override ChannelError OnServerFileContentsResponse(CLIPRDR_FILE_CONTENTS_RESPONSE fileContentsResponse)
 		{
-			var request = currentServerFiles.Requests.FirstOrDefault(x => x.StreamId == fileContentsResponse.streamId);
+			var request = currentServerFiles?.Requests.FirstOrDefault(x => x.StreamId == fileContentsResponse.streamId);
 
 			if (request == null)
 				return ChannelError.NoMemory;
