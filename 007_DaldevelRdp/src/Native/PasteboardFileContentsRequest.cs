@@ -130,6 +130,8 @@ internal class PasteboardFileContentsRequest : NSFilePresenter
 
 			if (error != null) {
 				NativeRdp.WLog_WARN(Tag, $"Failed to seek handle ({error})");
+				TransitionToState(Events.Error);
+				return ChannelError.Ok;
 			}
 
 			using var data = NSData.FromBytesNoCopy(fileContentsResponse.requestedData, (UIntPtr)dataLength, false);
@@ -138,6 +140,8 @@ internal class PasteboardFileContentsRequest : NSFilePresenter
 
 			if (error != null) {
 				NativeRdp.WLog_WARN(Tag, $"Failed to write to handle ({error})");	
+				TransitionToState(Events.Error);
+				return ChannelError.Ok;
 			}
 			
 			fileBytesReceived += (ulong)dataLength;
