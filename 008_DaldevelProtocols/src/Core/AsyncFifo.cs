@@ -1,4 +1,5 @@
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
 
@@ -15,9 +16,14 @@ namespace Daldevel.Protocols.Core
 
         public T[] DequeAll()
         {
-            T[] result = this.queue.ToArray();
-            this.queue.Clear();
-            return result;
+            var result = new List<T>();
+            while (this.queue.TryDequeue(out var value))
+            {
+                result.Add(value);
+                this.semaphore.Wait(0);
+            }
+
+            return result.ToArray();
         }
 
         public void Enqueue(T value)
