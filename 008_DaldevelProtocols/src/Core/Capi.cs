@@ -81,7 +81,7 @@ namespace Daldevel.Protocols.Core
             ret = NCryptGetProperty(handle, NCRYPT_USER_CERTSTORE_PROPERTY, out var owner, Marshal.SizeOf(typeof(IntPtr)), out _, NCRYPT_SILENT_FLAG);
             if (ret == ERROR_SUCCESS)
             {
-                var store = new X509Store(owner);
+                using var store = new X509Store(owner);
                 foreach (var cert in store.Certificates)
                 {
                     this.ParseCertificate(cert, provider, keys);
@@ -94,31 +94,41 @@ namespace Daldevel.Protocols.Core
 
             var enumState = IntPtr.Zero;
 
-            while (true)
+            try
             {
-                var ptrKeyName = IntPtr.Zero;
-
-                ret = NCryptEnumKeys(handle, null, ref ptrKeyName, ref enumState, NCRYPT_SILENT_FLAG);
-                if (ret == NTE_NO_MORE_ITEMS)
+                while (true)
                 {
-                    break;
+                    var ptrKeyName = IntPtr.Zero;
+
+                    ret = NCryptEnumKeys(handle, null, ref ptrKeyName, ref enumState, NCRYPT_SILENT_FLAG);
+                    if (ret == NTE_NO_MORE_ITEMS)
+                    {
+                        break;
+                    }
+
+                    if (ret != ERROR_SUCCESS)
+                    {
+                        this.upper.LogMessage($"Error enumerating keys for CAPI provider: {provider}, {Win32.GetError(ret)}");
+                        break;
+                    }
+
+                    try
+                    {
+                        var keyName = Marshal.PtrToStructure<NCryptKeyName>(ptrKeyName);
+                        using CngKey cngKey = CngKey.Open(keyName.pszName, new CngProvider(provider));
+                        this.ParseRawKey(cngKey, provider, keys);
+                    }
+                    finally
+                    {
+                        NCryptFreeBuffer(ptrKeyName);
+                    }
                 }
-
-                if (ret != ERROR_SUCCESS)
-                {
-                    this.upper.LogMessage($"Error enumerating keys for CAPI provider: {provider}, {Win32.GetError(ret)}");
-                    break;
-                }
-
-                var keyName = Marshal.PtrToStructure<NCryptKeyName>(ptrKeyName);
-                CngKey cngKey = CngKey.Open(keyName.pszName, new CngProvider(provider));
-                this.ParseRawKey(cngKey, provider, keys);
-
-                NCryptFreeBuffer(ptrKeyName);
             }
-
-            NCryptFreeBuffer(enumState);
-            NCryptFreeObject(handle);
+            finally
+            {
+                NCryptFreeBuffer(enumState);
+                NCryptFreeObject(handle);
+            }
         }
 
         public struct BCRYPT_RSAKEY_BLOB
@@ -159,7 +169,7 @@ namespace Daldevel.Protocols.Core
             ret = NCryptGetProperty(handle, NCRYPT_USER_CERTSTORE_PROPERTY, out var owner, Marshal.SizeOf(typeof(IntPtr)), out _, NCRYPT_SILENT_FLAG);
             if (ret == ERROR_SUCCESS)
             {
-                var store = new X509Store(owner);
+                using var store = new X509Store(owner);
                 foreach (var cert in store.Certificates)
                 {
                     certificates.Add(cert);
@@ -229,7 +239,7 @@ namespace Daldevel.Protocols.Core
 
             if (cngKey.Algorithm == CngAlgorithm.Rsa)
             {
-                var rsa = new RSACng(cngKey);
+                using var rsa = new RSACng(cngKey);
                 var rsaParam = rsa.ExportParameters(false);
                 var rsaKey = RsaKey.From(rsaParam.Modulus, rsaParam.Exponent);
                 key = new CapiKey(rsaKey, cngKey.KeyName, provider);
