@@ -86,6 +86,7 @@ internal class CapiKey : PublicKey, IComparable<CapiKey>
     {
         var alg = cert.GetKeyAlgorithm();
         CngKey certKey;
+        AsymmetricAlgorithm privateKey;
         switch (alg)
         {
             case "1.2.840.113549.1.1.1":
@@ -95,6 +96,7 @@ internal class CapiKey : PublicKey, IComparable<CapiKey>
                 }
 
                 certKey = rsaKey.Key;
+                privateKey = rsaKey;
                 break;
             case "1.2.840.10045.2.1":
                 if (cert.GetECDsaPrivateKey() is not ECDsaCng ecdsaKey)
@@ -103,11 +105,13 @@ internal class CapiKey : PublicKey, IComparable<CapiKey>
                 }
 
                 certKey = ecdsaKey.Key;
+                privateKey = ecdsaKey;
                 break;
             default:
                 throw new FailException(CompletionCode.FAIL, "Unsupported algo for CAPI certificate key: " + alg);
         }
 
+        using var ownedPrivateKey = privateKey;
         if (certKey.KeyName == null)
         {
             throw new FailException(CompletionCode.FAIL, "Unable to get key name for CAPI certificate key: " + alg);
@@ -231,9 +235,9 @@ internal class CapiKey : PublicKey, IComparable<CapiKey>
             throw new FailException(CompletionCode.FAIL, null);
         }
 
-        var cngKey = CngKey.Open(keyName, new CngProvider(provider), CngKeyOpenOptions.Silent);
+        using var cngKey = CngKey.Open(keyName, new CngProvider(provider), CngKeyOpenOptions.Silent);
 
-        var keyHandle = cngKey.Handle;
+        using var keyHandle = cngKey.Handle;
         var signature = new byte[512];
         var signatureSize = 0;
         var result = NCryptSignHash(keyHandle, ref paddingInfo, hash, hash.Length, signature, signature.Length, ref signatureSize, BCRYPT_PAD_PKCS1 | NCRYPT_SILENT_FLAG);
