@@ -580,7 +580,8 @@ internal class WebAuthn
 
         // MainWindowHandle is zero when the process has no visible main window; the value is
         // passed unchanged as the parent for the platform prompt.
-        var hWnd = Process.GetCurrentProcess().MainWindowHandle;
+        using var currentProcess = Process.GetCurrentProcess();
+        var hWnd = currentProcess.MainWindowHandle;
 
         // One extra char holds the terminator; for example, an 11-char ApplicationId gets a
         // 12-char buffer with '\0' at index 11.
