@@ -191,9 +191,14 @@ namespace Daldevel.Protocols.Core
                 var operationTask = DoOperationAsync(operationChannel);
                 upper.Connected();
 
-                await Task.WhenAll([mainTask, operationTask]);
-
-                connection.Close();
+                try
+                {
+                    await Task.WhenAll([mainTask, operationTask]);
+                }
+                finally
+                {
+                    connection.Close();
+                }
             }
             catch (Exception e)
             {
