@@ -84,6 +84,8 @@ internal partial class GssapiMit : Gssapi
         catch (EntryPointNotFoundException e)
         {
             this.upper.LogMessage("Unable to load symbol for GSSAPI: " + e.Message);
+            NativeLibrary.Free(libHandle);
+            libHandle = IntPtr.Zero;
             throw;
         }
     }
