@@ -127,6 +127,10 @@ internal static class Helper
                     else
                     {
                         current.Append(commandLine.AsSpan(escapeBegin, i - escapeBegin));
+                        if (i < commandLine.Length && !inQuotes && char.IsWhiteSpace(commandLine[i]))
+                        {
+                            break;
+                        }
                         if (i < commandLine.Length)
                         {
                             current.Append(commandLine[i]);
