@@ -186,6 +186,11 @@ static class ListParser
         var result = new ListItem();
         var components = System.Text.Encoding.UTF8.GetString(p).Split(new[] { ' ', '\t' }, 4, StringSplitOptions.RemoveEmptyEntries);
 
+        if (components.Length < 4)
+        {
+            return null;
+        }
+
         if (!TryParseDosDateTime(components[0], components[1], out result.Modify))
         {
             return null;
@@ -275,7 +280,7 @@ static class ListParser
                     result.Modify = new DateTime(DateTime.Now.Year, month, day, time.Hour, time.Minute, time.Second);
                     gotDates = true;
                 }
-                catch (FormatException)
+                catch (Exception ex) when (ex is FormatException or ArgumentOutOfRangeException)
                 {
                 }
             }
@@ -298,11 +303,16 @@ static class ListParser
                     result.Modify = new DateTime(year, month, day);
                     gotDates = true;
                 }
-                catch (FormatException)
+                catch (Exception ex) when (ex is FormatException or ArgumentOutOfRangeException)
                 {
                     return null;
                 }
             }
+        }
+
+        if (!gotDates)
+        {
+            return null;
         }
 
         var fileNameOffset = row.Groups[0].Index + row.Groups[0].Length;
