@@ -34,6 +34,11 @@ public class Monitoring
         var statistics = response.Substring(0, index).Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
         var line = 0;
 
+        if (statistics.Length == 0)
+        {
+            throw new FailException(CompletionCode.FAIL);
+        }
+
         var cpuMatch = Regex.Match(statistics[line++], @"\s*cpu\s+(\d+)\s+(\d+)\s+(\d+)\s+(\d+)\s+(\d+)\s+(\d+)\s+(\d+)\s+(\d+)", RegexOptions.IgnoreCase);
 
         if (!cpuMatch.Success)
@@ -71,6 +76,11 @@ public class Monitoring
 
         for (var i = 0; i < 4; i++)
         {
+            if (line >= statistics.Length)
+            {
+                throw new FailException(CompletionCode.FAIL);
+            }
+
             var row = Regex.Match(statistics[line++], @"^\s*(\w+):\s+(\d+)", RegexOptions.IgnoreCase);
 
             if (!row.Success)
