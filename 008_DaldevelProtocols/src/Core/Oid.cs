@@ -40,7 +40,7 @@ internal static class Oid
     public const string PBE_SHA1_3DES = "1.2.840.113549.1.12.1.3";
     public const string PBE_SHA1_2DES = "1.2.840.113549.1.12.1.4";
     public const string PBE_SHA1_RC2_128 = "1.2.840.113549.1.12.1.5";
-    public const string PBE_SHA1_RC2_40 = "1.2.840.113549.1.12.1.5";
+    public const string PBE_SHA1_RC2_40 = "1.2.840.113549.1.12.1.6";
     public const string PBE_PKCS5_V2 = "1.2.840.113549.1.5.13";
 
     public static string NistName(string oid)
