@@ -186,7 +186,13 @@ namespace Daldevel.Protocols.Core
             data.WriteSshInt8(SSH_AGENTC_REMOVE_ALL_IDENTITIES);
             data.CompleteString(patch);
             WriteRequest(data.Span);
-            await ReadReplyAsync();
+            var reply = await ReadReplyAsync();
+            int offset = 4; // ignore packet length
+            if (reply.Span.ReadSshInt8(ref offset) != SSH_AGENT_SUCCESS)
+            {
+                upper.LogMessage("Removing all keys from agent failed");
+                throw new FailException(CompletionCode.FAIL);
+            }
         }
 
         public async Task RemoveKeyAsync(PublicKey key)
@@ -200,7 +206,13 @@ namespace Daldevel.Protocols.Core
             data.CompleteString(patch);
 
             WriteRequest(data.Span);
-            await ReadReplyAsync();
+            var reply = await ReadReplyAsync();
+            int offset = 4; // ignore packet length
+            if (reply.Span.ReadSshInt8(ref offset) != SSH_AGENT_SUCCESS)
+            {
+                upper.LogMessage("Removing key from agent failed");
+                throw new FailException(CompletionCode.FAIL);
+            }
         }
 
         public override async Task SignAsync(WorkBuffer output, 

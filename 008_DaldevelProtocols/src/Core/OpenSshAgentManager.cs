@@ -124,7 +124,14 @@ namespace Daldevel.Protocols.Core
 
                     if (!key.isExternal)
                     {
-                        await agent.RemoveKeyAsync(key.key);
+                        try
+                        {
+                            await agent.RemoveKeyAsync(key.key);
+                        }
+                        catch (FailException)
+                        {
+                            // already gone from the agent: the other keys are still removed
+                        }
                         keys.RemoveAt(i);
                     }
                 }
