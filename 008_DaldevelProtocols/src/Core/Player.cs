@@ -150,6 +150,8 @@ internal class Player
 				if (!targetTimeQueue.IsEmpty)
 				{
 					DoMove();
+					lastPlayTime = playTime;
+					virtualTick = Environment.TickCount64;
 				}
 				else
 				{
