@@ -379,6 +379,7 @@ internal class PlayerAsciinemaData : PlayerData
 	{
 		index = 0;
 		Time = 0;
+		playBuffer.Clear();
 	}
 
 	private void UnescapeData(ReadOnlySpan<byte> data)
@@ -423,14 +424,38 @@ internal class PlayerAsciinemaData : PlayerData
 
 				case 'u':
 					if (data.Length - readCount < 4 ||
-						!Utf8Parser.TryParse(data.Slice(readCount, 4), out int u32, out _, 'X') ||
-						u32 >= 128)
+						!Utf8Parser.TryParse(data.Slice(readCount, 4), out int u32, out _, 'X'))
 					{
 						throw new FailException(CompletionCode.FAIL_FILE_CORRUPTED);
 					}
 
-					rawB = (byte)u32;
 					readCount += 4;
+
+					if (u32 >= 128)
+					{
+						int codePoint = u32;
+
+						if (char.IsHighSurrogate((char)u32) &&
+							data.Length - readCount >= 6 &&
+							data[readCount] == '\\' && data[readCount + 1] == 'u' &&
+							Utf8Parser.TryParse(data.Slice(readCount + 2, 4), out int low, out _, 'X') &&
+							char.IsLowSurrogate((char)low))
+						{
+							codePoint = char.ConvertToUtf32((char)u32, (char)low);
+							readCount += 6;
+						}
+
+						Rune rune = Rune.TryCreate(codePoint, out Rune parsed) ? parsed : Rune.ReplacementChar;
+						byte[] utf8 = new byte[4];
+						int utf8Length = rune.EncodeToUtf8(utf8);
+
+						playBuffer.Append(utf8.AsSpan(0, utf8Length));
+
+						start = readCount;
+						continue;
+					}
+
+					rawB = (byte)u32;
 					break;
 
 				case 'b':
