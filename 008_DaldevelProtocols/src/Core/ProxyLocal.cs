@@ -72,8 +72,7 @@ namespace Daldevel.Protocols.Core
 
         public override Task SendEofAsync(CancellationToken cancellationToken)
         {
-            stream?.Dispose();
-            stream = null;
+            stream?.Process.StandardInput.Close();
 
             return Task.CompletedTask;
         }
