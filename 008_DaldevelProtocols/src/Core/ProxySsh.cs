@@ -107,11 +107,20 @@ namespace Daldevel.Protocols.Core
 
                 await next.ConnectAsync(proxyHost, proxyPort, NetworkFamilyHint.IPV_ANY, cancellationToken);
 
-                ssh = new Ssh(proxyHost, proxyPort, next.Stream, upper, false);
-                await ssh.ConnectAsync();
+                try
+                {
+                    ssh = new Ssh(proxyHost, proxyPort, next.Stream, upper, false);
+                    await ssh.ConnectAsync();
 
-                await ssh.AuthenticateUserAsync(isJumpHost ? SshTransport.CONFIG_JUMP_PROXY : SshTransport.CONFIG_PROXY, index);
-                ssh.StartProcessLoop();
+                    await ssh.AuthenticateUserAsync(isJumpHost ? SshTransport.CONFIG_JUMP_PROXY : SshTransport.CONFIG_PROXY, index);
+                    ssh.StartProcessLoop();
+                }
+                catch
+                {
+                    ssh = null;
+                    next.Close();
+                    throw;
+                }
             }
 
             channel = ssh.NewForwardChannel();
