@@ -429,6 +429,13 @@ internal class SerialClient
 
                 boundHandle = ThreadPoolBoundHandle.BindHandle(handle);
             }
+            else
+            {
+                var errorCode = System.Runtime.InteropServices.Marshal.GetLastWin32Error();
+                var e = new Win32Exception(errorCode);
+                upper.LogMessage($"Unable to read serial port state: error {errorCode}, {e.Message}");
+                throw e;
+            }
         }
 
         public override int Read(byte[] buffer, int offset, int count)
@@ -450,19 +457,21 @@ internal class SerialClient
 
             var memoryHandle = buffer.Pin();
 
-            NativeOverlapped* pOverlapped = boundHandle.AllocateNativeOverlapped((uint errorCode, uint numBytes, NativeOverlapped* overlappedPtr) =>
+            var bound = boundHandle;
+
+            NativeOverlapped* pOverlapped = bound.AllocateNativeOverlapped((uint errorCode, uint numBytes, NativeOverlapped* overlappedPtr) =>
             {
                 if (errorCode != 0)
                 {
-                    tcs.SetException(new IOException("Read failed", new Win32Exception((int)errorCode)));
+                    tcs.TrySetException(new IOException("Read failed", new Win32Exception((int)errorCode)));
                 }
                 else
                 {
-                    tcs.SetResult((int)numBytes);
+                    tcs.TrySetResult((int)numBytes);
                 }
 
                 memoryHandle.Dispose();
-                boundHandle.FreeNativeOverlapped(overlappedPtr);
+                bound.FreeNativeOverlapped(overlappedPtr);
             }, null, null);
 
             fixed (byte* pBuffer = &buffer.Span.GetPinnableReference())
@@ -495,9 +504,10 @@ internal class SerialClient
 
         public override void Write(byte[] buffer, int offset, int count)
         {
-            // Adding the i/o operation to the thread pool to avoid blocking the current thread.
+            // Running the i/o operation on the thread pool and waiting for it to complete.
 
-            var writeAction = Task.Run(() => WriteAsync(buffer.AsMemory(offset, count)).GetAwaiter().GetResult());
+            var writeAction = Task.Run(() => WriteAsync(buffer.AsMemory(offset, count)).AsTask());
+            writeAction.GetAwaiter().GetResult();
         }
 
         public override async ValueTask WriteAsync(ReadOnlyMemory<byte> buffer, CancellationToken cancellationToken = default)
@@ -526,19 +536,21 @@ internal class SerialClient
 
             var memoryHandle = buffer.Pin();
 
-            NativeOverlapped* pOverlapped = boundHandle.AllocateNativeOverlapped((uint errorCode, uint numBytes, NativeOverlapped* overlappedPtr) =>
+            var bound = boundHandle;
+
+            NativeOverlapped* pOverlapped = bound.AllocateNativeOverlapped((uint errorCode, uint numBytes, NativeOverlapped* overlappedPtr) =>
             {
                 if (errorCode != 0)
                 {
-                    tcs.SetException(new IOException("Read failed", new Win32Exception((int)errorCode)));
+                    tcs.TrySetException(new IOException("Read failed", new Win32Exception((int)errorCode)));
                 }
                 else
                 {
-                    tcs.SetResult((int)numBytes);
+                    tcs.TrySetResult((int)numBytes);
                 }
 
                 memoryHandle.Dispose();
-                boundHandle.FreeNativeOverlapped(overlappedPtr);
+                bound.FreeNativeOverlapped(overlappedPtr);
             }, null, null);
 
             fixed (byte* pBuffer = &buffer.Span.GetPinnableReference())
