@@ -223,7 +223,7 @@ namespace Daldevel.Protocols.Core
                 AppendPathToRequest(command, item.path);
                 command.Append(" "u8);
                 AppendPathToRequest(command, destPath);
-                command.Append(" (echo T) else (echo F)"u8);
+                command.Append(" && (echo T) || (echo F)"u8);
             }
 
             await channel.ExecuteCommandAsync(command, null);
@@ -918,6 +918,7 @@ namespace Daldevel.Protocols.Core
             }
             finally
             {
+                receiveQueue.Enqueue(null);
                 await channel.RequestCloseAsync(handle);
             }
         }
@@ -980,6 +981,7 @@ namespace Daldevel.Protocols.Core
                         var items = files;
                         if (items == null)
                         {
+                            if (status != SSH_FX_EOF) transfer.result = FailCodeFromSftpError(status);
                             break;
                         }
 
@@ -1283,6 +1285,7 @@ namespace Daldevel.Protocols.Core
             }
             finally
             {
+                statusQueue.Enqueue(null);
                 await channel.RequestCloseAsync(handle);
             }
         }
@@ -1402,7 +1405,7 @@ namespace Daldevel.Protocols.Core
                 var (replyStatus, attr) = await channel.RequestStatAsync(transfer.destPath);
                 if (attr != null)
                 {
-                    transfer.result = FailCodeFromSftpError(replyStatus);
+                    transfer.result = CompletionCode.FAIL_FILE_DOES_EXIST;
                 }
 
                 transfer.sourceItems[0].isCompleted = true;
