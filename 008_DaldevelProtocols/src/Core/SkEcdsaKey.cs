@@ -71,6 +71,10 @@ internal class SkEcdsaKey : PublicKey
         buffer.WriteSshString(this.TypeName);
         buffer.WriteSshString(this.NistName);
         buffer.WriteSshEcpoint(this.pub.Q);
+        buffer.WriteSshString(this.application);
+        buffer.WriteSshInt8(this.flags);
+        buffer.WriteSshString(this.keyHandle);
+        buffer.WriteSshString();
     }
 
     public override void AppendPublicBlob(WorkBuffer buffer)

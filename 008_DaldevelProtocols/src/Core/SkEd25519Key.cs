@@ -49,12 +49,12 @@ internal class SkEd25519Key : PublicKey
         {
             throw new FailException(CompletionCode.FAIL);
         }
-        buffer.WriteSshString("ssh-ed25519");
+        buffer.WriteSshString(this.TypeName);
         buffer.WriteSshString(this.pub.GetEncoded());
-
-        var lowerPos = buffer.StartString();
-        buffer.Append(this.pub.GetEncoded());
-        buffer.CompleteString(lowerPos);
+        buffer.WriteSshString(this.application);
+        buffer.WriteSshInt8(this.flags);
+        buffer.WriteSshString(this.keyHandle);
+        buffer.WriteSshString();
     }
 
     public override void AppendPublicBlob(WorkBuffer buffer)
