@@ -309,7 +309,7 @@ namespace Daldevel.Protocols.Core
       int length = bytes.Unpack32(i);
       i += 4;
 
-      if (i + length > bytes.Length)
+      if (length < 0 || i + length > bytes.Length)
       {
         throw new FailException(CompletionCode.FAIL_PROTOCOL_ERROR);
       }
@@ -365,7 +365,7 @@ namespace Daldevel.Protocols.Core
       int length = bytes.Unpack32(i);
       i += 4;
 
-      if (i + length > bytes.Length)
+      if (length < 0 || i + length > bytes.Length)
       {
         throw new FailException(CompletionCode.FAIL_PROTOCOL_ERROR);
       }
@@ -395,7 +395,7 @@ namespace Daldevel.Protocols.Core
       {
         throw new FailException(CompletionCode.FAIL_REACHED_LIMIT, "Expected SSH string is too big: " + length);
       }
-      if (i + length > bytes.Length)
+      if (length < 0 || i + length > bytes.Length)
       {
         throw new FailException(CompletionCode.FAIL_PROTOCOL_ERROR);
       }
