@@ -117,17 +117,16 @@ internal class Ssh
         {
             if (pendingBytes != null)
             {
-                Span<byte> pending = pendingBytes;
-                var left = pending[pendingIndex..];
+                Memory<byte> left = pendingBytes.AsMemory(pendingIndex);
                 if (left.Length > buffer.Length)
                 {
-                    left[..buffer.Length].CopyTo(buffer.Span);
+                    left[..buffer.Length].CopyTo(buffer);
                     pendingIndex += buffer.Length;
                     await AckDataAsync(buffer.Length).ConfigureAwait(false);
                     return buffer.Length;
                 }
                 int leftLength = left.Length;
-                left.CopyTo(buffer.Span);
+                left.CopyTo(buffer);
                 pendingBytes = null;
                 await AckDataAsync(leftLength).ConfigureAwait(false);
                 return leftLength;
@@ -906,6 +905,7 @@ internal class Ssh
     ulong totalReceived;
     ulong totalSent;
     Upper upper;
+    bool writeLoopFailed;
     Task? writeLoopTask;
 
     public Ssh(string host, int port, Stream stream, Upper upper, bool isServer = false)
@@ -1466,7 +1466,7 @@ internal class Ssh
             await TryAuthKeyAsync(auth).ConfigureAwait(false);
         }
         else if (upper.IsAuthOnTerminal && (!auth.userauthFlags.HasFlag(Userauth.INTERACTIVE) || auth.isInteractiveBroken)
-            && auth.userauthFlags.HasFlag(Userauth.PASSWORD))
+            && auth.tryAuthPassword && auth.userauthFlags.HasFlag(Userauth.PASSWORD))
         {
             if (upper.VerboseLevel > 0)
                 upper.LogVerbose("Starting password pseudo interactive authentication");
@@ -2005,7 +2005,7 @@ internal class Ssh
         outputBuffers.Return(output);
         sequenceOut++;
         outgoingPacketCount++;
-        while (rawOutput.Size + rawOutputQueueSize > 100000)
+        while (!writeLoopFailed && rawOutput.Size + rawOutputQueueSize > 100000)
         {
             int count = rawOutputQueueSize;
             int read = await rawOutputReadCount.DequeueAsync(upper.Cancel.Token).ConfigureAwait(false);
@@ -2245,8 +2245,10 @@ internal class Ssh
         }
         catch (Exception e)
         {
-            if (upper.VerboseLevel > 2)
+            if (!upper.Cancel.IsCancellationRequested)
                 upper.LogMessage($"SSH write loop: {e.Message}");
+            writeLoopFailed = true;
+            rawOutputReadCount.Enqueue(0);   // a sender waiting for room stops waiting
         }
         finally
         {
