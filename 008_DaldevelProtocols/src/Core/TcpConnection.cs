@@ -72,6 +72,7 @@ internal class TcpConnection : Connection
 
         if (currentTask == delayTask)
         {
+            cancellationToken.ThrowIfCancellationRequested();
             throw new FailException(CompletionCode.FAIL_TIMEOUT, "TCP connection timed out");
         }
 
