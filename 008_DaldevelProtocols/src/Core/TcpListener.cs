@@ -39,8 +39,16 @@ internal class TcpListener : Listener
     public override void Listen(EndPoint endpoint)
     {
         var newSocket = new Socket(endpoint.AddressFamily, SocketType.Stream, ProtocolType.IP);
-        newSocket.Bind(endpoint);
-        newSocket.Listen();
+        try
+        {
+            newSocket.Bind(endpoint);
+            newSocket.Listen();
+        }
+        catch
+        {
+            newSocket.Dispose();
+            throw;
+        }
         this.socket = newSocket;
     }
 
