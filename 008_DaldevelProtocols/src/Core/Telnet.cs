@@ -106,6 +106,7 @@ namespace Daldevel.Protocols.Core
         private readonly AsyncFifo<WorkBuffer>       outputQueue = new AsyncFifo<WorkBuffer>();
 
         private WorkBuffer output;
+        private readonly object outputLock = new object();
 
         public bool isOptionsSent;
         public bool isPasswordSent;
@@ -178,7 +179,7 @@ namespace Daldevel.Protocols.Core
                     int parsedLen = await ParseDataAsync(inputByteBuffer.Memory, terminalData);
                     inputByteBuffer.Delete(0, parsedLen);               // remove what has been parsed
 
-                    lock (output)
+                    lock (outputLock)
                     {
                         if (output.Size > 0)        // don't queue empty payloads
                         {
@@ -197,6 +198,10 @@ namespace Daldevel.Protocols.Core
                     {
                         throw new FailException(CompletionCode.FAIL_ABORTED);
                     }
+                }
+                else if (e is FailException)
+                {
+                    throw;
                 }
                 else
                 {
@@ -234,7 +239,15 @@ namespace Daldevel.Protocols.Core
                 {
                     upper.LogVerbose($"Connecting to: {destinationHost}:{destinationPort} ({networkFamily})");
                 }
-                await connection.ConnectAsync(host, destinationPort, networkFamily, upper.Cancel.Token);
+                try
+                {
+                    await connection.ConnectAsync(host, destinationPort, networkFamily, upper.Cancel.Token);
+                }
+                catch
+                {
+                    connection.Close();
+                    throw;
+                }
 
                 WriteLoopAsync(connection);
 
@@ -252,6 +265,7 @@ namespace Daldevel.Protocols.Core
             }
             catch (System.Exception ex)
             {
+                outputQueue.Enqueue(outputBuffers.Get());   // ends the write loop, which closes the connection
                 upper.SendResult(ex);
             }
 
@@ -487,7 +501,7 @@ namespace Daldevel.Protocols.Core
                             {
                                 upper.LogVerbose($"Sending user name on prompt");
                             }
-                            byte[] userData = Encoding.ASCII.GetBytes(username + "\r");
+                            byte[] userData = Encoding.UTF8.GetBytes(username + "\r");
                             Send(userData);
                         }
 
@@ -818,7 +832,7 @@ namespace Daldevel.Protocols.Core
 
         private void Send(Span<byte> buffer)
         {
-            lock (output)
+            lock (outputLock)
             {
                 output.Append(buffer);
             }
@@ -1065,7 +1079,7 @@ namespace Daldevel.Protocols.Core
             Send(data.AsSpan(0, i));
             if (isWriteNow)
             {
-                lock (output)
+                lock (outputLock)
                 {
                     outputQueue.Enqueue(output);
                     output = outputBuffers.Get();
@@ -1183,7 +1197,7 @@ namespace Daldevel.Protocols.Core
                 }
 
                 WorkBuffer newData = MakeIacEscape(buffer.AsSpan(offset, count));
-                lock (telnet.output)
+                lock (telnet.outputLock)
                 {
                     telnet.output.Append(newData.Span);
                     telnet.outputQueue.Enqueue(telnet.output);
