@@ -111,8 +111,16 @@ internal abstract class TerminalRecorder
         }
         catch (Exception ex)
         {
-            if (upper.VerboseLevel > 2)
-                upper.LogMessage("Recorder direct write loop: " + ex.Message);
+            upper.LogMessage("Recorder direct write loop: " + ex.Message);
+
+            // Keep draining the queue until stopped so queued chunks do not accumulate.
+            while (true)
+            {
+                WorkBuffer buffer = await recordQueue.DequeueAsync(CancellationToken.None);
+                if (buffer.Size == 0)
+                    break;
+                recordBuffers.Return(buffer);
+            }
         }
         finally
         {
