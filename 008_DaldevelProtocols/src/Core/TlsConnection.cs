@@ -72,6 +72,11 @@ internal class TlsConnection : Connection
 
             string[] tokens = line.Split(' '); // 0=hostname: 1=certificate fingerprint
 
+            if (tokens.Length < 2)
+            {
+                continue;
+            }
+
             if (string.CompareOrdinal(digest, tokens[1]) != 0)
             {
                 continue;
@@ -116,7 +121,17 @@ internal class TlsConnection : Connection
                     return false;
                 }
 
-                if (!TlsConnection.IsOcspRevokedAsync(chain.ChainElements[0].Certificate, chain.ChainElements[1].Certificate).GetAwaiter().GetResult())
+                bool revoked;
+                try
+                {
+                    revoked = TlsConnection.IsOcspRevokedAsync(chain.ChainElements[0].Certificate, chain.ChainElements[1].Certificate).GetAwaiter().GetResult();
+                }
+                catch (Exception)
+                {
+                    revoked = false; // responder unreachable: the status stays unknown
+                }
+
+                if (!revoked)
                 {
                     break;
                 }
@@ -255,6 +270,13 @@ internal class TlsConnection : Connection
             {
                 this.upper.LogMessage("The certificate has been revoked");
                 return false;
+            }
+
+            // Revocation that could not be determined does not refuse a certificate with no other fault.
+            if (sslPolicyErrors == SslPolicyErrors.RemoteCertificateChainErrors && chain != null &&
+                chain.ChainStatus.All(s => (s.Status & ~(X509ChainStatusFlags.RevocationStatusUnknown | X509ChainStatusFlags.OfflineRevocation)) == 0))
+            {
+                return true;
             }
 
             if (!TlsConnection.IsSelfSigned(certificate))
@@ -434,7 +456,7 @@ internal class TlsConnection : Connection
     {
         this.options.TargetHost = this.upper.String(2, 0);
         this.options.RemoteCertificateValidationCallback = this.RemoteCertificateValidationCallback;
-        this.options.CertificateRevocationCheckMode = X509RevocationMode.NoCheck;
+        this.options.CertificateRevocationCheckMode = X509RevocationMode.Online;
         this.options.AllowTlsResume = false;
         this.sslStream = new SslStream(this.next.Stream);
 
