@@ -506,7 +506,7 @@ internal class FtpChannel
         lastTransferProgress = Environment.TickCount;
 
         for (int i = 0; i < transfer.sourceItems.Count; i++) {
-            if (transfer.cancel.IsCancellationRequested) {
+            if (transfer.cancel.IsCancellationRequested || transfer.result == CompletionCode.FAIL_ABORTED) {
                 break;
             }
             var item = transfer.sourceItems[i];
@@ -574,6 +574,7 @@ internal class FtpChannel
             }
         }
 
+        using FileStream openFile = file;
         var isRestart = false;
         while (!transfer.cancel.IsCancellationRequested) {
             if (!await DownloadFileAsync(transfer, item, file, isRestart, connection)) {
@@ -829,7 +830,7 @@ internal class FtpChannel
         lastTransferProgress = Environment.TickCount;
 
         for (int index = 0; index < transfer.sourceItems.Count; ++index) {
-            if (transfer.cancel.IsCancellationRequested) {
+            if (transfer.cancel.IsCancellationRequested || transfer.result == CompletionCode.FAIL_ABORTED) {
                 break;
             }
             var item = transfer.sourceItems[index];

@@ -96,6 +96,7 @@ internal partial class Scp
                 {
                     if (await RemoteFileExistAsync(transfer, item, destPath, channel))
                     {
+                        if (transfer.result == CompletionCode.FAIL_ABORTED) return;
                         continue;
                     }
 
@@ -656,6 +657,7 @@ internal partial class Scp
                 {
                     if (await transfer.LocalFileExist(item, destPath, upper))
                     {
+                        if (transfer.result == CompletionCode.FAIL_ABORTED) break;
                         continue;
                     }
 
@@ -666,6 +668,7 @@ internal partial class Scp
                     }
                 }
 
+                using FileStream openFile = file;
                 await GetItemAsync(transfer, item, file, channel);
                 file.Close();
             }
@@ -1099,6 +1102,7 @@ internal partial class Scp
             {
                 if (await RemoteFileExistAsync(transfer, item, destPath, channel))
                 {
+                    if (transfer.result == CompletionCode.FAIL_ABORTED) break;
                     continue;
                 }
 

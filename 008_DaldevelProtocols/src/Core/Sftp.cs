@@ -165,6 +165,7 @@ namespace Daldevel.Protocols.Core
 
                         if (exists && !overwrite)
                         {
+                            if (transfer.result == CompletionCode.FAIL_ABORTED) return;
                             itemIndex++;
                             continue;
                         }
@@ -766,6 +767,7 @@ namespace Daldevel.Protocols.Core
                     {
                         if (await transfer.LocalFileExist(item, destPath, upper))
                         {
+                            if (transfer.result == CompletionCode.FAIL_ABORTED) break;
                             itemIndex++;
                             continue;
                         }
@@ -778,6 +780,7 @@ namespace Daldevel.Protocols.Core
                         }
                     }
 
+                    using FileStream openFile = file;
                     await GetItemAsync(transfer, item, file, channel);
 
                     if (transfer.isPreserveTime)
@@ -1096,6 +1099,7 @@ namespace Daldevel.Protocols.Core
 
                         if (exists && !overwrite)
                         {
+                            if (transfer.result == CompletionCode.FAIL_ABORTED) return;
                             itemIndex++;
                             continue;
                         }
@@ -1192,6 +1196,7 @@ namespace Daldevel.Protocols.Core
 
                     if (exists && !overwrite)
                     {
+                        if (transfer.result == CompletionCode.FAIL_ABORTED) break;
                         itemIndex++;
                         continue;
                     }

@@ -178,13 +178,17 @@ internal class Tftp
                     if (file == null)
                     {
                         if (await transfer.LocalFileExist(item, destPath, upper))
+                        {
+                            if (transfer.result == CompletionCode.FAIL_ABORTED) break;
                             continue;
+                        }
 
                         file = Helper.FileNew(destPath, true);
                         if (file == null)
                             throw new FailException(CompletionCode.FAIL);
                     }
 
+                    using FileStream openFile = file;
                     await GetItemAsync(transfer, item, file, channel);
                     file.Close();
                 }

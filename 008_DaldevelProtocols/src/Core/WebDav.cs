@@ -104,6 +104,7 @@ class WebDav
                     {
                         if (await RemoteFileExist(transfer, item, destPath))
                         {
+                            if (transfer.result == CompletionCode.FAIL_ABORTED) return;
                             continue;
                         }
 
@@ -544,6 +545,7 @@ class WebDav
                     {
                         if (await transfer.LocalFileExist(item, destPath, upper))
                         {
+                            if (transfer.result == CompletionCode.FAIL_ABORTED) break;
                             continue;
                         }
                         file = FileNew(destPath, true);
@@ -554,6 +556,7 @@ class WebDav
                         }
                     }
 
+                    using FileStream openFile = file;
                     await GetItemAsync(transfer, item, file, channel);
 
                     if (transfer.isPreserveTime)
@@ -748,6 +751,7 @@ class WebDav
                     {
                         if (await RemoteFileExist(transfer, item, destPath))
                         {
+                            if (transfer.result == CompletionCode.FAIL_ABORTED) break;
                             continue;
                         }
                         replyCode = await channel.RequestPutAsync(destPath, item.size, true);
@@ -817,7 +821,7 @@ class WebDav
             {
                 Memory<byte> availableMemory = buffer.AvailableMemory();
 
-                int readCount = await stream.ReadAsync(availableMemory, upper.Cancel.Token);
+                int readCount = await stream.ReadAsync(availableMemory, cancel.Token);
 
                 buffer.AvailableCommit(readCount);
 
@@ -835,6 +839,12 @@ class WebDav
                 }
             }
             await statusTask;
+        }
+        catch (TaskCanceledException)
+        {
+            channel.Close();    // the cut PUT ends: its reply task fails on the closed connection
+            await statusTask;
+            throw;
         }
         catch (Exception ex)
         {

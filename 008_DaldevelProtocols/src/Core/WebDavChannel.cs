@@ -211,7 +211,7 @@ internal class WebDavChannel
         await stream.WriteAsync(buffer, upper.Cancel.Token);
     }
 
-    private void Close()
+    public void Close()
     {
         connection?.Close();
         connection = null;
