@@ -285,9 +285,12 @@ namespace Daldevel.Protocols
                 return $"This case should not happen {code}";
             }
 
-            if (errorStrings.TryGetValue(code, out var message))
+            lock (errorStrings)
             {
-                return message.Item2;
+                if (errorStrings.TryGetValue(code, out var message))
+                {
+                    return message.Item2;
+                }
             }
 
             return "Operation failed";
