@@ -148,6 +148,7 @@ namespace Daldevel.Protocols
             }
 
             Setup(upper);
+            DisconnectionReason = CompletionCode.SUCCESS;
 
             _ = Task.Run(() => DoKnockAsync(KnockSequence));
 

@@ -245,6 +245,8 @@ public class SftpClient : IDaldevelProtocolsRemoteCopyClient
             if (this.State is not ConnectionState.Disconnected)
                 return CompletionCode.FAIL_ALREADY_CONNECTED;
 
+            this.DisconnectionReason = CompletionCode.SUCCESS;
+
             this.sftp = new Core.Sftp(this.upper);
             this.sftp.SetTransferBufferSize((int)this.TransferBufferSize);
 

@@ -83,6 +83,7 @@ namespace Daldevel.Protocols
 			}
 
 			isDisconnectedFired = false;
+			DisconnectionReason = CompletionCode.SUCCESS;
 
 			// All settings are written into `upper` before the `LocalTerminal` is built from it.
 			SetupLocal( upper );

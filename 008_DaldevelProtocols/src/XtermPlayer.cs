@@ -109,6 +109,7 @@ namespace Daldevel.Protocols
 			}
 
 			isDisconnectedFired = false;
+			DisconnectionReason = CompletionCode.SUCCESS;
 
 			SetupPlayer( upper );
 

@@ -76,6 +76,7 @@ namespace Daldevel.Protocols
 			}
 
 			isDisconnectedFired = false;
+			DisconnectionReason = CompletionCode.SUCCESS;
 
 			SetupSerial( upper );
 

@@ -105,6 +105,7 @@ namespace Daldevel.Protocols
 			}
 
 			isDisconnectedFired = false;
+			DisconnectionReason = CompletionCode.SUCCESS;
 
 			SetupSsh( upper );
 			SyntaxColoring.ApplyChanges();

@@ -98,6 +98,7 @@ namespace Daldevel.Protocols
 			}
 
 			isDisconnectedFired = false;
+			DisconnectionReason = CompletionCode.SUCCESS;
 
 			SetupTelnet( upper );
 			SyntaxColoring.ApplyChanges();
