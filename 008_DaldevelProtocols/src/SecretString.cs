@@ -34,7 +34,7 @@ namespace Daldevel.Protocols
         {
             if (isReadOnly)
             {
-                return;
+                throw new InvalidOperationException("Instance is read-only.");
             }
 
             if (Length % 16 == 0)
