@@ -262,9 +262,9 @@ public class SftpClient : IDaldevelProtocolsRemoteCopyClient
 
             this.Setup(this.upper);
 
-            this.sftp.Connect(this.sftpLink?.Get()); // mutexed
-
             this.State = ConnectionState.Connecting;
+
+            this.sftp.Connect(this.sftpLink?.Get()); // mutexed
 
             this.sftp.SetShowHidden(this.isShowingHiddenFiles);
         }
@@ -693,6 +693,9 @@ public class SftpClient : IDaldevelProtocolsRemoteCopyClient
 
                 if (this.idTransferMap.TryGetValue(transferId, out Core.Transfer? transfer) && !result.IsResumable)
                     this.idTransferMap.Remove(transferId);
+
+                if (!result.IsResumable)
+                    this.inProgressTransfers.Remove(transferId);
 
                 return result;
             }

@@ -130,8 +130,8 @@ public abstract class TransferClient<TResult> : IDisposable where TResult : Tran
                 return CompletionCode.FAIL_ALREADY_CONNECTED;
 
             this.DisconnectionReason = CompletionCode.SUCCESS;
-            this.Start();
             this.State = ConnectionState.Connecting;
+            this.Start();
         }
 
         return CompletionCode.SUCCESS;
