@@ -152,8 +152,8 @@ namespace Daldevel.Protocols
 				return null;
 			}
 
-			// Entries with an empty key are skipped, and each remaining entry ends in CRLF. For
-			// example, {A:"1", B:"2"} gives "A=1\r\nB=2\r\n".
+			// Entries with an empty key or value are skipped (the shell keeps this machine's variable, as in
+			// XtermSsh), and each remaining entry ends in CRLF. For example, {A:"1", B:"2"} gives "A=1\r\nB=2\r\n".
 			string env = string.Empty;
 			foreach(var pair in Env) {
 				string key = pair.Key;
@@ -162,7 +162,7 @@ namespace Daldevel.Protocols
 				}
 				string value = pair.Value;
 				if( string.IsNullOrEmpty( value ) ) {
-					value = "=\r\n";
+					continue;
 				}
 				// Multiple entries are delimited by CRLF
 				env += $"{key}={value}\r\n";
