@@ -184,7 +184,14 @@ namespace Daldevel.Protocols {
                 return CompletionCode.FAIL;
             }
 
-            keyText = key.SavePkcs8(newPassword?.ToString(), encryptionType, rounds, upper);
+            try
+            {
+                keyText = key.SavePkcs8(newPassword?.ToString(), encryptionType, rounds, upper);
+            }
+            catch (Exception e)
+            {
+                return (CompletionCode)e.HResult;
+            }
 
             return CompletionCode.SUCCESS;
         }
