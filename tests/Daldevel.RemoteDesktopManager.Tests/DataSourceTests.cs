@@ -133,10 +133,13 @@ public class DataSourceTests
         var first = new HubConnectionDataSource { Name = "Hub", Server = "hub.example.org" };
         var second = new SQLServerConnectionDataSource { Name = "Sql", ID = first.ID };
         var third = SQLite(settings, "Third");
+        Guid firstId = first.ID;
         Guid thirdId = third.ID;
         DataSourceManager.MigrateDataSources(new BaseConnectionDataSource[] { first, second });
         DataSourceManager.MigrateDataSources(new BaseConnectionDataSource[] { third });
         Assert.NotEqual(first.ID, second.ID);
+        // Only the later holder of a duplicate ID gets a new one.
+        Assert.Equal(firstId, first.ID);
         Assert.Equal(thirdId, third.ID);
 
         ConnectionManager.SetDataSource(first);
