@@ -151,4 +151,29 @@ public class EventTests
         entry.Events.BeforeConnectionPassCode = "1234";
         Assert.False(EventManager.ExecuteOnConnectionInit(engine, entry));
     }
+
+    [Fact]
+    public void AnEmbeddedPowerShellScriptReachesPwshUnchanged()
+    {
+        using var settings = new Settings();
+        ConnectionEngine engine = Open(settings);
+        // A stand-in pwsh, first on PATH, that writes the script it was given.
+        string pwsh = Path.Combine(settings.Folder, "pwsh");
+        string got = Path.Combine(settings.Folder, "script.txt");
+        File.WriteAllText(pwsh, $"#!/bin/sh\nprintf '%s' \"$2\" > '{got}'\n");
+        File.SetUnixFileMode(pwsh, (UnixFileMode)0b111_101_101);
+        string path = Environment.GetEnvironmentVariable("PATH")!;
+        Environment.SetEnvironmentVariable("PATH", settings.Folder + ":" + path);
+        try
+        {
+            var entry = new Connection { Name = "srv", ConnectionType = ConnectionType.SSH };
+            entry.Events.BeforeConnection = new ConnectionEventInfo { EventType = ConnectionEventType.EmbeddedPowershellScript, EmbeddedPowerShellScript = "Write-Output 'a b' \"c\"", WaitForExit = true };
+            Assert.True(EventManager.ExecuteOnBeforeConnect(engine, entry, null));
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("PATH", path);
+        }
+        Assert.Equal("Write-Output 'a b' \"c\"", File.ReadAllText(got));
+    }
 }
