@@ -103,6 +103,41 @@ public class SendKeyTests
         Assert.False(DaldevelTerminalManager.IsTerminalScriptSupported(entry));
     }
 
+    [Fact]
+    public void PasswordsWithAnOpenParenthesisAreTypedAsTheyAre()
+    {
+        using var settings = new Settings();
+        ConnectionEngine engine = EventTests.Open(settings);
+        var entry = new Connection { Name = "srv", ConnectionType = ConnectionType.SSH, Url = "127.0.0.1", AllowPasswordVariable = true };
+        entry.Credentials.Password = "p(w";
+        entry.Events.AfterConnectionTypingMacroPassword = "m(x";
+        ConnectionManager.SaveConnection(engine, entry);
+
+        var events = new List<CGEvent>();
+        void Record(CGEvent e)
+        {
+            lock (events)
+            {
+                events.Add(e);
+            }
+        }
+        CGEvent.Posted += Record;
+        try
+        {
+            SendKeyManager.Send(engine, "$PASSWORD$$MACRO_PASSWORD$", 0, 0, entry, true);
+            var deadline = DateTime.UtcNow.AddSeconds(10);
+            while (DateTime.UtcNow < deadline && Typed(events) != "p(wm(x")
+            {
+                Thread.Sleep(50);
+            }
+        }
+        finally
+        {
+            CGEvent.Posted -= Record;
+        }
+        Assert.Equal("p(wm(x", Typed(events));
+    }
+
     // The text typed: characters as such, other keys as [hex code], each once for its key down.
     private static string Typed(List<CGEvent> events)
     {
