@@ -70,6 +70,9 @@ public class TeamPassHelperTests : IClassFixture<StandInFixture>
         Assert.Equal("user added", await TeamPassHelper.AddUser("bob", "Bob", "B", "pw", "b@example.org", "myself", false, ["1", "2"], false, true, true));
         Assert.Contains(await TeamPassHelper.GetUserItems("bob"), i => i.ID == first && i.Label == "Site");
         Assert.Contains(await TeamPassHelper.GetFolders("bob"), f => f.Title == "bob");
+        // No roles at all: the fields after them keep their places.
+        Assert.Equal("user added", await TeamPassHelper.AddUser("dave", "Dave", "D", "pw", "d@example.org", "duty", false, [], false, false, true));
+        Assert.Contains(await TeamPassHelper.GetFolders("dave"), f => f.Title == "dave");
     }
 
     [Fact]
