@@ -37,7 +37,7 @@ public class WindowTests
             Assert.False(WindowManager.ForceForegroundWindow(new WindowManager.WindowInfo("Gone", IntPtr.Zero, NSRunningApplication.CurrentApplication.LocalizedName, true, WindowManager.WindowInfo.WinTypeEnum.Normal)));
 
             // The window before the front one, the last one for the first.
-            WindowManager.SendFocusPreviousWindow();
+            Assert.True(WindowManager.SendFocusPreviousWindow());
             Assert.Equal("Notes", Front());
         }
         finally
