@@ -26,6 +26,23 @@ public class HelperTests
         Assert.Equal(string.Empty, DaldevelProtocolsHelper.SequenceFromString(null));
     }
 
+    [Fact]
+    public void Listing_lines_that_cannot_be_read_are_skipped()
+    {
+        var listing = "-rw-r--r--    1 owner    group           12 Xyz  1 12:00 bad-month.txt\r\n" +
+                      "12-17-24  01:52PM <DIR>\r\n" +
+                      "-rw-r--r-- no date on this line\r\n" +
+                      "-rw-r--r--    1 owner    group         6148 May  1  2009 .DS_Store\r\n";
+        var items = new List<ListItem>();
+
+        ListParser.GetListItems(System.Text.Encoding.UTF8.GetBytes(listing), items);
+
+        var item = Assert.Single(items);
+        Assert.Equal(".DS_Store", item.FileName);
+        Assert.Equal(6148, item.Size);
+        Assert.Equal(new DateTime(2009, 5, 1), item.Modify);
+    }
+
     private static ProxyType ProxyTypeFor(string destination, string? exclude, bool excludeLocal, string? proxyHost = "proxy.example.org")
     {
         var upper = new Upper(_ => { });
