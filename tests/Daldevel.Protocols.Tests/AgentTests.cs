@@ -35,7 +35,7 @@ public sealed class AgentTests : IDisposable
         Directory.Delete(dir, true);
     }
 
-    private string SshAdd(params string[] args)
+    internal string SshAdd(params string[] args)
     {
         var info = new ProcessStartInfo("ssh-add") { RedirectStandardOutput = true, RedirectStandardError = true };
         info.Environment["SSH_AUTH_SOCK"] = socket;

@@ -73,6 +73,27 @@ public sealed class Fido2Tests : IDisposable
         Assert.Equal("test", converter.GetCommentText());
     }
 
+    // The agent takes the key's whole identity: application, flags, key handle and reserved field.
+    [Theory]
+    [InlineData("ecdsa-sk")]
+    [InlineData("ed25519-sk")]
+    public void SkKeyGoesIntoTheAgent(string type)
+    {
+        var key = server.NewKey(type);
+        using var agent = new AgentTests();
+        DAgent.Create();
+        try
+        {
+            DAgent.Start();
+            Assert.Equal(CompletionCode.Success, DAgent.AddKeyFromFile(key));
+            Assert.Contains($"test ({type.ToUpperInvariant()})", agent.SshAdd("-l"));
+        }
+        finally
+        {
+            DAgent.Release();
+        }
+    }
+
     [Fact]
     public async Task VerifyRequiredKeyTakesThePinAndAWrongPinFails()
     {
