@@ -227,6 +227,41 @@ public sealed class SshSessionTests(SshServer server, ProxyServers proxies)
         Assert.True(Logged("cancel-tcpip-forward"));
     }
 
+    // With only password authentication offered and the terminal asking, a wrong stored password is tried once.
+    [Fact]
+    public async Task WrongPasswordOnTheTerminalIsSentOnce()
+    {
+        server.Start("KbdInteractiveAuthentication no");
+        int start;
+        lock (server.Log)
+            start = server.Log.Count;
+        using (var session = new Session(server, v =>
+        {
+            v.Password = new SecretString("wrong");
+            v.InteractiveAuthOnTerminal = true;
+        }))
+        {
+            await session.Disconnected;
+            Assert.Equal(CompletionCode.ErrorInvalidPassword, session.View.DisconnectionReason);
+        }
+
+        // sshd logs the end of the connection after its failures.
+        string[] LoggedSince()
+        {
+            lock (server.Log)
+                return server.Log.Skip(start).ToArray();
+        }
+
+        var watch = Stopwatch.StartNew();
+        while (!LoggedSince().Any(l => l.Contains("authenticating user")))
+        {
+            Assert.True(watch.Elapsed < Wait, "sshd did not log the end of the connection");
+            await Task.Delay(50);
+        }
+
+        Assert.Single(LoggedSince(), l => l.Contains("Failed password"));
+    }
+
     [Fact]
     public async Task RefusedForwardsAndWrongPasswordEndInErrors()
     {
