@@ -119,6 +119,16 @@ public sealed class PlayerTests : IDisposable
         Assert.DoesNotContain("b", ab.View.GetScreenText());
         ab.View.Disconnect();
         await ab.Disconnected.Task.WaitAsync(Wait);
+
+        // Non-ASCII output written as JSON escapes, one of them a surrogate pair
+        var escaped = Path.Combine(folder, "u.cast");
+        File.WriteAllText(escaped, "{\"version\": 2, \"width\": 40, \"height\": 5}\n[0.5, \"o\", \"caf\\u00e9 \\ud83d\\ude00\\r\\n\"]\n");
+        var u = new Playback(escaped);
+        await u.Connected.Task.WaitAsync(Wait);
+        u.View.MoveTo(1000);
+        await u.ShowsAsync("café 😀");
+        u.View.Disconnect();
+        await u.Disconnected.Task.WaitAsync(Wait);
     }
 
     // The recorder (job 4) fed as a session feeds it: output, a pause of 1.5 s, a new size, output.
