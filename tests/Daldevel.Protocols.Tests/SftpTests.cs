@@ -348,6 +348,13 @@ public sealed class SftpTests(SshServer server, ProxyServers proxies)
             Assert.Equal("old", File.ReadAllText(remote + "/a.txt"));
             Assert.Equal("b", File.ReadAllText(remote + "/b.txt"));
 
+            // A rename onto a name that exists is a conflict too, found without asking; both files stay as they were.
+            var renamed = await CompletedAsync(client, client.Rename(remote + "/b.txt", "a.txt", TransferMode.TRANSFER_MODE_DETECT_CONFLICTS));
+            Assert.Equal(CompletionCode.FAIL_FILE_DOES_EXIST, renamed.Result);
+            Assert.Empty(asked);
+            Assert.Equal("old", File.ReadAllText(remote + "/a.txt"));
+            Assert.Equal("b", File.ReadAllText(remote + "/b.txt"));
+
             Assert.Equal(CompletionCode.FAIL_FILE_DOES_EXIST, (await CompletedAsync(client, client.Upload(local + "/a.txt", remote))).Result);
             Assert.Equal("old", File.ReadAllText(remote + "/a.txt"));
             answer = FileExistsResponse.FILE_EXISTS_ABORT;
