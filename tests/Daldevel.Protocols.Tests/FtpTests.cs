@@ -98,6 +98,23 @@ public sealed class FtpTests(FtpServer server, ProxyServers proxies) : IClassFix
         second.Disconnect();
     }
 
+    // A blank line in the list of known certificates: the unknown certificate is still put to the user.
+    [Fact]
+    public async Task TlsKnownListWithABlankLineStillAsks()
+    {
+        File.WriteAllText(server.KnownHosts, "\n");
+        var asked = 0;
+        using var client = server.NewClient(tls: true);
+        client.SslCertificateVerify += (_, _, _) =>
+        {
+            asked++;
+            return SslCertificateVerifyResponse.SSL_CERTIFICATE_ONE_TIME;
+        };
+        await Connected(client);
+        Assert.True(asked > 0);
+        client.Disconnect();
+    }
+
     [Fact]
     public async Task ConflictsAreReportedAndResumed()
     {
