@@ -187,6 +187,34 @@ public sealed class TelnetTests : IDisposable
         Assert.Equal(new[] { $"connect 127.0.0.1 {port}", $"connect 127.0.0.1 {port}" }, proxy.Lines);
     }
 
+    // A server that neither takes NEW-ENVIRON nor shows a user prompt: the user name cannot be given, the session ends
+    // in permission denied and the client closes the connection.
+    [Fact]
+    public async Task UserWithoutPromptOrNewEnvironmentEndsInPermissionDenied()
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        try
+        {
+            var view = new XtermTelnet { Host = "127.0.0.1", Port = ((IPEndPoint)listener.LocalEndpoint).Port, User = "someone",
+                FixedCellCount = new CellCount(80, 24) };
+            using var session = new Session(view);
+            using var peer = await listener.AcceptTcpClientAsync().WaitAsync(Wait);
+            var stream = peer.GetStream();
+            await stream.WriteAsync("hello\r\n"u8.ToArray());
+            await session.Disconnected;
+            Assert.Equal(CompletionCode.FAIL_PERMISSION_DENIED, view.DisconnectionReason);
+            var buffer = new byte[256];
+            while (await stream.ReadAsync(buffer).AsTask().WaitAsync(Wait) > 0)
+            {
+            }
+        }
+        finally
+        {
+            listener.Stop();
+        }
+    }
+
     [Fact]
     public async Task ClosedPortEndsInRefusal()
     {
