@@ -888,7 +888,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
                 if (KeyAgentManager.IsRunning)
                 {
                     KeyAgentManager.StopAgent();
-                    KeyAgentManager.StartAgent(EngineCurrencyManager.E17132);
+                    KeyAgentManager.StartAgent(EngineCurrencyManager.CurrentEngine);
                 }
             }
 

@@ -16,8 +16,6 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
         public static ConnectionEngine DataSourceEngine => CurrentEngine;
 
-        public static ConnectionEngine E17132 => CurrentEngine;
-
         internal static void SetCurrentEngine(ConnectionEngine engine)
         {
             currentEngine = engine;

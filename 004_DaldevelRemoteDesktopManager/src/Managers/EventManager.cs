@@ -375,14 +375,14 @@ namespace Daldevel.RemoteDesktopManager.Managers
                 case AfterConnectionMacroMode.Embedded:
                     if (!OptionManager.Options.DisableExecuteTypingMacroBalloon)
                     {
-                        string msg = Daldevel.RemoteDesktopManager.Properties.MsgResources.ExecutingMacroForX.F(executeTimer.Connection.GetNameFormatted(EngineCurrencyManager.E17132));
+                        string msg = Daldevel.RemoteDesktopManager.Properties.MsgResources.ExecutingMacroForX.F(executeTimer.Connection.GetNameFormatted(EngineCurrencyManager.CurrentEngine));
                         TrayNotifierManager.ShowStatusToolTip(ApplicationService.ApplicationName, msg, ImageResources.RibbonExecuteMacroLarge);
                     }
 
-                    SendKeyManager.Send(EngineCurrencyManager.E17132, executeTimer.Connection.Events.AfterConnectionTypingMacro, executeTimer.Connection.Events.AfterConnectionTypingMacroDelayValue, executeTimer.Connection.Events.AfterConnectionTypingMacroCommandDelayValue, executeTimer.Connection, executeTimer.Connection.AllowPasswordVariable && ConnectionManager.DataSource.Context.AllowSendKeyPassword);
+                    SendKeyManager.Send(EngineCurrencyManager.CurrentEngine, executeTimer.Connection.Events.AfterConnectionTypingMacro, executeTimer.Connection.Events.AfterConnectionTypingMacroDelayValue, executeTimer.Connection.Events.AfterConnectionTypingMacroCommandDelayValue, executeTimer.Connection, executeTimer.Connection.AllowPasswordVariable && ConnectionManager.DataSource.Context.AllowSendKeyPassword);
                     break;
                 case AfterConnectionMacroMode.TypeMacroFromRef:
-                    ActionService.ExecuteTypingMacro(EngineCurrencyManager.E17132, EngineCurrencyManager.DataSourceEngine.FindConnection(executeTimer.Connection.Events.AfterConnectionTypingMacroID));
+                    ActionService.ExecuteTypingMacro(EngineCurrencyManager.CurrentEngine, EngineCurrencyManager.DataSourceEngine.FindConnection(executeTimer.Connection.Events.AfterConnectionTypingMacroID));
                     break;
                 default:
                     break;
