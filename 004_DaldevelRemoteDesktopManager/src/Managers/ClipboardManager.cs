@@ -361,9 +361,9 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
         private static void HideApplication()
         {
-            foreach (var a in NSRunningApplication.GetRunningApplications(NSBundle.MainBundle.BundleIdentifier))
+            foreach (var application in NSRunningApplication.GetRunningApplications(NSBundle.MainBundle.BundleIdentifier))
             {
-                a.Hide();
+                application.Hide();
             }
         }
     }

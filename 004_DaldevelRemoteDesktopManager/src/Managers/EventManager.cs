@@ -42,13 +42,13 @@ namespace Daldevel.RemoteDesktopManager.Managers
             if (RiskyEvents(engine) == RemoteDesktopManager.RiskyEvents.Prompt)
             {
                 List<EventHash> eventHashes = OptionManager.OptionExtension.EventHash.ToList();
-                string connectionEvents = UnsafeEncryptionManager.CreateHash(SerializationManager.SaveObjectToString(connection.Events));
+                string eventsHash = UnsafeEncryptionManager.CreateHash(SerializationManager.SaveObjectToString(connection.Events));
 
                 foreach (EventHash eventHash in eventHashes)
                 {
                     if (eventHash.ConnectionGuid == connection.ID)
                     {
-                        if (connectionEvents != eventHash.Hash)
+                        if (eventsHash != eventHash.Hash)
                         {
                             eventHashes.Remove(eventHash);
                             OptionManager.OptionExtension.EventHash = eventHashes.ToArray();
@@ -68,7 +68,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
                     EventHash eventHash = new EventHash();
 
                     eventHash.ConnectionGuid = connection.ID;
-                    eventHash.Hash = connectionEvents;
+                    eventHash.Hash = eventsHash;
                     eventHashes.Add(eventHash);
                     OptionManager.OptionExtension.EventHash = eventHashes.ToArray();
                 }

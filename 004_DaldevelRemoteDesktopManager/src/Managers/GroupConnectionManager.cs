@@ -345,15 +345,15 @@ namespace Daldevel.RemoteDesktopManager.Managers
                     {
                         if (entry.ConnectionType == ConnectionType.Group)
                         {
-                            var oldEntryGroup = (group + @"\" + entry.Name).Trim('\\');
+                            var newEntryGroup = (group + @"\" + entry.Name).Trim('\\');
                             saveConnection = entry.Clone(!copy, true);
                             Business.Connection[] oldChildren = engine.FindConnectionsInGroup(entry.Group).ToArray();
                             oldChildren = oldChildren
                                  .Where(x => x.ConnectionType == ConnectionType.Group && x.ParentGroupName == entry.Group || x.ConnectionType != ConnectionType.Group && x.GroupMain == entry.Group && x != entry)
                                  .ToArray();
                             var previousEntryGroup = saveConnection.GroupMain;
-                            saveConnection.Group = oldEntryGroup;
-                            saveConnection.ResetGroupMain(oldEntryGroup);
+                            saveConnection.Group = newEntryGroup;
+                            saveConnection.ResetGroupMain(newEntryGroup);
 
                             AddConnectionsToList(saveConnection.GroupMain, oldChildren, previousEntryGroup);
 
@@ -544,11 +544,11 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
         public static string ToGroup(IEnumerable<string> groups)
         {
-            var tab = groups?.ToArray();
-            if (Utils.ArrayUtils.IsNullOrEmpty(tab))
+            var groupArray = groups?.ToArray();
+            if (Utils.ArrayUtils.IsNullOrEmpty(groupArray))
                 return null;
 
-            return tab?.OrderBy(t => t)?.Aggregate((p, n) => p + ";" + n);
+            return groupArray?.OrderBy(t => t)?.Aggregate((p, n) => p + ";" + n);
         }
 
         public static void ReplaceStartGroup(Business.Connection connection, string oldGroup, string newGroup)

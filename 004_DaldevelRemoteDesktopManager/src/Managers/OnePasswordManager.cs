@@ -435,7 +435,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
                 return new DuoChoice(result.DuoDevice, result.DuoFactor, result.Remember);
             }
 
-            public string ProvideDuoPasscode(DuoDevice dvice)
+            public string ProvideDuoPasscode(DuoDevice device)
             {
                 return ProvideTwoFactor(engine, false, PasswordManagerAccessTwoFactorMode.Duo)?.Code;
             }

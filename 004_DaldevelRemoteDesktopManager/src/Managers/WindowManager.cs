@@ -50,13 +50,13 @@ namespace Daldevel.RemoteDesktopManager.Managers
 		public static bool IsWindowPresent(String name, String filter = null, string regex = null)
 		{
 			Refresh();
-			foreach (WindowInfo rWinInfo in List)
+			foreach (WindowInfo windowInfo in List)
 			{
-				string sTmpWindowName = rWinInfo.Title.ToUpper();
-				bool doesRegexMatch = String.IsNullOrEmpty(regex) || Regex.IsMatch(sTmpWindowName, regex);
-				if (rWinInfo.IsVisible && sTmpWindowName.Contains(name.ToUpper()) && doesRegexMatch)
+				string upperTitle = windowInfo.Title.ToUpper();
+				bool doesRegexMatch = String.IsNullOrEmpty(regex) || Regex.IsMatch(upperTitle, regex);
+				if (windowInfo.IsVisible && upperTitle.Contains(name.ToUpper()) && doesRegexMatch)
 				{
-					if (String.IsNullOrEmpty(filter) || sTmpWindowName.Contains(filter.ToUpper()))
+					if (String.IsNullOrEmpty(filter) || upperTitle.Contains(filter.ToUpper()))
 					{
 						return true;
 					}
@@ -120,14 +120,14 @@ namespace Daldevel.RemoteDesktopManager.Managers
 			return false;
 		}
 
-		private static void AddWindow(NSDictionary windowHandle)
+		private static void AddWindow(NSDictionary window)
 		{
-			NSObject windowName = windowHandle.ValueForKey(WindowName);
+			NSObject windowName = window.ValueForKey(WindowName);
 			if (windowName != null)
 			{
-				var info = new WindowInfo(windowName.ToString(), IntPtr.Zero, windowHandle.ValueForKey(ApplicationName).ToString(), true, WindowInfo.WinTypeEnum.Normal)
+				var info = new WindowInfo(windowName.ToString(), IntPtr.Zero, window.ValueForKey(ApplicationName).ToString(), true, WindowInfo.WinTypeEnum.Normal)
 				{
-					OwnerPID = ((NSNumber)windowHandle.ValueForKey(OwnerPID)).Int32Value
+					OwnerPID = ((NSNumber)window.ValueForKey(OwnerPID)).Int32Value
 				};
 				List.AddLast(info);
 			}

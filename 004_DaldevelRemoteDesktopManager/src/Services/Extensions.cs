@@ -39,8 +39,8 @@ namespace Daldevel.RemoteDesktopManager.Services
 
             foreach (DomNode child in node.ChildNodes)
             {
-                foreach (var match2 in child.All<T>())
-                    yield return match2;
+                foreach (var descendant in child.All<T>())
+                    yield return descendant;
             }
         }
 

@@ -22,18 +22,18 @@ namespace Daldevel.RemoteDesktopManager.Services
 
         public static (string driveId, string name) ExtractRedirectedDriveComponents(this string redirectedDrive)
         {
-            var hostdevice = string.Empty;
+            var driveId = string.Empty;
             var name = redirectedDrive;
             if (name.StartsWith("["))
             {
-                var indexofBracket = name.IndexOf(']');
-                if (indexofBracket > 0)
+                var bracketIndex = name.IndexOf(']');
+                if (bracketIndex > 0)
                 {
-                    hostdevice = name.Substring(1, indexofBracket - 1);
-                    name = name.Substring(indexofBracket + 1, name.Length - indexofBracket - 1);
+                    driveId = name.Substring(1, bracketIndex - 1);
+                    name = name.Substring(bracketIndex + 1, name.Length - bracketIndex - 1);
                 }
             }
-            return (hostdevice, name);
+            return (driveId, name);
         }
 
         public static string GenerateRedirectedDriveString(string name, string path)

@@ -180,11 +180,11 @@ namespace Daldevel.RemoteDesktopManager.Business.Options
             get
             {
                 var items = new List<string>();
-                foreach(var tmp in LogMessageFilters)
+                foreach(var filter in LogMessageFilters)
                 {
-                    if(!string.IsNullOrEmpty(StringUtils.NullToEmpty(tmp).Trim()))
+                    if(!string.IsNullOrEmpty(StringUtils.NullToEmpty(filter).Trim()))
                     {
-                        items.Add(tmp);
+                        items.Add(filter);
                     }
                 }
                 return items.ToArray();
@@ -219,11 +219,11 @@ namespace Daldevel.RemoteDesktopManager.Business.Options
             get
             {
                 var items = new List<string>();
-                foreach(var tmp in LogOnCloseCommentsFilters)
+                foreach(var filter in LogOnCloseCommentsFilters)
                 {
-                    if(!string.IsNullOrEmpty(StringUtils.NullToEmpty(tmp).Trim()))
+                    if(!string.IsNullOrEmpty(StringUtils.NullToEmpty(filter).Trim()))
                     {
-                        items.Add(tmp);
+                        items.Add(filter);
                     }
                 }
                 return items.ToArray();
@@ -258,11 +258,11 @@ namespace Daldevel.RemoteDesktopManager.Business.Options
             get
             {
                 var items = new List<string>();
-                foreach(var tmp in LogOnOpenCommentsFilters)
+                foreach(var filter in LogOnOpenCommentsFilters)
                 {
-                    if(!string.IsNullOrEmpty(StringUtils.NullToEmpty(tmp).Trim()))
+                    if(!string.IsNullOrEmpty(StringUtils.NullToEmpty(filter).Trim()))
                     {
-                        items.Add(tmp);
+                        items.Add(filter);
                     }
                 }
                 return items.ToArray();
@@ -524,11 +524,11 @@ namespace Daldevel.RemoteDesktopManager.Business.Options
             get
             {
                 var items = new List<string>();
-                foreach(var tmp in QuickConnect)
+                foreach(var entry in QuickConnect)
                 {
-                    if(!string.IsNullOrEmpty(StringUtils.NullToEmpty(tmp).Trim()))
+                    if(!string.IsNullOrEmpty(StringUtils.NullToEmpty(entry).Trim()))
                     {
-                        items.Add(tmp);
+                        items.Add(entry);
                     }
                 }
                 return items.ToArray();

@@ -184,10 +184,10 @@ namespace Daldevel.RemoteDesktopManager.Business.Options
 
         public OptionGlobalAddOnSettings FindGlobalAddOnSettings(Guid addOnId)
         {
-            foreach (var ctl in addOnGlobalSettings)
+            foreach (var settings in addOnGlobalSettings)
             {
-                if (ctl.AddOnId == addOnId)
-                    return ctl;
+                if (settings.AddOnId == addOnId)
+                    return settings;
             }
 
             return null;
@@ -195,10 +195,10 @@ namespace Daldevel.RemoteDesktopManager.Business.Options
 
         public OptionSessionTool FindSessionTool(string id)
         {
-            foreach (var offlineTool in SessionTools)
+            foreach (var sessionTool in SessionTools)
             {
-                if (offlineTool.ID == id)
-                    return offlineTool;
+                if (sessionTool.ID == id)
+                    return sessionTool;
             }
 
             return null;

@@ -213,8 +213,8 @@ public partial class Option : IOption
     {
         if (LocalTerminalEnv.Length == 2)
         {
-            return !(LocalTerminalEnv.Any(var => var.Name == "TERM" && var.Value == "xterm-256color") &&
-                     LocalTerminalEnv.Any(var => var.Name == "SHELL" && var.Value == "/bin/zsh"));
+            return !(LocalTerminalEnv.Any(variable => variable.Name == "TERM" && variable.Value == "xterm-256color") &&
+                     LocalTerminalEnv.Any(variable => variable.Name == "SHELL" && variable.Value == "/bin/zsh"));
         }
 
         return true;
