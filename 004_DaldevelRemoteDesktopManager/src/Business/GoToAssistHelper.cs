@@ -93,11 +93,10 @@ namespace Daldevel.RemoteDesktopManager.Business
                     }
                 }
 
-                var querystring = queryString.ToString();
                 // Drops one trailing slash so that joining with a path such as /token leaves a
                 // single separator.
                 basePath = basePath.EndsWith("/") ? basePath.Substring(0, basePath.Length - 1) : basePath;
-                var client = (HttpWebRequest)WebRequest.Create(basePath + path + querystring);
+                var client = (HttpWebRequest)WebRequest.Create(basePath + path + queryString);
                 client.Method = method;
                 // The Basic credential is the Base64 of key:secret, encoded with Encoding.Default.
                 var bytes = Encoding.Default.GetBytes(CONSUMER_KEY + ":" +

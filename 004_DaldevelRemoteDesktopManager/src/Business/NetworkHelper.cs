@@ -118,7 +118,7 @@ namespace Daldevel.RemoteDesktopManager.Business
             if (addresses != null && addresses.Count > 0)
             {
                 NSString ipAddress = ObjCRuntime.Runtime.GetNSObject(addresses.ValueAt(0)) as NSString;
-                if (ipAddress == (NSString) null)
+                if (ipAddress == null)
                     return null;
                 return ipAddress.ToString();
             }
@@ -145,7 +145,7 @@ namespace Daldevel.RemoteDesktopManager.Business
             if (dict == null)
                 return null;
             NSString primaryNic = dict.ValueForKey(new NSString("PrimaryInterface")) as NSString;
-            if (primaryNic == (NSString) null)
+            if (primaryNic == null)
                 return null;
             return primaryNic.ToString();
         }

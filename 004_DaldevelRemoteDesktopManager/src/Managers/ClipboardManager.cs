@@ -86,9 +86,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
             {
                 for (int i = 0; i < pasteConnections.Count; i++)
                 {
-                    var conn = pasteConnections[i];
-                    conn = VariableManager.ApplyVariables(engine, false, false, conn);
-                    pasteConnections[i] = conn;
+                    pasteConnections[i] = VariableManager.ApplyVariables(engine, false, false, pasteConnections[i]);
                 }
             }
 

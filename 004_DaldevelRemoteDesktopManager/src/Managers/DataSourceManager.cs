@@ -713,9 +713,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
                 return;
             }
 
-            string name = Daldevel.RemoteDesktopManager.Business.DefaultSecurityProvider.ProviderName;
-
-            settings.SecurityProviderName = name;
+            settings.SecurityProviderName = Daldevel.RemoteDesktopManager.Business.DefaultSecurityProvider.ProviderName;
             settings.DBID = Guid.NewGuid().ToString().ToUpperInvariant();
         }
 

@@ -781,7 +781,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
                     try
                     {
-                        image = (Image)NSImage.FromStream(httpStream);
+                        image = NSImage.FromStream(httpStream);
                     }
                     catch
                     {
@@ -819,9 +819,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
             if (IsSvgBytes(bytes))
             {
-                var value = ConvertSvgToImage(bytes, 32.ScaleSize());
-
-                return value;
+                return ConvertSvgToImage(bytes, 32.ScaleSize());
             }
 
             try
@@ -1483,7 +1481,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
             if (extension == ".ico" || extension == ".jpg" || extension == ".png" || extension == ".bmp")
             {
-                return (Image)ImageHelper.CreateFileThumbnail(new NSImage(fileName), defaultWidth);
+                return ImageHelper.CreateFileThumbnail(new NSImage(fileName), defaultWidth);
             }
 
             return null;
@@ -1649,7 +1647,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
                     temporaryFileName = FileManager.ExtensionsDirectory;
                 }
 
-                return (Image)NSWorkspace.SharedWorkspace.IconForFile(temporaryFileName);
+                return NSWorkspace.SharedWorkspace.IconForFile(temporaryFileName);
             }
             catch (Exception ex)
             {
@@ -1698,11 +1696,11 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
             if (image.Size.Width > size * 2 || image.Size.Height > size * 2)
             {
-                var img = (NSImage)image.ResizeImage(size * 2, size * 2);
+                var img = image.ResizeImage(size * 2, size * 2);
                 newImage.AddRepresentation(img.Representations()[0]);
             }
 
-            var smallImage = (NSImage)image.ResizeImage(size, size);
+            var smallImage = image.ResizeImage(size, size);
             newImage.AddRepresentation(smallImage.Representations()[0]);
             return newImage;
         }
@@ -1793,7 +1791,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
                 {
                     image = ImageHelper.CreateImageFromSVGContent(svgText, name, new CGSize(size, size));
                 });
-                return (Image)image;
+                return image;
             }
 
             public Image ApplyEffect(Image image, Color palette, ImageEffect effect)

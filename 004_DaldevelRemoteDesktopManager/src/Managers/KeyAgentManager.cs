@@ -312,9 +312,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
         private static SecretString? NeedKeyPassword(string keypath, string keyinfo)
         {
-            string? password = null;
-
-            password = UIService.ShowKeyAgentKeyPassword(string.IsNullOrEmpty(keypath) ? keyinfo : keypath);
+            string? password = UIService.ShowKeyAgentKeyPassword(string.IsNullOrEmpty(keypath) ? keyinfo : keypath);
 
             if (string.IsNullOrEmpty(password))
                 return null;

@@ -296,7 +296,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
         {
             KeyboardSimulator.ModifiedKeyStroke(
                 new VirtualKeyCode[] { VirtualKeyCode.CONTROL, VirtualKeyCode.MENU },
-                (VirtualKeyCode)117);
+                VirtualKeyCode.DELETE);
         }
 
         public static void SendEnter()
@@ -505,7 +505,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
             }
             else
             {
-                keyboardSimulator.ModifiedKeyStroke(modifier.ToArray(), (VirtualKeyCode)0x24);
+                keyboardSimulator.ModifiedKeyStroke(modifier.ToArray(), VirtualKeyCode.RETURN);
             }
         }
 
@@ -545,7 +545,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
             }
             else
             {
-                keyboardSimulator.ModifiedKeyStroke(modifier.ToArray(), (VirtualKeyCode)0x37);
+                keyboardSimulator.ModifiedKeyStroke(modifier.ToArray(), VirtualKeyCode.LWIN);
             }
         }
 
@@ -558,7 +558,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
             }
             else
             {
-                keyboardSimulator.ModifiedKeyStroke(modifier.ToArray(), (VirtualKeyCode)0x30);
+                keyboardSimulator.ModifiedKeyStroke(modifier.ToArray(), VirtualKeyCode.TAB);
             }
         }
 

@@ -69,7 +69,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
                 case PasswordManagerAccessTwoFactorMode.Email:
                     return (UIResources.lblEmail, "Mail");
                 default:
-                    return ((string) null, (string) null);
+                    return (null, null);
             }
         }
 

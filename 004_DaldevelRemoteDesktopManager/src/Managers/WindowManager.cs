@@ -135,7 +135,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
 		private static ArrayList GetAllWindows()
 		{
-			return new ArrayList(NSArray.ArrayFromHandle<NSDictionary>(NativeHelper.NativeHelper.GetWindowInfo().Handle).Cast<NSDictionary>().ToArray());
+			return new ArrayList(NSArray.ArrayFromHandle<NSDictionary>(NativeHelper.NativeHelper.GetWindowInfo().Handle));
 		}
 	}
 }

@@ -20,7 +20,7 @@ namespace Daldevel.RemoteDesktopManager.Services
             remove { DataSourceManager.DataSourceChanging -= value; }
         }
 
-        public bool ChangingDataSourceFromSave_RDMW16784 { get; set; }
+        public bool ChangingDataSourceFromSave { get; set; }
 
         public BaseConnectionDataSource CurrentUIDataSource => DataSourceManager.CurrentUIDataSource;
 

@@ -85,7 +85,7 @@ namespace Daldevel.RemoteDesktopManager.Services
         bool MigrateDataSource(ConnectionEngine engine);
     }
 
-    // [Security and integrations] (issue 16): CyberArk AIM, domains, network
+    // Security and integrations: CyberArk AIM, domains, network
     public interface ICyberArkAimService : IService
     {
         CyberArkAimPassword GetPassword(ConnectionEngine engine, CyberArkAimParameter parameters);
@@ -125,7 +125,7 @@ namespace Daldevel.RemoteDesktopManager.Services
         INetworkReachabilityObserver CreateNetworkReachabilityObserver(string host, Action<bool> reachabilityChanged);
     }
 
-    // Issue 16 [Security and integrations]: key agent, keychain, password managers, two-factor, lock
+    // Security and integrations: key agent, keychain, password managers, two-factor, lock
     public interface ILockService : IService
     {
         bool CanLockApplication { get; }
@@ -189,7 +189,7 @@ namespace Daldevel.RemoteDesktopManager.Services
     }
 }
 
-// Issue 15 [Entry actions]
+// Entry actions
 namespace Daldevel.RemoteDesktopManager.Services
 {
     using Daldevel.Drawing;

@@ -51,7 +51,7 @@ namespace Daldevel.VPNUtil
             var sequence = info.Knocks.OrderBy(x => x.SortPriority)
                 .Select(x => new PortKnockClient.Knock(x.Type == PortKnockType.UDP ? PortKnockClient.PortType.UDP : PortKnockClient.PortType.TCP, x.Port))
                 .ToArray();
-            return Knock(info.Host, sequence, info.Interval, (NetworkFamilyHint)(int)info.Protocol, info.VerboseLevel);
+            return Knock(info.Host, sequence, info.Interval, (NetworkFamilyHint)info.Protocol, info.VerboseLevel);
         }
 
         public static bool Knock(KnockInfo info)

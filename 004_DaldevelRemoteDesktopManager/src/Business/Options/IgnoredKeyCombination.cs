@@ -71,7 +71,7 @@ namespace Daldevel.RemoteDesktopManager.Business.Options
             if (shortcut != null)
             {
                 ShortcutKeyEquivalent = shortcut.KeyEquivalent;
-                ShortcutModifierMask = (uint)(int)shortcut.ModifierMask;
+                ShortcutModifierMask = (uint)shortcut.ModifierMask;
             }
         }
 

@@ -21,7 +21,7 @@ namespace Daldevel.RemoteDesktopManager.Business.Options
         public IgnoredKeyCombination[] DefaultIgnoredKeyCombinations { get; } = new IgnoredKeyCombination[] {
             new("MnuSelectNextTab"),
             new("MnuSelectPreviousTab"),
-            new(50, 1048576u)
+            new(50, (uint)AppKit.NSEventModifierMask.CommandKeyMask)
         };
 
         [DefaultValue("/usr/local/bin/cytenia-macos")]

@@ -451,14 +451,14 @@ public partial class Option : IOption
     {
         return EnableShowAllWindowsHotkey &&
                ShowAllWindowsHotkeyModifiers > 0 &&
-               (long)ShowAllWindowsHotkeyModifiers != 1572864;
+               ShowAllWindowsHotkeyModifiers != (NSEventModifierMask.CommandKeyMask | NSEventModifierMask.AlternateKeyMask);
     }
 
     public bool ShouldSerializeQuickFindWindowHotkeyKeyModifier()
     {
         return EnableShowQuickFindWindowsHotkey &&
                ShowQuickFindWindowHotkeyModifiers > 0 &&
-               (long)ShowQuickFindWindowHotkeyModifiers != 1572864;
+               ShowQuickFindWindowHotkeyModifiers != (NSEventModifierMask.CommandKeyMask | NSEventModifierMask.AlternateKeyMask);
     }
 
     #endregion Should Serialize
