@@ -22,7 +22,7 @@ namespace Daldevel.Rpc.Rpc
 
         private readonly HashSet<string> implementedAccessor = new HashSet<string>();
 
-        private readonly Dictionary<string, string> returnTypes = new Dictionary<string, string>()
+        private readonly Dictionary<string, string> typeNames = new Dictionary<string, string>()
         {
             { "System.Void", "void" },
             { "System.String&", "string" },
@@ -139,7 +139,7 @@ namespace {0}
                     return Assembly.Load(ms.ToArray());
                 }
 
-                assembly = CompileUsingDotNetCore(ms);
+                assembly = LoadIntoDefaultContext(ms);
             }
             catch (Exception e)
             {
@@ -149,12 +149,9 @@ namespace {0}
             return assembly;
         }
 
-        private Assembly CompileUsingDotNetCore(MemoryStream ms)
+        private Assembly LoadIntoDefaultContext(MemoryStream ms)
         {
-            var assemblyContext = AssemblyLoadContext.Default;
-            var assembly = assemblyContext.LoadFromStream(ms);
-
-            return assembly;
+            return AssemblyLoadContext.Default.LoadFromStream(ms);
         }
 
         private void GenerateProxyMethod(StringBuilder sb, MethodInfo method, string interfaceName)
@@ -169,7 +166,7 @@ namespace {0}
                 @"
 
         public {0} {1}(",
-                this.GetReturnType(method.ReturnType),
+                this.GetTypeName(method.ReturnType),
                 method.Name));
 
             List<string> parameters = new List<string>(method.GetParameters().Length);
@@ -185,8 +182,8 @@ namespace {0}
                 }
 
                 parameters.Add(isRef
-                    ? "ref " + this.GetReturnType(parameter.ParameterType) + " " + parameter.Name
-                    : this.GetReturnType(parameter.ParameterType) + " " + parameter.Name);
+                    ? "ref " + this.GetTypeName(parameter.ParameterType) + " " + parameter.Name
+                    : this.GetTypeName(parameter.ParameterType) + " " + parameter.Name);
             }
 
             sb.Append(string.Join(", ", parameters));
@@ -206,12 +203,12 @@ namespace {0}
 
             foreach (ParameterInfo outParam in outParameters)
             {
-                sb.AppendLine($"            {outParam.Name} = @p1[{outParam.Position}] as {this.GetReturnType(outParam.ParameterType)};");
+                sb.AppendLine($"            {outParam.Name} = @p1[{outParam.Position}] as {this.GetTypeName(outParam.ParameterType)};");
             }
 
             if (method.ReturnType.FullName != "System.Void")
             {
-                sb.Append($"            return ({this.GetReturnType(method.ReturnType)})returnValue;");
+                sb.Append($"            return ({this.GetTypeName(method.ReturnType)})returnValue;");
             }
 
             sb.Append(@"
@@ -225,7 +222,7 @@ namespace {0}
 
         public {0} {1}
         {{",
-                this.GetReturnType(property.PropertyType),
+                this.GetTypeName(property.PropertyType),
                 property.Name));
 
             MethodInfo[] methods = property.GetAccessors();
@@ -253,7 +250,7 @@ namespace {0}
 
                 if (accessor.Name.StartsWith("get_", StringComparison.Ordinal))
                 {
-                    sb.Append($@"            return ({this.GetReturnType(property.PropertyType)})returnValue;
+                    sb.Append($@"            return ({this.GetTypeName(property.PropertyType)})returnValue;
 ");
                 }
 
@@ -264,7 +261,7 @@ namespace {0}
         }");
         }
 
-        private string GetReturnType(Type type)
+        private string GetTypeName(Type type)
         {
             if (type?.FullName == null)
             {
@@ -273,10 +270,10 @@ namespace {0}
 
             if (type.IsGenericType)
             {
-                return $"{type.GetGenericTypeDefinition().FullName.Split('`')[0]}<{string.Join(", ", type.GetGenericArguments().Select(this.GetReturnType))}>";
+                return $"{type.GetGenericTypeDefinition().FullName.Split('`')[0]}<{string.Join(", ", type.GetGenericArguments().Select(this.GetTypeName))}>";
             }
 
-            if (!this.returnTypes.TryGetValue(type.FullName, out string typeName))
+            if (!this.typeNames.TryGetValue(type.FullName, out string typeName))
             {
                 return type.FullName;
             }
