@@ -34,11 +34,11 @@ namespace TeamPassManagement
         /// </summary>
         private static string apiKey;
         /// <summary>
-        /// Action and entry-point segments placed after Uri; APIKEY holds the path of the PHP entry
-        /// script, not the key itself.
+        /// Action and entry-point segments placed after Uri; API_PATH holds the path of the PHP entry
+        /// script.
         /// </summary>
         private const string ADD = "add";
-        private const string APIKEY = "api/index.php";
+        private const string API_PATH = "api/index.php";
         private const string DELETE = "delete";
         private const string INFO = "info";
         private const string READ = "read";
@@ -98,7 +98,7 @@ namespace TeamPassManagement
             // Fields go in the order the add/folder call reads them, separated by semicolons; e.g.
             // title "Ops", level "2", parent "5", period "0" and personal "0" give "Ops;2;5;0;0"
             // before encoding.
-            const string UNIVERSAL = "folder";
+            const string RESOURCE = "folder";
             var formattedString = $"{title};{complexity_level};{parent_id};{renewal_period};{personnal}";
             string result;
 
@@ -107,7 +107,7 @@ namespace TeamPassManagement
                 // The reply is parsed as a JSON object and its second property is taken by
                 // position, not by name; a reply that is not an object, or that has fewer than two
                 // properties, throws and ends in the empty-string return.
-                result = (string)JObject.Parse(await Client.GetStringAsync($"{Uri}/{APIKEY}/{ADD}/{UNIVERSAL}/{TeamPassHelper.Base64Encode(formattedString)}{ApiKey}")).Properties().ElementAt(1).Value;
+                result = (string)JObject.Parse(await Client.GetStringAsync($"{Uri}/{API_PATH}/{ADD}/{RESOURCE}/{TeamPassHelper.Base64Encode(formattedString)}{ApiKey}")).Properties().ElementAt(1).Value;
             }
             catch (Exception ex)
             {
@@ -151,7 +151,7 @@ namespace TeamPassManagement
             string[] tags,
             bool   modifiedByAnyOne
         ) {
-            const string UNIVERSAL = "item";
+            const string RESOURCE = "item";
             // Each of the first seven fields ends with a semicolon, so the tag field and the
             // modified flag are appended after it below.
             string formattedString = $"{label};{password};{description};{folderId};{login};{email};{url};";
@@ -179,7 +179,7 @@ namespace TeamPassManagement
             try
             {   // Call: https://url_teampass/api/index.php/add/item/LABEL;PASSWORD;DESCRIPTION;FOLDER;LOGIN;EMAIL;URL;TAG;MODIFIED_BY_ANYONE?apikey=XXXXX
                 // As in AddFolder, the second property of the reply is returned by position.
-                return (string)JObject.Parse(await Client.GetStringAsync($"{Uri}/{APIKEY}/{ADD}/{UNIVERSAL}/{formattedString}{ApiKey}")).Properties().ElementAt(1).Value;
+                return (string)JObject.Parse(await Client.GetStringAsync($"{Uri}/{API_PATH}/{ADD}/{RESOURCE}/{formattedString}{ApiKey}")).Properties().ElementAt(1).Value;
             }
             catch (Exception ex)
             {
@@ -242,7 +242,7 @@ namespace TeamPassManagement
             bool userIsManager,
             bool personnalFolder
         ) {
-            const string UNIVERSAL = "user";
+            const string RESOURCE = "user";
             // Booleans are written as "1" or "0", and the string ends with a semicolon so that the
             // roles field starts next.
             string formattedString = $"{login};{name};{lastname};{password};{email};{administratedBy};{(readOnly == true ? "1" : "0")};";
@@ -274,7 +274,7 @@ namespace TeamPassManagement
             {   // Call: https://url_teampass/api/index.php/add/user/LOGIN;NAME;LASTNAME;PASSWORD;EMAIL;ADMINISTRATED_BY;READ_ONLY;ROLES;USERISADMIN;USERISMANAGER;FPERSONAL?apikey=XXXXX
                 // Unlike the add/folder and add/item calls, this one returns the first property of
                 // the reply.
-                result = (string)JObject.Parse(await Client.GetStringAsync($"{Uri}/{APIKEY}/{ADD}/{UNIVERSAL}/{TeamPassHelper.Base64Encode(formattedString)}{ApiKey}")).Properties().ElementAt(0).Value;
+                result = (string)JObject.Parse(await Client.GetStringAsync($"{Uri}/{API_PATH}/{ADD}/{RESOURCE}/{TeamPassHelper.Base64Encode(formattedString)}{ApiKey}")).Properties().ElementAt(0).Value;
             }
             catch (Exception ex)
             {
@@ -322,14 +322,14 @@ namespace TeamPassManagement
         /// <returns>"OK" on success and "NOK" in case of error on TeamPass side</returns>
         public static async Task<string> DeleteFolder(string folderId)
         {
-            const string UNIVERSAL = "folder";
+            const string RESOURCE = "folder";
             string result;
 
             try
             {
                 // The folder ID is placed in the path as given, without Base64 encoding, and the
                 // first reply property is returned as is.
-                result = (string)JObject.Parse(await Client.GetStringAsync($"{Uri}/{APIKEY}/{DELETE}/{UNIVERSAL}/{folderId}{ApiKey}")).Properties().ElementAt(0).Value;
+                result = (string)JObject.Parse(await Client.GetStringAsync($"{Uri}/{API_PATH}/{DELETE}/{RESOURCE}/{folderId}{ApiKey}")).Properties().ElementAt(0).Value;
             }
             catch (Exception ex)
             {
@@ -346,13 +346,13 @@ namespace TeamPassManagement
         /// <param name="itemId">ID of item to delete</param>
         public static async Task DeleteItem(string itemId)
         {
-            const string UNIVERSAL = "item";
+            const string RESOURCE = "item";
 
             try
             {
                 // The reply body is discarded, so the caller sees no difference between
                 // success and failure apart from the console log.
-                await Client.GetStringAsync($"{Uri}/{APIKEY}/{DELETE}/{UNIVERSAL}/{itemId}{ApiKey}");
+                await Client.GetStringAsync($"{Uri}/{API_PATH}/{DELETE}/{RESOURCE}/{itemId}{ApiKey}");
             }
             catch (Exception ex)
             {
@@ -374,7 +374,7 @@ namespace TeamPassManagement
         /// <returns>Number of folder's ID was not deleted, or "OK" in case of success</returns>
         public static async Task<string> DeleteTeamPassFolder(string[] folderIds)
         {
-            const string UNIVERSAL = "folder";
+            const string RESOURCE = "folder";
             var formattedString = string.Empty;
             string result;
 
@@ -391,7 +391,7 @@ namespace TeamPassManagement
             {
                 // The whole list goes to the server in a single call, and the first reply property
                 // is returned unchanged.
-                result = (string)JObject.Parse(await Client.GetStringAsync($"{Uri}/{APIKEY}/{DELETE}/{UNIVERSAL}/{formattedString}{ApiKey}")).Properties().ElementAt(0).Value;
+                result = (string)JObject.Parse(await Client.GetStringAsync($"{Uri}/{API_PATH}/{DELETE}/{RESOURCE}/{formattedString}{ApiKey}")).Properties().ElementAt(0).Value;
             }
             catch (Exception ex)
             {
@@ -412,7 +412,7 @@ namespace TeamPassManagement
         /// <returns>ID of new folder creatde, or empty string in case of error</returns>
         public static async Task<string> EditFolder(string folderId, string title, string complexity_level, string renewal_period)
         {
-            const string UNIVERSAL = "folder";
+            const string RESOURCE = "folder";
             // Unlike AddFolder, the payload has no parent or personal field and ends with a
             // semicolon, e.g. "Ops;2;30;".
             var formattedString = $"{title};{complexity_level};{renewal_period};";
@@ -422,7 +422,7 @@ namespace TeamPassManagement
             {
                 // The folder ID is a separate unencoded segment placed before the encoded payload,
                 // as in .../update/folder/ID/payload, and the first reply property is returned.
-                result = (string)JObject.Parse(await Client.GetStringAsync($"{Uri}/{APIKEY}/{UPDATE}/{UNIVERSAL}/{folderId}/{TeamPassHelper.Base64Encode(formattedString)}{ApiKey}")).Properties().ElementAt(0).Value;
+                result = (string)JObject.Parse(await Client.GetStringAsync($"{Uri}/{API_PATH}/{UPDATE}/{RESOURCE}/{folderId}/{TeamPassHelper.Base64Encode(formattedString)}{ApiKey}")).Properties().ElementAt(0).Value;
             }
             catch (Exception ex)
             {
@@ -465,7 +465,7 @@ namespace TeamPassManagement
             string[] tags,
             bool   modifiedByAnyOne
         ) {
-            const string UNIVERSAL = "item";
+            const string RESOURCE = "item";
             // The payload is built exactly as in AddItem, including the folder field and the
             // space-joined tags.
             string formattedString = $"{label};{password};{description};{folderId};{login};{email};{url};";
@@ -488,7 +488,7 @@ namespace TeamPassManagement
             {   // Call: https://url_teampass/api/index.php/update/item/ITEM_ID/LABEL;PASSWORD;DESCRIPTION;FOLDER;LOGIN;EMAIL;URL;TAG;MODIFIED_BY_ANYONE?apikey=XXXXX
                 // The item ID goes unencoded in its own segment before the payload, and the second
                 // reply property is returned, as for the add calls.
-                return (string)JObject.Parse(await Client.GetStringAsync($"{Uri}/{APIKEY}/{UPDATE}/{UNIVERSAL}/{itemId}/{formattedString}{ApiKey}")).Properties().ElementAt(1).Value;
+                return (string)JObject.Parse(await Client.GetStringAsync($"{Uri}/{API_PATH}/{UPDATE}/{RESOURCE}/{itemId}/{formattedString}{ApiKey}")).Properties().ElementAt(1).Value;
             }
             catch (Exception ex)
             {
@@ -504,7 +504,7 @@ namespace TeamPassManagement
         /// <returns>Folder information information</returns>
         public static async Task<TeamPassFolder> GetFolderInformation(string folderId)
         {
-            const string    UNIVERSAL = "folder";
+            const string    RESOURCE = "folder";
             // Created before the request so its properties can be filled one by one; it is
             // discarded, and null returned, if anything fails.
             TeamPassFolder  folder = new TeamPassFolder();
@@ -513,7 +513,7 @@ namespace TeamPassManagement
             try
             {
                 // The reply is read as a JSON object whose property names are ignored.
-                var json_info = JObject.Parse(await Client.GetStringAsync($"{Uri}/{APIKEY}/{INFO}/{UNIVERSAL}/{folderId}{ApiKey}")).Properties();
+                var json_info = JObject.Parse(await Client.GetStringAsync($"{Uri}/{API_PATH}/{INFO}/{RESOURCE}/{folderId}{ApiKey}")).Properties();
                 // Turns the property sequence into an array once, so the positional reads below
                 // index it instead of enumerating again.
                 var array_json_info = json_info as JProperty[] ?? json_info.ToArray();
@@ -547,7 +547,7 @@ namespace TeamPassManagement
         {
             TeamPassFolder item;
             // The username is placed in the read/userfolders path unencoded.
-            const string UNIVERSAL = "userfolders";
+            const string RESOURCE = "userfolders";
             List<TeamPassFolder> folders = new List<TeamPassFolder>();
 
             // Call : https://url_teampass/api/index.php/read/userfolders/USERNAME?apikey=XXXXXX
@@ -555,7 +555,7 @@ namespace TeamPassManagement
             {
                 // The reply is a JSON object whose property values are the folders; the property
                 // names are not used.
-                var json_user_folders = JObject.Parse(await Client.GetStringAsync($"{Uri}/{APIKEY}/{READ}/{UNIVERSAL}/{username}{ApiKey}")).Properties();
+                var json_user_folders = JObject.Parse(await Client.GetStringAsync($"{Uri}/{API_PATH}/{READ}/{RESOURCE}/{username}{ApiKey}")).Properties();
 
                 foreach(var folder in json_user_folders)
                 {
@@ -593,7 +593,7 @@ namespace TeamPassManagement
         /// <returns>Item information</returns>
         public static async Task<List<TeamPassItem>> GetItemInformation(string itemId)
         {
-            const string UNIVERSAL = "items";
+            const string RESOURCE = "items";
             List<TeamPassItem> items = new List<TeamPassItem>();
 
             // Call: https://url_teampass/api/index.php/read/items/ITEM_ID?apikey=XXXXXXXXXX
@@ -601,7 +601,7 @@ namespace TeamPassManagement
             {
                 // This endpoint is read as a JSON array with one object per item; a reply that is
                 // an object instead throws and gives an empty list.
-                var json_all_items = JArray.Parse(await Client.GetStringAsync($"{Uri}/{APIKEY}/{READ}/{UNIVERSAL}/{itemId}{ApiKey}"));
+                var json_all_items = JArray.Parse(await Client.GetStringAsync($"{Uri}/{API_PATH}/{READ}/{RESOURCE}/{itemId}{ApiKey}"));
 
                 for (int i = 0; i < json_all_items.Count(); i++)
                 {
@@ -643,7 +643,7 @@ namespace TeamPassManagement
         {
             // Reading a folder uses read/folder for its items, while GetFolderInformation uses
             // info/folder for the folder's own settings.
-            const string UNIVERSAL = "folder";
+            const string RESOURCE = "folder";
             List<TeamPassItem> items = new List<TeamPassItem>();
 
             // Call: https://url_teampass/api/index.php/read/folder/FOLDER?apikey=XXXXXXXXXX
@@ -651,7 +651,7 @@ namespace TeamPassManagement
             {
                 // Same read pattern as GetItemInformation, but the ID is a folder's and the array
                 // holds that folder's items.
-                var json_all_items = JArray.Parse(await Client.GetStringAsync($"{Uri}/{APIKEY}/{READ}/{UNIVERSAL}/{folderId}{ApiKey}"));
+                var json_all_items = JArray.Parse(await Client.GetStringAsync($"{Uri}/{API_PATH}/{READ}/{RESOURCE}/{folderId}{ApiKey}"));
 
                 for (int i = 0; i < json_all_items.Count(); i++)
                 {
@@ -689,7 +689,7 @@ namespace TeamPassManagement
         public static async Task<List<TeamPassItem>> GetItemsInformation(string[] itemIds)
         {
             // read/items takes one ID or a semicolon list; GetItemInformation sends a single ID.
-            const string UNIVERSAL = "items";
+            const string RESOURCE = "items";
             List<TeamPassItem> items = new List<TeamPassItem>();
             string formattedString = string.Empty;
 
@@ -705,7 +705,7 @@ namespace TeamPassManagement
             // Call: https://url_teampass/api/index.php/read/items/ITEM_ID1;ITEM_ID2;ITEM_ID3?apikey=XXXXXXXXXX
             try
             {
-                var json_all_items = JArray.Parse(await Client.GetStringAsync($"{Uri}/{APIKEY}/{READ}/{UNIVERSAL}/{formattedString}{ApiKey}"));
+                var json_all_items = JArray.Parse(await Client.GetStringAsync($"{Uri}/{API_PATH}/{READ}/{RESOURCE}/{formattedString}{ApiKey}"));
 
                 for (int i = 0; i < json_all_items.Count(); i++)
                 {
@@ -742,7 +742,7 @@ namespace TeamPassManagement
         {
             TeamPassItem item;
             // The username is placed in the read/userpw path unencoded.
-            const string UNIVERSAL = "userpw";
+            const string RESOURCE = "userpw";
             List<TeamPassItem> items = new List<TeamPassItem>();
 
             // Call : https://url_teampass/api/index.php/read/userpw/USERNAME?apikey=XXXXXX
@@ -750,7 +750,7 @@ namespace TeamPassManagement
             {
                 // Unlike the item reads above, this reply is a JSON object whose property values
                 // are the items, as in GetFolders.
-                var json_user_items = JObject.Parse(await Client.GetStringAsync($"{Uri}/{APIKEY}/{READ}/{UNIVERSAL}/{username}{ApiKey}")).Properties();
+                var json_user_items = JObject.Parse(await Client.GetStringAsync($"{Uri}/{API_PATH}/{READ}/{RESOURCE}/{username}{ApiKey}")).Properties();
 
                 foreach (var itemValue in json_user_items)
                 {
