@@ -12,14 +12,14 @@ namespace Daldevel.Protocols
     public static class DaldevelProtocolsHelper
     {
         private static readonly Dictionary<int, (long, string)> errorStrings = new ();
-        private static int tempCode = 1;
+        private static int nextCode = 1;
 
         internal static int AddErrorString(string text)
         {
             lock (errorStrings)
             {
                 var tick = Environment.TickCount64;
-                var code = tempCode;
+                var code = nextCode;
 
                 errorStrings.Add(code, (tick, text));
 
@@ -33,11 +33,11 @@ namespace Daldevel.Protocols
                     }
                 }
 
-                tempCode += 1;
+                nextCode += 1;
 
-                if (tempCode < 0)
+                if (nextCode < 0)
                 {
-                    tempCode = 1;
+                    nextCode = 1;
                 }
 
                 return code;

@@ -927,9 +927,9 @@ internal class FtpChannel
             var a2 = int.Parse(match.Groups[2].Value);
             var a3 = int.Parse(match.Groups[3].Value);
             var a4 = int.Parse(match.Groups[4].Value);
-            var p2 = int.Parse(match.Groups[5].Value);
-            var p1 = int.Parse(match.Groups[6].Value);
-            var port = (p2 << 8) + p1;
+            var portHigh = int.Parse(match.Groups[5].Value);
+            var portLow = int.Parse(match.Groups[6].Value);
+            var port = (portHigh << 8) + portLow;
 
             return new IPEndPoint((uint)(a1 | (a2 << 8) | (a3 << 16) | (a4 << 24)), port);
         }

@@ -1276,15 +1276,15 @@ namespace Daldevel.Protocols.Core
                 string hostName = Encoding.UTF8.GetString(next());
 
                 // number
-                var th = next();
+                var numberBytes = next();
 
                 // name
                 string name = Encoding.UTF8.GetString(next());
 
                 // data
-                var d = next();
+                var cookieBytes = next();
 
-                int val = (int)th.GetNumeric(); // let it crash if invalid
+                int val = (int)numberBytes.GetNumeric(); // let it crash if invalid
 
                 if (x11DisplayNumber == val && name == "MIT-MAGIC-COOKIE-1")
                 {
@@ -1292,8 +1292,8 @@ namespace Daldevel.Protocols.Core
                     {
                         upper.LogVerbose($"Using local MIT magic cookie for display: {hostName}:{val}");
                     }
-                    x11RealCookie = d.ToArray();
-                    x11PseudoCookie = new byte[d.Length];
+                    x11RealCookie = cookieBytes.ToArray();
+                    x11PseudoCookie = new byte[cookieBytes.Length];
                     RandomNumberGenerator.Fill(x11PseudoCookie);
                     break;
                 }
