@@ -31,7 +31,7 @@ namespace Daldevel.Rpc.Transport
         {
             while (!this.shutdownToken.IsCancellationRequested)
             {
-                NamedPipeServerStream channel = new NamedPipeServerStream(this.pipeName, PipeDirection.InOut, -1, PipeTransmissionMode.Byte, PipeOptions.Asynchronous);
+                NamedPipeServerStream channel = new NamedPipeServerStream(this.pipeName, PipeDirection.InOut, NamedPipeServerStream.MaxAllowedServerInstances, PipeTransmissionMode.Byte, PipeOptions.Asynchronous);
 
                 try
                 {

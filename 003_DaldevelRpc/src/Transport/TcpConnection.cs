@@ -152,7 +152,7 @@ namespace Daldevel.Rpc.Transport
 
                         if (result == 0)
                         {
-                            throw new SocketException(10101); //Graceful shutdown in progress
+                            throw new SocketException((int)SocketError.Disconnecting); //Graceful shutdown in progress
                         }
                     }
 
@@ -173,7 +173,7 @@ namespace Daldevel.Rpc.Transport
 
                         if (result == 0)
                         {
-                            throw new SocketException(10101); //Graceful shutdown in progress
+                            throw new SocketException((int)SocketError.Disconnecting); //Graceful shutdown in progress
                         }
                     }
 
