@@ -2262,15 +2262,15 @@ namespace Daldevel.Protocols.Core
             {
                 switch (code)
                 {
-                    case 0: return "ok";
-                    case 1: return "eof";
-                    case 2: return "no such file";
-                    case 3: return "permission denied";
-                    case 4: return "failure";
-                    case 5: return "bad message";
-                    case 6: return "no connection";
-                    case 7: return "connection lost";
-                    case 8: return "op unsupported";
+                    case SSH_FX_OK: return "ok";
+                    case SSH_FX_EOF: return "eof";
+                    case SSH_FX_NO_SUCH_FILE: return "no such file";
+                    case SSH_FX_PERMISSION_DENIED: return "permission denied";
+                    case SSH_FX_FAILURE: return "failure";
+                    case SSH_FX_BAD_MESSAGE: return "bad message";
+                    case SSH_FX_NO_CONNECTION: return "no connection";
+                    case SSH_FX_CONNECTION_LOST: return "connection lost";
+                    case SSH_FX_OP_UNSUPPORTED: return "op unsupported";
                     default: return $"unknown {code}";
                 }
             }
