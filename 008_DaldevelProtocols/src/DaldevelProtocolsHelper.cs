@@ -5,6 +5,7 @@ using System.Text;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
 using Upper = Daldevel.Protocols.Core.Upper;
+using CommonProperty = Daldevel.Protocols.Core.CommonProperty;
 #nullable enable
 
 namespace Daldevel.Protocols
@@ -68,7 +69,7 @@ namespace Daldevel.Protocols
             }
 
             // The exclusions name destinations.
-            host = upper.String(2) ?? string.Empty;
+            host = upper.String(CommonProperty.HOST_NAME) ?? string.Empty;
 
             if (upper.Value((int)Upper.PROXY_EXCLUDE_SIMPLE_HOSTNAMES, 0) != 0)
             {

@@ -228,7 +228,7 @@ namespace Daldevel.Protocols
         private protected void SetupXterm(Upper upper)
         {
             upper.Terminal = terminal;
-            upper.SetValue(23, (long)InternetProtocol);
+            upper.SetValue(CommonProperty.INTERNET_PROTOCOL, (long)InternetProtocol);
             upper.SetString(CommonProperty.RECORD_PATH, RecordPath);
             upper.SetValue(CommonProperty.RECORD_FORMAT, (long)RecordFormat);
         }

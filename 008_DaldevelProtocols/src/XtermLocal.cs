@@ -285,9 +285,9 @@ namespace Daldevel.Protocols
 			// Clearing first stops settings from an earlier session from carrying over.
 			upper.Clear();
 
-			upper.SetString( 62, MakeEnvString() );
-			upper.SetString( 65, HomeDirectory );
-			upper.SetString( 53, Shell );
+			upper.SetString( CommonProperty.ENVIRONMENT, MakeEnvString() );
+			upper.SetString( CommonProperty.TERMINAL_DIRECTORY, HomeDirectory );
+			upper.SetString( CommonProperty.TERMINAL_SHELL, Shell );
 			upper.IsAuthOnTerminal = InteractiveAuthOnTerminal;
 			upper.IsLogToTerminal = LogToTerminal;
 			upper.VerboseLevel = VerboseLevel;

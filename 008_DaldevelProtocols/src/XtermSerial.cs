@@ -276,14 +276,14 @@ namespace Daldevel.Protocols
 			// Clearing first stops settings from an earlier session from carrying over.
 			upper.Clear();
 
-			upper.SetString( 50, SerialLine );
+			upper.SetString( CommonProperty.SERIAL_PORT_NAME, SerialLine );
 			upper.IsLogToTerminal = LogToTerminal;
 			// Enum settings are passed as their numeric values converted to long.
-			upper.SetValue( 52, (long) DataBitCount );
-			upper.SetValue( 29, (long) FlowControl );
-			upper.SetValue( 43, (long) Parity );
-			upper.SetValue( 51, (long) BaudRate );
-			upper.SetValue( 53, (long) StopBitCount );
+			upper.SetValue( CommonProperty.SERIAL_DATA_BITS, (long) DataBitCount );
+			upper.SetValue( CommonProperty.SERIAL_FLOW_CONTROL, (long) FlowControl );
+			upper.SetValue( CommonProperty.SERIAL_PARITY, (long) Parity );
+			upper.SetValue( CommonProperty.SERIAL_BAUD_RATE, (long) BaudRate );
+			upper.SetValue( CommonProperty.SERIAL_STOP_BITS, (long) StopBitCount );
 			upper.VerboseLevel = VerboseLevel;
 
 			SetupXterm( upper );

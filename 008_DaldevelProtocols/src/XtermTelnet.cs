@@ -250,22 +250,22 @@ namespace Daldevel.Protocols
 			// Clearing first stops settings from an earlier session from carrying over.
 			upper.Clear();
 
-			upper.SetString( 1, User );
-			upper.SetString( 2, Host );
-			upper.SetValue( 1, Port );
-			upper.SetString( 3, Password );
+			upper.SetString( CommonProperty.USER, User );
+			upper.SetString( CommonProperty.HOST_NAME, Host );
+			upper.SetValue( CommonProperty.PORT, Port );
+			upper.SetString( CommonProperty.PASSWORD, Password );
 			upper.SetString( 37, PasswordPrompt );
 			upper.SetString( 38, UserPrompt );
 			upper.SetString( 39, TerminalType );
 			upper.SetValue( 64, Anonymous );
 			upper.SetValue( 25, KeepAlive );
-			upper.SetValue( 3, (long) ProxyType );
-			upper.SetString( 5, ProxyHost );
-			upper.SetValue( 2, ProxyPort );
-			upper.SetString( 6, ProxyUser );
-			upper.SetString( 7, ProxyPassword );
-			upper.SetValue( 4, (long) ProxyResolveHint );
-			upper.SetString( 26, ProxyConnectCommand );
+			upper.SetValue( CommonProperty.PROXY_TYPE, (long) ProxyType );
+			upper.SetString( CommonProperty.PROXY_HOST, ProxyHost );
+			upper.SetValue( CommonProperty.PROXY_PORT, ProxyPort );
+			upper.SetString( CommonProperty.PROXY_USER, ProxyUser );
+			upper.SetString( CommonProperty.PROXY_PASSWORD, ProxyPassword );
+			upper.SetValue( CommonProperty.PROXY_RESOLVE_HINT, (long) ProxyResolveHint );
+			upper.SetString( CommonProperty.PROXY_CONNECT_COMMAND, ProxyConnectCommand );
 			upper.IsAuthOnTerminal = InteractiveAuthOnTerminal;
 			upper.IsLogToTerminal = LogToTerminal;
 			upper.VerboseLevel = VerboseLevel;

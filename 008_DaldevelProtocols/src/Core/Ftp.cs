@@ -150,15 +150,15 @@ namespace Daldevel.Protocols.Core
                 if (upper.VerboseLevel > 0)
                     upper.LogVerbose($"Starting FTP, verbose level: {upper.VerboseLevel}");
 
-                host = upper.String(2) ?? throw new FailException(CompletionCode.FAIL_INVALID_ARG, "No host provided");
-                port = (int)upper.Value(1);
-                useSsl = upper.Value(5) != 0;
+                host = upper.String(CommonProperty.HOST_NAME) ?? throw new FailException(CompletionCode.FAIL_INVALID_ARG, "No host provided");
+                port = (int)upper.Value(CommonProperty.PORT);
+                useSsl = upper.Value(CommonProperty.FTP_USE_SSL) != 0;
 
                 if (useSsl)
                 {
-                    isExplicitSsl = upper.Value(6) == 0; // Default to explicit SSL
-                    isSecureData = upper.Value(8) != 0; // Default to not SSL protecting data connections
-                    isControlSecure = upper.Value(7) != 0; // Default to not SSL protecting the control connection
+                    isExplicitSsl = upper.Value(CommonProperty.FTP_IMPLICIT_SSL) == 0; // Default to explicit SSL
+                    isSecureData = upper.Value(CommonProperty.FTP_SECURE_DATA) != 0; // Default to not SSL protecting data connections
+                    isControlSecure = upper.Value(CommonProperty.FTP_SECURE_CONTROL) != 0; // Default to not SSL protecting the control connection
 
                     if (upper.VerboseLevel > 0)
                         upper.LogVerbose($"Using SSL: {(isExplicitSsl ? "explicit" : "implicit")}, control {(isControlSecure ? "secure" : "clear")}, data {(isSecureData ? "secure" : "clear")}");
@@ -178,7 +178,7 @@ namespace Daldevel.Protocols.Core
                 if (proxyType != ProxyType.PROXY_NONE && !isPassive)
                     throw new FailException(CompletionCode.FTP_FAIL_ACTIVE_MODE_CONFLICT);
 
-                logCommandReply = upper.Value(12) == 0;
+                logCommandReply = upper.Value(CommonProperty.NO_COMMAND_REPLY_LOG) == 0;
 
                 if (upper.VerboseLevel > 0)
                     upper.LogVerbose($"Initiating FTP control connection");

@@ -110,7 +110,7 @@ internal class FtpChannel
             }
 
             if (replyCode == 332) {
-                var account = this.upper.String(4, 0);
+                var account = this.upper.String(CommonProperty.FTP_ACCOUNT, 0);
                 await SendRequestAsync("ACCT", account ?? string.Empty, connection);
                 continue;
             }

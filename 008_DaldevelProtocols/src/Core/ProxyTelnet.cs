@@ -34,14 +34,14 @@ internal class ProxyTelnet : Connection
 
     public async Task ConnectAsync(CancellationToken cancellationToken)
     {
-        string host = this.upper.String(5, 0);
+        string host = this.upper.String(CommonProperty.PROXY_HOST, 0);
 
         if (string.IsNullOrEmpty(host))
         {
             throw new FailException(CompletionCode.FAIL_INVALID_ARG, "No host provided");
         }
 
-        int port = (int)this.upper.Value(2, 0);
+        int port = (int)this.upper.Value(CommonProperty.PROXY_PORT, 0);
         await this.next.ConnectAsync(host, port, NetworkFamilyHint.IPV_ANY, cancellationToken);
         await this.ConnextThroughProxyAsync(cancellationToken);
     }
@@ -52,7 +52,7 @@ internal class ProxyTelnet : Connection
         this.host = null;
         this.port = port;
 
-        if (this.upper.Value(4, 0) == 1)
+        if (this.upper.Value(CommonProperty.PROXY_RESOLVE_HINT, 0) == 1)
         {
             this.ipAddress = await host.GetIPAddressAsync(NetworkFamilyHint.IPV_ANY);
         }
@@ -86,7 +86,7 @@ internal class ProxyTelnet : Connection
             this.upper.LogVerbose("Attempting Telnet proxy connection");
         }
 
-        this.user = this.upper.String(6, 0);
+        this.user = this.upper.String(CommonProperty.PROXY_USER, 0);
         string host = this.host ?? this.ipAddress.ToString();
         var contentCommand = new WorkBuffer(100);
 

@@ -17,7 +17,7 @@ internal class ProxyTunnelCore
 
 	private Connection ConnectionNew()
 	{
-		ProxyType ptype = (ProxyType)(int)upper.Value(3);
+		ProxyType ptype = (ProxyType)(int)upper.Value(CommonProperty.PROXY_TYPE);
 
 		Connection conn;
 
@@ -64,9 +64,9 @@ internal class ProxyTunnelCore
 				upper.LogVerbose($"Starting ProxyTunnel, verbose level: {upper.VerboseLevel}");
 			}
 
-			LocalPort = (int)upper.Value(15);
+			LocalPort = (int)upper.Value(CommonProperty.LOCAL_PORT);
  
-			string localHost = upper.String(11)!;
+			string localHost = upper.String(CommonProperty.LOCAL_HOST)!;
 
 			if (string.IsNullOrEmpty(localHost))
 			{
@@ -109,9 +109,9 @@ internal class ProxyTunnelCore
 				_ = DoTunnelListenLoopAsync(listener, upper);
 			}
 
-			int remotePort = (int)upper.Value(1);
+			int remotePort = (int)upper.Value(CommonProperty.PORT);
 
-			string remoteHost = upper.String(2)!;
+			string remoteHost = upper.String(CommonProperty.HOST_NAME)!;
 
 			if (string.IsNullOrEmpty(remoteHost))
 			{
@@ -195,9 +195,9 @@ internal class ProxyTunnelCore
 	{
 		try
 		{
-			int port = (int)upper.Value(1);
+			int port = (int)upper.Value(CommonProperty.PORT);
 
-			string host = upper.String(2)!;
+			string host = upper.String(CommonProperty.HOST_NAME)!;
 
 			if (string.IsNullOrEmpty(host))
 			{

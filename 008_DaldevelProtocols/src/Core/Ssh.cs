@@ -1069,7 +1069,7 @@ internal class Ssh
         if (string.IsNullOrEmpty(algos) || string.CompareOrdinal(algos, k_none) == 0)
             throw new FailException(CompletionCode.SSH_FAIL_NO_ALGO);
         macList = algos;
-        compressionList = upper.Value(65, 0) > 0 ? "zlib@openssh.com,zlib,none" : "none,zlib@openssh.com,zlib";
+        compressionList = upper.Value(CommonProperty.COMPRESSION, 0) > 0 ? "zlib@openssh.com,zlib,none" : "none,zlib@openssh.com,zlib";
     }
 
     public async Task AuthenticateUserAsync(SshTransport type = SshTransport.Main, int index = 0)
@@ -1114,7 +1114,7 @@ internal class Ssh
 
     private async Task CheckAgentAsync(Auth auth)
     {
-        if (upper.Value(13, 0) != 0)
+        if (upper.Value(CommonProperty.USE_AGENT, 0) != 0)
         {
             try
             {
@@ -1133,7 +1133,7 @@ internal class Ssh
 
     private void CheckGssapi(Auth auth)
     {
-        if (upper.Value(44, 0) != 0)
+        if (upper.Value(CommonProperty.GSSAPI_AUTH, 0) != 0)
         {
             if (upper.VerboseLevel > 0)
                 upper.LogVerbose("Using GSSAPI authentication");
@@ -1308,14 +1308,14 @@ internal class Ssh
     {
         auth.tryAuthGssapi = false;
         var qualifiedServerName = "host@";
-        var serverName = upper.String(43, 0);
+        var serverName = upper.String(CommonProperty.GSSAPI_SERVER_NAME, 0);
         if (serverName != null)
         {
             qualifiedServerName += serverName;
         }
         else
         {
-            string? host = upper.String(2, 0);
+            string? host = upper.String(CommonProperty.HOST_NAME, 0);
             if (string.IsNullOrEmpty(host))
                 throw new FailException(CompletionCode.FAIL_INVALID_ARG);
             try
@@ -2026,7 +2026,7 @@ internal class Ssh
         {
             connection = new TcpConnection
             {
-                Timeout = (int)upper.Value(14, 0) * 1000,
+                Timeout = (int)upper.Value(CommonProperty.TIMEOUT, 0) * 1000,
                 KeepAlive = upper.Value(25, 0) != 0
             };
         }
@@ -2058,19 +2058,19 @@ internal class Ssh
             }
         }
 
-        string? host = upper.String(28, 0);
+        string? host = upper.String(CommonProperty.JUMP_0_HOST, 0);
         int jumpCount = 0;
         while (host != null)
         {
             if (upper.VerboseLevel > 0)
             {
-                int port = (int)upper.Value(24, jumpCount);
+                int port = (int)upper.Value(CommonProperty.JUMP_0_PORT, jumpCount);
                 upper.LogVerbose($"Using jump host: {host}:{port}, {jumpCount}");
             }
             connection = new ProxySsh(connection, upper, jumpCount++);
-            host = upper.String(28, jumpCount);
+            host = upper.String(CommonProperty.JUMP_0_HOST, jumpCount);
         }
-        string? authInfo = upper.String(61, 0);
+        string? authInfo = upper.String(CommonProperty.PRE_CONNECTION_BLOB, 0);
         if (string.IsNullOrEmpty(authInfo))
         {
             return connection;
@@ -2152,7 +2152,7 @@ internal class Ssh
     {
         try
         {
-            int pingInterval = (int)upper.Value(26, 0) * 1000;
+            int pingInterval = (int)upper.Value(CommonProperty.PING_INTERVAL, 0) * 1000;
             if (pingInterval <= 0)
                 return;
             byte[]? pingBytes = null;

@@ -266,23 +266,23 @@ namespace Daldevel.Protocols.Core
                 
                 connection = Ssh.GetConnection(upper);
 
-                string host = upper.String(2);
+                string host = upper.String(CommonProperty.HOST_NAME);
                 if (host == null)
                 {
                     upper.LogMessage("No host provided");
                     throw new FailException(CompletionCode.FAIL_ABORTED);
                 }
 
-                int port = (int)upper.Value(1);
+                int port = (int)upper.Value(CommonProperty.PORT);
 
-                var networkFamilyHint = (NetworkFamilyHint)(int)upper.Value(23);
+                var networkFamilyHint = (NetworkFamilyHint)(int)upper.Value(CommonProperty.INTERNET_PROTOCOL);
 
                 if (upper.VerboseLevel > 0)
                 {
                     upper.LogVerbose($"Connecting to: {host}:{port} ({networkFamilyHint})");
                 }
 
-                string connectionHost = upper.String(68);
+                string connectionHost = upper.String(CommonProperty.HOST_ADDRESS);
                 if (connectionHost == null)
                 {
                     upper.LogMessage("No host provided");
@@ -1121,7 +1121,7 @@ namespace Daldevel.Protocols.Core
                 doLangSetup = true;
             }
 
-            string env = upper.String(62);
+            string env = upper.String(CommonProperty.ENVIRONMENT);
             if (env != null)
             {
                 if (env.Contains("LANG\t"))
@@ -1172,7 +1172,7 @@ namespace Daldevel.Protocols.Core
                     _ = DoX11TunnelListenLoopAsync(ssh, upper);
                 }
 
-                string command = upper.String(41);
+                string command = upper.String(CommonProperty.SERVER_COMMAND);
                 if (string.IsNullOrEmpty(command))
                 {
                     await channel.RequestShellAsync().ConfigureAwait(false);

@@ -225,16 +225,16 @@ namespace Daldevel.Protocols.Core
 
                 // Connect
 
-                string? destinationHost = upper.String(2);
+                string? destinationHost = upper.String(CommonProperty.HOST_NAME);
                 if (destinationHost == null)
                 {
                     upper.LogMessage("No host provided");
                     throw new FailException(CompletionCode.FAIL_ABORTED);
                 }
                 host = destinationHost;
-                int destinationPort = (int)upper.Value(1);
+                int destinationPort = (int)upper.Value(CommonProperty.PORT);
 
-                NetworkFamilyHint networkFamily = (NetworkFamilyHint)(int)upper.Value(23);
+                NetworkFamilyHint networkFamily = (NetworkFamilyHint)(int)upper.Value(CommonProperty.INTERNET_PROTOCOL);
                 if (upper.VerboseLevel > 0)
                 {
                     upper.LogVerbose($"Connecting to: {destinationHost}:{destinationPort} ({networkFamily})");
@@ -387,8 +387,8 @@ namespace Daldevel.Protocols.Core
                     }
                 }
 
-                hasUser = !isAnonymous && !string.IsNullOrEmpty(upper.String(1));
-                hasPassword = !string.IsNullOrEmpty(upper.String(3));
+                hasUser = !isAnonymous && !string.IsNullOrEmpty(upper.String(CommonProperty.USER));
+                hasPassword = !string.IsNullOrEmpty(upper.String(CommonProperty.PASSWORD));
 
                 if (upper.VerboseLevel > 0)
                 {
@@ -858,7 +858,7 @@ namespace Daldevel.Protocols.Core
                 connection = SetupProxy(proxyType);
             }
 
-            string? gatewayEndpoint = upper.String(61);
+            string? gatewayEndpoint = upper.String(CommonProperty.PRE_CONNECTION_BLOB);
             if (!string.IsNullOrEmpty(gatewayEndpoint))
             {
                 connection = new DaldevelGateway(connection, upper);

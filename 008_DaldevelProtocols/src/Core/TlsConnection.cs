@@ -454,7 +454,7 @@ internal class TlsConnection : Connection
 
     public async Task<Stream> DoHandshakeAsync(CancellationToken cancellationToken)
     {
-        this.options.TargetHost = this.upper.String(2, 0);
+        this.options.TargetHost = this.upper.String(CommonProperty.HOST_NAME, 0);
         this.options.RemoteCertificateValidationCallback = this.RemoteCertificateValidationCallback;
         this.options.CertificateRevocationCheckMode = X509RevocationMode.Online;
         this.options.AllowTlsResume = false;

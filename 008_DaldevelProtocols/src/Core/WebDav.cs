@@ -343,9 +343,9 @@ class WebDav
                 upper.LogVerbose($"Starting WebDAV, verbose level: {upper.VerboseLevel}");
             }
 
-            context.isNoCommandReplyLog = upper.Value(12, 0) != 0;
+            context.isNoCommandReplyLog = upper.Value(CommonProperty.NO_COMMAND_REPLY_LOG, 0) != 0;
 
-            string? host = upper.String(2, 0);
+            string? host = upper.String(CommonProperty.HOST_NAME, 0);
             if (host is null)
             {
                 upper.LogMessage("No host provided");
@@ -354,7 +354,7 @@ class WebDav
 
             context.host = host;
             context.hostAddress = await host.GetIPAddressAsync(NetworkFamilyHint.IPV_ANY) ?? throw new FailException(CompletionCode.FAIL_HOST_NOT_FOUND);
-            context.port = (int)upper.Value(1, 0);
+            context.port = (int)upper.Value(CommonProperty.PORT, 0);
             context.hostHeader = context.port == 80 ? $"Host: {host}\r\n" : $"Host: {host}:{context.port}\r\n";
             context.rootUrl = context.port == 80 ? $"http://{host}" : $"http://{host}:{context.port}";
 
