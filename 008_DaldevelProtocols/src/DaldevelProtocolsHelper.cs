@@ -54,14 +54,14 @@ namespace Daldevel.Protocols
                 return Regex.IsMatch(host, pattern);
             }
 
-            var type = (ProxyType)upper.Value((int)Upper.PROXY_TYPE, 0);
+            var type = (ProxyType)upper.Value(Upper.PROXY_TYPE, 0);
 
             if (type == ProxyType.PROXY_TYPE_NONE)
             {
                 return type;
             }
 
-            var host = upper.String((int)Upper.PROXY_HOST);
+            var host = upper.String(Upper.PROXY_HOST);
 
             if (host == null)
             {
@@ -71,7 +71,7 @@ namespace Daldevel.Protocols
             // The exclusions name destinations.
             host = upper.String(CommonProperty.HOST_NAME) ?? string.Empty;
 
-            if (upper.Value((int)Upper.PROXY_EXCLUDE_SIMPLE_HOSTNAMES, 0) != 0)
+            if (upper.Value(Upper.PROXY_EXCLUDE_SIMPLE_HOSTNAMES, 0) != 0)
             {
                 if (host == "localhost" || isMatch(host, "127.*.*.*") || host == "::1")
                 {
@@ -79,7 +79,7 @@ namespace Daldevel.Protocols
                 }
             }
 
-            var str = upper.String((int)Upper.PROXY_EXCLUDE);
+            var str = upper.String(Upper.PROXY_EXCLUDE);
 
             if (str != null)
             {

@@ -139,12 +139,12 @@ namespace Daldevel.Protocols
             {
                 PerformConnexion();
 
-                String? currentPath = _upper.String((int)CoreString.TerminalDirectory);
+                String? currentPath = _upper.String(CoreString.TerminalDirectory);
                 if (String.IsNullOrEmpty(currentPath))
                     currentPath = Environment.GetFolderPath(Environment.SpecialFolder.UserProfile);
 
                 var envVars = new Dictionary<string, string>();
-                String? envSt = _upper.String((int)CoreString.EnvVar);
+                String? envSt = _upper.String(CoreString.EnvVar);
                 if (!String.IsNullOrEmpty(envSt))
                 {
                     var envVar =  envSt.Split("\r\n");
@@ -155,7 +155,7 @@ namespace Daldevel.Protocols
                             envVars.Add(v[0], v[1]);
                     }
                 }
-                String? shell = _upper.String((int)(CoreString.TerminalShell));
+                String? shell = _upper.String(CoreString.TerminalShell);
 
                 if (String.IsNullOrEmpty(shell))
                     shell = "/bin/zsh";
@@ -313,7 +313,7 @@ namespace Daldevel.Protocols
                 info.Environment["LANG"] = "en_EN.UTF-8";
                 info.Environment["TERM"] = "xterm-256color";
 
-                string? dir = _upper.String((int) CoreString.TerminalDirectory);
+                string? dir = _upper.String(CoreString.TerminalDirectory);
                 if (dir == null)
                     dir = "/";
 

@@ -1148,12 +1148,12 @@ public class SftpClient : IDaldevelProtocolsRemoteCopyClient
 
             case Callback.Method.FILE_EXISTS:
                 if (args is CallbackFileExists fileExists)
-                    fileExists.Response = (FileExistsResponse?)this.FileExist?.Invoke(this, fileExists.Path) ?? FileExistsResponse.REFUSE;
+                    fileExists.Response = this.FileExist?.Invoke(this, fileExists.Path) ?? FileExistsResponse.REFUSE;
                 break;
 
             case Callback.Method.SSH_SERVER_AUTHENTICATION:
                 if (args is CallbackSshServerAuthentication serverAuthentication)
-                    serverAuthentication.Response = (SshServerAuthenticationResponse?)this.SshServerAuthentication?.Invoke(this, serverAuthentication.Code, serverAuthentication.FingerPrint) ?? SshServerAuthenticationResponse.ACCEPT_ToFileNoUpdate;
+                    serverAuthentication.Response = this.SshServerAuthentication?.Invoke(this, serverAuthentication.Code, serverAuthentication.FingerPrint) ?? SshServerAuthenticationResponse.ACCEPT_ToFileNoUpdate;
                 break;
 
             case Callback.Method.INTERACTIVE:
@@ -1163,7 +1163,7 @@ public class SftpClient : IDaldevelProtocolsRemoteCopyClient
 
             case Callback.Method.SSL_CERTIFICATE_VERIFY:
                 if (args is CallbackSslCertificateVerify sslCertificateVerify)
-                    sslCertificateVerify.Response = (SslCertificateVerifyResponse?)this.SslCertificateVerify?.Invoke(this, sslCertificateVerify.Reason, sslCertificateVerify.Certificate) ?? SslCertificateVerifyResponse.ABORT;
+                    sslCertificateVerify.Response = this.SslCertificateVerify?.Invoke(this, sslCertificateVerify.Reason, sslCertificateVerify.Certificate) ?? SslCertificateVerifyResponse.ABORT;
                 break;
 
             case Callback.Method.CONNECTED:

@@ -341,7 +341,7 @@ public abstract class TransferClient<TResult> : IDisposable where TResult : Tran
 
             case Callback.Method.FILE_EXISTS:
                 if (args is CallbackFileExists fileExists)
-                    fileExists.Response = (FileExistsResponse?)this.FileExist?.Invoke(this, fileExists.Path) ?? FileExistsResponse.REFUSE;
+                    fileExists.Response = this.FileExist?.Invoke(this, fileExists.Path) ?? FileExistsResponse.REFUSE;
                 break;
 
             case Callback.Method.INTERACTIVE:
@@ -351,7 +351,7 @@ public abstract class TransferClient<TResult> : IDisposable where TResult : Tran
 
             case Callback.Method.SSL_CERTIFICATE_VERIFY:
                 if (args is CallbackSslCertificateVerify sslCertificateVerify)
-                    sslCertificateVerify.Response = (SslCertificateVerifyResponse?)this.SslCertificateVerify?.Invoke(this, sslCertificateVerify.Reason, sslCertificateVerify.Certificate) ?? SslCertificateVerifyResponse.ABORT;
+                    sslCertificateVerify.Response = this.SslCertificateVerify?.Invoke(this, sslCertificateVerify.Reason, sslCertificateVerify.Certificate) ?? SslCertificateVerifyResponse.ABORT;
                 break;
 
             case Callback.Method.CONNECTED:

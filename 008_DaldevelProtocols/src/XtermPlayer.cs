@@ -322,7 +322,7 @@ namespace Daldevel.Protocols
 
 			upper.SetString( 49, PlaybackPath );
 			// `PlayerMaxIdle` is passed as a long value.
-			upper.SetValue( 30, (long) PlayerMaxIdle );
+			upper.SetValue( 30, PlayerMaxIdle );
 			upper.VerboseLevel = VerboseLevel;
 
 			SetupXterm( upper );

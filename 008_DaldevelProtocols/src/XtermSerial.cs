@@ -279,11 +279,11 @@ namespace Daldevel.Protocols
 			upper.SetString( CommonProperty.SERIAL_PORT_NAME, SerialLine );
 			upper.IsLogToTerminal = LogToTerminal;
 			// Enum settings are passed as their numeric values converted to long.
-			upper.SetValue( CommonProperty.SERIAL_DATA_BITS, (long) DataBitCount );
+			upper.SetValue( CommonProperty.SERIAL_DATA_BITS, DataBitCount );
 			upper.SetValue( CommonProperty.SERIAL_FLOW_CONTROL, (long) FlowControl );
 			upper.SetValue( CommonProperty.SERIAL_PARITY, (long) Parity );
-			upper.SetValue( CommonProperty.SERIAL_BAUD_RATE, (long) BaudRate );
-			upper.SetValue( CommonProperty.SERIAL_STOP_BITS, (long) StopBitCount );
+			upper.SetValue( CommonProperty.SERIAL_BAUD_RATE, BaudRate );
+			upper.SetValue( CommonProperty.SERIAL_STOP_BITS, StopBitCount );
 			upper.VerboseLevel = VerboseLevel;
 
 			SetupXterm( upper );

@@ -43,9 +43,9 @@ internal class DsaCert : DsaKey
         var start = buffer.StartString();
         buffer.WriteSshString(AlgoName);
         buffer.WriteSshString(certificate.nonce);
-        buffer.WriteSshMpint(((DsaKeyParameters)this.pub).Parameters.P);
-        buffer.WriteSshMpint(((DsaKeyParameters)this.pub).Parameters.Q);
-        buffer.WriteSshMpint(((DsaKeyParameters)this.pub).Parameters.G);
+        buffer.WriteSshMpint(this.pub.Parameters.P);
+        buffer.WriteSshMpint(this.pub.Parameters.Q);
+        buffer.WriteSshMpint(this.pub.Parameters.G);
         buffer.WriteSshMpint(this.pub.Y);
         certificate.AppendPublicBlob(buffer);
         buffer.CompleteString(start);

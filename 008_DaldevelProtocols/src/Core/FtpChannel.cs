@@ -15,12 +15,12 @@ internal class FtpChannel
     // First digit encodes reply status as below
     public enum ReplyStatus : int
     {
-        PARTIAL     = (int)'1', // Partial operation, retry needed
-        COMPLETED   = (int)'2', // Completed operation
-        CONTINUE    = (int)'3', // Completed partially, waiting for last part / rename op to complete
-        TEMP_ERROR  = (int)'4', // Temporary error (due to server load, overall condition, lost connection
-                                // with user, retryable), indicates that the user should try later
-        ERROR       = (int)'5', // Permanent dany
+        PARTIAL     = '1', // Partial operation, retry needed
+        COMPLETED   = '2', // Completed operation
+        CONTINUE    = '3', // Completed partially, waiting for last part / rename op to complete
+        TEMP_ERROR  = '4', // Temporary error (due to server load, overall condition, lost connection
+                           // with user, retryable), indicates that the user should try later
+        ERROR       = '5', // Permanent dany
     }
 
     private const int PROGRESS_INTERVAL = 250;

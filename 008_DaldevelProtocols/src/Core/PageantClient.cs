@@ -361,7 +361,7 @@ namespace Daldevel.Protocols.Core
             fixed (byte* mapNameBytesPtr = mapNameBytes)
             {
                 var cds = new COPYDATASTRUCT();
-                cds.dwData = (nuint)AGENT_COPYDATA_ID;
+                cds.dwData = AGENT_COPYDATA_ID;
                 cds.cbData = mapNameBytes.Length;
                 cds.lpData = (nint)mapNameBytesPtr;
 

@@ -46,7 +46,7 @@ internal class PlayerStandardData : PlayerData
 			chunk = MemoryMarshal.Cast<byte, Record.ChunkHeader>(d.Slice(i, 8))[0];
 			i += 8;
 
-			if ((int)chunk.size < 0 || (int)chunk.size > d.Length - i)
+			if (chunk.size < 0 || chunk.size > d.Length - i)
 			{
 				throw new FailException(CompletionCode.FAIL_FILE_CORRUPTED);
 			}
@@ -55,7 +55,7 @@ internal class PlayerStandardData : PlayerData
 
 			if (chunk.type == (int)Record.ChunkType.SIZE_CHANGE)
 			{
-				if ((int)chunk.size < 4)
+				if (chunk.size < 4)
 				{
 					throw new FailException(CompletionCode.FAIL_FILE_CORRUPTED);
 				}
@@ -112,7 +112,7 @@ internal class PlayerStandardData : PlayerData
 		Record.ChunkHeader chunk = MemoryMarshal.Cast<byte, Record.ChunkHeader>(d.Slice(index, 8))[0];
 		index += 8;
 
-		if ((int)chunk.size < 0 || (int)chunk.size > d.Length - index)
+		if (chunk.size < 0 || chunk.size > d.Length - index)
 		{
 			throw new FailException(CompletionCode.FAIL_FILE_CORRUPTED);
 		}
@@ -120,7 +120,7 @@ internal class PlayerStandardData : PlayerData
 		switch ((Record.ChunkType)chunk.type)
 		{
 			case Record.ChunkType.TERMINAL_OUTPUT:
-				playBuffer.Append(recording.AsSpan(index, (int)chunk.size));
+				playBuffer.Append(recording.AsSpan(index, chunk.size));
 
 				int parsedLength = terminal.ParseData(playBuffer.Span);
 
@@ -131,7 +131,7 @@ internal class PlayerStandardData : PlayerData
 				break;
 
 			case Record.ChunkType.SIZE_CHANGE:
-				if ((int)chunk.size < 4)
+				if (chunk.size < 4)
 				{
 					throw new FailException(CompletionCode.FAIL_FILE_CORRUPTED);
 				}
@@ -149,11 +149,11 @@ internal class PlayerStandardData : PlayerData
 				break;
 
 			case Record.ChunkType.TERMINAL_SETUP:
-				terminal.ParseSetup(d.Slice(index, (int)chunk.size));
+				terminal.ParseSetup(d.Slice(index, chunk.size));
 				break;
 		}
 
-		index += (int)chunk.size;
+		index += chunk.size;
 
 		if (index < d.Length)
 		{

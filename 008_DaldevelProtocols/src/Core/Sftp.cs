@@ -111,7 +111,7 @@ namespace Daldevel.Protocols.Core
 
         void AppendPathToRequest(WorkBuffer request, string path)
         {
-            request.AppendByte((byte)34);
+            request.AppendByte(34);
 
             if (serverType == ServerType.UNIX)
             {
@@ -121,7 +121,7 @@ namespace Daldevel.Protocols.Core
                 request.AppendUtf8($"{path[1]}:{path[2..].Replace('/','\\')}");
             }
 
-            request.AppendByte((byte)34);
+            request.AppendByte(34);
         }
 
         public void Connect(Ssh? externalSsh)

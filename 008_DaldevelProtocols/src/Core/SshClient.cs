@@ -618,7 +618,7 @@ namespace Daldevel.Protocols.Core
             buffer.Clear();
 
             buffer.AppendByte(SOCKS5_VERSION);
-            buffer.AppendByte((byte)(channel == null ? SOCKS5_FAIL : SOCKS5_SUCCESS));
+            buffer.AppendByte(channel == null ? SOCKS5_FAIL : SOCKS5_SUCCESS);
             buffer.AppendByte(0);
             buffer.AppendByte(SOCKS5_ADDRESS_TYPE_STRING);
             buffer.AppendByte((byte)Encoding.UTF8.GetByteCount(tunnel.RemoteHost));

@@ -498,7 +498,7 @@ internal partial class Upper
             }
             else if (size > 0)
             {
-                fraction = (double) progress / (double) size;
+                fraction = (double) progress / size;
             }
 
             transfer.caller.Report(fraction);

@@ -817,7 +817,7 @@ class WebDav
         {
             WorkBuffer buffer = new WorkBuffer(TRANSFER_SIZE);
 
-            while ((long)item.progress < item.size && item.result == CompletionCode.SUCCESS)
+            while (item.progress < item.size && item.result == CompletionCode.SUCCESS)
             {
                 Memory<byte> availableMemory = buffer.AvailableMemory();
 

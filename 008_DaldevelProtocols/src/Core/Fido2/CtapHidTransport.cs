@@ -207,7 +207,7 @@ internal class CtapHidTransport : IDisposable
 		var packet = buffer.AsMemory(_outFrameSize - _outPacketSize);
 		BinaryPrimitives.WriteUInt32BigEndian(packet.Span, channelId);
 		
-		packet.Span[4] = (byte)((byte)command | 0x80); // Set high bit for command
+		packet.Span[4] = (byte)(command | 0x80); // Set high bit for command
 
 		BinaryPrimitives.WriteUInt16BigEndian(packet.Span[5..], (ushort)totalLength);
 
