@@ -206,7 +206,7 @@ namespace Daldevel.RemoteConnections
                 Rdp.ClientHostname = settings.ClientHostname;
             }
 
-            Rdp.SetScaleFactor(settings.OptimizeForRetinaDisplays && settings.AutoScaleWithScreen ? (uint)(settings.ScaleFactor * 100) : (uint)settings.DesktopScaleFactor, (uint)settings.DeviceScaleFactor);
+            Rdp.SetScaleFactor(settings.OptimizeForRetinaDisplays && settings.AutoScaleWithScreen ? (uint)(settings.ScaleFactor * 100) : settings.DesktopScaleFactor, settings.DeviceScaleFactor);
 
             if (settings.NetworkAutoDetect)
             {
@@ -497,7 +497,7 @@ namespace Daldevel.RemoteConnections
         {
             if (OnFreeCursor != null)
             {
-                return (IntPtr)OnFreeCursor((IntPtr)id);
+                return (IntPtr)OnFreeCursor(id);
             }
 
             return IntPtr.Zero; 
@@ -526,7 +526,7 @@ namespace Daldevel.RemoteConnections
         {
             if (OnNewCursor != null)
             {
-                OnNewCursor((IntPtr)id, (IntPtr)data, x, y, w, h, hotX, hotY);
+                OnNewCursor(id, data, x, y, w, h, hotX, hotY);
             }
         }
 
@@ -540,7 +540,7 @@ namespace Daldevel.RemoteConnections
         {
             if (OnSetCursor != null)
             {
-                OnSetCursor((IntPtr)id);
+                OnSetCursor(id);
             }
         }
 

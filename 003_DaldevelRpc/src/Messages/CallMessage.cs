@@ -70,9 +70,7 @@ namespace Daldevel.Rpc.Messages
 
         public override string ToString()
         {
-            var sbase = base.ToString();
-            var scall = $" {CallID.ToString().PadRight(3)} {InterfaceID}.{ProcedureID}";
-            return sbase + scall;
+            return base.ToString() + $" {CallID.ToString().PadRight(3)} {InterfaceID}.{ProcedureID}";
         }
     }
 }

@@ -906,7 +906,7 @@ namespace Daldevel.Rdp.Native
             }
 
             IntPtr settings = Ffi.GetSettings(this.Handle);
-            bool success = Ffi.freerdp_settings_set_pointer_len(settings, key, value.Item1, (UIntPtr)value.Item2);
+            bool success = Ffi.freerdp_settings_set_pointer_len(settings, key, value.Item1, value.Item2);
 
             if (success)
             {
@@ -951,7 +951,7 @@ namespace Daldevel.Rdp.Native
             }
 
             IntPtr settings = Ffi.GetSettings(this.Handle);
-            bool success = Ffi.freerdp_settings_set_pointer_len(settings, key, value.Item1, (UIntPtr)value.Item2);
+            bool success = Ffi.freerdp_settings_set_pointer_len(settings, key, value.Item1, value.Item2);
 
             if (success)
             {
@@ -997,7 +997,7 @@ namespace Daldevel.Rdp.Native
             }
 
             IntPtr settings = Ffi.GetSettings(this.Handle);
-            bool success = Ffi.freerdp_settings_set_pointer_len(settings, key, value.Item1, (UIntPtr)value.Item2);
+            bool success = Ffi.freerdp_settings_set_pointer_len(settings, key, value.Item1, value.Item2);
 
             if (success)
             {
@@ -1042,7 +1042,7 @@ namespace Daldevel.Rdp.Native
             }
 
             IntPtr settings = Ffi.GetSettings(this.Handle);
-            bool success = Ffi.freerdp_settings_set_pointer_len(settings, key, value.Item1, (UIntPtr)value.Item2);
+            bool success = Ffi.freerdp_settings_set_pointer_len(settings, key, value.Item1, value.Item2);
 
             if (success)
             {
@@ -1087,7 +1087,7 @@ namespace Daldevel.Rdp.Native
             }
 
             IntPtr settings = Ffi.GetSettings(this.Handle);
-            bool success = Ffi.freerdp_settings_set_pointer_len(settings, key, value.Item1, (UIntPtr)value.Item2);
+            bool success = Ffi.freerdp_settings_set_pointer_len(settings, key, value.Item1, value.Item2);
 
             if (success)
             {
@@ -1132,7 +1132,7 @@ namespace Daldevel.Rdp.Native
             }
 
             IntPtr settings = Ffi.GetSettings(this.Handle);
-            bool success = Ffi.freerdp_settings_set_pointer_len(settings, key, value.Item1, (UIntPtr)value.Item2);
+            bool success = Ffi.freerdp_settings_set_pointer_len(settings, key, value.Item1, value.Item2);
 
             if (success)
             {
@@ -1177,7 +1177,7 @@ namespace Daldevel.Rdp.Native
             }
 
             IntPtr settings = Ffi.GetSettings(this.Handle);
-            bool success = Ffi.freerdp_settings_set_pointer_len(settings, key, value.Item1, (UIntPtr)value.Item2);
+            bool success = Ffi.freerdp_settings_set_pointer_len(settings, key, value.Item1, value.Item2);
 
             if (success)
             {
@@ -1222,7 +1222,7 @@ namespace Daldevel.Rdp.Native
             }
 
             IntPtr settings = Ffi.GetSettings(this.Handle);
-            bool success = Ffi.freerdp_settings_set_pointer_len(settings, key, value.Item1, (UIntPtr)value.Item2);
+            bool success = Ffi.freerdp_settings_set_pointer_len(settings, key, value.Item1, value.Item2);
 
             if (success)
             {
@@ -1267,7 +1267,7 @@ namespace Daldevel.Rdp.Native
             }
 
             IntPtr settings = Ffi.GetSettings(this.Handle);
-            bool success = Ffi.freerdp_settings_set_pointer_len(settings, key, value.Item1, (UIntPtr)value.Item2);
+            bool success = Ffi.freerdp_settings_set_pointer_len(settings, key, value.Item1, value.Item2);
 
             if (success)
             {
@@ -1312,7 +1312,7 @@ namespace Daldevel.Rdp.Native
             }
 
             IntPtr settings = Ffi.GetSettings(this.Handle);
-            bool success = Ffi.freerdp_settings_set_pointer_len(settings, key, value.Item1, (UIntPtr)value.Item2);
+            bool success = Ffi.freerdp_settings_set_pointer_len(settings, key, value.Item1, value.Item2);
 
             if (success)
             {
