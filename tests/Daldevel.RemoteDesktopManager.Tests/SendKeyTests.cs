@@ -38,7 +38,8 @@ public class SendKeyTests
         {
             SendKeyManager.Send(engine, "{WINDOW:Notes}$USERNAME${TAB}$PASSWORD${DELAY:20}{ENTER}{CTRL}a", 300, 0, entry, true);
             var deadline = DateTime.UtcNow.AddSeconds(10);
-            while (DateTime.UtcNow < deadline && !Typed(events).EndsWith("[3B][00]"))
+            // until Ctrl, the last key, is up again
+            while (DateTime.UtcNow < deadline && !(Typed(events).EndsWith("[3B][00]") && LastIsUp(events)))
             {
                 Thread.Sleep(50);
             }
@@ -139,6 +140,14 @@ public class SendKeyTests
     }
 
     // The text typed: characters as such, other keys as [hex code], each once for its key down.
+    private static bool LastIsUp(List<CGEvent> events)
+    {
+        lock (events)
+        {
+            return !events[^1].KeyDown;
+        }
+    }
+
     private static string Typed(List<CGEvent> events)
     {
         lock (events)
