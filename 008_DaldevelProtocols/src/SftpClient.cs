@@ -1153,7 +1153,7 @@ public class SftpClient : IDaldevelProtocolsRemoteCopyClient
 
             case Callback.Method.SSH_SERVER_AUTHENTICATION:
                 if (args is CallbackSshServerAuthentication serverAuthentication)
-                    serverAuthentication.Response = this.SshServerAuthentication?.Invoke(this, serverAuthentication.Code, serverAuthentication.FingerPrint) ?? SshServerAuthenticationResponse.ACCEPT_ToFileNoUpdate;
+                    serverAuthentication.Response = this.SshServerAuthentication?.Invoke(this, serverAuthentication.Code, serverAuthentication.FingerPrint) ?? SshServerAuthenticationResponse.SSH_SERVER_AUTHENTICATION_ABORT;
                 break;
 
             case Callback.Method.INTERACTIVE:

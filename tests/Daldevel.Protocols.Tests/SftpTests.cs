@@ -121,6 +121,14 @@ public sealed class SftpTests(SshServer server, ProxyServers proxies)
     public async Task HostKeyIsAskedRememberedAndAskedAgainWhenChanged()
     {
         server.Start();
+        // With no one to ask, an unknown host is refused and not remembered.
+        using (var unasked = new SftpClient { Host = "127.0.0.1", Port = server.Port, User = SshServer.User, Password = new SecretString(server.Password) })
+        {
+            File.Delete(server.KnownHosts);
+            await Assert.ThrowsAsync<FailException>(() => unasked.ConnectAsync());
+            Assert.False(File.Exists(server.KnownHosts));
+        }
+
         var asked = 0;
         using (var client = server.NewClient())
         {
