@@ -29,6 +29,7 @@ public sealed class FtpTests(FtpServer server, ProxyServers proxies) : IClassFix
         server.Write("job/a.txt", "alpha");
         server.Write("job/tree/b.txt", "beta");
         server.Write("job/tree/sub/c.txt", "gamma");
+        File.CreateSymbolicLink(Remote("job/link.txt"), "a.txt");
         var local = Directory.CreateTempSubdirectory("dldftp").FullName;
         using var client = await Connected(server.NewClient());
         Assert.Equal(server.Root, client.HomeDir);
@@ -37,6 +38,7 @@ public sealed class FtpTests(FtpServer server, ProxyServers proxies) : IClassFix
         Assert.Equal(CompletionCode.SUCCESS, list.Result);
         Assert.Contains(list.List, i => i.Name == "a.txt" && i.Size == 5 && !i.IsDirectory);
         Assert.Contains(list.List, i => i.Name == "tree" && i.IsDirectory);
+        Assert.Contains(list.List, i => i.Name == "link.txt");
 
         var get = await Done(client, client.Download([$"{server.Root}/job/a.txt", $"{server.Root}/job/tree"], local));
         Assert.Equal(CompletionCode.SUCCESS, get.Result);

@@ -324,7 +324,7 @@ static class ListParser
 
             if (linkTarget > 0)
             {
-                fileName = fileName.Substring(linkTarget);
+                fileName = fileName.Substring(0, linkTarget);
             }
         }
 
