@@ -1,3 +1,4 @@
+using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using Daldevel.Protocols;
@@ -60,7 +61,8 @@ public class ProxyTunnelTests
         return await completed.Task.WaitAsync(TimeSpan.FromSeconds(30));
     }
 
-    // What the server sends first reaches the local side, then the local side's bytes come back.
+    // What the server sends first reaches the local side, then the local side's bytes come back; once both sides
+    // have ended, the tunnel closes its side of the local connection.
     private static async Task AssertRelaysAsync(int localPort)
     {
         using var client = new TcpClient();
@@ -69,6 +71,12 @@ public class ProxyTunnelTests
         Assert.Equal(BannerServer.Banner, await reader.ReadLineAsync().WaitAsync(TimeSpan.FromSeconds(10)));
         await client.GetStream().WriteAsync(Encoding.ASCII.GetBytes("ping\n"));
         Assert.Equal("ping", await reader.ReadLineAsync().WaitAsync(TimeSpan.FromSeconds(10)));
+
+        var inode = await ProxyServers.SocketInodeAsync(localPort, ((IPEndPoint)client.Client.LocalEndPoint!).Port);
+        client.Client.Shutdown(SocketShutdown.Send);
+        Assert.Null(await reader.ReadLineAsync().WaitAsync(TimeSpan.FromSeconds(10)));
+        client.Dispose();
+        await ProxyServers.AssertClosedAsync(inode);
     }
 
     [Theory]

@@ -174,6 +174,36 @@ public sealed class ProxyServers : IDisposable
         }
     }
 
+    // The inode of the TCP socket from 127.0.0.1:local to 127.0.0.1:remote, once a descriptor holds it (accepted).
+    public static async Task<string> SocketInodeAsync(int local, int remote)
+    {
+        var watch = Stopwatch.StartNew();
+        while (true)
+        {
+            var inode = File.ReadLines("/proc/net/tcp").Skip(1).Select(l => l.Split(' ', StringSplitOptions.RemoveEmptyEntries))
+                .Where(f => f[1] == $"0100007F:{local:X4}" && f[2] == $"0100007F:{remote:X4}").Select(f => f[9]).FirstOrDefault("0");
+            if (inode != "0")
+                return inode;
+            Xunit.Assert.True(watch.Elapsed < TimeSpan.FromSeconds(10), $"no socket from port {local} to {remote}");
+            await Task.Delay(50);
+        }
+    }
+
+    // Waits until no descriptor of this process holds the socket of that inode any more.
+    public static async Task AssertClosedAsync(string inode)
+    {
+        var watch = Stopwatch.StartNew();
+        while (Directory.EnumerateFiles("/proc/self/fd").Any(fd =>
+               {
+                   try { return new FileInfo(fd).LinkTarget == $"socket:[{inode}]"; }
+                   catch (IOException) { return false; }
+               }))
+        {
+            Xunit.Assert.True(watch.Elapsed < TimeSpan.FromSeconds(10), $"socket {inode} stays open");
+            await Task.Delay(50);
+        }
+    }
+
     // Waits up to ten seconds for a server to listen on the port of 127.0.0.1.
     public static bool Listens(int port)
     {

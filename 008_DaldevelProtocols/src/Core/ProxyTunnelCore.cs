@@ -171,6 +171,8 @@ internal class ProxyTunnelCore
 		}
 
 		upper.LogMessage($"Closed tunnel: {local.GetPeerEndpoint()}|{proxy.GetPeerEndpoint()}");
+		local.Close();
+		proxy.Close();
 	}
 
 	private static async Task DoTunnelInLoopAsync(Connection local, Connection proxy, Upper upper)
@@ -228,6 +230,7 @@ internal class ProxyTunnelCore
 				catch (Exception e)
 				{
 					upper.LogMessage($"Failed creating tunnel: {e.Message}");
+					local.Close();
 				}
 			}
 		}
