@@ -1,4 +1,5 @@
 using System.Diagnostics;
+using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using Daldevel.Protocols.Core;
@@ -137,7 +138,17 @@ public sealed class SshSessionTests(SshServer server, ProxyServers proxies)
         });
         await session.Connected;
 
-        await EchoesAsync(new TcpClient("127.0.0.1", local).GetStream());
+        // Once both sides have ended, the forward closes its side of the local connection.
+        using (var client = new TcpClient("127.0.0.1", local))
+        {
+            var stream = client.GetStream();
+            await EchoesAsync(stream);
+            var inode = await ProxyServers.SocketInodeAsync(local, ((IPEndPoint)client.Client.LocalEndPoint!).Port);
+            client.Client.Shutdown(SocketShutdown.Send);
+            Assert.Equal(0, await stream.ReadAsync(new byte[1]).AsTask().WaitAsync(Wait));
+            client.Client.Close();
+            await ProxyServers.AssertClosedAsync(inode);
+        }
 
         var socks4 = await Socks4Async(dynamic, proxies.Target.Port);
         Assert.Equal(90, (await ReadAsync(socks4, 8))[1]);

@@ -664,6 +664,7 @@ namespace Daldevel.Protocols.Core
             }
 
             upper.LogMessage($"Closed tunnel: {tunnel.Host}:{tunnel.Port}|{tunnel.RemoteHost}:{tunnel.RemotePort}");
+            connection.Close();
         }
 
         static async Task<Ssh.ForwardChannel?> DoTunnelForwardingAsync(Ssh ssh, Connection connection, Tunnel tunnel, Upper upper)
@@ -697,6 +698,7 @@ namespace Daldevel.Protocols.Core
 
                 if (n == 0)
                 {
+                    await writeTask;
                     await connection.SendEofAsync(upper.Cancel.Token).ConfigureAwait(false);
                     break;
                 }
@@ -745,6 +747,7 @@ namespace Daldevel.Protocols.Core
                         catch (Exception e)
                         {
                             upper.LogMessage("Failed creating tunnel: " + e.Message);
+                            connection.Close();
                         }
                     }).ConfigureAwait(false);
                 }
@@ -789,6 +792,7 @@ namespace Daldevel.Protocols.Core
 
                 if (n == 0)
                 {
+                    await writeTask;
                     await channel.RequestCloseAsync().ConfigureAwait(false);
                     break;
                 }
