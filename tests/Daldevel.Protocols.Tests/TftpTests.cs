@@ -62,5 +62,15 @@ public sealed class TftpTests(TftpServer server) : IClassFixture<TftpServer>
         var noAnswer = await Done(closed, closed.Download("exact.txt", new byte[10]));
         Assert.Equal(CompletionCode.FAIL_TIMEOUT, noAnswer.Result);
         closed.Disconnect();
+
+        // One transfer aborted: it stops there, and the session goes on.
+        server.Write("abort.txt", new string('a', 1000 * 1468));
+        using var aborting = server.NewClient();
+        await aborting.ConnectAsync().WaitAsync(TimeSpan.FromSeconds(30));
+        var id = aborting.Download("abort.txt", new byte[1000 * 1468]);
+        aborting.Abort(id);
+        Assert.Equal(CompletionCode.FAIL_ABORTED, (await Done(aborting, id)).Result);
+        Assert.Equal(ConnectionState.Connected, aborting.State);
+        aborting.Disconnect();
     }
 }

@@ -241,6 +241,8 @@ internal class Tftp
 
         while (true)
         {
+            if (transfer.cancel.IsCancellationRequested)
+                throw new TaskCanceledException();
             var received = await ReceiveAsync(connection);
             var data = received.Buffer.AsSpan();
 
@@ -422,6 +424,8 @@ internal class Tftp
 
         while (true)
         {
+            if (transfer.cancel.IsCancellationRequested)
+                throw new TaskCanceledException();
             var received = await ReceiveAsync(connection);
             var data = received.Buffer.AsSpan();
 
