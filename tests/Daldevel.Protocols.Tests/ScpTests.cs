@@ -82,6 +82,12 @@ public sealed class ScpTests(SshServer server)
             Assert.Equal(CompletionCode.SUCCESS, put.Result);
             Assert.All(put.Details, d => Assert.Equal(CompletionCode.SUCCESS, d.Result));
             Assert.Equal("uploaded by scp", File.ReadAllText(Path.Combine(server.Home, "scpdir/up.txt")));
+
+            // A folder that the user can't write to (root's): the sink refuses the file, and the item fails.
+            Directory.CreateDirectory(Path.Combine(server.Home, "locked"));
+            var refused = await session.RunAsync(session.Scp.Put([Path.Combine(local, "up.txt")], server.Home + "/locked", TransferMode.TRANSFER_MODE_OVERWRITE));
+            Assert.Equal(CompletionCode.FAIL, Assert.Single(refused.Details).Result);
+            Assert.False(File.Exists(Path.Combine(server.Home, "locked/up.txt")));
         }
         finally
         {

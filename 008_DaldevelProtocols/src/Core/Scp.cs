@@ -1150,6 +1150,11 @@ internal partial class Scp
             await channel.WriteAsync(request.Memory);
 
             message = await channel.ReadCommandOutputAsync(1);
+            if (message.Span[0] != 0)
+            {
+                item.result = CompletionCode.FAIL;
+                return;
+            }
             channel.AckCommandOutput(1);
 
             do
