@@ -26,6 +26,11 @@ public class ConnectionStringTests
         Assert.Equal("new", ConnectionStringManager.GetParamValueFromConnectionString(connectionString, ConnectionStringManager.PasswordParamNames));
         Assert.Equal("", ConnectionStringManager.GetParamValueFromConnectionString(connectionString, ConnectionStringManager.UserIdParamNames));
         Assert.Contains("Initial Catalog=Inventory", connectionString);
+
+        // An empty string takes the new value under the provider's name for it.
+        Assert.Equal("db3", ConnectionStringManager.GetParamValueFromConnectionString(
+            ConnectionStringManager.UpdateConnectionStringToNewValue("", ConnectionStringManager.HostParamNames, "db3", ConnectionStringDataProviderType.SqlDataProvider),
+            ConnectionStringManager.HostParamNames));
     }
 
     [Theory]

@@ -423,7 +423,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
         private static string SetParamValueInConnectionString(string connectionString, string paramName, string newValue)
         {
-            if (string.IsNullOrEmpty(connectionString))
+            if (string.IsNullOrEmpty(connectionString) && string.IsNullOrEmpty(newValue))
             {
                 return string.Empty;
             }
