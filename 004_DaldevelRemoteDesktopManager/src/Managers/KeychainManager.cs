@@ -21,6 +21,8 @@ namespace Daldevel.RemoteDesktopManager.Managers
     public static class KeychainManager
     {
         private static readonly Hashtable certificateCache = new Hashtable();
+        // The sheet holds its delegate by handle only: kept here until the next sheet, so it can't be collected while open.
+        private static IdentityPanelDelegate identityPanelDelegate;
 
         private class IdentityPanelDelegate : NSObject
         {
@@ -245,7 +247,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
             var panel = ChooseIdentityPanel.SharedChooseIdentityPanel;
             panel.AlternateButtonTitle = UIResources.lblCancel;
             
-            var identityPanelDelegate = new IdentityPanelDelegate(completeHandler);
+            identityPanelDelegate = new IdentityPanelDelegate(completeHandler);
             panel.BeginSheet(sheetHost, identityPanelDelegate.Handle, new Selector("createPanelDidEnd:returnCode:contextInfo:"), IntPtr.Zero, NSArray.FromIntPtrs(sortedCertificates), title);
         }
 
