@@ -230,7 +230,14 @@ namespace Daldevel.Protocols.Core
                 return;
             }
 
-            keys.Add(new CapiKey(key, cert, provider));
+            try
+            {
+                keys.Add(new CapiKey(key, cert, provider));
+            }
+            catch (FailException e)
+            {
+                this.upper.LogMessage(e.Message);
+            }
         }
 
         private void ParseRawKey(CngKey cngKey, string provider, List<CapiKey> keys)
