@@ -105,7 +105,8 @@ namespace Daldevel.Protocols.Core
 
             if (this.host == null)
             {
-                host = ipAddress.ToString();
+                // An IPv6 address is bracketed in the request target and the Host header (RFC 9110, 7.2)
+                host = ipAddress.AddressFamily == AddressFamily.InterNetworkV6 ? $"[{ipAddress}]" : ipAddress.ToString();
             }
             else
             {
