@@ -26,13 +26,34 @@ namespace Daldevel.Protocols
         static extern int setenv(string name, string? value, int overwrite);
 
         [DllImport("libc")]
-        static extern int setenv(nint name, nint value, int overwrite);
+        static extern int posix_spawnp(out int pid, nint file, nint fileActions, nint attributes, nint argv, nint envp);
 
         [DllImport("libc")]
-        static extern int chdir(nint path);
+        static extern int posix_spawn_file_actions_init(nint fileActions);
 
         [DllImport("libc")]
-        static extern void _exit(int status);
+        static extern int posix_spawn_file_actions_addchdir_np(nint fileActions, nint path);
+
+        [DllImport("libc")]
+        static extern int posix_spawn_file_actions_addopen(nint fileActions, int fd, nint path, int flags, int mode);
+
+        [DllImport("libc")]
+        static extern int posix_spawn_file_actions_adddup2(nint fileActions, int fd, int newFd);
+
+        [DllImport("libc")]
+        static extern int posix_spawn_file_actions_addclose(nint fileActions, int fd);
+
+        [DllImport("libc")]
+        static extern int posix_spawn_file_actions_destroy(nint fileActions);
+
+        [DllImport("libc")]
+        static extern int posix_spawnattr_init(nint attributes);
+
+        [DllImport("libc")]
+        static extern int posix_spawnattr_setflags(nint attributes, short flags);
+
+        [DllImport("libc")]
+        static extern int posix_spawnattr_destroy(nint attributes);
         
 
         [DllImport("libc")]
@@ -103,6 +124,12 @@ namespace Daldevel.Protocols
 
         private const ulong TIOCSCTTY = 0x20007484; // Make controlling terminal
 
+        private const short POSIX_SPAWN_SETSID = 0x400;
+
+        private const short POSIX_SPAWN_SETSID_LINUX = 0x80;
+
+        private const int O_RDWR = 2;
+
         void SizeCallback(uint width, uint heigth)
         {
             if (_MasterPty == -1)
@@ -168,45 +195,57 @@ namespace Daldevel.Protocols
                     ws_row = (UInt16) _terminal.InitialSize.H,
                     ws_col = (UInt16) _terminal.InitialSize.W
                 };
-                // The forked child has this thread alone: it runs no managed code that allocates, compiles or binds,
-                // so its strings are in native memory and its calls are bound before the fork.
+                // The shell is started by posix_spawnp, which runs no managed code in the child: a forked copy of this
+                // process would wait forever in the runtime for a collection that was under way at the fork.
+                Dictionary<string, string?> variables = Environment.GetEnvironmentVariables().Cast<System.Collections.DictionaryEntry>().ToDictionary(entry => (string)entry.Key, entry => (string?)entry.Value);
+                foreach (var pair in envVars)
+                    variables[pair.Key] = pair.Value;
                 nint path = Marshal.StringToCoTaskMemUTF8(currentPath);
-                nint[] env = envVars.SelectMany(pair => new[] { Marshal.StringToCoTaskMemUTF8(pair.Key), Marshal.StringToCoTaskMemUTF8(pair.Value) }).ToArray();
+                nint name = Marshal.AllocCoTaskMem(1024);
+                nint actions = Marshal.AllocCoTaskMem(1024);
+                nint attributes = Marshal.AllocCoTaskMem(1024);
+                nint[] env = variables.Select(pair => Marshal.StringToCoTaskMemUTF8($"{pair.Key}={pair.Value}")).Append(0).ToArray();
                 nint[] argv = argumentsOriginal.Select(Marshal.StringToCoTaskMemUTF8).ToArray();
+                nint envArray = Marshal.AllocCoTaskMem(env.Length * nint.Size);
                 nint argvArray = Marshal.AllocCoTaskMem(argv.Length * nint.Size);
+                Marshal.Copy(env, 0, envArray, env.Length);
                 Marshal.Copy(argv, 0, argvArray, argv.Length);
-                byte[] failure = Encoding.Latin1.GetBytes("FAIL, CAN'T LAUNCH SHELL!\r\n*** exec error.\r\n");
-                foreach (Delegate call in new Delegate[] { new Func<nint, int>(chdir), new Func<nint, nint, int, int>(setenv), new Func<nint, nint, int>(execvp), new Func<int, byte[], int, int>(write), new Action<int>(_exit) })
-                    Marshal.Prelink(call.Method);
 
-                int pid = forkpty(out _MasterPty, 0, 0, ref win);
-                if (pid != 0)
+                int error = -1;
+                if (openpty(out _MasterPty, out int slave, name, 0, 0) == 0)
                 {
-                    foreach (nint pointer in env.Concat(argv).Append(path).Append(argvArray))
-                        Marshal.FreeCoTaskMem(pointer);
+                    SizeCallback(win.ws_col, win.ws_row);
+                    // The child leads a new session, whose first terminal opened, the pty, becomes its controlling one.
+                    posix_spawn_file_actions_init(actions);
+                    posix_spawn_file_actions_addchdir_np(actions, path);
+                    posix_spawn_file_actions_addopen(actions, 0, name, O_RDWR, 0);
+                    posix_spawn_file_actions_adddup2(actions, 0, 1);
+                    posix_spawn_file_actions_adddup2(actions, 0, 2);
+                    posix_spawn_file_actions_addclose(actions, _MasterPty);
+                    posix_spawn_file_actions_addclose(actions, slave);
+                    posix_spawnattr_init(attributes);
+                    posix_spawnattr_setflags(attributes, OperatingSystem.IsLinux() ? POSIX_SPAWN_SETSID_LINUX : POSIX_SPAWN_SETSID);
+                    error = posix_spawnp(out _, argv[0], actions, attributes, argvArray, envArray);
+                    posix_spawn_file_actions_destroy(actions);
+                    posix_spawnattr_destroy(attributes);
+                    close(slave);
                 }
-                if (pid == -1)
+                foreach (nint pointer in env.Concat(argv).Append(path).Append(name).Append(actions).Append(attributes).Append(envArray).Append(argvArray))
+                    Marshal.FreeCoTaskMem(pointer);
+
+                if (error == -1)
                 {
-                    Span<byte> data = Encoding.Latin1.GetBytes("FAIL, CAN'T OPEN PTY!\r\n*** forkpty error.\r\n");
+                    Span<byte> data = Encoding.Latin1.GetBytes("FAIL, CAN'T OPEN PTY!\r\n*** openpty error.\r\n");
                     _terminal?.ParseData(data);
                     throw new FailException(CompletionCode.FAIL);
                 }
 
-                if (pid == 0)
+                if (error != 0)
                 {
-                    // Its standard output is the pty: the failure shows on the session's screen, then the child ends.
-                    if (chdir(path) == 0)
-                    {
-                        for (int i = 0; i < env.Length; i += 2)
-                        {
-                            setenv(env[i], env[i + 1], 1);
-                        }
-
-                        execvp(argv[0], argvArray);
-                    }
-
-                    write(1, failure, failure.Length);
-                    _exit(1);
+                    close(_MasterPty);
+                    Span<byte> data = Encoding.Latin1.GetBytes("FAIL, CAN'T LAUNCH SHELL!\r\n*** exec error.\r\n");
+                    _terminal?.ParseData(data);
+                    throw new FailException(CompletionCode.FAIL);
                 }
 
 

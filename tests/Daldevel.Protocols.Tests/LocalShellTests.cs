@@ -58,18 +58,36 @@ public sealed class LocalShellTests
         File.Delete(path);
     }
 
-    // A shell that can't start, or a home folder that isn't there: the child's message on the screen, then the end.
+    // A shell that can't start, or a home folder that isn't there: the failure on the screen, then the end.
+    // Collections run meanwhile: a child forked during one would never get past it.
     [Theory]
     [InlineData("/nonexistent/sh", null)]
     [InlineData("/bin/sh", "/nonexistent")]
     public async Task ShellThatCantStartShowsTheFailureAndDisconnects(string shell, string? home)
     {
-        var disconnected = new TaskCompletionSource(TaskCreationOptions.RunContinuationsAsynchronously);
-        var view = new XtermLocal { Shell = shell, HomeDirectory = home ?? Path.GetTempPath(), FixedCellCount = new CellCount(80, 24) };
-        view.Disconnected += (_, _) => disconnected.TrySetResult();
-        Assert.True(view.Connect());
-        await ShowsAsync(view, "FAIL, CAN'T LAUNCH SHELL!");
-        await disconnected.Task.WaitAsync(Wait);
-        Assert.Equal(ConnectionState.Disconnected, view.State);
+        using var collecting = new CancellationTokenSource();
+        var collector = new Thread(() =>
+        {
+            while (!collecting.IsCancellationRequested)
+            {
+                GC.Collect(0);
+            }
+        });
+        collector.Start();
+        try
+        {
+            var disconnected = new TaskCompletionSource(TaskCreationOptions.RunContinuationsAsynchronously);
+            var view = new XtermLocal { Shell = shell, HomeDirectory = home ?? Path.GetTempPath(), FixedCellCount = new CellCount(80, 24) };
+            view.Disconnected += (_, _) => disconnected.TrySetResult();
+            Assert.True(view.Connect());
+            await ShowsAsync(view, "FAIL, CAN'T LAUNCH SHELL!");
+            await disconnected.Task.WaitAsync(Wait);
+            Assert.Equal(ConnectionState.Disconnected, view.State);
+        }
+        finally
+        {
+            collecting.Cancel();
+            collector.Join();
+        }
     }
 }
