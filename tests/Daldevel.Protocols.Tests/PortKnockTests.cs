@@ -32,17 +32,19 @@ public class PortKnockTests
         var port2 = ((IPEndPoint)tcp2.LocalEndpoint).Port;
         var udpPort = ((IPEndPoint)udp.Client.LocalEndPoint!).Port;
 
-        async Task Record(Task knock, int port)
+        // each knock waited for on a thread of its own, so that its time is taken as it arrives, not when a busy pool runs on
+        Task Record(Action knock, int port) => Task.Factory.StartNew(() =>
         {
-            await knock;
+            knock();
             lock (arrivals)
             {
                 arrivals.Add((port, clock.ElapsedMilliseconds));
             }
-        }
+        }, TaskCreationOptions.LongRunning);
 
-        var listening = Task.WhenAll(Record(tcp1.AcceptSocketAsync(), port1), Record(udp.ReceiveAsync(), udpPort),
-            Record(tcp2.AcceptSocketAsync(), port2));
+        IPEndPoint? sender = null;
+        var listening = Task.WhenAll(Record(() => tcp1.AcceptSocket(), port1), Record(() => udp.Receive(ref sender), udpPort),
+            Record(() => tcp2.AcceptSocket(), port2));
 
         var client = new PortKnockClient
         {
