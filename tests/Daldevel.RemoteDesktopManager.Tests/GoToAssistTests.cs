@@ -32,9 +32,8 @@ public class GoToAssistTests
         Assert.Equal(2, server.SignIns);
         Assert.Equal(new[] { 0, 50, 100 }, server.MachinePageOffsets);
         Assert.Equal(machines[0], Assert.Single(server.Sessions));
-        string[] calls = open.Calls(2);
-        Assert.Equal(server.Uri + "/launch/1", calls[0]);
-        Assert.Equal(Path.GetTempPath().TrimEnd('/') + "/g2ax_expert_mac_x86.dmg", calls[1]);
+        // two open commands started one after the other, which may record in either order
+        Assert.Equal(new[] { server.Uri + "/launch/1", Path.GetTempPath().TrimEnd('/') + "/g2ax_expert_mac_x86.dmg" }.Order(), open.Calls(2).Order());
 
         // The refresh token kept for the entry signs in again without the sign-in page; a spent one falls back to it.
         string refreshToken = OptionManager.OptionExtension.GoToAssistRefreshTokens.Single(t => t.ConnectionID == entry).RefreshToken;
