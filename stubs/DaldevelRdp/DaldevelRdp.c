@@ -502,6 +502,10 @@ EXPORT freerdp* csharp_freerdp_new(void)
 	ep.ClientFree = cs_client_free;
 
 	context = freerdp_client_context_new(&ep);
+	/* static channels handle their data on the session's thread: FreeRDP 3.10's rdpsnd frees its audio device on
+	 * disconnect before it stops its own queue thread, which may then still read a queued PDU with no device */
+	if (context)
+		freerdp_settings_set_bool(context->settings, FreeRDP_SynchronousStaticChannels, TRUE);
 	return context ? context->instance : NULL;
 }
 
