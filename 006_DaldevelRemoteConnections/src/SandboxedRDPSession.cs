@@ -18,7 +18,7 @@ namespace Daldevel.RemoteConnections
             Initialize(overridePath, disableLogging, onUnexpectedTermination, onOutputReceived);
         }
 
-        public bool Connected => connected && process.RDPProxy.Connected;
+        public bool Connected => connected && process.Connected && process.RDPProxy.Connected;
 
         public int Height => process.RDPProxy.Height;
 
