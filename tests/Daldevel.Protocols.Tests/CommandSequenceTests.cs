@@ -27,20 +27,22 @@ public class CommandSequenceTests
         {
             this.firstPrompt = firstPrompt;
             listener.Start();
-            Session = ServeAsync();
+            Session = Task.Factory.StartNew(Serve, TaskCreationOptions.LongRunning);
         }
 
         public int Port => ((IPEndPoint)listener.LocalEndpoint).Port;
 
-        private async Task ServeAsync()
+        // served on a thread of its own with blocking calls, so that a line's time is taken as it arrives, not when a
+        // busy scheduler runs on
+        private void Serve()
         {
-            using var client = await listener.AcceptTcpClientAsync();
+            using var client = listener.AcceptTcpClient();
             var stream = client.GetStream();
-            await stream.WriteAsync(Encoding.UTF8.GetBytes(firstPrompt));
+            stream.Write(Encoding.UTF8.GetBytes(firstPrompt));
             var line = new StringBuilder();
             var one = new byte[1];
 
-            while (await stream.ReadAsync(one) == 1)
+            while (stream.Read(one) == 1)
             {
                 if (one[0] != '\r')
                 {
@@ -54,7 +56,7 @@ public class CommandSequenceTests
                 }
 
                 line.Clear();
-                await stream.WriteAsync(Encoding.UTF8.GetBytes("output\r\n$ "));
+                stream.Write(Encoding.UTF8.GetBytes("output\r\n$ "));
             }
         }
 

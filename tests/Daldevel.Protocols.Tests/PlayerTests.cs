@@ -22,6 +22,7 @@ public sealed class PlayerTests : IDisposable
         public readonly List<long> Times = new();
         public readonly TaskCompletionSource Connected = new(TaskCreationOptions.RunContinuationsAsynchronously);
         public readonly TaskCompletionSource Disconnected = new(TaskCreationOptions.RunContinuationsAsynchronously);
+        public long StoppedAt;
         public TaskCompletionSource Stopped = new(TaskCreationOptions.RunContinuationsAsynchronously);
 
         public Playback(string path, int maxIdle = 0)
@@ -29,7 +30,11 @@ public sealed class PlayerTests : IDisposable
             View = new XtermPlayer { PlaybackPath = path, PlayerMaxIdle = maxIdle };
             View.Connected += (_, _) => Connected.TrySetResult();
             View.Disconnected += (_, _) => Disconnected.TrySetResult();
-            View.PlayStopped += (_, _) => Stopped.TrySetResult();
+            View.PlayStopped += (_, _) =>
+            {
+                StoppedAt = Environment.TickCount64;
+                Stopped.TrySetResult();
+            };
             View.CurrentPlayTime += (_, time) => Times.Add(time);
             View.PlaySizeChanged += (_, w, h) => Sizes.Add((w, h));
             Assert.True(View.Connect());
@@ -78,12 +83,13 @@ public sealed class PlayerTests : IDisposable
         Assert.Contains("second", playback.View.GetScreenText());
         Assert.Equal(info.TotalTime, playback.Times[^1]);
 
-        // Back to before "second", then played for a moment and stopped short of it.
+        // Back to before "second", then played for a moment and stopped short of it. The test's thread sleeps between
+        // the two, so that the stop comes when it's due, not when the test's busy scheduler runs on.
         playback.View.MoveTo(between);
         await playback.ShowsAsync("second", false);
         Assert.Contains("first", playback.View.GetScreenText());
         playback.View.Start();
-        await Task.Delay(100);
+        Thread.Sleep(100);
         playback.View.Stop();
         await Task.Delay(1000);
         Assert.DoesNotContain("second", playback.View.GetScreenText());
@@ -163,10 +169,11 @@ public sealed class PlayerTests : IDisposable
 
         var playback = new Playback(path, maxIdle: 200);
         await playback.Connected.Task.WaitAsync(Wait);
-        var watch = Stopwatch.StartNew();
+        // timed from the event itself, not from when the test's busy scheduler runs on
+        var started = Environment.TickCount64;
         playback.View.Start();
         await playback.Stopped.Task.WaitAsync(Wait);
-        Assert.InRange(watch.ElapsedMilliseconds, 0, 1000);
+        Assert.InRange(playback.StoppedAt - started, 0, 1000);
         await playback.ShowsAsync("two");
         Assert.Contains("one", playback.View.GetScreenText());
         Assert.Equal((100, 30), playback.Sizes[^1]);
