@@ -185,8 +185,10 @@ public class ClipboardTests : IDisposable
     {
         var folder = Directory.CreateTempSubdirectory("xrdp").FullName;
         var port = RdpServers.FreePort();
+        // the session's startwm.sh writes its display and pid under another name, then renames it, so that the file
+        // is whole once it's there
         Start("sh", "-c", "id daldevelclip || useradd -m daldevelclip; echo daldevelclip:Clip-pass1 | chpasswd; cd ~daldevelclip; rm -f display; " +
-            "printf '#!/bin/sh\\necho $DISPLAY $$ > ~/display\\nexec sleep 600\\n' > startwm.sh; chmod 755 startwm.sh; " +
+            "printf '#!/bin/sh\\necho $DISPLAY $$ > ~/display.new\\nmv ~/display.new ~/display\\nexec sleep 600\\n' > startwm.sh; chmod 755 startwm.sh; " +
             $"sed -e 's|^port=3389|port=tcp://127.0.0.1:{port}|' -e 's|^autorun=$|autorun=Xorg|' /etc/xrdp/xrdp.ini > {folder}/xrdp.ini").WaitForExit();
         var servers = new[] { Start("sh", "-c", "exec xrdp-sesman -n > /dev/null"), Start("sh", "-c", $"exec xrdp -n -c {folder}/xrdp.ini > /dev/null") };
         Assert.True(NativeRdp.TryCreate(out var rdp));
