@@ -3,7 +3,7 @@ using Xunit;
 
 namespace Daldevel.Protocols.Tests;
 
-// TftpClient against tftpd-hpa: files and memory both ways, a file of a multiple of the block size, and the errors.
+// TftpClient against tftpd-hpa: files and memory both ways, a file of a multiple of the block size, one past 65536 blocks, and the errors.
 public sealed class TftpTests(TftpServer server) : IClassFixture<TftpServer>
 {
     private static async Task<TftpResult> Done(TftpClient client, nint id)
@@ -39,6 +39,14 @@ public sealed class TftpTests(TftpServer server) : IClassFixture<TftpServer>
 
         Assert.Equal(CompletionCode.SUCCESS, (await Done(client, client.Upload(Encoding.ASCII.GetBytes(exact), "mem.txt"))).Result);
         Assert.Equal(exact, File.ReadAllText(Path.Combine(server.Root, "mem.txt")));
+
+        // Past 65536 blocks: the block number on the wire wraps.
+        var big = new byte[65537 * 1468 + 7];
+        Random.Shared.NextBytes(big);
+        File.WriteAllBytes(Path.Combine(server.Root, "big.bin"), big);
+        var got = new byte[big.Length];
+        Assert.Equal(CompletionCode.SUCCESS, (await Done(client, client.Download("big.bin", got))).Result);
+        Assert.True(big.AsSpan().SequenceEqual(got));
 
         client.Disconnect();
         Directory.Delete(local, true);

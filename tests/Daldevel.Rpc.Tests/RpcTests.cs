@@ -40,6 +40,10 @@ namespace Daldevel.Rpc.Tests
                 var text = "ab";
                 Assert.True(calc.Repeat(2, ref text));
                 Assert.Equal("ab ab", text);
+                // An out parameter, and a ref of a value type.
+                var value = 9;
+                Assert.False(calc.Halve(ref value, out var rest));
+                Assert.Equal((4, 1), (value, rest));
             }
             finally
             {

@@ -7,6 +7,7 @@ namespace Daldevel.Rpc.Tests
         void Clear();
         int Divide(int a, int b);
         bool Repeat(int times, ref string text);
+        bool Halve(ref int value, out int rest);
     }
 
     public interface IOther
@@ -35,6 +36,13 @@ namespace Daldevel.Rpc.Tests
         {
             text = string.Join(" ", Enumerable.Repeat(text, times));
             return times > 1;
+        }
+
+        public bool Halve(ref int value, out int rest)
+        {
+            rest = value % 2;
+            value /= 2;
+            return rest == 0;
         }
     }
 

@@ -182,7 +182,7 @@ namespace {0}
                 }
 
                 parameters.Add(isRef
-                    ? "ref " + this.GetTypeName(parameter.ParameterType) + " " + parameter.Name
+                    ? (parameter.IsOut ? "out " : "ref ") + this.GetTypeName(parameter.ParameterType) + " " + parameter.Name
                     : this.GetTypeName(parameter.ParameterType) + " " + parameter.Name);
             }
 
@@ -196,14 +196,14 @@ namespace {0}
 
             foreach (ParameterInfo parameterInfo in method.GetParameters())
             {
-                parameters.Add(parameterInfo.Name ?? "");
+                parameters.Add(parameterInfo.IsOut ? $"default({this.GetTypeName(parameterInfo.ParameterType)})" : parameterInfo.Name ?? "");
             }
 
             AppendProxyCallback(sb, interfaceName, method.Name, parameters);
 
             foreach (ParameterInfo outParam in outParameters)
             {
-                sb.AppendLine($"            {outParam.Name} = @p1[{outParam.Position}] as {this.GetTypeName(outParam.ParameterType)};");
+                sb.AppendLine($"            {outParam.Name} = ({this.GetTypeName(outParam.ParameterType)})@p1[{outParam.Position}];");
             }
 
             if (method.ReturnType.FullName != "System.Void")
@@ -266,6 +266,11 @@ namespace {0}
             if (type?.FullName == null)
             {
                 return string.Empty;
+            }
+
+            if (type.IsByRef)
+            {
+                return this.GetTypeName(type.GetElementType());
             }
 
             if (type.IsGenericType)

@@ -42,7 +42,7 @@ namespace Daldevel.Rpc.Transport
             handshakeMessage.RoleFlags = Enums.RoleFlags.Callee | Enums.RoleFlags.Caller;
 
             Send(handshakeMessage);
-            if (!interceptor.Wait(1_000_000))
+            if (interceptor == null || !interceptor.Wait(1_000_000) || interceptor.Result == null)
             {
                 Logger.Error("Handshake failed");
                 return false;
@@ -55,7 +55,7 @@ namespace Daldevel.Rpc.Transport
             MessageInterceptor<HandshakeMessage> interceptor = InterceptHandshakeMessage();
             Start();
 
-            if (!interceptor.Wait(1_000_000))
+            if (interceptor == null || !interceptor.Wait(1_000_000) || interceptor.Result == null)
             {
                 Logger.Error("Handshake failed");
                 return false;

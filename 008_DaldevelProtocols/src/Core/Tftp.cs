@@ -270,7 +270,7 @@ internal class Tftp
             else if (opCode == DATA)
             {
                 int block = data.Unpack16(2);
-                if (block == expectedBlockNumber)
+                if (block == (short)expectedBlockNumber)   //the wire's 16-bit number wraps
                 {
                     await SendAckAsync(connection, block);
                     expectedBlockNumber++;
